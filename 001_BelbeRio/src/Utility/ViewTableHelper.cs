@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using EvnoTec.ZaldeLix.DatabaseServices;
+using EvnoTec.ZaldeLix.EditorInput;
+using EvnoTec.ZaldeLix.Geometry;
+
+namespace BelbeRio.Utility
+{
+    public class ViewTableHelper
+    {
+        /// <summary>
+        /// 外部选择需要高亮显示的图元
+        /// </summary>
+        /// <param name="editor"></param>
+        /// <param name="objectIdList"></param>
+        public static void ObjectsHighlight(Editor editor, List<ObjectId> objectIdList)
+        {
+            using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
+            {
+                // Makes the ids the pickfirst selection, which the CAD shows highlighted; the
+                // transaction only brackets the call.
+                editor.SetImpliedSelection(objectIdList.ToArray());
+                trans.Commit();
+            }
+        }
+        /// <summary>
+        /// 将视窗中心点移动到某些图元的中心点
+        /// </summary>
+        /// <param name="editor"></param>
+        /// <param name="objectIdList"></param>
+        public static void ZoomToObjects(Editor editor, List<ObjectId> objectIdList)
+        {
+            using (Transaction trans = editor.Document.Database.TransactionManager.StartTransaction())
+            {
+                // Starts empty and grows with each entity's extents; if no id gives an entity, the
+                // min and max points stay at their defaults.
+                Extents3d extents3D = new Extents3d();
+                foreach(var id in objectIdList)
+                {
+                    Entity entity = trans.GetObject(id, OpenMode.ForRead) as Entity;
+                    if( null != entity)
+                    {
+                        Extents3d extend = entity.GeometricExtents;
+                        // Extents are moved from world into current UCS coordinates before they
+                        // are merged.
+                        extend.TransformBy(editor.CurrentUserCoordinateSystem.Inverse());
+                        extents3D.AddExtents(extend);
+                    }
+                }
+                Point3d m1 = extents3D.MinPoint;
+                Point3d m2 = extents3D.MaxPoint;
+
+                using (ViewTableRecord acView = editor.GetCurrentView())
+                {
+                    // The view is fitted exactly to the box, with no margin; a single point gives
+                    // zero width and height.
+                    acView.Height = Math.Abs(m2.Y - m1.Y);
+                    acView.Width = Math.Abs(m2.X - m1.X);
+                    acView.CenterPoint = new Point2d((m1.X + m2.X) / 2, (m1.Y + m2.Y) / 2);
+                    editor.SetCurrentView(acView);
+                }
+                trans.Commit();
+            }
+        }
+
+    }
+}

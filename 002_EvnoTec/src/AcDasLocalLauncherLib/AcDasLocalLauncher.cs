@@ -1,0 +1,10 @@
+namespace AcDasLocalLauncherLib
+{
+
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    public class AcDasLocalLauncher
+    {
+    }
+}

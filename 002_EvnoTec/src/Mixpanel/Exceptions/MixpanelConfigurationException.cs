@@ -1,0 +1,11 @@
+using System;
+
+namespace Mixpanel.Exceptions
+{
+    public class MixpanelConfigurationException : Exception
+    {
+        public MixpanelConfigurationException()
+        {
+        }
+    }
+}

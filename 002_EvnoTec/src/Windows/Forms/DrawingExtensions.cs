@@ -1,0 +1,9 @@
+namespace EvnoTec.Windows.Forms
+{
+    /// <summary>
+    /// Static holder for drawing extension methods.
+    /// </summary>
+    public static class DrawingExtensions
+    {
+    }
+}

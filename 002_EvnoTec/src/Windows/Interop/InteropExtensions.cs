@@ -1,0 +1,17 @@
+using System.Drawing.Imaging;
+using System.Windows.Media;
+using Bitmap = System.Drawing.Bitmap;
+using System.Windows;
+using System.Windows.Interop;
+using ImageConverter = System.Windows.Media.Imaging.BitmapSourceConverter;
+using EvnoTec.ZaldeLix.DatabaseServices;
+
+namespace EvnoTec.Windows.Interop
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public static class InteropExtensions
+    {
+    }
+}

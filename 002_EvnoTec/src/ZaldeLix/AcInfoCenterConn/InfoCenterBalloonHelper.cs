@@ -1,0 +1,9 @@
+namespace EvnoTec.ZaldeLix.AcInfoCenterConn
+{
+    /// <summary>
+    /// Info Center Balloon Helper
+    /// </summary>
+    public class InfoCenterBalloonHelper
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace EvnoTec.ZaldeLix.AcInfoCenterConn
+{
+    public partial class InfoCenterManager : IDisposable
+	{
+	}
+}

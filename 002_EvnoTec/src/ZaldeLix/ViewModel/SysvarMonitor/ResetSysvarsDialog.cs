@@ -1,0 +1,8 @@
+namespace EvnoTec.ZaldeLix.ViewModel.SysvarMonitor;
+
+public class ResetSysvarsDialog : System.Windows.Window
+{
+    public void InitializeComponent()
+    {
+    }
+}

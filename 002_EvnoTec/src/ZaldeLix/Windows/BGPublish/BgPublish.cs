@@ -1,0 +1,9 @@
+namespace EvnoTec.ZaldeLix.Windows.BGPublish
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public static class BgPublish
+    {
+    }
+}

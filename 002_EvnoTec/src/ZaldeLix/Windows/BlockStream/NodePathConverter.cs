@@ -1,0 +1,36 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+
+using EvnoTec.ZaldeLix.Runtime;
+
+namespace EvnoTec.ZaldeLix.Windows.BlockStream
+{
+    /// <summary>
+    /// These converters work one way only; ConvertBack always throws NotSupportedException.
+    /// </summary>
+    public class URLToDisplayPathConvertor : IValueConverter
+    {
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class TrimmedTextBlockVisibilityConverter : IValueConverter
+    {
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class TrimmedListViewItemVisibilityConverter : IValueConverter
+    {
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

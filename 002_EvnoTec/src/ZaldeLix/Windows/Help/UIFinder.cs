@@ -1,0 +1,5 @@
+namespace EvnoTec.ZaldeLix.Windows.Help;
+
+public class UIFinder
+{
+}

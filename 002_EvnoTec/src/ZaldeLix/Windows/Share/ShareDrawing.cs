@@ -1,0 +1,5 @@
+namespace EvnoTec.ZaldeLix.Windows.Share;
+
+public class ShareDrawing
+{
+}

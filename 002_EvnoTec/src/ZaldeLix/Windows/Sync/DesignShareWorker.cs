@@ -1,0 +1,8 @@
+namespace EvnoTec.ZaldeLix.Windows.Sync;
+
+public class DesignShareWorker
+{
+    static DesignShareWorker()
+    {
+    }
+}

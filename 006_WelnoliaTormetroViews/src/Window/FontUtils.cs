@@ -1,0 +1,72 @@
+using System;
+using System.Drawing;
+using System.Drawing.Text;
+using System.IO;
+
+namespace Welnolia.Tormetro.Views.Window
+{
+    /// <summary>
+    /// 字体管理工具类
+    /// </summary>
+    class FontUtils
+    {
+        private static PrivateFontCollection PFC;
+        static FontUtils()
+        {
+            PFC = new PrivateFontCollection();
+
+            try
+            {
+                // Reads the system SimSun collection into memory; any failure leaves the
+                // collection empty and GetFont falls back to a font by name.
+                using (Stream s = File.OpenRead("C:\\Windows\\Fonts\\simsun.ttc"))
+                {
+                    byte[] bs = new byte[s.Length];
+                    s.Read(bs, 0, (int)s.Length);
+                    s.Close();
+
+                    unsafe
+                    {
+                        // The buffer is pinned only for the AddMemoryFont call.
+                        fixed (byte* pByte = bs)
+                            PFC.AddMemoryFont((System.IntPtr)pByte, bs.Length);
+                    }
+                }
+            }
+            catch { }
+        }
+
+        /// <summary>
+        /// 获取字体
+        /// </summary>
+        public static Font GetFont(float emSize, FontStyle fontStyle, GraphicsUnit unit = GraphicsUnit.Pixel, byte gdiCharSet = 134)
+        {
+            // Looks first for the Chinese family name, then the English one in any case, then
+            // takes the first loaded family.
+            foreach (FontFamily item in PFC.Families)
+            {
+                if (item.Name == "宋体")
+                {
+                    return new Font("宋体", emSize, fontStyle, unit, gdiCharSet);
+                }
+            }
+
+            foreach (FontFamily item in PFC.Families)
+            {
+                if (item.Name.ToLower() == "simsun")
+                {
+                    return new Font(item.Name, emSize, fontStyle, unit, gdiCharSet);
+                }
+            }
+
+            // With nothing loaded, the font is requested by name and GDI+ substitutes if it is not
+            // installed.
+            if (PFC.Families.Length < 1)
+            {
+                return new Font("宋体", emSize, fontStyle, unit, gdiCharSet);
+            }
+
+            return new Font(PFC.Families[0], emSize, fontStyle, unit, gdiCharSet);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using GrxCAD.PlottingServices;
+
+namespace Welnolia.Tormetro.Operation
+{
+    /// <summary>
+    /// Empty type with no members; nothing reads or stores state here.
+    /// </summary>
+    internal class PlotMediaDictionary
+    {
+    }
+}

@@ -1,0 +1,25 @@
+namespace Welnolia.Tormetro.Core.Win32
+{
+    /// <summary>
+    /// Members follow the order of the PE optional header data directories, so each value (EXPORT 0
+    /// to COM_DESCRIPTOR 14) is used as an index and must not be reordered.
+    /// </summary>
+    public enum IMAGE_DIRECTORY_ENTRY
+    {
+        IMAGE_DIRECTORY_ENTRY_EXPORT,
+        IMAGE_DIRECTORY_ENTRY_IMPORT,
+        IMAGE_DIRECTORY_ENTRY_RESOURCE,
+        IMAGE_DIRECTORY_ENTRY_EXCEPTION,
+        IMAGE_DIRECTORY_ENTRY_SECURITY,
+        IMAGE_DIRECTORY_ENTRY_BASERELOC,
+        IMAGE_DIRECTORY_ENTRY_DEBUG,
+        IMAGE_DIRECTORY_ENTRY_ARCHITECTURE,
+        IMAGE_DIRECTORY_ENTRY_GLOBALPTR,
+        IMAGE_DIRECTORY_ENTRY_TLS,
+        IMAGE_DIRECTORY_ENTRY_LOAD_CONFIG,
+        IMAGE_DIRECTORY_ENTRY_BOUND_IMPORT,
+        IMAGE_DIRECTORY_ENTRY_IAT,
+        IMAGE_DIRECTORY_ENTRY_DELAY_IMPORT,
+        IMAGE_DIRECTORY_ENTRY_COM_DESCRIPTOR
+    }
+}
