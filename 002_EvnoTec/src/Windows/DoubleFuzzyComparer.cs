@@ -112,7 +112,6 @@ namespace EvnoTec.Windows
         }
 
         [PublicAPI]
-        [Pure]
         public double Tolerance { get; }
 
         #endregion

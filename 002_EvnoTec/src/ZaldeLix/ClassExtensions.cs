@@ -1,10 +1,5 @@
-using EvnoTec.ZaldeLix.Colors;
 using EvnoTec.Windows.Media;
-using EvnoTec.ZaldeLix.DatabaseServices;
-using EvnoTec.ZaldeLix.Geometry;
-using EvnoTec.ZaldeLix.Interop;
 using EvnoTec.Windows;
-using EvnoTec.ZaldeLix.Runtime;
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -13,9 +8,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using Exception = System.Exception;
 using Size = System.Windows.Size;
-using UCS = EvnoTec.ZaldeLix.Geometry.CoordinateSystem3d;
 
-using EvnoTec.ZaldeLix.ApplicationServices;
 using ExceptionInfo = System.Runtime.ExceptionServices.ExceptionDispatchInfo;
 namespace EvnoTec.ZaldeLix
 {

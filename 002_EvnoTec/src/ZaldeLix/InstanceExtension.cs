@@ -2,7 +2,6 @@ namespace EvnoTec.ZaldeLix;using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Windows.Markup;
-using EvnoTec.ZaldeLix.Internal;
 
 #nullable enable
 /// <summary>

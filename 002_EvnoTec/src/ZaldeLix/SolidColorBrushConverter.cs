@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
-using EvnoTec.ZaldeLix.Internal;
 
 #nullable enable
 /// <summary>

@@ -1,4 +1,3 @@
-using ImageConverter = System.Windows.Media.Imaging.BitmapSourceConverter;
 using System;
 using System.Resources;
 using System.Windows;
@@ -8,12 +7,7 @@ using System.Windows.Media.Imaging;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Threading;
-using EvnoTec.ZaldeLix.Geometry;
-using EvnoTec.ZaldeLix.DatabaseServices;
-using EvnoTec.ZaldeLix.Windows.Data;
-using EvnoTec.ZaldeLix.Interop;
 using EvnoTec.Windows.Media;
-using EvnoTec.ZaldeLix.Internal;
 
 namespace EvnoTec.Windows.Interop
 {

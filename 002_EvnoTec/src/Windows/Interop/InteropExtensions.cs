@@ -3,8 +3,6 @@ using System.Windows.Media;
 using Bitmap = System.Drawing.Bitmap;
 using System.Windows;
 using System.Windows.Interop;
-using ImageConverter = System.Windows.Media.Imaging.BitmapSourceConverter;
-using EvnoTec.ZaldeLix.DatabaseServices;
 
 namespace EvnoTec.Windows.Interop
 {

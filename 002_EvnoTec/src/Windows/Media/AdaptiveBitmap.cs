@@ -280,12 +280,11 @@ namespace EvnoTec.Windows.Media
 		}
 
 		/// <summary>
-		/// Shared by both UriSource and StrIndex, but it casts the new value to string; a Uri value
-		/// would throw here.
+		/// Shared by both UriSource and StrIndex; a Uri value is read through its original string.
 		/// </summary>
 		private void OnUriSourceChanged(DependencyPropertyChangedEventArgs e)
 		{
-			string uri = (string)e.NewValue;
+			string uri = e.NewValue is Uri uriValue ? uriValue.OriginalString : (string)e.NewValue;
 			BitmapSource source = Cache.Get(uri);
 			if (source == null)
 			{

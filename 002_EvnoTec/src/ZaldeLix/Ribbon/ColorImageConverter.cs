@@ -12,11 +12,8 @@ namespace EvnoTec.ZaldeLix.Ribbon
     using System.Windows.Data;
     using System.Windows.Media.Imaging;
     using System.Windows.Markup;
-    using EvnoTec.Private.Windows;
     using EvnoTec.Windows;
     using EvnoTec.ZaldeLix;
-    using EvnoTec.ZaldeLix.ApplicationServices;
-    using EvnoTec.ZaldeLix.DatabaseServices;
 
     public partial class ColorImageConverter : IValueConverter
     {

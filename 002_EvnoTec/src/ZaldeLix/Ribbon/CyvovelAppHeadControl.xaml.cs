@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using EvnoTec.Private.Windows.ToolBars;
-using EvnoTec.ZaldeLix.Internal.RibbonGallery;
 using EvnoTec.ZaldeLix.Internal.Windows;
 using EvnoTec.ZaldeLix.Windows.Data;
 using EvnoTec.Windows;

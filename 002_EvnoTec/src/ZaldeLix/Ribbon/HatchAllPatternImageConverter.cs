@@ -11,14 +11,10 @@ namespace EvnoTec.ZaldeLix.Ribbon
     using System.Windows.Controls.Primitives;
     using System.Windows.Data;
     using System.Windows.Markup;
-    using EvnoTec.Private.Windows;
     using EvnoTec.Windows;
     using EvnoTec.ZaldeLix;
-    using EvnoTec.ZaldeLix.ApplicationServices;
-    using EvnoTec.ZaldeLix.DatabaseServices;
     using EvnoTec.ZaldeLix.Ribbon;
     using EvnoTec.ZaldeLix.Windows;
-    using EvnoTec.ZaldeLix.Windows.Data;
 
     public partial class HatchAllPatternImageConverter : System.Windows.Data.IMultiValueConverter
     {

@@ -15,10 +15,8 @@ namespace EvnoTec.ZaldeLix.Ribbon
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using System.Windows.Markup;
-    using EvnoTec.Private.Windows;
     using EvnoTec.Windows;
     using EvnoTec.ZaldeLix;
-    using EvnoTec.ZaldeLix.ApplicationServices;
     using EvnoTec.ZaldeLix.Ribbon;
     using EvnoTec.ZaldeLix.Windows.Data;
 

@@ -8,10 +8,8 @@ namespace EvnoTec.ZaldeLix.Ribbon
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using System.Windows.Markup;
-    using EvnoTec.Private.Windows;
     using EvnoTec.Windows;
     using EvnoTec.ZaldeLix;
-    using EvnoTec.ZaldeLix.ApplicationServices;
     using EvnoTec.ZaldeLix.Ribbon;
 
     ///<summary>

@@ -1,5 +1,4 @@
 using EvnoTec.Windows;
-using EvnoTec.Private.Windows;
 using System.Windows.Input;
 using EvnoTec.ZaldeLix.ApplicationServices;
 using System.Windows.Controls;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Data;
 using System;
 using System.Globalization;
-using EvnoTec.ZaldeLix.ApplicationServices;
 
 namespace EvnoTec.ZaldeLix.Ribbon
 {

@@ -1,11 +1,7 @@
 namespace EvnoTec.ZaldeLix.Ribbon
 {
     using EvnoTec.ZaldeLix.ApplicationServices;
-    using EvnoTec.ZaldeLix.EditorInput;
     using EvnoTec.ZaldeLix.DatabaseServices;
-    using EvnoTec.ZaldeLix.Runtime;
-    using EvnoTec.Windows.Ribbon;
-    using EvnoTec.Windows.CommandWaiting;
     using EvnoTec.ZaldeLix.Windows;
     using EvnoTec.ZaldeLix.Ribbon;
     using Application = EvnoTec.ZaldeLix.ApplicationServices.Core.Application;

@@ -1,9 +1,6 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using EvnoTec.ZaldeLix.Windows.Data;
-using EvnoTec.ZaldeLix.ApplicationServices;
-using EvnoTec.ZaldeLix.DatabaseServices;
 
 namespace EvnoTec.ZaldeLix.Ribbon
 {

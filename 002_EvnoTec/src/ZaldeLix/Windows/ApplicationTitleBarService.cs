@@ -10,7 +10,6 @@ using EvnoTec.Windows.ToolBars;
 using EvnoTec.ZaldeLix.ApplicationServices;
 using EvnoTec.ZaldeLix.Internal.Windows;
 using EvnoTec.ZaldeLix.Ribbon;
-using EvnoTec.ZaldeLix.Runtime;
 using EvnoTec.ZaldeLix.Windows.Data;
 
 public class ApplicationTitleBarService

@@ -8,7 +8,6 @@ using EvnoTec.ZaldeLix.Colors;
 using EvnoTec.ZaldeLix.Ribbon;
 using Binding = System.Windows.Data.Binding;
 using BindingOperations = System.Windows.Data.BindingOperations;
-using ContextMenuClosingEventArgs = System.Windows.Controls.ContextMenuClosingEventArgs;
 using HighlightMode = EvnoTec.Internal.Windows.HighlightMode;
 using IValueConverter = System.Windows.Data.IValueConverter;
 

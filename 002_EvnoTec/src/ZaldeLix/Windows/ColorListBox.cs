@@ -5,7 +5,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using EvnoTec.ZaldeLix.Colors;
 using EvnoTec.ZaldeLix.Internal;
-using ContextMenuClosingEventArgs = System.Windows.Controls.ContextMenuClosingEventArgs;
 
 namespace EvnoTec.ZaldeLix.Windows
 {

@@ -1,6 +1,5 @@
 namespace EvnoTec.ZaldeLix.Windows;using System;
 using System.Windows;
-using EvnoTec.Windows.Data;
 using EvnoTec.Windows.Themes;
 
 #nullable enable

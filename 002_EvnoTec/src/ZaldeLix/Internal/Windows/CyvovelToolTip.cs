@@ -1,19 +1,12 @@
 using System;
 
-using EvnoTec.Internal.Windows;
-using EvnoTec.ZaldeLix.Geometry;
-using EvnoTec.ZaldeLix.Windows.ToolPalette;
-using EvnoTec.ZaldeLix.ApplicationServices;
-using EvnoTec.ZaldeLix.Ribbon.Extensions;
 
-using ZcUtils = EvnoTec.Internal.Windows.Win32Utils;
 
 namespace EvnoTec.ZaldeLix.Internal.Windows
 {
     using System.Windows;
     using System.Windows.Controls;
 
-    using EvnoTec.ZaldeLix.Runtime;
 
     public class CyvovelToolTip : Control
     {

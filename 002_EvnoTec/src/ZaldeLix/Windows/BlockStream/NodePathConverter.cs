@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 
-using EvnoTec.ZaldeLix.Runtime;
 
 namespace EvnoTec.ZaldeLix.Windows.BlockStream
 {
