@@ -581,7 +581,7 @@ namespace ZwUpdateHost {
             }
 
             string thisMutexName = string.Empty;
-            if(string.IsNullOrEmpty(LocalConfig.Instance.PlugIn)) {
+            if(!string.IsNullOrEmpty(LocalConfig.Instance.PlugIn)) {
                 string productName = LocalConfig.Instance.PlugIn;
                 thisMutexName = productName + "_update";
             }
