@@ -11,6 +11,7 @@ using EvnoTec.ZaldeLix.EditorInput;
 using EvnoTec.ZaldeLix.Geometry;
 using EvnoTec.ZaldeLix.Runtime;
 using AcApp = EvnoTec.ZaldeLix.ApplicationServices.Application;
+using Exception = System.Exception;
 
 namespace Welnolia.Tormetro
 {

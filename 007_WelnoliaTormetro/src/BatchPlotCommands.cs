@@ -757,7 +757,7 @@ namespace Welnolia.Tormetro
         {
             selectedFrame = null;
             frameRect = null;
-            frameRotation = Rotation.Rot0;
+            frameRotation = Rotation.Rotation0;
             if (!(ent is BlockReference))
                 return false;
 

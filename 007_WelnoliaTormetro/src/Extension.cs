@@ -88,7 +88,7 @@ namespace Welnolia.Tormetro
             // Only closed polylines are treated as frames; open ones count as unrotated.
             if (polyline.Closed != true)
             {
-                return Rotation.Rotate0;
+                return Rotation.Rotation0;
             }
 
             Point3d p0 = polyline.GetPoint3dAt(0);
@@ -105,7 +105,7 @@ namespace Welnolia.Tormetro
                 return (Rotation)(((int)Math.Round(ang / (Math.PI * 0.5)) % 4 + 4) % 4);
             }
 
-            return Rotation.Rotate0;
+            return Rotation.Rotation0;
         }
 
         public static Rotation GetYCTRotation(this Entity entity)
@@ -119,7 +119,7 @@ namespace Welnolia.Tormetro
                 return GetYCTRotation(entity as Polyline);
             }
 
-            return Rotation.Rotate0;
+            return Rotation.Rotation0;
         }
 
 

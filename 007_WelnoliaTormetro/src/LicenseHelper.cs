@@ -5,12 +5,10 @@ using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Security.Cryptography;
 using System.Text;
-using Welnolia.Tormetro.Core.Base.SimpleIoc;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.License;
 using Welnolia.Tormetro.Core.Login;
 using Welnolia.Tormetro.Core.Proxy;
-using Welnolia.Tormetro.ProjectManager;
 
 namespace Welnolia.Tormetro
 {

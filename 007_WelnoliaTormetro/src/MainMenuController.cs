@@ -1,5 +1,4 @@
 using Welnolia.Tormetro.Core.Common;
-using Welnolia.Tormetro.Layouts;
 using Welnolia.Tormetro.MainMenu;
 using Welnolia.Tormetro.Operation;
 using System.Windows.Forms;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Welnolia.Tormetro.Core.Analytics;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Views;
-using Welnolia.Tormetro.Zw.Commands;
 using EvnoTec.Windows;
 using EvnoTec.ZaldeLix.ApplicationServices;
 
@@ -41,61 +40,61 @@ namespace Welnolia.Tormetro
                 var mainMenuPanel = CreateNewRibbonPanel(Views.Properties.Resources.batch_plot);
 
                 var btn_insert_frame = CreateNewLargeRibbonCommandButton(
-                    YCTCommandButtonId.InsertFrame,
+                    YCTCommandButtonId.MenuButton_InsertFrame,
                     Views.Properties.Resources.insert_frame,
-                    CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_CRTF)));
+                    CommandNames.GetCommandExecScript(CommandNames.CMD_InsertFrame));
                 // Buttons appear in the order they are added here.
                 mainMenuPanel.Source.Items.Add(btn_insert_frame);
 
                 var btn_znst = CreateNewLargeRibbonCommandButton(
-                    YCTCommandButtonId.SmartInsertFrame,
+                    YCTCommandButtonId.MenuButton_SmartInsertFrame,
                     Views.Properties.Resources.smart_insert_frame,
-                    CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_ZNST)),
+                    CommandNames.GetCommandExecScript(CommandNames.CMD_SmartInsertFrame),
                     Views.Properties.Resources.smart_insert_frame_description);
                 mainMenuPanel.Source.Items.Add(btn_znst);
 
                 var btn_ryst = CreateNewLargeRibbonCommandButton(
-                    YCTCommandButtonId.ArbitraryInsertFrame,
+                    YCTCommandButtonId.MenuButton_ArbitraryInsertFrame,
                     Views.Properties.Resources.arbitrary_insert_frame,
-                    CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_RYST)),
+                    CommandNames.GetCommandExecScript(CommandNames.CMD_ArbitraryInsertFrame),
                     Views.Properties.Resources.arbitrary_insert_frame_description);
                 mainMenuPanel.Source.Items.Add(btn_ryst);
 
                 var btn_set_frame_name = CreateNewLargeRibbonCommandButton(
-                    YCTCommandButtonId.SetFrameName,
+                    YCTCommandButtonId.MenuButton_SetFrameName,
                     Views.Properties.Resources.set_frame_name,
-                    CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_SZTMTH)),
+                    CommandNames.GetCommandExecScript(CommandNames.CMD_SetFrameName),
                     Views.Properties.Resources.set_frame_name_description);
                 mainMenuPanel.Source.Items.Add(btn_set_frame_name);
 
                 var btn_split_frame = CreateNewLargeRibbonCommandButton(
-                    YCTCommandButtonId.SplitFrame,
+                    YCTCommandButtonId.MenuButton_Split,
                     Views.Properties.Resources.split,
-                    CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_TZCF)));
+                    CommandNames.GetCommandExecScript(CommandNames.CMD_Split));
                 mainMenuPanel.Source.Items.Add(btn_split_frame);
 
                 var btn_batch_print = CreateNewLargeRibbonCommandButton(
-                    YCTCommandButtonId.BatchPrint,
+                    YCTCommandButtonId.MenuButton_BatchPrint,
                     Views.Properties.Resources.batch_print,
-                    CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_PLDY)));
+                    CommandNames.GetCommandExecScript(CommandNames.CMD_BatchPrint));
                 mainMenuPanel.Source.Items.Add(btn_batch_print);
 
                 var btn_select_print = CreateNewLargeRibbonCommandButton(
-                    YCTCommandButtonId.SelectPrint,
+                    YCTCommandButtonId.MenuButton_SelectPrint,
                     Views.Properties.Resources.select_print,
-                    CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_XZDY)));
+                    CommandNames.GetCommandExecScript(CommandNames.CMD_SelectPrint));
                 mainMenuPanel.Source.Items.Add(btn_select_print);
 
                 var btn_dwj_batch_print = CreateNewLargeRibbonCommandButton(
-                    YCTCommandButtonId.MutiFileBatchPrint,
+                    YCTCommandButtonId.MenuButton_MutilFileBatchPrint,
                     Views.Properties.Resources.mutil_file_batch_print,
-                    CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_DWJDY)));
+                    CommandNames.GetCommandExecScript(CommandNames.CMD_MutilFileBatchPrint));
                 mainMenuPanel.Source.Items.Add(btn_dwj_batch_print);
 
                 var btn_print_setting = CreateNewLargeRibbonCommandButton(
-                    YCTCommandButtonId.PrintSetting,
+                    YCTCommandButtonId.MenuButton_PrintSetting,
                     Views.Properties.Resources.print_setting,
-                    CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_DYSZ)));
+                    CommandNames.GetCommandExecScript(CommandNames.CMD_PrintSetting));
                 mainMenuPanel.Source.Items.Add(btn_print_setting);
 
                 // The panel is added to the tab only after all its buttons are in place.
@@ -104,21 +103,21 @@ namespace Welnolia.Tormetro
                 var aboutMenuPanel = CreateNewRibbonPanel(Views.Properties.Resources.about);
 
                 var btn_usage_guide = CreateNewLargeRibbonCommandButton(
-                    YCTCommandButtonId.UsageGuide,
+                    YCTCommandButtonId.MenuBttton_Shiyongjiaocheng,
                     Views.Properties.Resources.shiyongjiaochneg,
-                    CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_SYJC)));
+                    CommandNames.GetCommandExecScript(CommandNames.CMD_Shiyongjiaocheng));
                 aboutMenuPanel.Source.Items.Add(btn_usage_guide);
 
                 var btn_qqq = CreateNewLargeRibbonCommandButton(
-                   YCTCommandButtonId.JoinQQGroup,
+                   YCTCommandButtonId.MenuBttton_JiaruQQqun,
                    Views.Properties.Resources.jiaruqqqun,
-                   CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_JRQQQ)));
+                   CommandNames.GetCommandExecScript(CommandNames.CMD_QQQun));
                 aboutMenuPanel.Source.Items.Add(btn_qqq);
 
                 var btn_share = CreateNewLargeRibbonCommandButton(
-                   YCTCommandButtonId.Share,
+                   YCTCommandButtonId.MenuBttton_Share,
                    Views.Properties.Resources.share,
-                   CommandNames.GetCommandExecScript(nameof(ZW_AddCommand.YCT_FXYCT)),
+                   CommandNames.GetCommandExecScript(CommandNames.CMD_Share),
                    Views.Properties.Resources.share_description);
                 aboutMenuPanel.Source.Items.Add(btn_share);
 
@@ -201,7 +200,7 @@ namespace Welnolia.Tormetro
         {
             // Any property change on the ribbon resets the theme to Bright, whatever theme was set
             // before.
-            YCTThemeManager.Instance.CurrentTheme = YCTTheme.Bright;
+            YCTThemeManager.Instance.CurrentTheme = YCTTheme.Light;
         }
 
         private void ComponentManager_ItemInitialized(Object sender, EvnoTec.Windows.RibbonItemEventArgs e)

@@ -11,12 +11,10 @@ using EvnoTec.ZaldeLix.EditorInput;
 using EvnoTec.ZaldeLix.DatabaseServices;
 using EvnoTec.ZaldeLix.Geometry;
 using EvnoTec.ZaldeLix.PlottingServices;
-using Welnolia.Tormetro.CAD.Common.UI;
 using Welnolia.Tormetro.Core.App;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Analytics;
 using Welnolia.Tormetro.Core.Plotter;
-using Welnolia.Tormetro.Core.UI;
 using Welnolia.Tormetro.Core.Install;
 using Welnolia.Tormetro.Core.Login;
 using Welnolia.Tormetro.Core.Entity;
@@ -24,8 +22,6 @@ using Welnolia.Tormetro.Core.License;
 using Welnolia.Tormetro.Core.Async;
 using Welnolia.Tormetro.Core.Proxy;
 using Welnolia.Tormetro.Views.Properties;
-using Welnolia.Tormetro.Zw.Common;
-using Welnolia.Tormetro.Zw.FrameTools;
 using Application = EvnoTec.ZaldeLix.ApplicationServices.Application;
 using Exception = System.Exception;
 
@@ -138,7 +134,7 @@ namespace Welnolia.Tormetro
                     catch {}
                 }
             }
-            catch (AppHelper.License.CopyrightException ex_copyright)
+            catch (LicenseHelper.License.CopyrightException ex_copyright)
             {
                 if (Logger.Default != null)
                     Logger.Default.Error("易出图加载失败", ex_copyright);
@@ -252,7 +248,7 @@ namespace Welnolia.Tormetro
                 // is only closed when AppHelper.AutoUpdate calls back.
                 FileStream fs = File.Open(lockFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
 
-                AppHelper.AutoUpdate(new DotNetPart.Delegates.Action(() =>
+                AppHelper.AutoUpdate(new System.Action(() =>
                 {
                     fs.Close();
                 }));
@@ -333,7 +329,7 @@ namespace Welnolia.Tormetro
 
             try
             {
-                acadInfo.Company = CadCompany.EVNOTEC;
+                acadInfo.Company = CadCompany.ZWCAD;
                 acadInfo.AcadVersion = Application.Version.ToString();
                 // The pointer size gives the process bitness: 8 bytes means x64, anything else
                 // x86.

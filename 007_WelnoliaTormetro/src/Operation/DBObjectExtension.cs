@@ -1,5 +1,4 @@
 using AcBr = EvnoTec.ZaldeLix.DatabaseServices.BlockReference;
-using YctBr = Welnolia.Tormetro.Core.Entity.BlockInfo;
 using YctPoint = Welnolia.Tormetro.Core.Geometry.Point3D;
 using AcPoint = EvnoTec.ZaldeLix.Geometry.Point3d;
 using EvnoTec.ZaldeLix.DatabaseServices;
@@ -7,7 +6,6 @@ using Welnolia.Tormetro.Core.Geometry;
 using System;
 using Welnolia.Tormetro.Core.Entity;
 using Exception = System.Exception;
-using Exc = Welnolia.Tormetro.Core.Common.Exception;
 using Welnolia.Tormetro.Core.Common;
 
 namespace Welnolia.Tormetro.Operation

@@ -13,8 +13,6 @@ using EvnoTec.ZaldeLix.DatabaseServices;
 using EvnoTec.ZaldeLix.EditorInput;
 using EvnoTec.ZaldeLix.Geometry;
 using EvnoTec.ZaldeLix.Internal;
-using FrameXData = Welnolia.Tormetro.Core.Entity.FrameXData;
-using SafetyNoiseType = Welnolia.Tormetro.Core.Entity.SafetyNoiseType;
 
 namespace Welnolia.Tormetro.Operation
 {
@@ -52,7 +50,7 @@ namespace Welnolia.Tormetro.Operation
                 // Block references are selected only for non-Common text types, because only then
                 // is frame text read from inside blocks. With Common, the OR holds just the text
                 // branch.
-                if (YCTSettings.Instance.TextType != FrameType.Common)
+                if (YCTSettings.Instance.TextType != FrameType.Block)
                 {
                     filter.Add(new TypedValue((int)DxfCode.Operator, "<and"));
                     //块参照
@@ -204,7 +202,7 @@ namespace Welnolia.Tormetro.Operation
 
                                         //文本来自块参照
                                         //图框由于天正块参照时找不到文本对应的块名，先用全部块
-                                        if (YCTSettings.Instance.TextType != FrameType.Common && blockRef.Visible)
+                                        if (YCTSettings.Instance.TextType != FrameType.Block && blockRef.Visible)
                                         {
                                             // For block references, text is gathered recursively
                                             // from the block contents and added directly. The
@@ -580,7 +578,7 @@ namespace Welnolia.Tormetro.Operation
             frame = null;
             scale = 1.0;
             position = null;
-            rotation = Rotation.Zero;
+            rotation = Rotation.Rotation0;
             frameRect = null;
             // A missing extension dictionary returns false before any object is opened.
             if (blockRef.IsErased || blockRef.BlockTableRecord.IsNull || blockRef.BlockTableRecord.IsErased || blockRef.ExtensionDictionary.IsNull)

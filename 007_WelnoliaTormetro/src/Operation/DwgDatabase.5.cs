@@ -270,7 +270,7 @@ namespace Welnolia.Tormetro.Operation
         public List<string> GetPrintRangeSpaceNames()
         {
             PrintRange range = YCTSettings.Instance.PrintRange;
-            if (range == PrintRange.AllLayout || range == PrintRange.AllLayoutWithModel)
+            if (range == PrintRange.AllLayout || range == PrintRange.ModelAndLayout)
             {
                 List<string> spaceNames = GetAllSpaceNames();
                 // "Model" is dropped for AllLayout and kept for AllLayoutWithModel.
@@ -580,7 +580,7 @@ namespace Welnolia.Tormetro.Operation
         {
             selectedFrame = null;
             frameRect = null;
-            frameRotation = Welnolia.Tormetro.Core.Entity.Rotation.R0;
+            frameRotation = Welnolia.Tormetro.Core.Entity.Rotation.Rotation0;
 
             // Only block references can be frames; anything else returns false, with the out
             // values left null and R0.
@@ -708,7 +708,7 @@ namespace Welnolia.Tormetro.Operation
         {
             // WenziKuang searches the text frame first and goes through viewports only when that
             // gives nothing. An empty list is returned directly when localTextBounds is null.
-            if (mode == WenziShibieFangshi.WenziKuang)
+            if (mode == WenziShibieFangshi.SelectFrame)
             {
                 var textFromTextBound = new List<TextData>(
                     SelectFrameTexts(geometry, localTextBounds));
@@ -730,7 +730,7 @@ namespace Welnolia.Tormetro.Operation
             var frameRange = new FrameTextSelection(geometry, localFrame);
             var result = new List<TextData>();
 
-            if (mode == WenziShibieFangshi.ShuxingTuming || mode == WenziShibieFangshi.WenziAndShuxingAndTuceng)
+            if (mode == WenziShibieFangshi.Att || mode == WenziShibieFangshi.Blend)
             {
                 result.AddRange(SelectTextsInViewByAttName(
                     frameRange.WorldBounds,
@@ -741,7 +741,7 @@ namespace Welnolia.Tormetro.Operation
             // && binds tighter than ||. So TuceningLayer always searches by layer, while
             // WenziAndShuxingAndTuceng searches by layer only when the attribute search found
             // nothing.
-            if (mode == WenziShibieFangshi.TuceningLayer || mode == WenziShibieFangshi.WenziAndShuxingAndTuceng && result.Count == 0)
+            if (mode == WenziShibieFangshi.Layer || mode == WenziShibieFangshi.Blend && result.Count == 0)
             {
                 result.AddRange(SelectTextsInViewByLayerName(
                     frameRange.WorldBounds,
@@ -751,7 +751,7 @@ namespace Welnolia.Tormetro.Operation
 
             // For the combined mode the text-frame search is the third and last direct attempt,
             // reached only when both the attribute and the layer searches returned nothing.
-            if (mode == WenziShibieFangshi.WenziAndShuxingAndTuceng && result.Count == 0)
+            if (mode == WenziShibieFangshi.Blend && result.Count == 0)
             {
                 result.AddRange(SelectFrameTexts(geometry, localTextBounds));
             }

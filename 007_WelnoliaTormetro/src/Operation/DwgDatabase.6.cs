@@ -98,12 +98,12 @@ namespace Welnolia.Tormetro.Operation
                     var model = (BlockTableRecord)tr.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForRead);
                     // In Auto mode the modes are tried in this order, and the first mode that
                     // finds any text decides the result. Later modes are not tried.
-                    foreach (var currentMode in mode == WenziShibieFangshi.Auto ? new[] { WenziShibieFangshi.BlockAttribute, WenziShibieFangshi.Layer, WenziShibieFangshi.Coordinates } : new[] { mode })
+                    foreach (var currentMode in mode == WenziShibieFangshi.Blend ? new[] { WenziShibieFangshi.Att, WenziShibieFangshi.Layer, WenziShibieFangshi.SelectFrame } : new[] { mode })
                     {
-                        var area = currentMode == WenziShibieFangshi.Coordinates ? textArea : frame;
+                        var area = currentMode == WenziShibieFangshi.SelectFrame ? textArea : frame;
                         // A mode with no attribute name, layer name or area to work with is
                         // skipped, not treated as a failure.
-                        if (area == null || currentMode == WenziShibieFangshi.BlockAttribute && string.IsNullOrEmpty(attName) || currentMode == WenziShibieFangshi.Layer && string.IsNullOrEmpty(layerName)) continue;
+                        if (area == null || currentMode == WenziShibieFangshi.Att && string.IsNullOrEmpty(attName) || currentMode == WenziShibieFangshi.Layer && string.IsNullOrEmpty(layerName)) continue;
                         var found = new List<TextData>();
                         foreach (var view in views)
                         {
@@ -119,7 +119,7 @@ namespace Welnolia.Tormetro.Operation
                         // Attribute and layer modes must yield a single value. Repeats of the same
                         // string, compared by exact case, count as one; any differing string stops
                         // the read with a warning. Coordinates mode returns every hit.
-                        if (currentMode != WenziShibieFangshi.Coordinates)
+                        if (currentMode != WenziShibieFangshi.SelectFrame)
                         {
                             string first = found[0].Text;
                             foreach (var text in found)
@@ -210,12 +210,12 @@ namespace Welnolia.Tormetro.Operation
             {
                 // Top-level blocks are skipped outside attribute mode when the setting is plain
                 // text only.
-                if (depth == 0 && view.Mode != WenziShibieFangshi.BlockAttribute && YCTSettings.Instance.TextType == FrameType.Text) return;
-                if (depth > 0 && YCTSettings.Instance.TextType != FrameType.AttText)
+                if (depth == 0 && view.Mode != WenziShibieFangshi.Att && YCTSettings.Instance.TextType == FrameType.Block) return;
+                if (depth > 0 && YCTSettings.Instance.TextType != FrameType.BlockBlock)
                 {
                     // Unless the setting is attribute text, nested content is read only in
                     // attribute mode and only one level deep.
-                    if (!(view.Mode == WenziShibieFangshi.BlockAttribute && YCTSettings.Instance.TextType != FrameType.Text && depth <= 1)) return;
+                    if (!(view.Mode == WenziShibieFangshi.Att && YCTSettings.Instance.TextType != FrameType.Block && depth <= 1)) return;
                 }
                 // The chain of block definitions being walked detects a block that contains
                 // itself. The exception reaches the outer catch, which reports the failure.
@@ -268,11 +268,11 @@ namespace Welnolia.Tormetro.Operation
                 position = mText.Location;
             }
             if (string.IsNullOrEmpty(text)) return;
-            if (view.Mode == WenziShibieFangshi.BlockAttribute && (attTag == null || !UtilityHelper.EqualsAttName(view.AttName, attTag))) return;
+            if (view.Mode == WenziShibieFangshi.Att && (attTag == null || !UtilityHelper.EqualsAttName(view.AttName, attTag))) return;
             if (view.Mode == WenziShibieFangshi.Layer && !string.Equals(layer.Name, view.LayerName, StringComparison.OrdinalIgnoreCase))
                 return;
             // Text on the "tormetro" layer is excluded from coordinate reading.
-            if (view.Mode == WenziShibieFangshi.Coordinates && "tormetro".Equals(layer.Name, StringComparison.OrdinalIgnoreCase)) return;
+            if (view.Mode == WenziShibieFangshi.SelectFrame && "tormetro".Equals(layer.Name, StringComparison.OrdinalIgnoreCase)) return;
             using (var transformed = entity.GetTransformedCopy(view.ModelToPaper * toModel))
             {
                 var extents = TryGetExtent(transformed);

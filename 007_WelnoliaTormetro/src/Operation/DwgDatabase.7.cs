@@ -8,8 +8,6 @@ using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Geometry;
 using EvnoTec.ZaldeLix.ApplicationServices;
 using G = Welnolia.Tormetro.Core.Geometry;
-using Window = System.Windows.Window;
-using Color = Welnolia.Tormetro.Core.Geometry.Color;
 using Point3D = Welnolia.Tormetro.Core.Geometry.Point3D;
 using EvnoTec.ZaldeLix.EditorInput;
 using Welnolia.Tormetro.Core.Common;
@@ -41,11 +39,11 @@ namespace Welnolia.Tormetro.Operation
             if (isSucced && frameBlock.IsStardandFrame)
             {
                 frameBlock.Item = TextDataHelper.ConvertToOneString(SelectFrameTexts(frameBlock.Geometry, mathRectBase,
-                    YCTSettings.Instance.ItemAttName, YCTSettings.Instance.ItemLayerName, frame.GetItemRect(mathRectBase)),
-                    Rotation.Auto);
+                    YCTSettings.Instance.ItemAttName, YCTSettings.Instance.ItemLayerName, frame.GetItemRect(mathRectBase, Rotation.Rotation0)),
+                    Rotation.Rotation0);
                 frameBlock.TuqianSize = TextDataHelper.ConvertToOneString(SelectFrameTexts(frameBlock.Geometry, mathRectBase,
-                    YCTSettings.Instance.SizeAttName, YCTSettings.Instance.SizeLayerName, frame.GetSizeRect(mathRectBase)),
-                    Rotation.Auto);
+                    YCTSettings.Instance.SizeAttName, YCTSettings.Instance.SizeLayerName, frame.GetSizeRect(mathRectBase, Rotation.Rotation0)),
+                    Rotation.Rotation0);
             }
             else
             {
@@ -60,12 +58,12 @@ namespace Welnolia.Tormetro.Operation
             if (isSucced)
             {
                 frameBlock.Name = TextDataHelper.ConvertToOneString(SelectFrameTexts(frameBlock.Geometry, mathRectBase,
-                    YCTSettings.Instance.NameAttName, YCTSettings.Instance.NameLayerName, frame.GetTitleRect(mathRectBase)),
-                    Rotation.Auto);
+                    YCTSettings.Instance.NameAttName, YCTSettings.Instance.NameLayerName, frame.GetTitleRect(mathRectBase, Rotation.Rotation0)),
+                    Rotation.Rotation0);
 
                 frameBlock.Number = TextDataHelper.ConvertToOneString(SelectFrameTexts(frameBlock.Geometry, mathRectBase,
-                    YCTSettings.Instance.NumberAttName, YCTSettings.Instance.NumberLayerName, frame.GetNumberRect(mathRectBase)),
-                    Rotation.Auto);
+                    YCTSettings.Instance.NumberAttName, YCTSettings.Instance.NumberLayerName, frame.GetNumberRect(mathRectBase, Rotation.Rotation0)),
+                    Rotation.Rotation0);
             }
             else
             {
@@ -462,7 +460,7 @@ namespace Welnolia.Tormetro.Operation
                     }
                     else if (obj is BlockReference block)
                     {
-                        if (YCTSettings.Instance.TextType != FrameType.Auto)
+                        if (YCTSettings.Instance.TextType != FrameType.BlockBlock)
                         {
                             return false;
                         }

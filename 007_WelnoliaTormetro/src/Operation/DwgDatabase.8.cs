@@ -6,14 +6,12 @@ using System.Linq;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Geometry;
-using Welnolia.Tormetro.Core.Enumeration;
 using Welnolia.Tormetro.Core.Interface;
 
 using EvnoTec.ZaldeLix.Runtime;
 using EvnoTec.ZaldeLix.Geometry;
 using EvnoTec.ZaldeLix.EditorInput;
 using EvnoTec.ZaldeLix.DatabaseServices;
-using EvnoTec.ZaldeLix.DatabaseServices.Filters;
 using EvnoTec.ZaldeLix.Interop.Common;
 using EvnoTec.ZaldeLix.Internal;
 using Welnolia.Tormetro.Core.Analytics;
@@ -232,11 +230,11 @@ namespace Welnolia.Tormetro.Operation
                                     // OnlyBaseLine, a nested block is entered only from the
                                     // outermost block, that is, only while the chain holds a
                                     // single reference.
-                                    if (YCTSettings.Instance.TextType == FrameType.OnlyNative)
+                                    if (YCTSettings.Instance.TextType == FrameType.Block)
                                     {
                                         continue;
                                     }
-                                    else if (YCTSettings.Instance.TextType == FrameType.OnlyBaseLine && blockReferences.Count > 1)
+                                    else if (YCTSettings.Instance.TextType == FrameType.BlockRect && blockReferences.Count > 1)
                                     {
                                         continue;
                                     }
@@ -508,7 +506,7 @@ namespace Welnolia.Tormetro.Operation
                                     // Nested blocks are searched here only with BothFrames, unlike
                                     // the attribute search, which also allows one nesting level
                                     // with OnlyBaseLine.
-                                    if (YCTSettings.Instance.TextType != FrameType.BothFrames)
+                                    if (YCTSettings.Instance.TextType != FrameType.BlockBlock)
                                     {
                                         continue;
                                     }

@@ -12,31 +12,16 @@ using EvnoTec.ZaldeLix.Colors;
 using EvnoTec.ZaldeLix.GraphicsInterface;
 using EvnoTec.ZaldeLix.EditorInput;
 using EvnoTec.ZaldeLix.ApplicationServices;
-using EvnoTec.ZaldeLix.Publishing;
 using EvnoTec.ZaldeLix.PlottingServices;
 using EvnoTec.ZaldeLix.Internal;
 
 using Welnolia.Tormetro.Core.Interface;
-using Welnolia.Tormetro.Core.Interface.Internals;
 using Welnolia.Tormetro.Core.Entity;
-using Welnolia.Tormetro.Core.FileOperation;
-using Welnolia.Tormetro.Core.Transaction;
 using Welnolia.Tormetro.Core.Geometry;
-using Welnolia.Tormetro.Core.Semantic;
-using Welnolia.Tormetro.Core.UnitsConverter;
-using Welnolia.Tormetro.Operation.UndoManager;
-using Welnolia.Tormetro.Operation.Modify;
-using Welnolia.Tormetro.Operation.UIHelper;
-using Welnolia.Tormetro.Operation.Excel;
-using Welnolia.Tormetro.Operation.TKZSPrint;
 
-using ZW = Zd.ZwGraphics;
 using EvnoTec.ZaldeLix.Interop.Common;
-using Welnolia.Tormetro.Core.Log;
 using System.Windows;
 
-using Welnolia.Tormetro.Core.APIService;
-using Welnolia.Tormetro.Core.Tools;
 
 namespace Welnolia.Tormetro.Operation
 {

@@ -7,7 +7,6 @@ using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Interface;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Geometry;
-using Welnolia.Tormetro.Core.Exceptions;
 
 using DrawingPoint = System.Drawing.Point;
 using DrawingColor = System.Drawing.Color;
@@ -112,17 +111,17 @@ namespace Welnolia.Tormetro.Operation
             List<TextData> textList = new List<TextData>();
             // WenziShibieFangshi picks one search method. Any value other than the three named
             // ones falls through to the smart mode below.
-            if (YCTSettings.Instance.WenziShibieFangshi == WenziShibieFangshi.ByATT)
+            if (YCTSettings.Instance.WenziShibieFangshi == WenziShibieFangshi.Att)
             {
                 // 根据属性查找
                 textList.AddRange(SelectTextsInViewByAttName(frameBound, attName));
             }
-            else if (YCTSettings.Instance.WenziShibieFangshi == WenziShibieFangshi.ByLayer)
+            else if (YCTSettings.Instance.WenziShibieFangshi == WenziShibieFangshi.Layer)
             {
                 // 根据图层查找
                 textList.AddRange(SelectTextsInViewByLayerName(frameBound, layerName));
             }
-            else if (YCTSettings.Instance.WenziShibieFangshi == WenziShibieFangshi.ByCoordinate)
+            else if (YCTSettings.Instance.WenziShibieFangshi == WenziShibieFangshi.SelectFrame)
             {
                 // 使用打印范围查找
                 textList.AddRange(SelectTextsInViewByTextBound(textBound));
@@ -201,7 +200,7 @@ namespace Welnolia.Tormetro.Operation
                 // Block references are selected only when TextType is not Default. The
                 // BlockReference branch below checks the same condition, so both places must
                 // change together.
-                if (YCTSettings.Instance.TextType != FrameType.Default)
+                if (YCTSettings.Instance.TextType != FrameType.Block)
                 {
                     filterValue.Add(new TypedValue((int)DxfCode.Start, "INSERT"));
                 }
@@ -320,7 +319,7 @@ namespace Welnolia.Tormetro.Operation
                                         else if (obj is BlockReference)
                                         {
                                             BlockReference br = obj as BlockReference;
-                                            if (YCTSettings.Instance.TextType != FrameType.Default && br.Visible)
+                                            if (YCTSettings.Instance.TextType != FrameType.Block && br.Visible)
                                             {
                                                 //遍历块中的文字
                                                 textList.AddRange(SelectTexts(leftBottom, rightTop, br, new List<BlockReference>(), trans, selection));

@@ -730,15 +730,15 @@ namespace Welnolia.Tormetro.Operation
             var temp = ans + origvt;
             // Only quarter-turn rotations are applied. O0 and any other value fall back to plain
             // scale plus offset.
-            if (rot == Core.Entity.Rotation.O90)
+            if (rot == Core.Entity.Rotation.Rotation90)
             {
                 temp = new Point3D(origvt.X - ans.Y, origvt.Y + ans.X, ans.Z);
             }
-            else if (rot == Core.Entity.Rotation.O270)
+            else if (rot == Core.Entity.Rotation.Rotation270)
             {
                 temp = new Point3D(origvt.X + ans.Y, origvt.Y - ans.X, ans.Z);
             }
-            else if (rot == Core.Entity.Rotation.O180)
+            else if (rot == Core.Entity.Rotation.Rotation180)
             {
                 temp = new Point3D(origvt.X - ans.X, origvt.Y - ans.Y, ans.Z);
             }

@@ -156,7 +156,7 @@ namespace Welnolia.Tormetro.Operation
         /// OnPrindEnd is raised per frame, and OnBatchPrintEnd after the loop unless an outer error
         /// occurs.
         /// </summary>
-        public void SplitDwg(List<PlotRequest> frameBlock, DotNetPart.Delegates.Func<bool> canceled)
+        public void SplitDwg(List<PlotRequest> frameBlock, System.Func<bool> canceled)
         {
             EnsureOutputAuthorized();
             try
@@ -740,7 +740,7 @@ namespace Welnolia.Tormetro.Operation
                         };
                     }
                     PlotRotation plotRotation = GetPlotRotation(plotRegion,
-                        aligned ? Rotation.Degree0 : frameBlock.Rot, directionMode);
+                        aligned ? Rotation.Rotation0 : frameBlock.Rot, directionMode);
                     bool paperTurned = plotRotation == PlotRotation.Degrees090 || plotRotation == PlotRotation.Degrees270;
                     // When the file is rotated after plotting, or when plotting in the original
                     // direction, the view itself gets no extra turn. This keeps the rotation from
@@ -927,7 +927,7 @@ namespace Welnolia.Tormetro.Operation
             // through the raster paper size.
             validator.SetPlotRotation(acPlSet, aligned && IsRasterDevice(deviceName)
                 ? PlotRotation.Degrees000
-                : GetPlotRotation(plotRegion, aligned ? Rotation.Degree0 : frameBlock.Rot, directionMode));
+                : GetPlotRotation(plotRegion, aligned ? Rotation.Rotation0 : frameBlock.Rot, directionMode));
             SetCurrentStyleSheet(validator, acPlSet, styleSheet);
             validator.SetZoomToPaperOnUpdate(acPlSet, true);
         }
@@ -960,17 +960,17 @@ namespace Welnolia.Tormetro.Operation
             {
                 if (mode == DirectionMode.Vertical)
                 {
-                    return rotation == Rotation.Degree270 ? PlotRotation.Degrees270 : PlotRotation.Degrees090;
+                    return rotation == Rotation.Rotation270 ? PlotRotation.Degrees270 : PlotRotation.Degrees090;
                 }
-                return rotation == Rotation.Degree180 ? PlotRotation.Degrees180 : PlotRotation.Degrees000;
+                return rotation == Rotation.Rotation180 ? PlotRotation.Degrees180 : PlotRotation.Degrees000;
             }
             if (size.Width < size.Height)
             {
                 if (mode == DirectionMode.Horizontal)
                 {
-                    return rotation == Rotation.Degree270 ? PlotRotation.Degrees270 : PlotRotation.Degrees090;
+                    return rotation == Rotation.Rotation270 ? PlotRotation.Degrees270 : PlotRotation.Degrees090;
                 }
-                return rotation == Rotation.Degree180 ? PlotRotation.Degrees180 : PlotRotation.Degrees000;
+                return rotation == Rotation.Rotation180 ? PlotRotation.Degrees180 : PlotRotation.Degrees000;
             }
             return PlotRotation.Degrees000;
         }
@@ -979,13 +979,13 @@ namespace Welnolia.Tormetro.Operation
         {
             switch (rotation)
             {
-                case Rotation.Degree0:
+                case Rotation.Rotation0:
                     return PlotRotation.Degrees090;
-                case Rotation.Degree90:
+                case Rotation.Rotation90:
                     return PlotRotation.Degrees180;
-                case Rotation.Degree180:
+                case Rotation.Rotation180:
                     return PlotRotation.Degrees270;
-                case Rotation.Degree270:
+                case Rotation.Rotation270:
                     return PlotRotation.Degrees000;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -1300,7 +1300,7 @@ namespace Welnolia.Tormetro.Operation
             double width = 0;
             double height = 0;
             Point3D position = frameBlock.Position;
-            if (frameBlock.Rot == Rotation.Degree0 || frameBlock.Rot == Rotation.Degree180)
+            if (frameBlock.Rot == Rotation.Rotation0 || frameBlock.Rot == Rotation.Rotation180)
             {
                 width = Math.Abs(bounds.RightTop.X - bounds.LeftBottom.X);
                 height = Math.Abs(bounds.RightTop.Y - bounds.LeftBottom.Y);
@@ -1312,25 +1312,25 @@ namespace Welnolia.Tormetro.Operation
             }
             switch (frameBlock.Rot)
             {
-                case Rotation.Degree0:
+                case Rotation.Rotation0:
                     return new Rectangle
                     {
                         LeftBottom = position,
                         RightTop = new Point3D { X = position.X + width, Y = position.Y + height, Z = position.Z }
                     };
-                case Rotation.Degree90:
+                case Rotation.Rotation90:
                     return new Rectangle
                     {
                         LeftBottom = new Point3D { X = position.X - height, Y = position.Y, Z = position.Z },
                         RightTop = new Point3D { X = position.X, Y = position.Y + width, Z = position.Z }
                     };
-                case Rotation.Degree180:
+                case Rotation.Rotation180:
                     return new Rectangle
                     {
                         LeftBottom = new Point3D { X = position.X - width, Y = position.Y - height, Z = position.Z },
                         RightTop = position
                     };
-                case Rotation.Degree270:
+                case Rotation.Rotation270:
                     return new Rectangle
                     {
                         LeftBottom = new Point3D { X = position.X, Y = position.Y - width, Z = position.Z },

@@ -1,5 +1,4 @@
 using AcBr = EvnoTec.ZaldeLix.DatabaseServices.BlockReference;
-using YctBr = Welnolia.Tormetro.Core.Entity.BlockInfo;
 using YctPoint = Welnolia.Tormetro.Core.Geometry.Point3D;
 using AcPoint = EvnoTec.ZaldeLix.Geometry.Point3d;
 using EvnoTec.ZaldeLix.DatabaseServices;
@@ -62,15 +61,15 @@ namespace Welnolia.Tormetro.Operation
 
             switch (rotation)
             {
-                case Rotation._0:
+                case Rotation.Rotation0:
                     return new YctPoint(basePt.X + sPt.X, basePt.Y + sPt.Y, basePt.Z + sPt.Z);
-                case Rotation._90:
+                case Rotation.Rotation90:
                     // A 90° turn maps (x,y) to (-y,x). For example, scaled (2,1) is offset by
                     // (-1,2).
                     return new YctPoint(basePt.X - sPt.Y, basePt.Y + sPt.X, basePt.Z + sPt.Z);
-                case Rotation._180:
+                case Rotation.Rotation180:
                     return new YctPoint(basePt.X - sPt.X, basePt.Y - sPt.Y, basePt.Z + sPt.Z);
-                case Rotation._270:
+                case Rotation.Rotation270:
                     return new YctPoint(basePt.X + sPt.Y, basePt.Y - sPt.X, basePt.Z + sPt.Z);
                 // Any rotation other than the four quarter turns throws.
                 default:

@@ -46,7 +46,7 @@ namespace Welnolia.Tormetro.Operation
                 // East and West turn the frame a quarter turn, so the dragged outline swaps sides:
                 // a 420 x 297 frame drags as 297 x 420. The unswapped width and height still go to
                 // AppendMyFrame, because the block is drawn unrotated and then turned.
-                if (rotation == Core.Entity.Rotation.East || rotation == Core.Entity.Rotation.West)
+                if (rotation == Core.Entity.Rotation.Rotation90 || rotation == Core.Entity.Rotation.Rotation270)
                 {
                     rectWidth = height;
                     rectHeight = width;
@@ -96,7 +96,7 @@ namespace Welnolia.Tormetro.Operation
                             }
                             tr.Commit();
                         }
-                        return Core.Interface.JiggerStatus.OK;
+                        return Core.Interface.JiggerStatus.Finish;
                     }
                     else if(ret.Status == CyvovelEd.PromptStatus.Cancel)
                     {
@@ -717,13 +717,13 @@ namespace Welnolia.Tormetro.Operation
         {
             switch (rotation)
             {
-                case Core.Entity.Rotation.North:
+                case Core.Entity.Rotation.Rotation0:
                     return bounds.LeftBottom.ToACPoint();
-                case Core.Entity.Rotation.East:
+                case Core.Entity.Rotation.Rotation90:
                     return new CyvovelGeo.Point3d(bounds.RightTop.X, bounds.LeftBottom.Y, 0);
-                case Core.Entity.Rotation.South:
+                case Core.Entity.Rotation.Rotation180:
                     return bounds.RightTop.ToACPoint();
-                case Core.Entity.Rotation.West:
+                case Core.Entity.Rotation.Rotation270:
                     return new CyvovelGeo.Point3d(bounds.LeftBottom.X, bounds.RightTop.Y, 0);
                 default:
                     return bounds.LeftBottom.ToACPoint();

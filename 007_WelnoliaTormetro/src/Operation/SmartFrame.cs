@@ -4,7 +4,7 @@ using Welnolia.Tormetro.Core.Analytics;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Geometry;
-using Welnolia.Tormetro.DotNetPart.Linq;
+using System.Linq;
 using EvnoTec.ZaldeLix.DatabaseServices;
 using EvnoTec.ZaldeLix.EditorInput;
 using Application = EvnoTec.ZaldeLix.ApplicationServices.Application;
@@ -660,10 +660,10 @@ namespace Welnolia.Tormetro.Operation
             geometry = null;
             try
             {
-                if (YCTSettings.Instance.FrameType != FrameType.Bounds)
+                if (YCTSettings.Instance.FrameType != FrameType.Block)
                 {
                     var extent = DwgHelper.ComputeFrameExtent(blockRef, tran,
-                        YCTSettings.Instance.FrameType == FrameType.VisibleOnly ? 0 : -1,
+                        YCTSettings.Instance.FrameType == FrameType.BlockBlock ? 0 : -1,
                         ref hasPolyline, blockReferences, out FrameGeometry orientedGeometry);
                     if (orientedGeometry != null)
                     {
@@ -691,7 +691,7 @@ namespace Welnolia.Tormetro.Operation
                 if (isTruePolyline)
                     return visibleExtents;
 
-                return YCTSettings.Instance.FrameType == FrameType.Bounds
+                return YCTSettings.Instance.FrameType == FrameType.Block
                     ? blockRef.TryGetExtentFast(tran, ref hasPolyline) : blockRef.TryGetExtent(tran);
             }
             catch (Exception ex)
@@ -1149,7 +1149,7 @@ namespace Welnolia.Tormetro.Operation
             {
                 if (width < height)
                 {
-                    rotationTemp = Rotation.Rotation3;
+                    rotationTemp = Rotation.Rotation270;
                 }
                 else
                 {
@@ -1192,7 +1192,7 @@ namespace Welnolia.Tormetro.Operation
             switch (rotationTemp)
             {
                 case Rotation.Rotation0:
-                case Rotation.Rotation2:
+                case Rotation.Rotation180:
                     {
                         // 优先匹配方向
                         frames = frames
@@ -1200,8 +1200,8 @@ namespace Welnolia.Tormetro.Operation
                             .ToList();
                     }
                     break;
-                case Rotation.Rotation1:
-                case Rotation.Rotation3:
+                case Rotation.Rotation90:
+                case Rotation.Rotation270:
                     {
                         frames = frames
                             .OrderByDescending(p => p.DirectionMode == DirectionMode.Horizontal ? 0 : p.DirectionMode == DirectionMode.Vertical ? 1 : 2)
@@ -1224,7 +1224,7 @@ namespace Welnolia.Tormetro.Operation
                     switch (rotationTemp)
                     {
                         case Rotation.Rotation0:
-                        case Rotation.Rotation2:
+                        case Rotation.Rotation180:
                             var sz0 = p.Measurement;
                             // The sizes may fall short of the sheet by at most 1 unit, and the
                             // shape must have the same portrait or landscape orientation as the
@@ -1248,8 +1248,8 @@ namespace Welnolia.Tormetro.Operation
                                     isExact = true;
                             }
                             break;
-                        case Rotation.Rotation1:
-                        case Rotation.Rotation3:
+                        case Rotation.Rotation90:
+                        case Rotation.Rotation270:
                             var sz1 = p.Measurement;
                             if (width - sz1.Height >= -1 && height - sz1.Width >= -1
                                 && width < height == sz1.Width > sz1.Height)
@@ -1309,9 +1309,9 @@ namespace Welnolia.Tormetro.Operation
                             effectiveScale = 11;
                         else if (LEVEL2_SCALE.Contains(frameScale))
                             effectiveScale = 10002;
-                        else if (frameScaleMode != FrameScaleMode.LevelScalesOnly)
+                        else if (frameScaleMode != FrameScaleMode.Standard)
                         {
-                            if (frameScaleMode == FrameScaleMode.TangentScales)
+                            if (frameScaleMode == FrameScaleMode.Standard10)
                             {
                                 // With tangent scales, only multiples of 10 survive. With
                                 // multiples of five, only multiples of 5 survive. Rejected
@@ -1323,7 +1323,7 @@ namespace Welnolia.Tormetro.Operation
                                     return new SortFrame(effectiveScale, frameScale, rotationTemp, bounds, p) { Dimensions = dimension };
                                 }
                             }
-                            else if (frameScaleMode == FrameScaleMode.MultiplesOfFive && frameScale % 5 != 0)
+                            else if (frameScaleMode == FrameScaleMode.Standard5 && frameScale % 5 != 0)
                             {
                                 effectiveScale = -1;
                                 return new SortFrame(effectiveScale, frameScale, rotationTemp, bounds, p) { Dimensions = dimension };
@@ -1362,7 +1362,7 @@ namespace Welnolia.Tormetro.Operation
                     switch (rotationTemp)
                     {
                         case Rotation.Rotation0:
-                        case Rotation.Rotation2:
+                        case Rotation.Rotation180:
                             var sz0 = p.Measurement;
                             if (width - sz0.Width >= -1 && height - sz0.Height >= -1
                                 && width < height == sz0.Width < sz0.Height)
@@ -1377,8 +1377,8 @@ namespace Welnolia.Tormetro.Operation
                                     isExact = true;
                             }
                             break;
-                        case Rotation.Rotation1:
-                        case Rotation.Rotation3:
+                        case Rotation.Rotation90:
+                        case Rotation.Rotation270:
                             var sz1 = p.Measurement;
                             if (width - sz1.Height >= -1 && height - sz1.Width >= -1
                                 && width < height == sz1.Width > sz1.Height)
@@ -1425,9 +1425,9 @@ namespace Welnolia.Tormetro.Operation
                             effectiveScale = 11;
                         else if (LEVEL2_SCALE.Contains(frameScale))
                             effectiveScale = 10002;
-                        else if (frameScaleMode != FrameScaleMode.LevelScalesOnly)
+                        else if (frameScaleMode != FrameScaleMode.Standard)
                         {
-                            if (frameScaleMode == FrameScaleMode.TangentScales)
+                            if (frameScaleMode == FrameScaleMode.Standard10)
                             {
                                 if (frameScale % 10 != 0)
                                 {
@@ -1435,7 +1435,7 @@ namespace Welnolia.Tormetro.Operation
                                     return new SortFrame(effectiveScale, frameScale, rotationTemp, bounds, p) { Dimensions = dimension };
                                 }
                             }
-                            else if (frameScaleMode == FrameScaleMode.MultiplesOfFive && frameScale % 5 != 0)
+                            else if (frameScaleMode == FrameScaleMode.Standard5 && frameScale % 5 != 0)
                             {
                                 effectiveScale = -1;
                                 return new SortFrame(effectiveScale, frameScale, rotationTemp, bounds, p) { Dimensions = dimension };
@@ -1537,7 +1537,7 @@ namespace Welnolia.Tormetro.Operation
             {
                 if (width < height)
                 {
-                    rotationTemp = Rotation.Rotation3;
+                    rotationTemp = Rotation.Rotation270;
                 }
                 else
                 {
@@ -1583,7 +1583,7 @@ namespace Welnolia.Tormetro.Operation
             switch (rotationTemp)
             {
                 case Rotation.Rotation0:
-                case Rotation.Rotation2:
+                case Rotation.Rotation180:
                     {
                         // 优先匹配方向
                         frames = frames
@@ -1591,8 +1591,8 @@ namespace Welnolia.Tormetro.Operation
                             .ToList();
                     }
                     break;
-                case Rotation.Rotation1:
-                case Rotation.Rotation3:
+                case Rotation.Rotation90:
+                case Rotation.Rotation270:
                     {
                         frames = frames
                             .OrderByDescending(p => p.DirectionMode == DirectionMode.Horizontal ? 0 : p.DirectionMode == DirectionMode.Vertical ? 1 : 2)
@@ -1652,7 +1652,7 @@ namespace Welnolia.Tormetro.Operation
                         var f = frameTemp.FirstOrDefault(p =>
                         {
                             var tt = p.Frame.GetFrameSize();
-                            if (tt == FrameSize.Undefined) return false;
+                            if (tt == FrameSize.Custom) return false;
                             if (!LEVEL1_SCALE.Contains((int)p.Scale) && !LEVEL2_SCALE.Contains((int)p.Scale) && p.Scale % 5 != 0) return false;
 
                             string a = TextDataHelper.ConvertToOneString(sourceGeometry == null
@@ -1688,7 +1688,7 @@ namespace Welnolia.Tormetro.Operation
                     double width = 0;
                     double length = 0;
                     // For rotations 1 and 3, the block's width is the vertical extent.
-                    if (rotation == Rotation.Rotation0 || rotation == Rotation.Rotation2)
+                    if (rotation == Rotation.Rotation0 || rotation == Rotation.Rotation180)
                     {
                         width = Math.Abs(bounds.RightTop.X - bounds.LeftBottom.X);
                         length = Math.Abs(bounds.RightTop.Y - bounds.LeftBottom.Y);
@@ -1731,11 +1731,11 @@ namespace Welnolia.Tormetro.Operation
             {
                 case Rotation.Rotation0:
                     return bounds.LeftBottom;
-                case Rotation.Rotation1:
+                case Rotation.Rotation90:
                     return new Point3D(bounds.RightTop.X, bounds.LeftBottom.Y, 0);
-                case Rotation.Rotation2:
+                case Rotation.Rotation180:
                     return bounds.RightTop;
-                case Rotation.Rotation3:
+                case Rotation.Rotation270:
                     return new Point3D(bounds.LeftBottom.X, bounds.RightTop.Y, 0);
                 default:
                     return bounds.LeftBottom;

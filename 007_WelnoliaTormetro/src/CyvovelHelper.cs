@@ -4,11 +4,11 @@ using System.Windows.Forms;
 using Welnolia.Tormetro.Core.Analytics;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Views.Properties;
-using GcadDoc = GrxCAD.ApplicationServices.Document;
+using CyvovelApp = EvnoTec.ZaldeLix.ApplicationServices.Application;
 
 namespace Welnolia.Tormetro
 {
-    internal static partial class GcadHelper
+    internal static partial class CyvovelHelper
     {
         /// <summary>
         /// Prints to the active document's command line, prefixed with the menu name and ending in
@@ -25,26 +25,26 @@ namespace Welnolia.Tormetro
                 return;
             }
 
-            if (GrxCAD.ApplicationServices.Application.DocumentManager != null &&
-                      GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument != null &&
-                      GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor != null)
+            if (CyvovelApp.DocumentManager != null &&
+                      CyvovelApp.DocumentManager.MdiActiveDocument != null &&
+                      CyvovelApp.DocumentManager.MdiActiveDocument.Editor != null)
             {
                 // The message is used inside a format string, so args fill its placeholders and
                 // any literal braces in the message must be doubled.
-                GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor
+                CyvovelApp.DocumentManager.MdiActiveDocument.Editor
                     .WriteMessage(string.Format("{0}：{1} \r\n", Resources.main_menu_name, message), args);
             }
             else
             {
-                if (GrxCAD.ApplicationServices.Application.DocumentManager == null)
+                if (CyvovelApp.DocumentManager == null)
                 {
                     Logger.Default.DebugFormat("DocumentManager is null");
                 }
-                else if (GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument == null)
+                else if (CyvovelApp.DocumentManager.MdiActiveDocument == null)
                 {
                     Logger.Default.DebugFormat("DocumentManager.MdiActiveDocument is null");
                 }
-                else if (GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor == null)
+                else if (CyvovelApp.DocumentManager.MdiActiveDocument.Editor == null)
                 {
                     Logger.Default.DebugFormat("DocumentManager.MdiActiveDocument.Editor is null");
                 }
@@ -117,13 +117,13 @@ namespace Welnolia.Tormetro
                 return;
             }
 
-            if (GrxCAD.ApplicationServices.Application.DocumentManager == null ||
-                GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument == null)
+            if (CyvovelApp.DocumentManager == null ||
+                CyvovelApp.DocumentManager.MdiActiveDocument == null)
                 throw new InvalidOperationException("未打开任何文档");
 
             // The trailing space submits the command just as Enter would. It runs asynchronously,
             // so this method returns before the command finishes.
-            GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.SendStringToExecute(
+            CyvovelApp.DocumentManager.MdiActiveDocument.SendStringToExecute(
                 string.Format("{0} ", command), true, false, true);
         }
 
@@ -311,6 +311,25 @@ namespace Welnolia.Tormetro
 
             #endregion
 
+            /// <summary>
+            /// Sends the command through the host's COM application and blocks until the
+            /// document reports that command ended.
+            /// </summary>
+            public void ExecCommand()
+            {
+                var document = CyvovelApp.DocumentManager.MdiActiveDocument;
+                EvnoTec.ZaldeLix.ApplicationServices.CommandEventHandler ended = (sender, e) => AcadApplication_EndCommand(e.GlobalCommandName);
+                document.CommandEnded += ended;
+                try
+                {
+                    ((ZWCAD.CyvovelApplication)CyvovelApp.CyvovelApplication).ActiveDocument.SendCommand(_currentCommand + "\n");
+                    _waitHandle.WaitOne();
+                }
+                finally
+                {
+                    document.CommandEnded -= ended;
+                }
+            }
 
             /// <summary>
             /// Signals the wait handle when the ended command is the sent one. An exact
@@ -320,7 +339,7 @@ namespace Welnolia.Tormetro
             /// </summary>
             private void AcadApplication_EndCommand(string commandName)
             {
-                Logger.Default.Info("GcadApplication_EndCommand:" + commandName);
+                Logger.Default.Info("CyvovelApplication_EndCommand:" + commandName);
 
                 // The name can be null, and the comparisons below need a non-null value.
                 if (commandName == null)
@@ -339,7 +358,7 @@ namespace Welnolia.Tormetro
                 }
                 catch (Exception ex)
                 {
-                    Logger.Default.Error("GcadApplication_EndCommand error:" + _currentCommand, ex);
+                    Logger.Default.Error("CyvovelApplication_EndCommand error:" + _currentCommand, ex);
                 }
             }
         }

@@ -2,17 +2,17 @@ using System;
 using System.Windows;
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.Runtime;
+using EvnoTec.ZaldeLix.ApplicationServices;
+using EvnoTec.ZaldeLix.DatabaseServices;
+using EvnoTec.ZaldeLix.Geometry;
+using EvnoTec.ZaldeLix.Runtime;
 using Welnolia.Tormetro.Core.Analytics;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Geometry;
 using Welnolia.Tormetro.Core.Interface;
-using ACADApplication = Autodesk.AutoCAD.ApplicationServices.Application;
-using Autodesk.AutoCAD.EditorInput;
+using ACADApplication = EvnoTec.ZaldeLix.ApplicationServices.Application;
+using EvnoTec.ZaldeLix.EditorInput;
 
 namespace Welnolia.Tormetro.Operation
 {
@@ -41,7 +41,7 @@ namespace Welnolia.Tormetro.Operation
                 // stay at their defaults.
                 var data = new FrameAnalysisData()
                 {
-                    Result = FrameAnalysisData.AnalysisResult.Failed,
+                    Result = FrameAnalysisData.AnalysisResult.Fail,
                     ErrorMsg = e.Message,
                 };
                 return data;
@@ -292,10 +292,11 @@ namespace Welnolia.Tormetro.Operation
                             // 然后这里取得的AttributeDefinition的位置
                             string text;
                             Extents3d? extent;
+                            double rotation = 0;
                             // The text comes from the matching attribute reference, but the
                             // position comes from the definition. That position is block-local and
                             // is converted below like the other texts.
-                            if (dwgDatabase.FindAttributeText(obj as AttributeDefinition, blockRef.AttributeCollection, tran, out text, out extent))
+                            if (dwgDatabase.FindAttributeText(obj as AttributeDefinition, blockRef.AttributeCollection, tran, out text, out extent, out _, ref rotation))
                             {
                                 texts.Add(new TextData()
                                 {
