@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using Delegates = Welnolia.Tormetro.DotNetPart.Delegates;
+using Delegates = System;
 
 namespace Welnolia.Tormetro.Core.Async
 {

@@ -4,9 +4,9 @@ using System.Text;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using Welnolia.Tormetro.Core.App;
-using Welnolia.Tormetro.DotNetPart.Linq;
+using System.Linq;
 using Welnolia.Tormetro.IO.Swagger.Client;
-using Welnolia.Tormetro.RestSharp;
+using RestSharp;
 
 namespace Welnolia.Tormetro.Core.Connection
 {

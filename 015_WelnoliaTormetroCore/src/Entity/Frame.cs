@@ -1153,7 +1153,7 @@ namespace Welnolia.Tormetro.Core.Entity
                             height = standardsize.Height;
                         }
                         break;
-                    case FrameSizeCalcMode.Ceiling:
+                    case FrameSizeCalcMode.RoundUp:
                     // Ceiling is also the fallback for any unrecognised mode.
                     default:
                         width = Convert.ToInt32(Math.Ceiling(standardsize.Width*(1 + (int) extent/8.0f)));

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using Welnolia.Tormetro.Core.Geometry;
 using Welnolia.Tormetro.Core.Properties;
-using Welnolia.Tormetro.DotNetPart.Collections.Concurrent;
-using Welnolia.Tormetro.DotNetPart.Linq;
+using System.Collections.Concurrent;
+using System.Linq;
 
 namespace Welnolia.Tormetro.Core.Entity
 {

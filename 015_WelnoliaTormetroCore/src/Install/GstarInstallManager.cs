@@ -208,7 +208,7 @@ namespace Welnolia.Tormetro.Core.Install
         /// 获取天正打印机配置目录
         /// </summary>
         /// <param name="registryKey"></param>
-        private static string[] GetTArchSetupPath(RegistryKey registryKey)
+        internal static string[] GetTArchSetupPath(RegistryKey registryKey)
         {
             List<string> ret = new List<string>();
             try

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Welnolia.Tormetro.Core.Entity;
-using Welnolia.Tormetro.DotNetPart.Delegates;
 
 namespace Welnolia.Tormetro.Core.Interface
 {
@@ -26,7 +25,7 @@ namespace Welnolia.Tormetro.Core.Interface
         /// </summary>
         /// <param name="frameBlock">要输出的PlotRequest</param>
         /// <param name="canceled">查询是否手动中断了打印</param>
-        void SplitDwg(List<PlotRequest> frameBlock, Welnolia.Tormetro.DotNetPart.Delegates.Func<bool> canceled);
+        void SplitDwg(List<PlotRequest> frameBlock, System.Func<bool> canceled);
 
         /// <summary>
         /// The optional opening is the batch open request for the current drawing; it is null when

@@ -11,7 +11,7 @@ using Welnolia.Tormetro.Core.App;
 using Welnolia.Tormetro.Core.Async;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Proxy;
-using Welnolia.Tormetro.RestSharp;
+using RestSharp;
 namespace Welnolia.Tormetro.Core.Login
 {
     class LoginHelper

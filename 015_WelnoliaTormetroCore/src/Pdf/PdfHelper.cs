@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using System.util;
 using Welnolia.Tormetro.Core.Common;
 
 namespace Welnolia.Tormetro.Core.Pdf
@@ -73,7 +74,7 @@ namespace Welnolia.Tormetro.Core.Pdf
 
                 document.Open();
 
-                var mainMark = new ArrayList();
+                var mainMark = new List<INullValueDictionary<string, object>>();
                 var totalNumber = 0;
                 // When appending, the existing output is sources[0] and names has one fewer entry,
                 // so markIndex is 1; otherwise it is 0. Source i at or past markIndex takes
@@ -90,7 +91,7 @@ namespace Welnolia.Tormetro.Core.Pdf
                         reader.ConsolidateNamedDestinations();
 
                         var marks = SimpleBookmark.GetBookmark(reader);
-                        var current = new Hashtable();
+                        var current = new NullValueDictionary<string, object>();
                     
                         if (marks != null)
                         {
@@ -190,7 +191,7 @@ namespace Welnolia.Tormetro.Core.Pdf
             /// <param name="source">源PDF</param>
             internal void CopyLayers(PdfReader source)
             {
-                var ocProperties = source.Catalog.GetAsDict(PdfName.OCPROPERTIES);
+                var ocProperties = source.Catalog.GetAsDict(new PdfName("OCProperties"));
                 if (ocProperties == null)
                 {
                     return;
@@ -200,7 +201,7 @@ namespace Welnolia.Tormetro.Core.Pdf
                 // every import below.
                 SetFromReader(source);
 
-                var importedGroups = ImportArray(ocProperties.Get(PdfName.OCGS));
+                var importedGroups = ImportArray(ocProperties.Get(new PdfName("OCGs")));
                 Append(this.groups, importedGroups);
 
                 var defaultConfig = ocProperties.GetAsDict(PdfName.D);
@@ -211,9 +212,9 @@ namespace Welnolia.Tormetro.Core.Pdf
                 
                 // ON and OFF come from the normalized copy; the rest are copied straight from the
                 // source default and concatenated with earlier files.
-                foreach (var key in new[] { PdfName.ON, PdfName.OFF, PdfName.ORDER, PdfName.RBGROUPS, new PdfName("Locked"), PdfName.AS })
+                foreach (var key in new[] { new PdfName("ON"), PdfName.OFF, new PdfName("Order"), new PdfName("RBGroups"), new PdfName("Locked"), new PdfName("AS") })
                 {
-                    var source2 = key.Equals(PdfName.ON) || key.Equals(PdfName.OFF) ? import.GetAsArray(key)
+                    var source2 = key.Equals(new PdfName("ON")) || key.Equals(PdfName.OFF) ? import.GetAsArray(key)
                                                                                     : ((defaultConfig == null) ? null : ImportArray(defaultConfig.Get(key)));
                     if (source2 != null)
                     {
@@ -231,7 +232,7 @@ namespace Welnolia.Tormetro.Core.Pdf
                 // layers; later files do not overwrite them.
                 if (!this.hasLayers)
                 {
-                    foreach (var key in new[] { PdfName.NAME, PdfName.CREATOR, PdfName.INTENT, new PdfName("ListMode") })
+                    foreach (var key in new[] { new PdfName("Name"), new PdfName("Creator"), new PdfName("Intent"), new PdfName("ListMode") })
                     {
                         if (import.Get(key) != null)
                         {
@@ -265,7 +266,7 @@ namespace Welnolia.Tormetro.Core.Pdf
             private PdfDictionary ImportConfiguration(PdfDictionary source)
             {
                 var config = CopyDictionary(source);
-                foreach (var key in new[] { PdfName.ON, PdfName.OFF })
+                foreach (var key in new[] { new PdfName("ON"), PdfName.OFF })
                 {
                     if (source.Get(key) != null)
                     {
@@ -312,7 +313,7 @@ namespace Welnolia.Tormetro.Core.Pdf
 
             private static void NormalizeState(PdfDictionary config, PdfArray sourceGroups)
             {
-                var on = config.GetAsArray(PdfName.ON);
+                var on = config.GetAsArray(new PdfName("ON"));
                 var off = config.GetAsArray(PdfName.OFF);
                 var newOn = new PdfArray();
                 var newOff = new PdfArray();
@@ -326,7 +327,7 @@ namespace Welnolia.Tormetro.Core.Pdf
                     }
                 }
 
-                config.Put(PdfName.ON, newOn);
+                config.Put(new PdfName("ON"), newOn);
                 config.Put(PdfName.OFF, newOff);
             }
 
@@ -336,10 +337,10 @@ namespace Welnolia.Tormetro.Core.Pdf
                 if (this.hasLayers)
                 {                
                     var ocProperties = new PdfDictionary();
-                    ocProperties.Put(PdfName.OCGS, this.groups);
+                    ocProperties.Put(new PdfName("OCGs"), this.groups);
                     // Matches NormalizeState, which listed every group explicitly, so the base
                     // state only covers groups that ended up in neither list.
-                    this.defaults.Put(new PdfName("BaseState"), PdfName.ON);                                      
+                    this.defaults.Put(new PdfName("BaseState"), new PdfName("ON"));                                      
                     ocProperties.Put(PdfName.D, this.defaults);
 
                     // An empty Configs array is left out.
@@ -348,7 +349,7 @@ namespace Welnolia.Tormetro.Core.Pdf
                         ocProperties.Put(new PdfName("Configs"), this.configurations);
                     }
 
-                    catalog.Put(PdfName.OCPROPERTIES, ocProperties);
+                    catalog.Put(new PdfName("OCProperties"), ocProperties);
                 }
 
                 return catalog;

@@ -10,7 +10,6 @@ using Welnolia.Tormetro.Core.App;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Properties;
-using Welnolia.Tormetro.Core.Service.ApiServices;
 using Welnolia.Tormetro.PiaNO;
 using Welnolia.Tormetro.PiaNO.Plot;
 

@@ -1,4 +1,5 @@
 using Welnolia.Tormetro.Core.App;
+using Welnolia.Tormetro.Core.Install;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Properties;
@@ -41,35 +42,35 @@ namespace Welnolia.Tormetro.Core.Plotter
                 // with "17.". The versioned Gstar branches come before the generic 2022/2023
                 // flags, so those flags only decide for products that match none of the listed
                 // prefixes.
-                if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17.0"))
+                if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17.0"))
                     return "Sources17.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17."))
                     return "Sources17.1";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("18."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("18."))
                     return "Sources18.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("19."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("19."))
                     return "Sources19.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("20."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("20."))
                     return "Sources20.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("21."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("21."))
                     return "Sources21.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("22."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("22."))
                     return "Sources22.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("23."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("23."))
                     return "Sources23.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("24."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("24."))
                     return "Sources24.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("25."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("25."))
                     return "Sources25.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("26."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("26."))
                     return "Sources26.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("27."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("27."))
                     return "Sources27.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("28."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("28."))
                     return "Sources28.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("29."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("29."))
                     return "Sources29.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("30."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("30."))
                     return "Sources30.0";
                 else if (AppHelper.IsGStart2023Up) return "Sources23";
                 else if (AppHelper.IsZW2026Up) return "Sources26";
@@ -86,35 +87,35 @@ namespace Welnolia.Tormetro.Core.Plotter
             get
             {
                 // "17.0" must be tested before "17.", for the same reason as in CNS_SOURCES.
-                if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17.0"))
+                if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17.0"))
                     return "Plotters17.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17."))
                     return "Plotters17.1";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("18."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("18."))
                     return "Plotters18.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("19."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("19."))
                     return "Plotters19.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("20."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("20."))
                     return "Plotters20.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("21."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("21."))
                     return "Plotters21.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("22."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("22."))
                     return "Plotters22.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("23."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("23."))
                     return "Plotters23.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("24."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("24."))
                     return "Plotters24.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("25."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("25."))
                     return "Plotters25.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("26."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("26."))
                     return "Plotters26.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("27."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("27."))
                     return "Plotters27.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("28."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("28."))
                     return "Plotters28.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("29."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("29."))
                     return "Plotters29.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("30."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("30."))
                     return "Plotters30.0";
                 else if (AppHelper.IsGStart2023Up) return "Plotters23";
                 else if (AppHelper.IsZW2026Up) return "Plotters26";
@@ -130,35 +131,35 @@ namespace Welnolia.Tormetro.Core.Plotter
         {
             get
             {
-                if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17.0"))
+                if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17.0"))
                     return "~Plotters17.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("17."))
                     return "~Plotters17.1";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("18."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("18."))
                     return "~Plotters18.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("19."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("19."))
                     return "~Plotters19.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("20."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("20."))
                     return "~Plotters20.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("21."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("21."))
                     return "~Plotters21.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("22."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("22."))
                     return "~Plotters22.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("23."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("23."))
                     return "~Plotters23.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("24."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("24."))
                     return "~Plotters24.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("25."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("25."))
                     return "~Plotters25.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("26."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("26."))
                     return "~Plotters26.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("27."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("27."))
                     return "~Plotters27.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("28."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("28."))
                     return "~Plotters28.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("29."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("29."))
                     return "~Plotters29.0";
-                else if (AppHelper.AcadInfo.Company == CadCompany.Gstar_CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("30."))
+                else if (AppHelper.AcadInfo.Company == CadCompany.浩辰CAD && AppHelper.AcadInfo.AcadVersion.StartsWith("30."))
                     return "~Plotters30.0";
                 else if (AppHelper.IsGStart2023Up) return "~Plotters23";
                 else if (AppHelper.IsZW2026Up) return "~Plotters26";

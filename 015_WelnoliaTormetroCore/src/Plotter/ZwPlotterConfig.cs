@@ -8,9 +8,7 @@ namespace Welnolia.Tormetro.Core.Plotter
     using Welnolia.Tormetro.Core.Common;
     using Welnolia.Tormetro.Core.Entity;
     using Welnolia.Tormetro.Core.Properties;
-    using Welnolia.Tormetro.DotNetPart.Delegates;
-    using Welnolia.Tormetro.DotNetPart.Linq;
-    using Action = Welnolia.Tormetro.DotNetPart.Delegates.Action;
+    using System.Linq;
 
     class ZwPlotterConfig : IPlotterConfig
     {

@@ -17,7 +17,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Connection;
-using Welnolia.Tormetro.RestSharp;
+using RestSharp;
 
 namespace Welnolia.Tormetro.Core.Proxy
 {
@@ -111,12 +111,9 @@ namespace Welnolia.Tormetro.Core.Proxy
             {
                 foreach (var item in response.Headers)
                 {
-                    rsp.Headers.Add(new Parameter()
+                    rsp.Headers.Add(new Parameter(item.Name, item.Value, (ParameterType)Enum.Parse(typeof(ParameterType), item.Type))
                     {
-                        ContentType = item.ContentType,
-                        Name = item.Name,
-                        Value = item.Value,
-                        Type = (ParameterType)Enum.Parse(typeof(ParameterType), item.Type)
+                        ContentType = item.ContentType
                     });
                 }
             }
@@ -411,7 +408,7 @@ namespace Welnolia.Tormetro.Core.Proxy
             }
             else
             {
-                var client = new ApiCall("https://wx.service.example", false, 10000);
+                var client = new ApiCall(ProxyManager.ServiceUrl, false, 10000);
                 var response = client.CallApi(request.Path, (Method)Enum.Parse(typeof(Method), request.Method), request.QueryParams, request.HeaderParams, "application/x-www-form-urlencoded");
                 wrap = new ProxyServiceWrap.ProxyResponse
                 {

@@ -112,7 +112,7 @@ namespace Welnolia.Tormetro.Core.Common.Utility
         /// <param name="destFileName">压缩包文件名(带全路径)</param>
         /// <param name="sourcePath">待压缩文件夹</param>
         /// <param name="cancel">中断事件</param>
-        public static void ZipDirectory(string destFileName, string sourcePath, Welnolia.Tormetro.DotNetPart.Delegates.Func<bool> cancel)
+        public static void ZipDirectory(string destFileName, string sourcePath, System.Func<bool> cancel)
         {
             bool isCanceled = false;
             var sourceFullPath = Path.GetFullPath(sourcePath);
@@ -148,7 +148,7 @@ namespace Welnolia.Tormetro.Core.Common.Utility
         /// <param name="zipStream">压缩输出流</param>
         /// <param name="basePath">基本路径</param>
         /// <param name="cancel">中断事件</param>
-        private static bool CreateZipFiles(string sourcePath, ICSharpCode.SharpZipLib.Zip.ZipOutputStream zipStream, string basePath, Welnolia.Tormetro.DotNetPart.Delegates.Func<bool> cancel)
+        private static bool CreateZipFiles(string sourcePath, ICSharpCode.SharpZipLib.Zip.ZipOutputStream zipStream, string basePath, System.Func<bool> cancel)
         {
             bool isCanceled = false;
 
