@@ -18,13 +18,13 @@ namespace WelroVex
         /// <summary>
         /// migrate context
         /// </summary>
-        private ZwCadMigrateContext m_migrateContext = null;
-        private ZwCadVer m_fromVersion = ZwCadVer.Unkown;
-        private ZwCadVer m_toVersion = ZwCadVer.Unkown;
+        private ZaldeLixMigrateContext m_migrateContext = null;
+        private ZaldeLixVer m_fromVersion = ZaldeLixVer.Unkown;
+        private ZaldeLixVer m_toVersion = ZaldeLixVer.Unkown;
         private AppLanguage m_language = AppLanguage.unknow;
         private ProgressService m_prService = null;
 
-        protected AdditionalFilesMigraterBase(ZwCadVer fromVer, ZwCadMigrateContext ctx, ProgressService prService)
+        protected AdditionalFilesMigraterBase(ZaldeLixVer fromVer, ZaldeLixMigrateContext ctx, ProgressService prService)
         {
             m_migrateContext = ctx;
             m_fromVersion = fromVer;
@@ -37,14 +37,14 @@ namespace WelroVex
         /// <summary>
         /// is used to get FromVersion
         /// </summary>
-        public virtual ZwCadVer FromVersion
+        public virtual ZaldeLixVer FromVersion
         {
             get { return m_fromVersion; }
         }
         /// <summary>
         /// is used to get toVersion
         /// </summary>
-        public virtual ZwCadVer ToVersion
+        public virtual ZaldeLixVer ToVersion
         {
             get { return m_toVersion; }
         }
@@ -52,7 +52,7 @@ namespace WelroVex
         {
             get { return m_language; }
         }
-        public ZwCadMigrateContext MigrateContext
+        public ZaldeLixMigrateContext MigrateContext
         {
             get { return m_migrateContext; }
         }
@@ -92,7 +92,7 @@ namespace WelroVex
         /// <summary>
         /// merge the two files
         /// </summary>
-        public void MigrateToNewCommandAliasFile(ZwCadMigrateContext ctx, string oldPath, string destPath, bool bOverWrite, bool Islog = true)
+        public void MigrateToNewCommandAliasFile(ZaldeLixMigrateContext ctx, string oldPath, string destPath, bool bOverWrite, bool Islog = true)
         {
             // A missing source is logged and skipped; a missing destination gets a plain copy;
             // when both exist, the alias lines are merged.
@@ -216,7 +216,7 @@ namespace WelroVex
         /// <summary>
         /// copy the file
         /// </summary>
-        public void MigrateToNewSmartMouseFiles(ZwCadMigrateContext ctx, string oldPath, string destPath, bool bOverWrite)
+        public void MigrateToNewSmartMouseFiles(ZaldeLixMigrateContext ctx, string oldPath, string destPath, bool bOverWrite)
         {
             if (!File.Exists(oldPath))
             {
@@ -260,7 +260,7 @@ namespace WelroVex
         /// <summary>
         /// Migrate style.zus file.
         /// </summary>
-        public void MigrateToNewStyleZusFiles(ZwCadMigrateContext ctx, string srcFile, string destFile, bool Islog = true)
+        public void MigrateToNewStyleZusFiles(ZaldeLixMigrateContext ctx, string srcFile, string destFile, bool Islog = true)
         {
             if (!File.Exists(srcFile))
             {
@@ -307,7 +307,7 @@ namespace WelroVex
                 ExceptionHandlerUtility.HandleSysException(m_migrateContext, e);
             }
         }
-        public void MigrateToNewXrefDisplayFiles(ZwCadMigrateContext ctx, string oldPath, string destPath, bool bOverWrite)
+        public void MigrateToNewXrefDisplayFiles(ZaldeLixMigrateContext ctx, string oldPath, string destPath, bool bOverWrite)
         {
             if (!File.Exists(oldPath))
             {
@@ -332,7 +332,11 @@ namespace WelroVex
     /// </summary>
     public class ZWCADAdditionalFilesMigrater : AdditionalFilesMigraterBase
     {
-        public ZWCADAdditionalFilesMigrater(ZwCadVer fromVer, ZwCadMigrateContext ctx, ProgressService prService) : base(fromVer, ctx, prService){}
+        public ZWCADAdditionalFilesMigrater(ZaldeLixVer fromVer, ZaldeLixMigrateContext ctx, ProgressService prService) : base(fromVer, ctx, prService){}
+        /// <summary>
+        /// Without a progress service: for the single-file MigrateToNew* calls, which report no progress.
+        /// </summary>
+        public ZWCADAdditionalFilesMigrater(ZaldeLixVer fromVer, ZaldeLixMigrateContext ctx) : this(fromVer, ctx, null){}
         /// <summary>
         /// Each step catches and logs its own errors, so a failure in one file does not stop the
         /// files that follow.
@@ -358,7 +362,7 @@ namespace WelroVex
         /// Framework exceptions log only their message, while ZwException instances log themselves
         /// through Notify.
         /// </summary>
-        public static void HandleSysException(ZwCadMigrateContext ctx, Exception ex)
+        public static void HandleSysException(ZaldeLixMigrateContext ctx, Exception ex)
         {
             if (ex == null)
                 return;
@@ -373,7 +377,7 @@ namespace WelroVex
             }
         }
 
-        public static void HandleZwException(ZwCadMigrateContext ctx, ZwException ex)
+        public static void HandleZwException(ZaldeLixMigrateContext ctx, ZwException ex)
         {
             if (ex == null)
                 return;

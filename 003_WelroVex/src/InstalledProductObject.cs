@@ -11,16 +11,16 @@ namespace WelroVex
     /// </summary>
     public class InstalledProductObject
     {
-        private ZwCadVer m_ver = ZwCadVer.Unkown;
+        private ZaldeLixVer m_ver = ZaldeLixVer.Unkown;
         private AppLanguage m_lan = AppLanguage.unknow;
         private string m_dispalyname = string.Empty;
-        public InstalledProductObject(ZwCadVer ver,AppLanguage lan,string dispalyname)
+        public InstalledProductObject(ZaldeLixVer ver,AppLanguage lan,string dispalyname)
         {
             m_ver = ver;
             m_lan = lan;
             m_dispalyname = dispalyname;
         }
-        public ZwCadVer Version
+        public ZaldeLixVer Version
         {
             get { return m_ver; }
         }

@@ -20,7 +20,7 @@ namespace WelroVex
         /// <summary>
         /// 如果有<%roamablerootfolder%>，进行路径替换
         /// </summary>
-        public static string ReplaceRoamalerRootFolder(ZwCadMigrateContext ctx, string path, ZwCadVer ver)
+        public static string ReplaceRoamalerRootFolder(ZaldeLixMigrateContext ctx, string path, ZaldeLixVer ver)
         {
             if (String.IsNullOrEmpty(path))
                 return path;
@@ -31,7 +31,7 @@ namespace WelroVex
             // "\Fonts\a.fmp".
             if (path.IndexOf(srcRootFolder, StringComparison.CurrentCultureIgnoreCase) == 0)
             {
-                string destRootFolder = ctx.ZwCadConfigFilesRoot(ver, ctx.CurrentLanguage, false);
+                string destRootFolder = ctx.ZaldeLixConfigFilesRoot(ver, ctx.CurrentLanguage, false);
                 if (String.IsNullOrEmpty(destRootFolder))
                     return path;
                 path = path.Remove(0, srcRootFolder.Length);
@@ -43,24 +43,24 @@ namespace WelroVex
         /// <summary>
         /// 获取迁移文件路径
         /// </summary>
-        public static string GetMigrateFileFullPath(ZwCadMigrateContext ctx, string path, ZwCadVer ver)
+        public static string GetMigrateFileFullPath(ZaldeLixMigrateContext ctx, string path, ZaldeLixVer ver)
         {
             return ReplaceRoamalerRootFolder(ctx, path, ver);
         }
 
-		public static string GetCorrespondingFilePathOfCurrentVer(ZwCadMigrateContext ctx, string path, ZwCadVer fromVer, ZwCadVer toVer)
+		public static string GetCorrespondingFilePathOfCurrentVer(ZaldeLixMigrateContext ctx, string path, ZaldeLixVer fromVer, ZaldeLixVer toVer)
 		{
 			if (ctx == null || string.IsNullOrEmpty(path))
 				return null;
 
-			string fromPathConfigRoot = ctx.ZwCadConfigFilesRoot(fromVer, ctx.CurrentLanguage, false);
-			string curPathConfigRoot = ctx.ZwCadConfigFilesRoot(toVer, ctx.CurrentLanguage, false);
+			string fromPathConfigRoot = ctx.ZaldeLixConfigFilesRoot(fromVer, ctx.CurrentLanguage, false);
+			string curPathConfigRoot = ctx.ZaldeLixConfigFilesRoot(toVer, ctx.CurrentLanguage, false);
 
-			string fromPathRoamableRoot = ctx.ZwCadLocalConfigFilesRoot(fromVer, ctx.CurrentLanguage, false);
-			string curPathRoamableRoot = ctx.ZwCadLocalConfigFilesRoot(toVer, ctx.CurrentLanguage, false);
+			string fromPathRoamableRoot = ctx.ZaldeLixLocalConfigFilesRoot(fromVer, ctx.CurrentLanguage, false);
+			string curPathRoamableRoot = ctx.ZaldeLixLocalConfigFilesRoot(toVer, ctx.CurrentLanguage, false);
 
-			string fromPathInstall = ctx.ZwCadProductInstallPath(fromVer, ctx.CurrentLanguage, false);
-			string curPathInstall = ctx.ZwCadProductInstallPath(toVer, ctx.CurrentLanguage, false);
+			string fromPathInstall = ctx.ZaldeLixProductInstallPath(fromVer, ctx.CurrentLanguage, false);
+			string curPathInstall = ctx.ZaldeLixProductInstallPath(toVer, ctx.CurrentLanguage, false);
 
 			// Roots are tried in the order config, local, install, and the first prefix match
 			// wins. The path must be longer than the root, so the root alone is returned
@@ -80,7 +80,7 @@ namespace WelroVex
 		/// <summary>
 		/// 根据版本和语言的变化，返回对应的数据OriginPath,DestinyPath
 		/// </summary>
-		public static List<Tuple<string, string>> GetCorrespondingFilePathOfCurrentVerTuple(ZwCadMigrateContext ctx, ZwCadVer fromVer, ZwCadVer toVer)
+		public static List<Tuple<string, string>> GetCorrespondingFilePathOfCurrentVerTuple(ZaldeLixMigrateContext ctx, ZaldeLixVer fromVer, ZaldeLixVer toVer)
 		{
 			if (ctx == null)
 				return new List<Tuple<string, string>>();
@@ -89,14 +89,14 @@ namespace WelroVex
 			if (Tuples != null)
 				return MigrateFileUtility.Tuples;
 
-			string fromPathConfigRoot = ctx.ZwCadConfigFilesRoot(fromVer, ctx.CurrentLanguage, false);
-			string curPathConfigRoot = ctx.ZwCadConfigFilesRoot(toVer, ctx.CurrentLanguage, false);
+			string fromPathConfigRoot = ctx.ZaldeLixConfigFilesRoot(fromVer, ctx.CurrentLanguage, false);
+			string curPathConfigRoot = ctx.ZaldeLixConfigFilesRoot(toVer, ctx.CurrentLanguage, false);
 
-			string fromPathRoamableRoot = ctx.ZwCadLocalConfigFilesRoot(fromVer, ctx.CurrentLanguage, false);
-			string curPathRoamableRoot = ctx.ZwCadLocalConfigFilesRoot(toVer, ctx.CurrentLanguage, false);
+			string fromPathRoamableRoot = ctx.ZaldeLixLocalConfigFilesRoot(fromVer, ctx.CurrentLanguage, false);
+			string curPathRoamableRoot = ctx.ZaldeLixLocalConfigFilesRoot(toVer, ctx.CurrentLanguage, false);
 
-			string fromPathInstall = ctx.ZwCadProductInstallPath(fromVer, ctx.CurrentLanguage, false);
-			string curPathInstall = ctx.ZwCadProductInstallPath(toVer, ctx.CurrentLanguage, false);
+			string fromPathInstall = ctx.ZaldeLixProductInstallPath(fromVer, ctx.CurrentLanguage, false);
+			string curPathInstall = ctx.ZaldeLixProductInstallPath(toVer, ctx.CurrentLanguage, false);
 
 			Tuples = new List<Tuple<string, string>>();
 			Tuples.Add(new Tuple<string, string>(fromPathConfigRoot, curPathConfigRoot));
@@ -173,7 +173,7 @@ namespace WelroVex
 			return str;
 		}
 
-		public static string ReplaceUserPath(ZwCadMigrateContext ctx, string str)
+		public static string ReplaceUserPath(ZaldeLixMigrateContext ctx, string str)
 		{
 			if (ctx == null)
 				return str;
@@ -196,7 +196,7 @@ namespace WelroVex
 		/// 简单备份迁移(直接拷贝)
 		/// 写入注册表，路径值为拷贝后的路径值
 		/// </summary>
-		public static void SimpleDirectPathCopyFileAndWriteRegistry(ZwCadMigrateContext ctx, ZwCadVer fromVer, ZwCadVer curVer, Element elm, FileType ft, bool bOverWrite, string regEntry)
+		public static void SimpleDirectPathCopyFileAndWriteRegistry(ZaldeLixMigrateContext ctx, ZaldeLixVer fromVer, ZaldeLixVer curVer, Element elm, FileType ft, bool bOverWrite, string regEntry)
 		{
 			if (ctx == null || elm == null || string.IsNullOrEmpty(regEntry))
 				return;
@@ -422,7 +422,7 @@ namespace WelroVex
 			result = result.Replace("\"", "&quot;");
 			return result;
 		}
-		public static string AcquireEditionFromVer(ZwCadVer ver)
+		public static string AcquireEditionFromVer(ZaldeLixVer ver)
 		{
 			string strVer = ver.value().ToUpper();
 			if (String.IsNullOrWhiteSpace(strVer) || strVer.StartsWith("_") == true || strVer.IndexOf("_") == -1)
@@ -438,7 +438,7 @@ namespace WelroVex
 			}
 			return "";
 		}
-		public static bool IsZwCadVerGtYear(ZwCadVer ver, int verNum =2020)
+		public static bool IsZwCadVerGtYear(ZaldeLixVer ver, int verNum =2020)
 		{
 			string strVer = ver.value().ToUpper();
 			if (!String.IsNullOrWhiteSpace(strVer))
@@ -498,14 +498,14 @@ namespace WelroVex
 		/// <summary>
 		/// 生成迁移路径替换字典表
 		/// </summary>
-		public static Dictionary<string, string> GetZwEnvironmentVariablesFolders(ZwCadMigrateContext ctx, ZwCadVer ver, AppLanguage lan)
+		public static Dictionary<string, string> GetZwEnvironmentVariablesFolders(ZaldeLixMigrateContext ctx, ZaldeLixVer ver, AppLanguage lan)
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            string stdInstallPath = ctx.ZwCadProductInstallPath(ver, lan, false);
+            string stdInstallPath = ctx.ZaldeLixProductInstallPath(ver, lan, false);
             // Values come from the process environment and may be null when a variable is unset.
             string tempPath = Environment.GetEnvironmentVariable("Temp");
-            string stdConfigPath = ctx.ZwCadConfigFilesRoot(ver, lan, false);
-            string localConfigPath = ctx.ZwCadLocalConfigFilesRoot(ver, lan, false);
+            string stdConfigPath = ctx.ZaldeLixConfigFilesRoot(ver, lan, false);
+            string localConfigPath = ctx.ZaldeLixLocalConfigFilesRoot(ver, lan, false);
             string userFolder = Environment.GetEnvironmentVariable("UserProfile");
             dic["installfolder"] = stdInstallPath;
             dic["tempfolder"] = tempPath;
@@ -522,7 +522,7 @@ namespace WelroVex
         /// <param name="moudle">模块名</param>
         /// <returns>注册表中模块对应的绝对路径</returns>
         /// </summary>
-        public static string GetAbsolutePathFromRegister(ZwCadMigrateContext ctx, string curKey, string moudle)
+        public static string GetAbsolutePathFromRegister(ZaldeLixMigrateContext ctx, string curKey, string moudle)
         {
             try
             {
@@ -613,7 +613,7 @@ namespace WelroVex
         /// <summary>
         /// 合并拷贝迁移
         /// </summary>
-        public static void SimpleCombineMigrate(ZwCadMigrateContext ctx, string oldPath, string destPath, bool bOverWrite)
+        public static void SimpleCombineMigrate(ZaldeLixMigrateContext ctx, string oldPath, string destPath, bool bOverWrite)
         {
             if (string.IsNullOrEmpty(oldPath))
                 return;
@@ -712,7 +712,7 @@ namespace WelroVex
         /// 字体映射文件有比较特殊的迁移逻辑
         /// <para>仅以;分割逗号前的键值作为比较，值不一样时取新值</para>
         /// </summary>
-        public static void SimpleCombineMigrateFMP(ZwCadMigrateContext ctx, string oldPath, string destPath, bool bOverWrite)
+        public static void SimpleCombineMigrateFMP(ZaldeLixMigrateContext ctx, string oldPath, string destPath, bool bOverWrite)
         {
             if (string.IsNullOrEmpty(oldPath)) return;
 
@@ -797,7 +797,7 @@ namespace WelroVex
 		/// 简单备份迁移
 		/// 如果迁移目标文件存在，则重名先删除(VC的迁移调用处有判断目标文件路径是否存在的)
 		/// </summary>
-		public static bool SimpleFileBackup(ZwCadMigrateContext ctx, string fromPath, string[] fileExt, SearchOption so, string toPath, bool bOverWrite)
+		public static bool SimpleFileBackup(ZaldeLixMigrateContext ctx, string fromPath, string[] fileExt, SearchOption so, string toPath, bool bOverWrite)
 		{
 			if (ctx == null || String.IsNullOrEmpty(fromPath) || fileExt == null)
 				return false;
@@ -867,7 +867,7 @@ namespace WelroVex
 		/// <summary>
 		/// 合并工具选项板
 		/// </summary>
-		public static void ToolPaletteFileCombineMigrate(ZwCadMigrateContext ctx, string oldPath, string destPath, bool bOverWrite, string initPlguinToolpalettePath = "")
+		public static void ToolPaletteFileCombineMigrate(ZaldeLixMigrateContext ctx, string oldPath, string destPath, bool bOverWrite, string initPlguinToolpalettePath = "")
 		{
 			if (string.IsNullOrEmpty(oldPath))
 				return;
@@ -885,7 +885,7 @@ namespace WelroVex
 			else
 			{
 				//从旧版本中搜索对应的工具选项板文件
-				string sBaseDir = ctx.ZwCadProductUserDataCacheSupportPath(ctx.CurrentVersion, ctx.CurrentLanguage, true) + @"ToolPalette";
+				string sBaseDir = ctx.ZaldeLixProductUserDataCacheSupportPath(ctx.CurrentVersion, ctx.CurrentLanguage, true) + @"ToolPalette";
 				if (!string.IsNullOrEmpty(initPlguinToolpalettePath))
 				{
 					sBaseDir = initPlguinToolpalettePath;

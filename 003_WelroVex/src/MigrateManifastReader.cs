@@ -8,22 +8,22 @@ namespace WelroVex
     /// <summary>
     /// A xml serializer to read xml by document api.
     /// </summary>
-    public class MigrateManifastReader : ISerializer, IDisposable
+    public partial class MigrateManifastReader : ISerializer, IDisposable
     {
         /// <summary>
         /// Called for each manifest element with the migration context, the element and its path.
         /// </summary>
-        public delegate void ManifastItemHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath);
+        public delegate void ManifastItemHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath);
         private IMigrateManifestHandler m_manifestHandler = null;
         private ZwXML.Document m_document = null;
-        private ZwCadMigrateContext m_migCtx = null;
+        private ZaldeLixMigrateContext m_migCtx = null;
 
         /// <summary>
         /// The default handler does nothing, so elements that no migrator handles are passed over
         /// quietly.
         /// </summary>
         private ManifastItemHandler m_defaultHandler = new ManifastItemHandler(DefaultManifestHandler);
-        public MigrateManifastReader(ZwCadMigrateContext ctx, IMigrateManifestHandler handler)
+        public MigrateManifastReader(ZaldeLixMigrateContext ctx, IMigrateManifestHandler handler)
         {
             m_migCtx = ctx;
             m_manifestHandler = handler;
@@ -36,7 +36,7 @@ namespace WelroVex
             set { m_defaultHandler = (value == null) ? m_defaultHandler : value; }
         }
 
-        private static void DefaultManifestHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath) {    }
+        private static void DefaultManifestHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath) {    }
         #region ISerializer Members
 
         /// <summary>

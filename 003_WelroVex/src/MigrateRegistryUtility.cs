@@ -4,9 +4,7 @@ using System.Linq;
 using System.Xml;
 using Microsoft.Win32;
 using ZwBase;
-using ZaldeLix;
 using WelroVex.Domian;
-using EvnoTec.ZaldeLixMigrate.CadManager;
 using ZwWinBase;
 using ZwXML;
 
@@ -61,7 +59,7 @@ namespace WelroVex
             }
             //select a path that don't have root element
             XMLPath path = elm.Path;
-            XMLPath fullModulePath = WelroVexXML.GetFullModuleFormLastName(elm.Name);
+            XMLPath fullModulePath = ZwMigratorXML.GetFullModuleFormLastName(elm.Name);
             // When the element's last name maps to a full module path, the first two levels of the
             // element's own path are kept and the module path is appended after them. Paths with
             // depth 2 or less keep their original path.
@@ -344,7 +342,7 @@ namespace WelroVex
                     value = MigrateFileUtility.AppendFolder(orgValue, value);
             }
 
-            ZaldeLixVer fromVer = WelroVexApp.GetMigApp().FromVersion;
+            ZaldeLixVer fromVer = ZwMigratorApp.GetMigApp().FromVersion;
             // Only the fourth character of the display version is taken, so a version string
             // shorter than four characters throws, and a non-digit there makes the int.Parse below
             // throw.
@@ -664,7 +662,7 @@ namespace WelroVex
             // having been run. The unnamed default value holds the active profile name.
             RegistryKey ProfilesRootRegistryKey = SystemRegistry.OpenRegistry(path, isOpenWrite: true, createIfNotExist: false);
             if (ProfilesRootRegistryKey == null)
-                throw new ZaldeLixMustHaveBeenRunAtLeastOnce(ctx.CurrentDisplayName);
+                throw new ZwCADMustHaveBeenRunAtLeastOnce(ctx.CurrentDisplayName);
             string curProfileName = ProfilesRootRegistryKey.GetValue("") as string;
             return curProfileName;
         }
@@ -700,7 +698,7 @@ namespace WelroVex
             {
                 RegistryKey ProfilesRootRegistryKey = SystemRegistry.OpenRegistry(path, isOpenWrite: false, createIfNotExist: false);
                 if (ProfilesRootRegistryKey == null)
-                    throw new ZaldeLixMustHaveBeenRunAtLeastOnce(ctx.CurrentDisplayName);
+                    throw new ZwCADMustHaveBeenRunAtLeastOnce(ctx.CurrentDisplayName);
 
                 bool success = true;
                 //copy and rename

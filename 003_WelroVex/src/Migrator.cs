@@ -17,7 +17,7 @@ namespace WelroVex
     /// </summary>
     public class Migrator
     {
-        private ZwCadMigrateContext m_ctx = null;
+        private ZaldeLixMigrateContext m_ctx = null;
         private IMigrateManifestHandler m_profilesHandler = null;
         private IMigrateManifestHandler m_userconfigHandler = null;
         private IAdditionalFilesMigrater m_additionalFilesMigrate = null;
@@ -28,7 +28,7 @@ namespace WelroVex
         /// </summary>
         /// <param name="profilesHandler"></param>
         /// <param name="userconfigHandler"></param>
-        public Migrator(ZwCadMigrateContext ctx,
+        public Migrator(ZaldeLixMigrateContext ctx,
                         IMigrateManifestHandler profilesHandler,
                         IMigrateManifestHandler userconfigHandler,
                         IAdditionalFilesMigrater additionalFilesMigrate)
@@ -79,7 +79,7 @@ namespace WelroVex
 
             if (thisMigrator == null) return;
 
-            ZwCadMigrateContext migCtx = thisMigrator.m_ctx;
+            ZaldeLixMigrateContext migCtx = thisMigrator.m_ctx;
             if (migCtx == null) return;
 
             IMigrateManifestHandler profilesHandler = thisMigrator.m_profilesHandler;
@@ -88,10 +88,10 @@ namespace WelroVex
             IMigrateManifestHandler userconfigHandler = thisMigrator.m_userconfigHandler;
             if (userconfigHandler == null) return;
 
-            ZwCadVer oldVer = profilesHandler.FromVersion;
+            ZaldeLixVer oldVer = profilesHandler.FromVersion;
             // The source version must lie strictly between the Earlier and Later sentinels. This
             // throw is outside the try below, so the finished callback is never raised for it.
-            if (!(oldVer.key() > ZwCadVer.Earlier.key() && oldVer.key() < ZwCadVer.Later.key()))
+            if (!(oldVer.key() > ZaldeLixVer.Earlier.key() && oldVer.key() < ZaldeLixVer.Later.key()))
             {
                 throw new ZwBase.LogicalException("", "", "unrecognized zwcad version");
             }
@@ -103,7 +103,7 @@ namespace WelroVex
 
                 // 1. 迁移profiles和system设置
                 // Profiles注册表分支
-                string ProfilesRegistryRootKey = migCtx.ZwCadProductProfileRegistryEntry(oldVer, migCtx.CurrentLanguage);
+                string ProfilesRegistryRootKey = migCtx.ZaldeLixProductProfileRegistryEntry(oldVer, migCtx.CurrentLanguage);
                 // An empty branch path or a branch that won't open skips profile migration without
                 // raising an error.
                 if (!string.IsNullOrEmpty(ProfilesRegistryRootKey))
@@ -143,7 +143,7 @@ namespace WelroVex
                             }
 
                             // 预处理migCtx.ZwCadProudctRegistryEntry
-                            string newRegKey = migCtx.ZwCadProductProfileRegistryEntry(oldVer, migCtx.CurrentLanguage);
+                            string newRegKey = migCtx.ZaldeLixProductProfileRegistryEntry(oldVer, migCtx.CurrentLanguage);
                             string oldProfileName = MigrateRegistryUtility.GetCurrentProfileName(migCtx, newRegKey);
 
                             MigrateRegistryUtility.ProfilesPreMigration(migCtx, profileNames, oldProfileName);
@@ -167,7 +167,7 @@ namespace WelroVex
                 MigrateReg(oldVer, migCtx, ProgressSvc);
 
                 // 2. Userconfig注册表
-                string UserConfigRegistryRootKey = migCtx.ZwCadProductSettingUserConfigRegistryEntry(oldVer, migCtx.CurrentLanguage);
+                string UserConfigRegistryRootKey = migCtx.ZaldeLixProductSettingUserConfigRegistryEntry(oldVer, migCtx.CurrentLanguage);
                 if (!string.IsNullOrEmpty(UserConfigRegistryRootKey))
                 {
                     var rootRegistryKey = SystemRegistry.OpenRegistry(UserConfigRegistryRootKey, true);
@@ -212,7 +212,7 @@ namespace WelroVex
                 try
                 {
                     //注册表分支中的值，不可一个出现，不可一个不出现，其中任一缺失均应视为没有注入迁移信息
-                    string RootKeyPath = migCtx.ZwCadProductRegistryRootEntry(migCtx.CurrentVersion, migCtx.CurrentLanguage);
+                    string RootKeyPath = migCtx.ZaldeLixProductRegistryRootEntry(migCtx.CurrentVersion, migCtx.CurrentLanguage);
                     var CurrentRootKey = SystemRegistry.OpenRegistry(RootKeyPath, false, true);
                     if (CurrentRootKey != null)
                     {
@@ -260,23 +260,23 @@ namespace WelroVex
         /// Migrates each pair of (old branch, new branch) for system settings and eTransmit. Each
         /// pair has its own try block, so one failure does not skip the next pair.
         /// </summary>
-        private static void MigrateReg(ZwCadVer fromVer, ZwCadMigrateContext migCtx, ProgressService ProgressSvc)
+        private static void MigrateReg(ZaldeLixVer fromVer, ZaldeLixMigrateContext migCtx, ProgressService ProgressSvc)
         {
             if (migCtx == null)
             {
                 return;
             }
-            if (!(fromVer.key() > ZwCadVer.Earlier.key() && fromVer.key() < ZwCadVer.Later.key()))
+            if (!(fromVer.key() > ZaldeLixVer.Earlier.key() && fromVer.key() < ZaldeLixVer.Later.key()))
             {
                 throw new ZwBase.LogicalException("", "", "unrecognized zwcad version");
             }
             // 目标值是个列表：注册表、eTransmit
             List<Tuple<string, string>> list = new List<Tuple<string, string>>()
 						{
-							new Tuple<string, string>(migCtx.ZwCadProductSettingRegistryEntry(fromVer,migCtx.CurrentLanguage),
-												  	migCtx.ZwCadProductSettingRegistryEntry(migCtx.CurrentVersion,migCtx.CurrentLanguage))
-                            ,new Tuple<string, string>(migCtx.ZwCadProductETransmitRegistryEntry(fromVer,migCtx.CurrentLanguage),
-												  	migCtx.ZwCadProductETransmitRegistryEntry(migCtx.CurrentVersion,migCtx.CurrentLanguage))
+							new Tuple<string, string>(migCtx.ZaldeLixProductSettingRegistryEntry(fromVer,migCtx.CurrentLanguage),
+												  	migCtx.ZaldeLixProductSettingRegistryEntry(migCtx.CurrentVersion,migCtx.CurrentLanguage))
+                            ,new Tuple<string, string>(migCtx.ZaldeLixProductETransmitRegistryEntry(fromVer,migCtx.CurrentLanguage),
+												  	migCtx.ZaldeLixProductETransmitRegistryEntry(migCtx.CurrentVersion,migCtx.CurrentLanguage))
 						};
 
             for (int i = 0; i < list.Count; i++)

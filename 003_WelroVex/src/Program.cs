@@ -169,7 +169,7 @@ namespace WelroVex
                 app.VerSuffix = GetVerSuffix();
 
                 var nameID = ZwProductXML.GetProductAliasName(value, null) + "_" + app.VerSuffix;
-                ZwCadVer curVer = new ZwCadVer(Convert.ToInt32(ProductVerMgr.Instance().GetObject(nameID)), nameID);
+                ZaldeLixVer curVer = new ZaldeLixVer(Convert.ToInt32(ProductVerMgr.Instance().GetObject(nameID)), nameID);
                 // A key of 0 means no version entry was found for this product.
                 if (curVer.key() == 0)
                 {

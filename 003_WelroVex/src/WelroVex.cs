@@ -3,7 +3,6 @@ namespace WelroVex
     using System;
     using System.IO;
     using ZwBase;
-    using ZwBase.FileSystem;
     using ZwWinBase;
 
     #region share type definition :: delegate, enum
@@ -382,8 +381,8 @@ namespace WelroVex
     #region Additional File Interface
     public interface IAdditionalFilesMigrater
     {
-        ZwCadVer FromVersion { get; }
-        ZwCadVer ToVersion { get; }
+        ZaldeLixVer FromVersion { get; }
+        ZaldeLixVer ToVersion { get; }
         AppLanguage CurrentLanguage { get; }
 
         void Migrate();
@@ -417,24 +416,24 @@ namespace WelroVex
     #region 主体
     public interface IMigratorManager
     {
-        ZwCadVer CurrentVersion { get; }
+        ZaldeLixVer CurrentVersion { get; }
 
         /// <summary>
         /// 将结点属性值存储起来
         /// </summary>
-        ZwCadVer SourceVersion { get; set; }
+        ZaldeLixVer SourceVersion { get; set; }
 
         /// <summary>
         /// 一些信息 源版本号和源语言
         /// </summary>
-        ZwCadMigrateContext MigrateContext { get; set; }
+        ZaldeLixMigrateContext MigrateContext { get; set; }
 
         /// <summary>
         /// 确定(from, to)是否是合法的迁移方向, 主程序和配置迁移可执行程序都可以调用
         /// </summary>
         /// <param name="from">待迁移的版本</param>
         /// <param name="to">迁移到当前安装的版本</param>
-        bool CanMigrate(ZwCadVer from, ZwCadVer to);
+        bool CanMigrate(ZaldeLixVer from, ZaldeLixVer to);
 
         /// <summary>
         /// 同步迁移
@@ -478,7 +477,7 @@ namespace WelroVex
     #region 基本三接口 Distriubutor/Packer/Factory
     public interface IZwAppConfigPacker
     {
-        ZwCadVer Version { get; }
+        ZaldeLixVer Version { get; }
         AppLanguage Language { get; }
 
         /// <summary>
@@ -518,7 +517,7 @@ namespace WelroVex
         /// YY : 主版本， 如 10.0., 10
         /// zz : 产品代号 ， 如绘图 201 , 机械 202 , 建筑 203,家装204
         /// </summary>
-        ZwCadVer Version { get; }
+        ZaldeLixVer Version { get; }
 
         /// <summary>
         /// 用于获的配置包的语言信息
@@ -550,9 +549,9 @@ namespace WelroVex
 
     public interface IMigratorFactory
     {
-        IZwAppConfigPacker CreatePacker(string destination, ZwCadMigrateContext ctx, int comprQuality, ProgressService prService);
-        IZwAppConfigDistributor CreateDistributor(string sourcePack, ZwCadMigrateContext ctx, ProgressService prService);
-        void CreateRegRecord(ZwXML.Document profileDoc, ZwCadMigrateContext ctx);
+        IZwAppConfigPacker CreatePacker(string destination, ZaldeLixMigrateContext ctx, int comprQuality, ProgressService prService);
+        IZwAppConfigDistributor CreateDistributor(string sourcePack, ZaldeLixMigrateContext ctx, ProgressService prService);
+        void CreateRegRecord(ZwXML.Document profileDoc, ZaldeLixMigrateContext ctx);
     }
     #endregion
 
@@ -599,9 +598,9 @@ namespace WelroVex
         /// <summary>
         /// 本次处理的迁移目标版本
         /// </summary>
-        ZwCadVer CurrentVersion { get; }
+        ZaldeLixVer CurrentVersion { get; }
 
-        ZwCadVer FromVersion { get; }
+        ZaldeLixVer FromVersion { get; }
 
         /// <summary>
         ///  迁移时候的信息反馈

@@ -5,7 +5,7 @@ namespace WelroVex
 {
     public static class ZwCADProductId
     {      
-        public static string ProductID(ZwCadVer ver, AppLanguage lan)
+        public static string ProductID(ZaldeLixVer ver, AppLanguage lan)
         {
             ProductGUIDManager pgm = ProductGUIDManager.Instance();
 

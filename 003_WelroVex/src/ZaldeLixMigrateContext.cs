@@ -39,6 +39,8 @@ namespace WelroVex
         //advice!!! The original code matches .StartWith(), which is impossible mismatched items
         //result in "ORCAD" matches  "OR" 和 "ZALDELIX" matches "ZW"
         private static readonly String sRegistryProductName = "ZALDELIX";
+        //the base product: its registry product name, process name and the default current product
+        public static readonly String sZwcad = sRegistryProductName;
 
         //the head path of CAD
         public static string sCurrentCompanyName = sZwCompanyName;
@@ -66,7 +68,7 @@ namespace WelroVex
                 //配置程序初始时取软件预设的值，
                 //因为migrator程序的签名和类存在于Core项目中，故没有做剥离，而且程序反射的类型部分需要把Core项目带过去，
                 //这些针对不同产品还各自做程序，所以暂时对代码不作更改
-                String companyName = WelroVexApp.GetMigApp().CompanyName;
+                String companyName = ZwMigratorApp.GetMigApp().CompanyName;
                 // A blank company name from the app keeps the previous static value; since the
                 // field is static, constructing a second context can change paths for every
                 // existing instance.
@@ -107,7 +109,7 @@ namespace WelroVex
                     String regPath5 = ZaldeLixProductInfoRegistry32Entry();
                     if (!String.IsNullOrEmpty(regPath5))
                         m_curBasicProductInfo = CreateProductInfo(m_curVer, m_curLan, regPath5 +
-                                                    ZaldeLixProductId.ProductID(m_curVer, m_curLan), Platform.Platform32);
+                                                    ZwCADProductId.ProductID(m_curVer, m_curLan), Platform.Platform32);
 
                     // The 32-bit (Wow6432Node on 64-bit systems) uninstall key is tried first; the
                     // native 64-bit key is only consulted when that fails.
@@ -116,7 +118,7 @@ namespace WelroVex
                         regPath5 = ZaldeLixProductInfoRegistry64Entry();
                         if (!String.IsNullOrEmpty(regPath5))
                             m_curBasicProductInfo = CreateProductInfo(m_curVer, m_curLan, regPath5 +
-                                                    ZaldeLixProductId.ProductID(m_curVer, m_curLan), Platform.Platform64);
+                                                    ZwCADProductId.ProductID(m_curVer, m_curLan), Platform.Platform64);
                     }
                 }
 
@@ -272,7 +274,7 @@ namespace WelroVex
 
             if (!String.IsNullOrEmpty(regPath6))
             {
-                BasicProductInfo info = CreateProductInfo(ver, lan, regPath6 + ZaldeLixProductId.ProductID(ver, lan), m_curBasicProductInfo.platform);
+                BasicProductInfo info = CreateProductInfo(ver, lan, regPath6 + ZwCADProductId.ProductID(ver, lan), m_curBasicProductInfo.platform);
                 return info;
             }
             else
@@ -387,7 +389,7 @@ namespace WelroVex
                 return bWithEndSlash ? path + "\\" : path;
         }
 
-        public String ZaldeLixConfigFilesRoot(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash)
+        public String ZaldeLixConfigFilesRoot(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash = false)
         {
             CheckVersionSupported(ver);
 
@@ -412,7 +414,7 @@ namespace WelroVex
                 return path;
         }
 
-        public String ZaldeLixLocalConfigFilesRoot(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash)
+        public String ZaldeLixLocalConfigFilesRoot(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash = false)
         {
             CheckVersionSupported(ver);
 
@@ -436,7 +438,7 @@ namespace WelroVex
                 return path;
         }
 
-        public String SupportPath(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash)
+        public String SupportPath(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash = false)
         {
             CheckVersionSupported(ver);
 
@@ -446,7 +448,7 @@ namespace WelroVex
         }
 
         //@"C:\ProgramData\EVNOTEC\ZALDELIX\2012\zh-CN\Plotters\
-        public String PlottersPath(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash)
+        public String PlottersPath(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash = false)
         {
             CheckVersionSupported(ver);
 
@@ -456,14 +458,14 @@ namespace WelroVex
         }
 
         //@"C:\ProgramData\EVNOTEC\ZALDELIX\2012\zh-CN\Plotters\PMP Files\
-        public string PmpPath(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash)
+        public string PmpPath(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash = false)
         {
             string pmpPath = PlottersPath(ver, lan, false) + @"\PMP Files";
             if (bWithEndSlash) pmpPath += '\\';
             return pmpPath;
         }
 
-        public String PrintstylePath(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash)
+        public String PrintstylePath(ZaldeLixVer ver, AppLanguage lan, bool bWithEndSlash = false)
         {
             CheckVersionSupported(ver);
 
@@ -624,7 +626,7 @@ namespace WelroVex
                     continue;
 
                 SortedDictionary<int, string> productlist = new SortedDictionary<int, string>();
-                Dictionary<string, string> productVerList = WelroVexApp.GetMigApp().IsPlugin?WelroVex.Domian.PluginHelper.GetMigPlugin().GetResourceSet():ProductVerMgr.Instance().GetResourceSet();
+                Dictionary<string, string> productVerList = ZwMigratorApp.GetMigApp().IsPlugin?WelroVex.Domian.PluginHelper.GetMigPlugin().GetResourceSet():ProductVerMgr.Instance().GetResourceSet();
 
                 foreach (KeyValuePair<string, string> pv in productVerList)
                 {
@@ -636,7 +638,7 @@ namespace WelroVex
                 foreach (KeyValuePair<int, string> keypair in productlist)
                 {      
                     ZaldeLixVer ver = new ZaldeLixVer(keypair.Key, keypair.Value);
-                    String postfix = WelroVexApp.GetMigApp().IsPlugin? WelroVex.Domian.PluginHelper.GetMigPlugin().ProductID(ver, lan):ZaldeLixProductId.ProductID(ver, lan);
+                    String postfix = ZwMigratorApp.GetMigApp().IsPlugin? WelroVex.Domian.PluginHelper.GetMigPlugin().ProductID(ver, lan):ZwCADProductId.ProductID(ver, lan);
 
                     //if this language is not supported by this version, continue
                     if (String.IsNullOrEmpty(postfix))
@@ -710,7 +712,7 @@ namespace WelroVex
         public string[] GetCustomCuixFile(string mainCuixFilePath)
         {
             List<string> customCuix = new List<string>();
-            ManifestHandlers.ZaldelixMigrate.Manager manager = ManifestHandlers.ZaldelixMigrate.Manager.GetManager();
+            ManifestHandlers.ZwcadMigrate.Manager manager = ManifestHandlers.ZwcadMigrate.Manager.GetManager();
             ZcUd.FilerStatus nRet = manager.loadCuix(mainCuixFilePath);
             if (nRet == ZcUd.FilerStatus.kFileOk)
             {

@@ -258,7 +258,7 @@ namespace WelroVex
 
             // Each buffered entry reads "<profiles label>,<current operation>,<message>", e.g.
             // "<label>,Import,HKCU\...". Nothing reaches the log until FlushRegOperations runs.
-            RegOperationInfos.Add(MigResourceUtil.GetString("MDLGUserProfiles") + "," + WelroVexApp.GetMigApp().Operation.ToString() + "," + message);
+            RegOperationInfos.Add(MigResourceUtil.GetString("MDLGUserProfiles") + "," + ZwMigratorApp.GetMigApp().Operation.ToString() + "," + message);
         }
 
         /// <summary>
@@ -306,9 +306,9 @@ namespace WelroVex
                 // written, so it is built from the sections as they stand at this point.
                 if (null != m_logEvent || null != m_logFailure || null != m_logError)
                     // 说明有失败，或有错误
-                    m_logDoc.AddElement("Result", m_logDoc.GenerateReasonableId(), "", string.Format(MigResourceUtil.GetString("LogFailResult"), Operation2String(WelroVexApp.GetMigApp().Operation)), m_logDoc.Root);
+                    m_logDoc.AddElement("Result", m_logDoc.GenerateReasonableId(), "", string.Format(MigResourceUtil.GetString("LogFailResult"), Operation2String(ZwMigratorApp.GetMigApp().Operation)), m_logDoc.Root);
                 else // 说明操作执行成功，无失败和错误
-                    m_logDoc.AddElement("Result", m_logDoc.GenerateReasonableId(), "", string.Format(MigResourceUtil.GetString("LogSuccessResult"), Operation2String(WelroVexApp.GetMigApp().Operation)), m_logDoc.Root);
+                    m_logDoc.AddElement("Result", m_logDoc.GenerateReasonableId(), "", string.Format(MigResourceUtil.GetString("LogSuccessResult"), Operation2String(ZwMigratorApp.GetMigApp().Operation)), m_logDoc.Root);
 
                 // Failed operations are written before registry writes. Both go through
                 // RecordOperation, so they land in OEMOperations or Operations according to the

@@ -1,21 +1,15 @@
 using System;
 using ZwBase;
 using ZwWinBase;
-using EvviBex;
-using ZcuiDatabase;
 using System.Text;
 using System.Windows;
 using System.Reflection;
-using ZwMigratorData;
 using System.Diagnostics;
-using static ZwBase.ZwCadVer;
-using ZwMigrator.GUI.UI;
 using System.IO;
 using System.Globalization;
 using Microsoft.Win32;
 using WelroVex.ManifestHandlers;
 using System.Collections.Generic;
-using ZwMigrator.Handlers;
 using System.IO.Compression;
 
 namespace WelroVex
@@ -50,16 +44,16 @@ namespace WelroVex
         {
             // All four start-up parameters must be known before anything touches resources or the
             // registry; any unknown value aborts start-up with false and no message.
-            if (string.IsNullOrEmpty(CurrentProduct) || ZwCadVer.Unkown.value() == CurrentVersion.value() || AppLanguage.unknow == CurrentLanguage || AppOperation.Invalid == Operation) return false;
+            if (string.IsNullOrEmpty(CurrentProduct) || ZaldeLixVer.Unkown.value() == CurrentVersion.value() || AppLanguage.unknow == CurrentLanguage || AppOperation.Invalid == Operation) return false;
             if (!InitialResource(CurrentLanguage)) return false;
             // The context is built only after resources load, because later failures format
             // messages through MigResourceUtil.
-            m_migCtx = new ZwCadMigrateContext(new ZwMigrateReporter(), CurrentVersion, CurrentLanguage, CurrentProduct);
+            m_migCtx = new ZaldeLixMigrateContext(new ZwMigrateReporter(), CurrentVersion, CurrentLanguage, CurrentProduct);
             // When the product itself launched the tool, the migrate state is written first;
             // WirteRegForMigrate keeps an existing kMigrated, so this never downgrades a finished
             // migration.
             if (WhoStartup.kZwcad == m_startupFrom) WirteRegForMigrate(MigrateState.kNoNeedMigrated);
-            ZwCadMigrateContext.BasicProductInfo bpi = m_migCtx.CurBasicProductInfo;
+            ZaldeLixMigrateContext.BasicProductInfo bpi = m_migCtx.CurBasicProductInfo;
             // A missing product throws here instead of returning false, so the caller shows the
             // localized "not installed" text.
             if (null == bpi) throw new ApplicationConfigException(string.Format(MigResourceUtil.GetString("ProductNotInstalled"), CurrentVersion.value(), CurrentLanguage.ToString()));
@@ -79,12 +73,12 @@ namespace WelroVex
         /// </summary>
         public bool AppInitializeSilently()
         {
-            ZwCadMigrateContext.BasicProductInfo bpi = null;
+            ZaldeLixMigrateContext.BasicProductInfo bpi = null;
             try
             {
                 // Operation is checked after InitialResource, unlike in AppInitialize, so a bad
                 // operation still reports sParamError with resources loaded.
-                if (ZwCadVer.Unkown.value() == CurrentVersion.value() || AppLanguage.unknow == CurrentLanguage || string.IsNullOrEmpty(CurrentProduct))
+                if (ZaldeLixVer.Unkown.value() == CurrentVersion.value() || AppLanguage.unknow == CurrentLanguage || string.IsNullOrEmpty(CurrentProduct))
                 {
                     SilentFeedback(SilentCallResult.sUnused, SilentCallResult.sParamError);
                     return false;
@@ -96,7 +90,7 @@ namespace WelroVex
                     SilentFeedback(SilentCallResult.sUnused, SilentCallResult.sParamError);
                     return false;
                 }
-                m_migCtx = new ZwCadMigrateContext(new SilentReporter(this), CurrentVersion, CurrentLanguage, CurrentProduct);
+                m_migCtx = new ZaldeLixMigrateContext(new SilentReporter(this), CurrentVersion, CurrentLanguage, CurrentProduct);
                 m_regProfiles = new ZwProfiles(m_migCtx);
                 // Silent runs attach the profiles to the context here; AppInitialize does not do
                 // this.
@@ -105,7 +99,7 @@ namespace WelroVex
                 // A missing product is fatal only when the current product is the base product
                 // name; other product names continue with bpi null, which CheckIfProcessIsRunning
                 // accepts.
-                if (null == bpi && CurrentProduct.Equals(ZwCadMigrateContext.sZwcad, StringComparison.CurrentCultureIgnoreCase))
+                if (null == bpi && CurrentProduct.Equals(ZaldeLixMigrateContext.sZwcad, StringComparison.CurrentCultureIgnoreCase))
                 {
                     SilentFeedback(SilentCallResult.sUnused, SilentCallResult.sException);
                     return false;
@@ -169,7 +163,7 @@ namespace WelroVex
         /// 检查指定的应用程序是否在运行
         /// </summary>
         /// <param name="bpi"></param>
-        protected void CheckIfProcessIsRunning(ZwCadMigrateContext.BasicProductInfo bpi)
+        protected void CheckIfProcessIsRunning(ZaldeLixMigrateContext.BasicProductInfo bpi)
         {
             // A null product or install path skips the check entirely rather than blocking.
             if (bpi == null) return;
@@ -188,7 +182,7 @@ namespace WelroVex
                 if (string.IsNullOrEmpty(p.ProcessName)) continue;
                 // Matches either the base product process name or the current product name,
                 // ignoring case.
-                if (p.ProcessName.Equals(ZwCadMigrateContext.sZwcad, StringComparison.CurrentCultureIgnoreCase) ||
+                if (p.ProcessName.Equals(ZaldeLixMigrateContext.sZwcad, StringComparison.CurrentCultureIgnoreCase) ||
                     p.ProcessName.Equals(CurrentProduct, StringComparison.CurrentCultureIgnoreCase))
                 {
                     ProcessModule pm = null;
@@ -218,7 +212,7 @@ namespace WelroVex
                     if (runningAppPath.Equals(refAppPath, StringComparison.CurrentCultureIgnoreCase))
                         throw new ApplicationIsRunningException(bpi.displayName, string.Format(SZWCADCloseMessage, bpi.displayName, bpi.displayName));
                     else
-                        throw new ApplicationIsRunningException(ZwCadMigrateContext.sZwcad, string.Format(SZWCADCloseMessage, ZwCadMigrateContext.sZwcad, ZwCadMigrateContext.sZwcad));
+                        throw new ApplicationIsRunningException(ZaldeLixMigrateContext.sZwcad, string.Format(SZWCADCloseMessage, ZaldeLixMigrateContext.sZwcad, ZaldeLixMigrateContext.sZwcad));
                 }
             }
         }
@@ -238,7 +232,7 @@ namespace WelroVex
                 // sSwitchIsOff.
                 throw new Exception("error");
             }
-            string profileEntry = m_migCtx.ZwCadProductSettingUserConfigRegistryEntry(CurrentVersion, CurrentLanguage);
+            string profileEntry = m_migCtx.ZaldeLixProductSettingUserConfigRegistryEntry(CurrentVersion, CurrentLanguage);
             if (string.IsNullOrEmpty(profileEntry))
             {
                 throw new Exception("error");
@@ -371,7 +365,7 @@ namespace WelroVex
                 {
                     new LORVATECFileExistsPolicy(PackPath),
                     new LocalEvidencePolicy(LocalEvidenceXMLFilePath, PackPath, 
-                            MigrateContext.ZwCadProductProfileRegistryEntry(CurrentVersion, CurrentLanguage), 
+                            MigrateContext.ZaldeLixProductProfileRegistryEntry(CurrentVersion, CurrentLanguage), 
                             MigrateContext.MigrationConfig)
                 };
                 eLCCResult result = new Justice(policies).Adjudge();
@@ -414,7 +408,7 @@ namespace WelroVex
             try
             {
                 #region 合并ZWCAD.CUIX
-                string curCuiPath = MigrateContext.ZwCadConfigFilesRoot(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, true) + @"Support\ZWCAD.CUIX";
+                string curCuiPath = MigrateContext.ZaldeLixConfigFilesRoot(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, true) + @"Support\ZWCAD.CUIX";
                 // The three files are merged in a fixed order and each missing file returns early,
                 // so when ZWCAD.CUIX is absent the STD and 365 files are not merged either.
                 if(!File.Exists(curCuiPath))
@@ -433,7 +427,7 @@ namespace WelroVex
                 #endregion
 
                 #region 合并ZWCADSTD.CUIX
-                string curCuiStdPath = MigrateContext.ZwCadConfigFilesRoot(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, true) + @"Support\ZWCADSTD.CUIX";
+                string curCuiStdPath = MigrateContext.ZaldeLixConfigFilesRoot(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, true) + @"Support\ZWCADSTD.CUIX";
                 if (!File.Exists(curCuiStdPath))
                 {
                     return;
@@ -446,7 +440,7 @@ namespace WelroVex
                 CopyTempCuixToAppdata(tempMergeCui1, curCuiStdPath);
                 #endregion
 
-                string curCui365Path = MigrateContext.ZwCadConfigFilesRoot(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, true) + @"Support\ZWCAD365.CUIX";
+                string curCui365Path = MigrateContext.ZaldeLixConfigFilesRoot(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, true) + @"Support\ZWCAD365.CUIX";
                 if (!File.Exists(curCui365Path))
                 {
                     return;
@@ -522,7 +516,7 @@ namespace WelroVex
         /// <summary>
         /// The migrator context
         /// </summary>
-        public ZwCadMigrateContext MigrateContext
+        public ZaldeLixMigrateContext MigrateContext
         {
             get
             {
@@ -532,27 +526,27 @@ namespace WelroVex
         private IMigratorManager m_migMgr = null;
         private IMigratorFactory m_migFactory = null;
         private Assembly m_migMgrAssembly = null;
-        private ZwCadMigrateContext m_migCtx = null;
+        private ZaldeLixMigrateContext m_migCtx = null;
 
         /// <summary>
         /// 旧版本
         /// </summary>
-        public ZwCadVer FromVersion
+        public ZaldeLixVer FromVersion
         {
             get { return m_fromVer; }
             set { m_fromVer = value; }
         }
-        private ZwCadVer m_fromVer = ZwCadVer.Unkown;
+        private ZaldeLixVer m_fromVer = ZaldeLixVer.Unkown;
 
         /// <summary>
         /// 当前版本
         /// </summary>
-        public ZwCadVer CurrentVersion
+        public ZaldeLixVer CurrentVersion
         {
             get { return m_curVer; }
             set { m_curVer = value; }
         }
-        private ZwCadVer m_curVer = ZwCadVer.Unkown;
+        private ZaldeLixVer m_curVer = ZaldeLixVer.Unkown;
 
         /// <summary>
         /// 当前语言
@@ -582,7 +576,7 @@ namespace WelroVex
             get { return m_curProduct; }
             set { m_curProduct = value; }
         }
-        private string m_curProduct = ZwCadMigrateContext.sZwcad;
+        private string m_curProduct = ZaldeLixMigrateContext.sZwcad;
 
         private ZwProfiles m_regProfiles = null;
 
@@ -781,7 +775,7 @@ namespace WelroVex
         {
             // Only versions strictly between Earlier and Later are supported; anything else
             // throws.
-            if (m_curVer.key() > ZwCadVer.Earlier.key() && m_curVer.key() < ZwCadVer.Later.key())
+            if (m_curVer.key() > ZaldeLixVer.Earlier.key() && m_curVer.key() < ZaldeLixVer.Later.key())
             {
                 return "EvviBex.ZwcadMigratorManagerFactory";
             }
@@ -849,7 +843,7 @@ namespace WelroVex
                 // Whitespace-only names fall back to the built-in company name.
                 if (string.IsNullOrWhiteSpace(m_CompanyName))
                 {
-                    return ZwCadMigrateContext.sZwCompanyName;
+                    return ZaldeLixMigrateContext.sZwCompanyName;
                 }
                 else
                     return m_CompanyName;
@@ -929,7 +923,7 @@ namespace WelroVex
                 if (!string.Equals(Path.GetExtension(m_packPath), ".zip", StringComparison.CurrentCultureIgnoreCase)) return false;
                 // Creates the target folder so the later write does not fail on a missing
                 // directory.
-                Directory.CreateDirectory(FileSystem.Path.GetFilePath(m_packPath));
+                Directory.CreateDirectory(ZwWinBase.FileSystem.Path.GetFilePath(m_packPath));
             }
             catch (Exception)
             {
@@ -973,10 +967,10 @@ namespace WelroVex
         }
         private string GetPackFileName()
         {
-            ZwCadMigrateContext.BasicProductInfo bpi = m_migCtx.CurBasicProductInfo;
+            ZaldeLixMigrateContext.BasicProductInfo bpi = m_migCtx.CurBasicProductInfo;
             // An uninstalled product is only an error for the base product; other products name
             // the file after CurrentProduct.
-            if (bpi == null && CurrentProduct.Equals(ZwCadMigrateContext.sZwcad, StringComparison.CurrentCultureIgnoreCase)) throw new ApplicationConfigException(string.Format(MigResourceUtil.GetString("ProductNotInstalled"), m_curVer.value(), m_curLan.ToString()));
+            if (bpi == null && CurrentProduct.Equals(ZaldeLixMigrateContext.sZwcad, StringComparison.CurrentCultureIgnoreCase)) throw new ApplicationConfigException(string.Format(MigResourceUtil.GetString("ProductNotInstalled"), m_curVer.value(), m_curLan.ToString()));
             string pn = bpi==null? CurrentProduct:bpi.displayName;
             Microsoft.Win32.SaveFileDialog saveDlg = new Microsoft.Win32.SaveFileDialog();
             saveDlg.FileName = "";
@@ -1022,7 +1016,7 @@ namespace WelroVex
         /// <returns></returns>
         protected FileType GetSyncCustomSttingItemsFlag()
         {
-            string customizedSettingPath = MigrateContext.ZwCadProductSettingUserConfigRegistryEntry(CurrentVersion, CurrentLanguage);
+            string customizedSettingPath = MigrateContext.ZaldeLixProductSettingUserConfigRegistryEntry(CurrentVersion, CurrentLanguage);
             if (!string.IsNullOrEmpty(customizedSettingPath))
             {
                 customizedSettingPath += @"\Config";
@@ -1080,7 +1074,7 @@ namespace WelroVex
         {
             try
             {
-                string profile_entry = m_migCtx.ZwCadProductRegistryRootEntry(CurrentVersion, CurrentLanguage);
+                string profile_entry = m_migCtx.ZaldeLixProductRegistryRootEntry(CurrentVersion, CurrentLanguage);
                 RegistryKey profile_key = SystemRegistry.OpenRegistry(profile_entry, false, true);
                 if (null != profile_key)
                 {
@@ -1110,7 +1104,7 @@ namespace WelroVex
         {
             try
             {
-                string profile_entry = m_migCtx.ZwCadProductRegistryRootEntry(CurrentVersion, CurrentLanguage);
+                string profile_entry = m_migCtx.ZaldeLixProductRegistryRootEntry(CurrentVersion, CurrentLanguage);
                 // A missing root key blocks migration by returning false.
                 RegistryKey profile_key = SystemRegistry.OpenRegistry(profile_entry, false, false);
                 if (null == profile_key) return false;
@@ -1124,7 +1118,7 @@ namespace WelroVex
                     return true;
                 }
                 profile_key.Close();
-                ZwCadMigrateContext.BasicProductInfo bpi = m_migCtx.CurBasicProductInfo;
+                ZaldeLixMigrateContext.BasicProductInfo bpi = m_migCtx.CurBasicProductInfo;
                 if ((MigrateState)obj_mstate == MigrateState.kMigrated)
                 {
                     // bpi is not null-checked here; AppInitialize has already thrown if it was

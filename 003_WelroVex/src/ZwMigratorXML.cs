@@ -102,7 +102,7 @@ namespace WelroVex
             // With no target XML, the older profile module table is used instead.
             if (targetMigratorXML == null || !targetMigratorXML.HasChildNodes)
             {
-                return Zaldelix20182019ProfilesMoudleInfo.GetFormerProfilesMoudel(moduleName);
+                return Zwcad20182019ProfilesMoudleInfo.GetFormerProfilesMoudel(moduleName);
             }
 
             var migItemNodes = targetMigratorXML.GetElementsByTagName(sMigItemNode);

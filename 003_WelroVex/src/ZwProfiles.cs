@@ -38,7 +38,7 @@ namespace WelroVex
         {
             var profilesReg = SystemRegistry.OpenRegistry(ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), true, false);
             if (profilesReg == null)
-                throw new ZaldeLixMustHaveBeenRunAtLeastOnce(ctx.CurrentDisplayName);
+                throw new ZwCADMustHaveBeenRunAtLeastOnce(ctx.CurrentDisplayName);
             initialize(profilesReg, ctx);
 
             // settings

@@ -14,7 +14,7 @@ namespace WelroVex
 {
     public partial class frmBackup : Window, IMigratorGUI
     {
-        private ZwCadMigrateContext m_migCtx = null;
+        private ZaldeLixMigrateContext m_migCtx = null;
         protected string sResetSuccessTitle = string.Empty;
         protected string sResetSuccessPrompt = string.Empty;
 
@@ -35,7 +35,7 @@ namespace WelroVex
         /// Because of SilentBackup, the constructor may back up, reset and restart before the
         /// window is ever shown.
         /// </summary>
-        public frmBackup(ZwCadMigrateContext ctx, string silentBackUpPath)
+        public frmBackup(ZaldeLixMigrateContext ctx, string silentBackUpPath)
         {
             ctx.MigrationConfig = FileType.All;
             m_migCtx = ctx;
@@ -69,7 +69,7 @@ namespace WelroVex
         /// </summary>
         private void SilentBackup()
         {
-            if (!WelroVexApp.GetMigApp().IsQuit && !IsSilent)
+            if (!ZwMigratorApp.GetMigApp().IsQuit && !IsSilent)
                 return;
 
             string MigrateBackPath = SilentBackupPackPath;
@@ -97,7 +97,7 @@ namespace WelroVex
                 ExceptionHandlerUtility.HandleSysException(m_migCtx, ex);
             }
 
-            if (string.IsNullOrWhiteSpace(MigrateBackPath) && !WelroVexApp.GetMigApp().IsQuit)
+            if (string.IsNullOrWhiteSpace(MigrateBackPath) && !ZwMigratorApp.GetMigApp().IsQuit)
             {
                 MigrateBackPath = this.BackupPackPath;
             }
@@ -106,7 +106,7 @@ namespace WelroVex
             {
                 Domian.OEMHelper.StartExcute();
 
-                IZwAppConfigPacker packer = WelroVexApp.GetMigApp().Factory.CreatePacker(MigrateBackPath, m_migCtx, 5, new ProgressService(0, 100, 1, null, null));
+                IZwAppConfigPacker packer = ZwMigratorApp.GetMigApp().Factory.CreatePacker(MigrateBackPath, m_migCtx, 5, new ProgressService(0, 100, 1, null, null));
                 // The packer runs without multithreading or progress callbacks, and the reset
                 // starts once Packup returns.
                 packer.UseMultithread = false;
@@ -126,8 +126,8 @@ namespace WelroVex
 
         public string BackupPackPath
         {
-            get { return WelroVexApp.GetMigApp().PackPath; }
-            set { WelroVexApp.GetMigApp().PackPath = value; }
+            get { return ZwMigratorApp.GetMigApp().PackPath; }
+            set { ZwMigratorApp.GetMigApp().PackPath = value; }
         }
 
         private void LoadDialogResources()
@@ -193,18 +193,18 @@ namespace WelroVex
                 {
                     // Failures while writing the root values are swallowed; OpResult is still set
                     // to true.
-                    string regPath = m_migCtx.ZwCadProductRegistryRootEntry(m_migCtx.CurrentVersion, m_migCtx.CurrentLanguage);
+                    string regPath = m_migCtx.ZaldeLixProductRegistryRootEntry(m_migCtx.CurrentVersion, m_migCtx.CurrentLanguage);
                     Microsoft.Win32.RegistryKey regRoot = ZwWinBase.SystemRegistry.OpenRegistry(regPath, false, true);
                     if(regRoot != null)
                     {
                         // Roaming root file entry
                         string strkey = "RoamableRootFolder";
-                        string val = m_migCtx.ZwCadConfigFilesRoot(m_migCtx.CurrentVersion, m_migCtx.CurrentLanguage, true);
+                        string val = m_migCtx.ZaldeLixConfigFilesRoot(m_migCtx.CurrentVersion, m_migCtx.CurrentLanguage, true);
                         SystemRegistry.SetValue(regRoot, strkey, val, RegistryValueKind.String);
 
                         // Local root entry
                         strkey = "LocalRootFolder";
-                        val = m_migCtx.ZwCadLocalConfigFilesRoot(m_migCtx.CurrentVersion, m_migCtx.CurrentLanguage, true);
+                        val = m_migCtx.ZaldeLixLocalConfigFilesRoot(m_migCtx.CurrentVersion, m_migCtx.CurrentLanguage, true);
                         SystemRegistry.SetValue(regRoot, strkey, val, RegistryValueKind.String);
 
                         regRoot.Close();
@@ -225,7 +225,7 @@ namespace WelroVex
 
                 // The success box appears only in interactive mode. Hide keeps the dialog out of
                 // sight behind it.
-                if (!IsSilent && !WelroVexApp.GetMigApp().IsQuit)
+                if (!IsSilent && !ZwMigratorApp.GetMigApp().IsQuit)
                 {
                     Hide();
                     MessageBoxUtility.MsgBox(sResetSuccessPrompt, sResetSuccessTitle, MessageBoxButton.OK, MessageBoxImage.Information);
@@ -268,7 +268,7 @@ namespace WelroVex
             Domian.OEMHelper.StartExcute();
 
             // backup
-            IZwAppConfigPacker packer = WelroVexApp.GetMigApp().Factory.CreatePacker(MigrateBackPath, m_migCtx, 5, new ProgressService(0, 100, 1, null, null));
+            IZwAppConfigPacker packer = ZwMigratorApp.GetMigApp().Factory.CreatePacker(MigrateBackPath, m_migCtx, 5, new ProgressService(0, 100, 1, null, null));
             packer.UseMultithread = false;
             packer.Packup();
             Domian.OEMHelper.LogOemInfo();
@@ -282,10 +282,10 @@ namespace WelroVex
         /// <summary>
         /// A null context throws outside the try, so it reaches the caller instead of the handler.
         /// </summary>
-        protected static void DeleteRomaingFiles(ZwCadMigrateContext ctx)
+        protected static void DeleteRomaingFiles(ZaldeLixMigrateContext ctx)
         {
             if (ctx == null) throw new System.Exception("missing migrate context");
-            string path = ctx.ZwCadConfigFilesRoot(ctx.CurrentVersion, ctx.CurrentLanguage, false);
+            string path = ctx.ZaldeLixConfigFilesRoot(ctx.CurrentVersion, ctx.CurrentLanguage, false);
             try
             {
                 if (System.IO.Directory.Exists(path))
@@ -297,10 +297,10 @@ namespace WelroVex
             }
         }
 
-        protected static void DeleteLocalFiles(ZwCadMigrateContext ctx)
+        protected static void DeleteLocalFiles(ZaldeLixMigrateContext ctx)
         {
             if (ctx == null) throw new System.Exception("missing migrate context");
-            string path = ctx.ZwCadLocalConfigFilesRoot(ctx.CurrentVersion, ctx.CurrentLanguage, false);
+            string path = ctx.ZaldeLixLocalConfigFilesRoot(ctx.CurrentVersion, ctx.CurrentLanguage, false);
             try
             {
                 if (System.IO.Directory.Exists(path))

@@ -62,8 +62,8 @@ namespace WelroVex
         public string PackPath
         {
             // Reads and writes go straight to the application object; this form keeps no copy.
-            get { return WelroVexApp.GetMigApp().PackPath; }
-            set { WelroVexApp.GetMigApp().PackPath = value; }
+            get { return ZwMigratorApp.GetMigApp().PackPath; }
+            set { ZwMigratorApp.GetMigApp().PackPath = value; }
         }
 
         public string LogFile
@@ -72,15 +72,15 @@ namespace WelroVex
         }
 
         // Helper functions
-        protected WelroVexApp TheApp
+        protected ZwMigratorApp TheApp
         {
             get
             {
-                return WelroVexApp.GetMigApp();
+                return ZwMigratorApp.GetMigApp();
             }
         }
 
-        protected ZwCadMigrateContext MigrateContext
+        protected ZaldeLixMigrateContext MigrateContext
         {
             get
             {
@@ -221,7 +221,7 @@ namespace WelroVex
                 prsPercentage.Value = prsPercentage.Maximum;
                 btnOK.Enabled = true;
                 // In quit mode, Import and Export close on their own without showing the log.
-                if (Purpose != AppOperation.Migrate && WelroVexApp.GetMigApp().IsQuit)
+                if (Purpose != AppOperation.Migrate && ZwMigratorApp.GetMigApp().IsQuit)
                 {
                     ckbShowLog.Checked = false;
                     btnOK_Click(null, null);
@@ -276,7 +276,7 @@ namespace WelroVex
             if (IsFirstVisibleCall)
             {
                 IsFirstVisibleCall = false;
-                if (Purpose != AppOperation.Migrate && WelroVexApp.GetMigApp().IsQuit)
+                if (Purpose != AppOperation.Migrate && ZwMigratorApp.GetMigApp().IsQuit)
                 {
                     value = false;
                     frmIEDialog_Shown(null, null);
@@ -365,12 +365,12 @@ namespace WelroVex
             MigrateContext.MigrationConfig = FileType.All;
             // A path from GetPackPath is still validated. If validation fails, the shared path is
             // cleared and read back outside quit mode, and the export is abandoned in quit mode.
-            string strPackPath = WelroVexApp.GetMigApp().GetPackPath();
+            string strPackPath = ZwMigratorApp.GetMigApp().GetPackPath();
             if (!string.IsNullOrEmpty(strPackPath))
             {
-                if (!WelroVexApp.GetMigApp().ValidateExportPath(out strPackPath))
+                if (!ZwMigratorApp.GetMigApp().ValidateExportPath(out strPackPath))
                 {
-                    if (!WelroVexApp.GetMigApp().IsQuit)
+                    if (!ZwMigratorApp.GetMigApp().IsQuit)
                     {
                         PackPath = null;
                         strPackPath = this.PackPath;
@@ -401,20 +401,20 @@ namespace WelroVex
 
             // The callbacks check InvokeRequired because they can be called from another thread
             // once UseMultithread is set.
-            IZwAppConfigPacker packer = TheApp.Factory.CreatePacker(strPackPath, WelroVexApp.GetMigApp().MigrateContext, 5, prService);
+            IZwAppConfigPacker packer = TheApp.Factory.CreatePacker(strPackPath, ZwMigratorApp.GetMigApp().MigrateContext, 5, prService);
             packer.UseMultithread = true;
             packer.Packup();
         }
 
         private void Import()
         {
-            WelroVexApp.GetMigApp().MigrateContext.MigrationConfig = FileType.All;
+            ZwMigratorApp.GetMigApp().MigrateContext.MigrationConfig = FileType.All;
             string strPackPath = "";
             // If validation fails outside quit mode, the shared path is cleared and read back. In
             // quit mode, strPackPath keeps whatever validation returned.
-            if (!WelroVexApp.GetMigApp().ValidateImportPackFile(out strPackPath))
+            if (!ZwMigratorApp.GetMigApp().ValidateImportPackFile(out strPackPath))
             {
-                if (!WelroVexApp.GetMigApp().IsQuit)
+                if (!ZwMigratorApp.GetMigApp().IsQuit)
                 {
                     this.PackPath = null;
                     strPackPath = this.PackPath;
@@ -434,17 +434,17 @@ namespace WelroVex
                 new DelegateCancelProcedure(CancelPackingProcedureCallback),
                 new DelegateMigrateDone(this.MigrateDoneCallbacker));
 
-            IZwAppConfigDistributor distributor = WelroVexApp.GetMigApp().Factory.CreateDistributor(PackPath, WelroVexApp.GetMigApp().MigrateContext, prService);
+            IZwAppConfigDistributor distributor = ZwMigratorApp.GetMigApp().Factory.CreateDistributor(PackPath, ZwMigratorApp.GetMigApp().MigrateContext, prService);
             distributor.UseMultithread = true;
             distributor.Distribute();
         }
 
         private void Migrate()
         {
-            ZwCadVer fromVer = WelroVexApp.GetMigApp().FromVersion;
+            ZaldeLixVer fromVer = ZwMigratorApp.GetMigApp().FromVersion;
             // Only versions strictly between the Earlier and Later markers pass, so the handler
             // factories below never return null from here.
-            if (fromVer.key() <= WelroVex.ZwCadVer.Earlier.key() || fromVer.key() >= ZwCadVer.Later.key())
+            if (fromVer.key() <= WelroVex.ZaldeLixVer.Earlier.key() || fromVer.key() >= ZaldeLixVer.Later.key())
                 throw new ZwBase.LogicalException("", "", "unrecognized zwcad version");
 
             ProgressService prService = new ProgressService(0, 100, 1,
@@ -452,7 +452,7 @@ namespace WelroVex
                 new DelegateMigrateDone(this.MigrateDoneCallbacker));
 
             // Get Registry Entry path
-            string regPath = MigrateContext.ZwCadProductProfileRegistryEntry(fromVer, MigrateContext.CurrentLanguage);
+            string regPath = MigrateContext.ZaldeLixProductProfileRegistryEntry(fromVer, MigrateContext.CurrentLanguage);
             // The registry path is only checked for presence.
             if (string.IsNullOrEmpty(regPath))
                 throw new ZwBase.LogicalException(this.GetType().FullName, "Migrate", "unable to get registry entry point");
@@ -471,7 +471,7 @@ namespace WelroVex
             IAdditionalFilesMigrater addiHandler = GetAdditionalFilesMigrater(fromVer, MigrateContext, prService);
 
             // Registry settings from the migrate XML are applied before the Migrator starts.
-            MigrateRegistryUtility.SetRegisterFromConfig(MigrateContext, WelroVexXML.AcquireMigrateXML());
+            MigrateRegistryUtility.SetRegisterFromConfig(MigrateContext, ZwMigratorXML.AcquireMigrateXML());
 
             Migrator migrator = new Migrator(MigrateContext, profilesHandler, userConfigHandler, addiHandler);
             migrator.Migrate();
@@ -480,9 +480,9 @@ namespace WelroVex
         /// <summary>
         /// Returns null for Earlier or older versions; callers treat null as having no migrator.
         /// </summary>
-        protected IMigrateManifestHandler GetProfilesHandler(ZwCadVer fromVer, ProgressService ProgressSvc)
+        protected IMigrateManifestHandler GetProfilesHandler(ZaldeLixVer fromVer, ProgressService ProgressSvc)
         {
-            if (fromVer.key() > ZwCadVer.Earlier.key())
+            if (fromVer.key() > ZaldeLixVer.Earlier.key())
             {
                 IMigrateManifestHandler handler = new WelroVex.ManifestHandlers.ZWCADProfilesMigrateHandlers(fromVer, MigrateContext, ProgressSvc);
                 handler.InitializeHandlers();
@@ -491,9 +491,9 @@ namespace WelroVex
             return null;
         }
 
-        protected IMigrateManifestHandler GetUserConfigHandler(ZwCadVer fromVer, ProgressService ProgressSvc)
+        protected IMigrateManifestHandler GetUserConfigHandler(ZaldeLixVer fromVer, ProgressService ProgressSvc)
         {
-            if (fromVer.key() > ZwCadVer.Earlier.key())
+            if (fromVer.key() > ZaldeLixVer.Earlier.key())
             {
                 IMigrateManifestHandler handler = new WelroVex.ManifestHandlers.ZWCADUserConfigMigrateHandlersBase(fromVer, MigrateContext, ProgressSvc);
                 handler.InitializeHandlers();
@@ -506,9 +506,9 @@ namespace WelroVex
         /// Also null for Earlier or older versions, but Migrate passes the result on without
         /// checking it.
         /// </summary>
-        protected IAdditionalFilesMigrater GetAdditionalFilesMigrater(ZwCadVer fromVer, ZwCadMigrateContext ctx, ProgressService prService)
+        protected IAdditionalFilesMigrater GetAdditionalFilesMigrater(ZaldeLixVer fromVer, ZaldeLixMigrateContext ctx, ProgressService prService)
         {
-            if (fromVer.key() > ZwCadVer.Earlier.key())
+            if (fromVer.key() > ZaldeLixVer.Earlier.key())
             {
                 IAdditionalFilesMigrater addi = new ZWCADAdditionalFilesMigrater(fromVer, ctx, prService);
                 return addi;

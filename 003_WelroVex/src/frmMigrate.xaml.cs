@@ -7,7 +7,6 @@ using System.Windows.Markup;
 using System.Windows.Shell;
 
 using ZwBase;
-using PortableXMLLib;
 using WelroVex.Domian;
 
 namespace WelroVex
@@ -21,7 +20,7 @@ namespace WelroVex
 			set {}
 		}
 
-		public frmMigrate(ZwCadMigrateContext ctx)
+		public frmMigrate(ZaldeLixMigrateContext ctx)
 		{
 			// Controls must exist before resources, tags and handlers are attached. The context is
 			// stored before InitializeUIState, which throws without it.
@@ -33,7 +32,7 @@ namespace WelroVex
 			this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
 		}
 
-		private ZwCadMigrateContext m_migCtx = null;
+		private ZaldeLixMigrateContext m_migCtx = null;
 		private bool                m_bUserCheckSelAll = true;
 		/// <summary>
 		/// The window has no system title bar, so a left-button press on the custom header drags
@@ -173,7 +172,7 @@ namespace WelroVex
 			// otherwise.
 			if (m_migCtx == null) throw new ZwBase.LogicalException(this.GetType().FullName, 
 				"Initialize", "missing migrate context");
-			ZwCadMigrateContext.BasicProductInfo[] products = m_migCtx.InstalledProcucts;
+			ZaldeLixMigrateContext.BasicProductInfo[] products = m_migCtx.InstalledProcucts;
 			if (products == null)            throw new ZwBase.LogicalException(this.GetType().FullName,
 				"Initialize", "no product was installed");
 			// The combo box is laid out and then emptied, so each refresh starts from an empty
@@ -181,7 +180,7 @@ namespace WelroVex
 			this.cbInstalledProducts.UpdateLayout();
 			this.cbInstalledProducts.Items.Clear();
 			bool flagInconsistent = false;//current migrate from product is 64-bit whereas with earlier versions of zwcad,zwcad for maybe 32-bit or 64-bit
-			foreach (ZwCadMigrateContext.BasicProductInfo prod in products)
+			foreach (ZaldeLixMigrateContext.BasicProductInfo prod in products)
 			{
 				if(ZwMigratorApp.GetMigApp().IsPlugin)
 				{
@@ -325,7 +324,7 @@ namespace WelroVex
 			InstalledProductObject infItem = item == null ? null : item as InstalledProductObject;
 			if (infItem == null)
 				return FileType.Unkown;
-			ZwCadVer        v = infItem.Version;
+			ZaldeLixVer        v = infItem.Version;
 			AppLanguage     l = infItem.Language;
 			return  m_migCtx.GetMigratableTypes(v, l);
 		}
@@ -407,7 +406,7 @@ namespace WelroVex
 			{
 				ZwMigratorApp.GetMigApp().FromVersion = PluginHelper.GetMigPlugin().PluginVerToPlatVer(infoItem.Version);
 				//对应的平台未找到，则提示：
-				if (ZwMigratorApp.GetMigApp().FromVersion.value() == ZwCadVer.Unkown.value())
+				if (ZwMigratorApp.GetMigApp().FromVersion.value() == ZaldeLixVer.Unkown.value())
 				{
 					
 					throw new ZwBase.LogicalException(this.GetType().FullName,

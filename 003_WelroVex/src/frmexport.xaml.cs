@@ -22,9 +22,9 @@ namespace WelroVex {
             }
         }
 
-        private ZwCadMigrateContext m_migCtx = null;
+        private ZaldeLixMigrateContext m_migCtx = null;
 
-        public frmExport(ZwCadMigrateContext ctx) {
+        public frmExport(ZaldeLixMigrateContext ctx) {
             InitializeComponent();
             LoadDialogResources();
             // The context is stored after resources load but before the click handler is attached,

@@ -106,12 +106,12 @@ namespace EvviBex
                 }
 
                 // zwcad.exe
-                string sPath = distributor.MigrateContext.ZwCadProductInstallPath(distributor.Version, distributor.Language, false);
+                string sPath = distributor.MigrateContext.ZaldeLixProductInstallPath(distributor.Version, distributor.Language, false);
                 if ((string.IsNullOrEmpty(sPath)) ||
                     false == System.IO.Directory.Exists(sPath) ||
                     false == System.IO.File.Exists(sPath + "\\zwcad.exe"))
                 {
-                    ZwCadMigrateContext.BasicProductInfo info = distributor.MigrateContext.GetProductInfo(distributor.Version, distributor.Language);
+                    ZaldeLixMigrateContext.BasicProductInfo info = distributor.MigrateContext.GetProductInfo(distributor.Version, distributor.Language);
                     if (null == info)
                     {
                         throw new MissingApplicationInstallPathException(("ZWCAD"));
@@ -126,7 +126,7 @@ namespace EvviBex
                     distributor.ReplaceRecord.Add(distributor.OriginalInstallPath, sPath);
                 }
 
-                distributor.ReplaceRecord.Add("%RoamableRootFolder%", distributor.MigrateContext.ZwCadConfigFilesRoot(distributor.Version, distributor.Language, false));
+                distributor.ReplaceRecord.Add("%RoamableRootFolder%", distributor.MigrateContext.ZaldeLixConfigFilesRoot(distributor.Version, distributor.Language, false));
 
                 distributor.MigrateContext.ReplaceRecord = distributor.ReplaceRecord;
             }
@@ -195,8 +195,8 @@ namespace EvviBex
                 throw new Distributor.InvalidInputPackException(string.Format("unrecognized product version"));
             }
 
-            ZwCadVer ver = new ZwCadVer(Convert.ToInt32(ProductVerMgr.Instance().GetObject(sVersion)), sVersion);
-            AppLanguage language = AppLanguage.CHT;
+            ZaldeLixVer ver = new ZaldeLixVer(Convert.ToInt32(ProductVerMgr.Instance().GetObject(sVersion)), sVersion);
+            AppLanguage language = AppLanguage.unknow;
             if ((ver.key() == 0) ||
                 false == Enum.TryParse<AppLanguage>(sLanguage, out language))
             {
@@ -211,8 +211,8 @@ namespace EvviBex
 
             distributor.FromVersion = ver;
 
-            if ((ver.key() == ZwCadVer.Unkown.key()) ||
-                (distributor.Version.key() == ZwCadVer.Unkown.key()))
+            if ((ver.key() == ZaldeLixVer.Unkown.key()) ||
+                (distributor.Version.key() == ZaldeLixVer.Unkown.key()))
             {
                 throw new Distributor.InvalidInputPackException(string.Format(MigResourceUtil.GetString("InvaildPack"), (distributor.MigrateContext.CurrentDisplayName)));
             }
@@ -282,11 +282,11 @@ namespace EvviBex
                 throw new Distributor.InvalidInputPackException("missing user name");
             }
 
-            if (false == root.Attributs.ContainsKey(MigrateConstant.sPackerZwCADInstallPath))
+            if (false == root.Attributs.ContainsKey(MigrateConstant.sPackerZaldeLixInstallPath))
             {
                 throw new Distributor.InvalidInputPackException("missing install path");
             }
-            distributor.OriginalInstallPath = root.Attributs[MigrateConstant.sPackerZwCADInstallPath];
+            distributor.OriginalInstallPath = root.Attributs[MigrateConstant.sPackerZaldeLixInstallPath];
             if (string.IsNullOrEmpty(distributor.OriginalInstallPath))
             {
                 throw new Distributor.InvalidInputPackException("missing install path");
@@ -392,7 +392,7 @@ namespace EvviBex
                 FileType d1ype;
                 if (Enum.TryParse(fileTypeStr, out d1ype) && Enum.IsDefined(typeof(FileType), d1ype))
                 {
-                    if (d1ype.Equals(FileType.CommandAlias))
+                    if (d1ype.Equals(FileType.CmdAlias))
                     {
                         distributor.ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("ImportingFiles"), MigResourceUtil.GetString("MDLGCommandAlias")));
                         WelroVex.AdditionalFilesMigraterBase handler = new WelroVex.ZWCADAdditionalFilesMigrater(distributor.FromVersion, distributor.MigrateContext);
@@ -406,7 +406,7 @@ namespace EvviBex
                     WelroVex.FileExtensionType d2ype;
                     if (Enum.TryParse(fileTypeStr, out d2ype) && Enum.IsDefined(typeof(FileExtensionType), d2ype))
                     {
-                        if (d2ype.Equals(FileExtensionType.CUS))
+                        if (d2ype.Equals(FileExtensionType.StyleZus))
                         {
                             // CUS
                             distributor.ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("ImportingFiles"), MigResourceUtil.GetString("MDLGCustomItem")));
@@ -414,7 +414,7 @@ namespace EvviBex
                             handler.MigrateToNewStyleZusFiles(distributor.MigrateContext, strEntityRef, strAfterReplaced, true);
                             return;
                         }
-                        else if (d2ype.Equals(FileExtensionType.RBX))
+                        else if (d2ype.Equals(FileExtensionType.XrefDisplay))
                         {
                             // RBX
                             WelroVex.AdditionalFilesMigraterBase handler = new WelroVex.ZWCADAdditionalFilesMigrater(distributor.FromVersion, distributor.MigrateContext);
@@ -473,8 +473,7 @@ namespace EvviBex
                 // 计算迁移方式
                 MigrateMethod migMethod = distributor.GetMigMethodFromDirInfo(elm);
                 // 开始执行
-                if ((migMethod == MigrateMethod.Original)
-                    || (migMethod == MigrateMethod.OriginalOverWrite))
+                if (migMethod == MigrateMethod.Cover)
                 {
                     foreach (KeyValuePair<string, ZwXML.Element> pair in subElmDic)
                     {
@@ -506,10 +505,9 @@ namespace EvviBex
             // 计算迁移方式
             MigrateMethod migMethod = distributor.GetMigMethodFromDirInfo(elm);
             // 开始执行
-            if ((migMethod == MigrateMethod.Original)
-                || (migMethod == MigrateMethod.OriginalOverWrite))
+            if (migMethod == MigrateMethod.Cover)
             {
-                string sRegSubKey = distributor.MigrateContext.ZwCadProductSettingUserConfigRegistryEntry(distributor.Version, distributor.Language) + "\\Config";
+                string sRegSubKey = distributor.MigrateContext.ZaldeLixProductSettingUserConfigRegistryEntry(distributor.Version, distributor.Language) + "\\Config";
 
                 RegistryKey registry = null;
                 try
@@ -763,7 +761,7 @@ namespace EvviBex
                     // 文件原始存放路径
                     if (string.IsNullOrEmpty(sCurLocation))
                     {
-                        if (ft == FileType.CommonDoc)
+                        if (ft == FileType.CustomDictionary)
                         {
                             // Get the element list from distribute.xml
                             string sDefaultPath = ZwMigratorXML.AcquireMoudelDefaultLocationFromElmName(elm.Name);
@@ -904,22 +902,22 @@ namespace EvviBex
                                 }
                                 strMsg = string.Format("{0},{1},SrcFile:{2},DestFile:{3}", strMsg_temp, ZwMigratorApp.GetMigApp().Operation, strSrcFile, strFinalResult);
 
-                                ZwCadMigrateContext context = distributor.MigrateContext;
+                                ZaldeLixMigrateContext context = distributor.MigrateContext;
                                 if (ft == FileType.ToolPalette)
                                 {
                                     ToolPaletteFileHandler(strSrcFile, strFinalResult, context);
                                 }
-                                else if (ft == FileType.PC5)
+                                else if (ft == FileType.PlotConfig)
                                 {
                                     CommonLogic.CopyFile(strSrcFile, strFinalResult, bOverwriteWhenDistribute);
 
                                     ManifestHandlers.PlotConfigUpgradeHandler.ConvertPc5File(context, strFinalResult);
                                 }
-                                else if (ft == FileType.FontMapFile)
+                                else if (ft == FileType.FontReplaceMapping)
                                 {
                                     MigrateFileUtility.SimpleCombineMigrateFMP(context, strSrcFile, strFinalResult, bOverwriteWhenDistribute);
                                 }
-                                else if (ft == FileType.CommonDoc)
+                                else if (ft == FileType.CustomDictionary)
                                 {
                                     if (System.IO.Path.GetExtension(strSrcFile).ToLower() != ".cus")
                                     {
@@ -928,14 +926,11 @@ namespace EvviBex
                                     }
                                     CommonLogic.CopyFile(strSrcFile, strFinalResult, bOverwriteWhenDistribute);
                                 }
-                                else if (ft == FileType.MenuFile
-                                        || ft == FileType.Miscellaneous
-                                        || ft == FileType.EncodingFile
-                                        || ft == FileType.PlotStyle)
+                                else if (ft == FileType.Other || ft == FileType.PrintStyle)
                                 {
                                     CommonLogic.CopyFile(strSrcFile, strFinalResult, bOverwriteWhenDistribute);
                                 }
-                                else if (ft == FileType.MLeader)
+                                else if (ft == FileType.CUIX)
                                 {
                                     // cuix转换后，存放到临时目录，方便后续文件的对比
                                     string file = System.IO.Path.GetFileName(strFinalResult);
@@ -995,13 +990,13 @@ namespace EvviBex
             elm.Value = sDistributedPaths;
         }
 
-        private static void ToolPaletteFileHandler(string file, string destFile, WelroVex.ZwCadMigrateContext ctx)
+        private static void ToolPaletteFileHandler(string file, string destFile, WelroVex.ZaldeLixMigrateContext ctx)
         {
             try
             {
                 bool isDefaultPath = false;
 
-                var sPath = ctx.ZwCadConfigFilesRoot(ctx.CurrentVersion, ctx.CurrentLanguage) + "\\Support\\";
+                var sPath = ctx.ZaldeLixConfigFilesRoot(ctx.CurrentVersion, ctx.CurrentLanguage) + "\\Support\\";
                 {
                     if (System.IO.Path.GetDirectoryName(destFile).Trim('\\').Equals(sPath + "ToolPalette", StringComparison.CurrentCultureIgnoreCase))
                     {

@@ -7,7 +7,7 @@ using System.IO;
 using WelroVex;
 using WelroVex.Distributor;
 using WelroVex.ManifestHandlers;
-using ZwMigrator.MigrateManifastReader;
+using static WelroVex.MigrateManifastReader;
 
 using ZwXML;
 using ZwXMLWin;
@@ -24,7 +24,7 @@ namespace EvviBex
             m_distributor = distributor;
         }
 
-        protected static void DefaultBeginElmHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected static void DefaultBeginElmHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
         }
 
@@ -32,12 +32,12 @@ namespace EvviBex
         /// The default handler writes every element that has no specific handler straight into the
         /// current version's profile key, without appending and without any file copying.
         /// </summary>
-        protected static void DefaultManifestHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected static void DefaultManifestHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
-            MigrateRegistryUtility.WriteRegistry(ctx, elm, ctx.ZwCadProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), false, true);
+            MigrateRegistryUtility.WriteRegistry(ctx, elm, ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), false, true);
         }
 
-        public override ZwCadVer CurrentVersion
+        public override ZaldeLixVer CurrentVersion
         {
             get
             {
@@ -45,7 +45,7 @@ namespace EvviBex
             }
         }
 
-        public override ZwCadVer FromVersion
+        public override ZaldeLixVer FromVersion
         {
             get
             {
@@ -69,32 +69,32 @@ namespace EvviBex
             else
                 AddElmBeginHandler(ProfilePathes.sPlotConfigPath, new ManifastItemHandler(EatSubElmHandler));
 
-            if (ft.HasFlag(FileType.PMP))
+            if (ft.HasFlag(FileType.Pmp))
                 AddElmBeginHandler(ProfilePathes.sPMPPath, new ManifastItemHandler(HandlePMPDistributing));
             else
                 AddElmBeginHandler(ProfilePathes.sPMPPath, new ManifastItemHandler(EatSubElmHandler));
 
-            if (ft.HasFlag(FileType.Printstyle))
+            if (ft.HasFlag(FileType.PrintStyle))
                 AddElmBeginHandler(ProfilePathes.sPrintStylePath, new ManifastItemHandler(HandlePrintStyleDistributing));
             else
                 AddElmBeginHandler(ProfilePathes.sPrintStylePath, new ManifastItemHandler(EatSubElmHandler));
 
-            if (ft.HasFlag(FileType.TrueTypeFontsMapping) || 
-                    ft.HasFlag(FileType.LineTypeDefinition)
+            if (ft.HasFlag(FileType.FontAndShape) || 
+                    ft.HasFlag(FileType.Linetype)
                     || ft.HasFlag(FileType.MlineStyle)
-                    || ft.HasFlag(FileType.HatchPatterns)
-                    || ft.HasFlag(FileType.SystemConfig)
+                    || ft.HasFlag(FileType.PatternType)
+                    || ft.HasFlag(FileType.IniTypeSet)
                     || ft.HasFlag(FileType.SystemColor))
                 AddElmBeginHandler(ProfilePathes.sSearchPathPath, new ManifastItemHandler(HandleSearchPathDistributing));
             else
                 AddElmBeginHandler(ProfilePathes.sSearchPathPath, new ManifastItemHandler(EatSubElmHandler));
 
-            if (ft.HasFlag(FileType.FontsMapping))
+            if (ft.HasFlag(FileType.FontReplaceMapping))
                 AddElmBeginHandler(ProfilePathes.sFontMapPath, new ManifastItemHandler(HandleFontMapDistributing));
             else
                 AddElmBeginHandler(ProfilePathes.sFontMapPath, new ManifastItemHandler(EatSubElmHandler));
 
-            if (ft.HasFlag(FileType.Template))
+            if (ft.HasFlag(FileType.DWGTemplate))
                 AddElmBeginHandler(ProfilePathes.sTemplatePath, new ManifastItemHandler(HandleTemplateDistributing));
             else
                 AddElmBeginHandler(ProfilePathes.sTemplatePath, new ManifastItemHandler(EatSubElmHandler));
@@ -104,14 +104,14 @@ namespace EvviBex
             else
                 AddElmBeginHandler(ProfilePathes.sPlogStampPath, new ManifastItemHandler(EatSubElmHandler));
 
-            if (ft.HasFlag(FileType.DCTCUST))
+            if (ft.HasFlag(FileType.CustomDictionary))
                 AddElmBeginHandler(ProfilePathes.sDCTCUSTPath, new ManifastItemHandler(HandleDCTCUSTPathDestributing));
             else
                 AddElmBeginHandler(ProfilePathes.sDCTCUSTPath, new ManifastItemHandler(EatSubElmHandler));
 
             // The custom dictionary file path is controlled by the same DCTCUST flag as the
             // dictionary path.
-            if (ft.HasFlag(FileType.DCTCUST))
+            if (ft.HasFlag(FileType.CustomDictionary))
                 AddElmBeginHandler(ProfilePathes.sCustomCusFilePath, new ManifastItemHandler(HandleCustomDCTCUSTPathDestributing));
             else
                 AddElmBeginHandler(ProfilePathes.sCustomCusFilePath, new ManifastItemHandler(EatSubElmHandler));
@@ -177,7 +177,7 @@ namespace EvviBex
         /// Removing the children leaves the section empty. DistributeFileWithHintMsg then returns
         /// early for it and writes nothing to the registry.
         /// </summary>
-        protected void EatSubElmHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void EatSubElmHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (elm != null)
             {
@@ -185,17 +185,17 @@ namespace EvviBex
             }
         }
 
-        protected void IgnorePathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void IgnorePathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
         }
 
-        protected void WriteRegistry(ZwCadMigrateContext ctx, Element elm, bool isAppend = false)
+        protected void WriteRegistry(ZaldeLixMigrateContext ctx, Element elm, bool isAppend = false)
         {
-            MigrateRegistryUtility.WriteRegistry(ctx, elm, ctx.ZwCadProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), isAppend, true);
+            MigrateRegistryUtility.WriteRegistry(ctx, elm, ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), isAppend, true);
         }
 
         protected void DistributeFileWithHintMsg(
-                ZwCadMigrateContext ctx, Element elm, XMLPath xPath, string defaultDistributePath,
+                ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath, string defaultDistributePath,
                 FileType ft, string prMsg, string hintMsg, bool bIsFile, HandlePackedFileDelegate fileHandler, bool isAppend = false)
         {
             // The progress message is shown before the empty check, so the user still sees the
@@ -222,7 +222,7 @@ namespace EvviBex
             }
         }
 
-        protected void HandleToolPaletteDistributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandleToolPaletteDistributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
             if(ctx.MigrationConfig.HasFlag(FileType.ToolPalette))
@@ -235,7 +235,7 @@ namespace EvviBex
                     true);
         }
 
-        protected void HandlePlotConfigDistributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandlePlotConfigDistributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
             if (ctx.MigrationConfig.HasFlag(FileType.PlotConfig))
@@ -247,26 +247,26 @@ namespace EvviBex
                     "plotter file", false, null);
         }
 
-        protected void HandlePMPDistributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandlePMPDistributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
-            if (ctx.MigrationConfig.HasFlag(FileType.PMP))
+            if (ctx.MigrationConfig.HasFlag(FileType.Pmp))
                 DistributeFileWithHintMsg(
                     ctx, elm, xPath,
                     ctx.PmpPath(this.m_distributor.Version, this.m_distributor.Language),
-                    FileType.PMP,
+                    FileType.Pmp,
                     MigResourceUtil.GetString("MDLGPlotSetting"),
                     "PMP file", false, null);
         }
 
-        protected void HandlePrintStyleDistributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandlePrintStyleDistributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
-            if (ctx.MigrationConfig.HasFlag(FileType.Printstyle))
+            if (ctx.MigrationConfig.HasFlag(FileType.PrintStyle))
                 DistributeFileWithHintMsg(
                     ctx, elm, xPath,
                     ctx.PrintstylePath(this.m_distributor.Version, this.m_distributor.Language),
-                    FileType.Printstyle,
+                    FileType.PrintStyle,
                     MigResourceUtil.GetString("MDLGPrintStyle"),
                     "print style file", false, null);
         }
@@ -295,19 +295,19 @@ namespace EvviBex
                                 ext.Equals(".shp", StringComparison.CurrentCultureIgnoreCase)
                                 )
                             {
-                                if (!m_distributor.MigrateContext.MigrationConfig.HasFlag(FileType.TrueTypeFontsMapping))
+                                if (!m_distributor.MigrateContext.MigrationConfig.HasFlag(FileType.FontAndShape))
                                     continue;
                                 fileTypeName = MigResourceUtil.GetString("MDLGFontAndShapes");
                             }
                             else if (ext.Equals(".pat", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                if (!m_distributor.MigrateContext.MigrationConfig.HasFlag(FileType.HatchPatterns))
+                                if (!m_distributor.MigrateContext.MigrationConfig.HasFlag(FileType.PatternType))
                                     continue;
                                 fileTypeName = MigResourceUtil.GetString("MDLGHatchPatterns");
                             }
                             else if (ext.Equals(".lin", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                if (!m_distributor.MigrateContext.MigrationConfig.HasFlag(FileType.LineTypeDefinition))
+                                if (!m_distributor.MigrateContext.MigrationConfig.HasFlag(FileType.Linetype))
                                     continue;
                                 fileTypeName = MigResourceUtil.GetString("MDLGLinetype");
                             }
@@ -325,7 +325,7 @@ namespace EvviBex
                             }
                             else if (ext.Equals(".ini", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                if (!m_distributor.MigrateContext.MigrationConfig.HasFlag(FileType.SystemConfig))
+                                if (!m_distributor.MigrateContext.MigrationConfig.HasFlag(FileType.IniTypeSet))
                                     continue;
                                 fileTypeName = MigResourceUtil.GetString("MDLGIniTypeSet");
                             }
@@ -386,15 +386,15 @@ namespace EvviBex
             }
         }
 
-        protected void HandleSearchPathDistributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandleSearchPathDistributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
 
-            if (ctx.MigrationConfig.HasFlag(FileType.TrueTypeFontsMapping) 
-                    || ctx.MigrationConfig.HasFlag(FileType.LineTypeDefinition)
+            if (ctx.MigrationConfig.HasFlag(FileType.FontAndShape) 
+                    || ctx.MigrationConfig.HasFlag(FileType.Linetype)
                     || ctx.MigrationConfig.HasFlag(FileType.MlineStyle)
-                    || ctx.MigrationConfig.HasFlag(FileType.HatchPatterns)
-                    || ctx.MigrationConfig.HasFlag(FileType.SystemConfig)
+                    || ctx.MigrationConfig.HasFlag(FileType.PatternType)
+                    || ctx.MigrationConfig.HasFlag(FileType.IniTypeSet)
                     || ctx.MigrationConfig.HasFlag(FileType.SystemColor))
             {
                 // For TrueTypeFontsMapping|LineTypeDefinition|MlineStyle|HatchPatterns|SystemConfig|SystemColor
@@ -405,7 +405,7 @@ namespace EvviBex
 
                 HashSet<string> oldPaths = new HashSet<string>();
                 string oldSearchPath = string.Empty;
-                string migRegStr = ctx.ZwCadProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage);
+                string migRegStr = ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage);
 
                 if (!string.IsNullOrEmpty(migRegStr))
                 {
@@ -437,7 +437,7 @@ namespace EvviBex
                 // been replaced.
                 DistributeFileWithHintMsg(ctx, elm, xPath, 
                     ctx.SupportPath(this.m_distributor.Version, this.m_distributor.Language),
-                    FileType.TrueTypeFontsMapping,
+                    FileType.FontAndShape,
                     MigResourceUtil.GetString("MDLGFontAndShapes"),
                     "font and shape file", false, new HandlePackedFileDelegate(HandleFilesInSearchPath));
 
@@ -484,7 +484,7 @@ namespace EvviBex
             }
         }
 
-        protected void HandleFontMapDistributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandleFontMapDistributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
 
@@ -500,35 +500,35 @@ namespace EvviBex
             // separator, so it is expected to end in '\'.
             if (!string.IsNullOrEmpty(val) && string.IsNullOrEmpty(Path.GetDirectoryName(val)))
             {
-                string currentSupportRoot = ctx.ZwCadConfigFilesRoot(ctx.CurrentVersion, ctx.CurrentLanguage, true);
+                string currentSupportRoot = ctx.ZaldeLixConfigFilesRoot(ctx.CurrentVersion, ctx.CurrentLanguage, true);
                 if (!string.IsNullOrEmpty(currentSupportRoot))
                     val = currentSupportRoot + "Support\\" + val;
             }
 
             fontmap.SetAttribut(DistributLogic.sSubValueAttName, val);
 
-            if (ctx.MigrationConfig.HasFlag(FileType.FontsMapping))
+            if (ctx.MigrationConfig.HasFlag(FileType.FontReplaceMapping))
                 DistributeFileWithHintMsg(ctx, elm, xPath,
                     ctx.SupportPath(this.m_distributor.Version, this.m_distributor.Language),
-                    FileType.FontsMapping,
+                    FileType.FontReplaceMapping,
                     MigResourceUtil.GetString("MDLGFontReplaceMapping"),
                     "font mapping file",
                     true, null);
         }
 
-        protected void HandleTemplateDistributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandleTemplateDistributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
-            if (ctx.MigrationConfig.HasFlag(FileType.Template))
+            if (ctx.MigrationConfig.HasFlag(FileType.DWGTemplate))
                 DistributeFileWithHintMsg(
                     ctx, elm, xPath,
-                    ctx.ZwCadLocalConfigFilesRoot(this.m_distributor.Version, this.m_distributor.Language) + "\\Template",
-                    FileType.Template,
+                    ctx.ZaldeLixLocalConfigFilesRoot(this.m_distributor.Version, this.m_distributor.Language) + "\\Template",
+                    FileType.DWGTemplate,
                     MigResourceUtil.GetString("MDLGDWGTemplate"),
                     "template file", false, null);
         }
 
-        protected void HandleProfileStorageDistributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandleProfileStorageDistributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null || xPath == null) return;
             if (ctx.MigrationConfig.HasFlag(FileType.ProfileStorage))
@@ -541,7 +541,7 @@ namespace EvviBex
                     true, null);
         }
 
-        protected void HandleRegisteredToolsDistributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandleRegisteredToolsDistributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
             if (ctx.MigrationConfig.HasFlag(FileType.RegisteredTools))
@@ -553,7 +553,7 @@ namespace EvviBex
                     "registered tool file", false, null);
         }
 
-        protected void HandlePlotStampDistributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandlePlotStampDistributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
             if (ctx.MigrationConfig.HasFlag(FileType.PlotStamp))
@@ -566,31 +566,31 @@ namespace EvviBex
                     true, null);
         }
 
-        protected void HandleDCTCUSTPathDestributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandleDCTCUSTPathDestributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
-            if (ctx.MigrationConfig.HasFlag(FileType.DCTCUST))
+            if (ctx.MigrationConfig.HasFlag(FileType.CustomDictionary))
                 DistributeFileWithHintMsg(
                         ctx, elm, xPath, 
                         ctx.SupportPath(this.m_distributor.Version, this.m_distributor.Language),
-                        FileType.DCTCUST,
+                        FileType.CustomDictionary,
                         MigResourceUtil.GetString("MDLGCustomDictionary"),
                         "cus file", true, null);
         }
 
-        protected void HandleCustomDCTCUSTPathDestributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandleCustomDCTCUSTPathDestributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
-            if (ctx.MigrationConfig.HasFlag(FileType.DCTCUST))
+            if (ctx.MigrationConfig.HasFlag(FileType.CustomDictionary))
                 DistributeFileWithHintMsg(
                         ctx, elm, xPath,
                         ctx.SupportPath(this.m_distributor.Version, this.m_distributor.Language),
-                        FileType.DCTCUST,
+                        FileType.CustomDictionary,
                         MigResourceUtil.GetString("MDLGCustomDictionary"),
                         "cus file", true, null);
         }
 
-        protected void HandleCUIXPathDestributing(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void HandleCUIXPathDestributing(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null) return;
 

@@ -67,12 +67,12 @@ namespace EvviBex
 			PackerMyDocumentsPath = PackerMyDocumentsPath.Replace(@"/", @"\");
 			PackerMyDocumentsPath = PackerMyDocumentsPath.TrimEnd(new char[] { '\\' });
 			attrs.Add(MigrateConstant.sPackerMyDocuments, PackerMyDocumentsPath);
-			string PackerZwCADInstallPath = packer.MigrateContext.ZwCadProductInstallPath(packer.Version, packer.Language, false);
+			string PackerZwCADInstallPath = packer.MigrateContext.ZaldeLixProductInstallPath(packer.Version, packer.Language, false);
 			// Packing stops when the install folder is empty, missing, or lacks zwcad.exe, so an
 			// archive is never produced without a usable install path.
 			if (string.IsNullOrEmpty(PackerZwCADInstallPath) || !Directory.Exists(PackerZwCADInstallPath) || !File.Exists(PackerZwCADInstallPath + @"\zwcad.exe"))
 			{
-				ZwCadMigrateContext.BasicProductInfo info = packer.MigrateContext.GetProductInfo(packer.Version, packer.Language);
+				ZaldeLixMigrateContext.BasicProductInfo info = packer.MigrateContext.GetProductInfo(packer.Version, packer.Language);
 				// The exception uses the product's display name when product info is available,
 				// and the generic name otherwise.
 				if (info == null)
@@ -83,7 +83,7 @@ namespace EvviBex
 			// The install path gets the same slash conversion as the other folders but no
 			// trailing-separator trim. A stored trailing backslash is kept.
 			PackerZwCADInstallPath = PackerZwCADInstallPath.Replace(@"/", @"\");
-			attrs.Add(MigrateConstant.sPackerZwCADInstallPath, PackerZwCADInstallPath);
+			attrs.Add(MigrateConstant.sPackerZaldeLixInstallPath, PackerZwCADInstallPath);
 			attrs.Add(MigrateConstant.sPackerUserName, packer.MigrateContext.CurrentWindowUserName);
 			ZwXML.Element root = packer.DirectoryInfo.AddElement(MigrateConstant.sDirInfoTag, packer.DirectoryInfo.GenerateReasonableId(), MigrateConstant.sDirInfoRootName, attrs, null, null);
 		}

@@ -14,6 +14,7 @@ using WelroVex;
 using WelroVex.Packers;
 using WelroVex.ManifestHandlers;
 using ZwWinBase;
+using static WelroVex.MigrateManifastReader;
 
 namespace EvviBex
 {
@@ -35,14 +36,14 @@ namespace EvviBex
             m_packer = packer;
         }
 
-        public override ZwCadVer CurrentVersion
+        public override ZaldeLixVer CurrentVersion
         {
             get
             {
                 return WelroVex.ZwMigratorApp.GetMigApp().CurrentVersion;
             }
         }
-        public override ZwCadVer FromVersion
+        public override ZaldeLixVer FromVersion
         {
             get
             {
@@ -57,10 +58,10 @@ namespace EvviBex
                 return m_packer;
             }
         }
-        protected static void DefaultBeginElmHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected static void DefaultBeginElmHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
         }
-        protected static void DefaultManifestHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected static void DefaultManifestHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
         }
         public override void InitializeHandlers()
@@ -260,63 +261,63 @@ namespace EvviBex
 
                     // The file type only selects the log label. Files of types not listed here are
                     // still packed and recorded, just without an operation log line.
-                    if (ft == FileType.eToolpalette)
+                    if (ft == FileType.ToolPalette)
                     {
                         m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         MigResourceUtil.GetString("MDLGToolpalette"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
 
                     }
-                    else if (ft == FileType.eDWGTemplateFiles)
+                    else if (ft == FileType.DWGTemplate)
                     {
                         m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         MigResourceUtil.GetString("MDLGDWGTemplate"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
                     }
-                    else if (ft == FileType.eFontsAndShapes)//"Fonts And Shapes"
+                    else if (ft == FileType.FontAndShape)//"Fonts And Shapes"
                 {
                         m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         MigResourceUtil.GetString("MDLGFontAndShapes"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
                     }
-                    else if (ft ==  FileType.eLinetypes)//"Line Types",//*.lin
+                    else if (ft ==  FileType.Linetype)//"Line Types",//*.lin
                 {
                         m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         MigResourceUtil.GetString("MDLGLinetype"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
                     }
-                    else if (ft == FileType.eMlineStyle)//"mline Style",
+                    else if (ft == FileType.MlineStyle)//"mline Style",
             {
                         m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         MigResourceUtil.GetString("MDLGMlinestyle"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
                     }
-                    else if (ft == FileType.eHatchPatternFile)//"Hatch Pattern",//*.pat
+                    else if (ft == FileType.PatternType)//"Hatch Pattern",//*.pat
             {
                         m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         MigResourceUtil.GetString("MDLGHatchPatterns"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
                     }
-                    else if (ft == FileType.eInitTypeSetFile)//"zw ini Type set File",//*.ini
+                    else if (ft == FileType.IniTypeSet)//"zw ini Type set File",//*.ini
             {
                         m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         MigResourceUtil.GetString("MDLGIniTypeSet"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
                     }
-                    else if (ft == FileType.eSystemColor)
+                    else if (ft == FileType.SystemColor)
             {
                         m_packer.MigrateContext.LogMedia.RecordOperation(String.Format("{0},{1},File:{2}",
                             "SystemColor", ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
                     }
-                    else if (ft == FileType.ePrintStyle)//"Plot Style"
+                    else if (ft == FileType.PrintStyle)//"Plot Style"
             {
                         m_packer.MigrateContext.LogMedia.RecordOperation(String.Format("{0},{1},File:{2}",
                             MigResourceUtil.GetString("MDLGPrintStyle"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
                     }
-                    else if (ft == FileType.ePlotSettingFile || ft == FileType.ePMPFile)//"Plotter Configuration "  PMP Files
+                    else if (ft == FileType.PlotConfig || ft == FileType.Pmp)//"Plotter Configuration "  PMP Files
             {
                         m_packer.MigrateContext.LogMedia.RecordOperation(String.Format("{0},{1},File:{2}",
                             MigResourceUtil.GetString("MDLGPlotSetting"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
                     }
-                    else if (ft == FileType.eRegisteredTools)//"Registered Tools"
+                    else if (ft == FileType.RegisteredTools)//"Registered Tools"
             {
                         m_packer.MigrateContext.LogMedia.RecordOperation(String.Format("{0},{1},File:{2}",
                             "RegisteredTools", ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
                     }
-                    else if (ft == FileType.eDCTFile)//"Custom Dictionary"
+                    else if (ft == FileType.CustomDictionary)//"Custom Dictionary"
             {
                         m_packer.MigrateContext.LogMedia.RecordOperation(String.Format("{0},{1},File:{2}",
                             MigResourceUtil.GetString("MDLGCustomDictionary"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFileName), "Operation");
@@ -337,14 +338,14 @@ namespace EvviBex
                 // For example, "a&b.lin" becomes "a&amp;b.lin".
                 if (sUnhandledFileName.Contains("&") || sUnhandledFileName.Contains("<") || sUnhandledFileName.Contains(">") || sUnhandledFileName.Contains("\""))
                     sUnhandledFileName = sUnhandledFileName.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("'", "&apos;").Replace("\"", "&quot;"); 
-                AddFileElement(elm, MigrateMethod.eCopyFile,ft, sUnhandledFileName);
+                AddFileElement(elm, MigrateMethod.Cover,ft, sUnhandledFileName);
             }
         }
-        protected void HandlePlotConfigPacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandlePlotConfigPacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.ePlotSettingFile))
+            if (!ctx.MigrationConfig.HasFlag(FileType.PlotConfig))
                 return;
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("PackingFiles"), MigResourceUtil.GetString("MDLGPlotSetting")));
 
@@ -368,14 +369,14 @@ namespace EvviBex
                     continue;
                 if (string.IsNullOrEmpty(subelm.Attributs[sSubValueAttName]))
                     continue;
-                PackAndRecordFilesInPath(subelm,"*.pc5",FileType.ePlotSettingFile);
+                PackAndRecordFilesInPath(subelm,"*.pc5",FileType.PlotConfig);
             }
         }
-        protected void HandlePMPPacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandlePMPPacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.ePMPFile))
+            if (!ctx.MigrationConfig.HasFlag(FileType.Pmp))
                 return;
 
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("PackingFiles"), MigResourceUtil.GetString("MDLGPlotSetting")));
@@ -395,14 +396,14 @@ namespace EvviBex
                     continue;
                 if(string.IsNullOrEmpty(subelm.Attributs[sSubValueAttName]))
                     continue;
-                PackAndRecordFilesInPath(subelm, "*.pmp", FileType.ePMPFile);
+                PackAndRecordFilesInPath(subelm, "*.pmp", FileType.Pmp);
             }
         }
-        protected void HandlePrintStylePacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandlePrintStylePacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.ePrintStyle))
+            if (!ctx.MigrationConfig.HasFlag(FileType.PrintStyle))
                 return;
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("PackingFiles"), MigResourceUtil.GetString("MDLGPrintStyle")));
 
@@ -421,15 +422,15 @@ namespace EvviBex
                     continue;
                 if (string.IsNullOrEmpty(subelm.Attributs[sSubValueAttName]))
                     continue;
-                PackAndRecordFilesInPath(subelm, "*.ctb", FileType.ePrintStyle);
-                PackAndRecordFilesInPath(subelm, "*.stb", FileType.ePrintStyle);
+                PackAndRecordFilesInPath(subelm, "*.ctb", FileType.PrintStyle);
+                PackAndRecordFilesInPath(subelm, "*.stb", FileType.PrintStyle);
             }
         }
-        protected void HandleProfileStoragePacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandleProfileStoragePacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.eProfileStorageFile))
+            if (!ctx.MigrationConfig.HasFlag(FileType.ProfileStorage))
                 return;
             ProgressSvc.Notify("");
 
@@ -461,7 +462,7 @@ namespace EvviBex
                     m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         "ProfileStorage", ZwMigratorApp.GetMigApp().Operation.ToString(), sFullName), "Operation");
                     RecordFileHandled(sFullName);
-                    AddFileElement(subelm, MigrateMethod.eMergeDataFile,FileType.eProfileStorageFile,sFullName);
+                    AddFileElement(subelm, MigrateMethod.Formatter,FileType.ProfileStorage,sFullName);
                 }
             }
             catch (ZwException e)
@@ -473,11 +474,11 @@ namespace EvviBex
                 m_packer.HandleSysException(e);
             }
         }
-        protected void HandlePlotStampPacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandlePlotStampPacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if(ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.ePlotStampFile))
+            if (!ctx.MigrationConfig.HasFlag(FileType.PlotStamp))
                 return;
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("PackingFiles"), MigResourceUtil.GetString("MDLGPlotStamp")));
             // If no folder is given, the default location plus "mm.pss" is used. A bare file name
@@ -508,7 +509,7 @@ namespace EvviBex
                     m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         MigResourceUtil.GetString("MDLGPlotStamp"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFullName), "Operation");
                     RecordFileHandled(sFullName);
-                    AddFileElement(subelm, MigrateMethod.eCopyFile,FileType.ePlotStampFile,sFullName);
+                    AddFileElement(subelm, MigrateMethod.Cover,FileType.PlotStamp,sFullName);
                 }
             }
             catch (ZwException e)
@@ -520,11 +521,11 @@ namespace EvviBex
                 m_packer.HandleSysException(e);
             }
         }
-        protected void HandleRegisteredToolsPacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandleRegisteredToolsPacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.eRegisteredTools))
+            if (!ctx.MigrationConfig.HasFlag(FileType.RegisteredTools))
                 return;
             ProgressSvc.Notify("");
 
@@ -541,7 +542,7 @@ namespace EvviBex
             Element subelm = elm.SubElements.ElementAt( 0 ).Value;
             try
             {
-                PackAndRecordFilesInPath(subelm, "*.ztc", FileType.eRegisteredTools);
+                PackAndRecordFilesInPath(subelm, "*.ztc", FileType.RegisteredTools);
             }
             catch (ZwException e)
             {
@@ -552,11 +553,11 @@ namespace EvviBex
                 m_packer.HandleSysException(e);
             }
         }
-        protected void HandleTemplatePacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandleTemplatePacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.eDWGTemplateFiles))
+            if (!ctx.MigrationConfig.HasFlag(FileType.DWGTemplate))
                 return;
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("PackingFiles"), MigResourceUtil.GetString("MDLGDWGTemplate")));
 
@@ -584,16 +585,16 @@ namespace EvviBex
                     {
                         if(string.IsNullOrEmpty(sPattern))
                             continue;
-                        PackAndRecordFilesInPath(subelm, sPattern, FileType.eDWGTemplateFiles);
+                        PackAndRecordFilesInPath(subelm, sPattern, FileType.DWGTemplate);
                     }
                 }
             }
         }
-        protected void HandleToolPalettePacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandleToolPalettePacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.eToolpalette))
+            if (!ctx.MigrationConfig.HasFlag(FileType.ToolPalette))
                 return;
 
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("PackingFiles"), MigResourceUtil.GetString("MDLGToolpalette")));
@@ -620,7 +621,7 @@ namespace EvviBex
                 try
                 {
                     // Search ztc file in the folder and its subfolder
-                    PackAndRecordFilesInPath(subelm, "*.ztc", FileType.eToolpalette, SearchOption.AllDirectories); 
+                    PackAndRecordFilesInPath(subelm, "*.ztc", FileType.ToolPalette, SearchOption.AllDirectories); 
                     if (subelm.Attributs != null && subelm.Attributs.ContainsKey(sSubValueAttName))
                     {
                         string realPath = Rules.EntityRefToPunctuaton(subelm.Attributs[sSubValueAttName]);
@@ -636,12 +637,12 @@ namespace EvviBex
                             subelm.Attributs[sSubValueAttName] = Rules.PunctuatonToEntityRef(NewPthForJpeg);
                             if (Directory.Exists(NewPthForJpeg))
                             {
-                                PackAndRecordFilesInPath(subelm, "*.png", FileType.eToolpalette);
-                                PackAndRecordFilesInPath(subelm, "*.jpg", FileType.eToolpalette);
-                                PackAndRecordFilesInPath(subelm, "*.bmp", FileType.eToolpalette);
-                                PackAndRecordFilesInPath(subelm, "*.gif", FileType.eToolpalette);
-                                PackAndRecordFilesInPath(subelm, "*.tif", FileType.eToolpalette);
-                                PackAndRecordFilesInPath(subelm, "*.tiff", FileType.eToolpalette);
+                                PackAndRecordFilesInPath(subelm, "*.png", FileType.ToolPalette);
+                                PackAndRecordFilesInPath(subelm, "*.jpg", FileType.ToolPalette);
+                                PackAndRecordFilesInPath(subelm, "*.bmp", FileType.ToolPalette);
+                                PackAndRecordFilesInPath(subelm, "*.gif", FileType.ToolPalette);
+                                PackAndRecordFilesInPath(subelm, "*.tif", FileType.ToolPalette);
+                                PackAndRecordFilesInPath(subelm, "*.tiff", FileType.ToolPalette);
                             }
                         }
                         catch(Exception e)
@@ -665,18 +666,18 @@ namespace EvviBex
                 }
             }
         }
-        protected void HandleSearchPathPacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandleSearchPathPacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
             // The handler does nothing unless at least one of the file types found through search
             // paths is selected.
-            if (!ctx.MigrationConfig.HasFlag( FileType.eFontsAndShapes) &&
-                !ctx.MigrationConfig.HasFlag(FileType.eMlineStyle) &&
-                !ctx.MigrationConfig.HasFlag(FileType.eLinetypes) &&
-                !ctx.MigrationConfig.HasFlag(FileType.eHatchPatternFile) &&
-                !ctx.MigrationConfig.HasFlag(FileType.eInitTypeSetFile) &&
-                !ctx.MigrationConfig.HasFlag(FileType.eSystemColor)
+            if (!ctx.MigrationConfig.HasFlag( FileType.FontAndShape) &&
+                !ctx.MigrationConfig.HasFlag(FileType.MlineStyle) &&
+                !ctx.MigrationConfig.HasFlag(FileType.Linetype) &&
+                !ctx.MigrationConfig.HasFlag(FileType.PatternType) &&
+                !ctx.MigrationConfig.HasFlag(FileType.IniTypeSet) &&
+                !ctx.MigrationConfig.HasFlag(FileType.SystemColor)
                 )
                 return;
             ProgressSvc.Notify(MigResourceUtil.GetString("PackingSearchPathFiles"));
@@ -692,12 +693,12 @@ namespace EvviBex
             if(subeles == null)
                 return;
 
-            string strZWCadPath = ctx.ZwCadProductInstallPath(m_packer.Version, m_packer.Language, false);
+            string strZWCadPath = ctx.ZaldeLixProductInstallPath(m_packer.Version, m_packer.Language, false);
             // The install path must exist and contain zwcad.exe. Otherwise the export is aborted
             // with an exception naming the product, or "ZWCAD" when product info is unavailable.
             if (string.IsNullOrEmpty(strZWCadPath) || !Directory.Exists(strZWCadPath) || !File.Exists(strZWCadPath + @"\zwcad.exe"))
             {
-                ZwCadMigrateContext.BasicProductInfo info = ctx.GetProductInfo(m_packer.Version, m_packer.Language);
+                ZaldeLixMigrateContext.BasicProductInfo info = ctx.GetProductInfo(m_packer.Version, m_packer.Language);
                 if(info == null)
                     throw new MissingApplicationInstallPathException("ZWCAD");
                 throw new MissingApplicationInstallPathException(info.displayName);
@@ -711,47 +712,47 @@ namespace EvviBex
                 if (string.IsNullOrEmpty(subelm.Attributs[sSubValueAttName]))
                     continue;
                 //find zwcad default search path
-                if (!string.IsNullOrEmpty(strZWCadPath) && ctx.MigrationConfig.HasFlag(FileType.eFontsAndShapes) &&
+                if (!string.IsNullOrEmpty(strZWCadPath) && ctx.MigrationConfig.HasFlag(FileType.FontAndShape) &&
                     subelm.Value.ToLower().Contains(strZWCadPath.ToLower()))
                 {
-                    PackAndRecordFilesInPath(subelm, "*.shx", FileType.eFontsAndShapes);
-                    PackAndRecordFilesInPath(subelm, "*.shp", FileType.eFontsAndShapes);
+                    PackAndRecordFilesInPath(subelm, "*.shx", FileType.FontAndShape);
+                    PackAndRecordFilesInPath(subelm, "*.shp", FileType.FontAndShape);
                 }
                 else
                 {
-                    if (ctx.MigrationConfig.HasFlag(FileType.eFontsAndShapes))
+                    if (ctx.MigrationConfig.HasFlag(FileType.FontAndShape))
                     {
-                        PackAndRecordFilesInPath(subelm, "*.shx", FileType.eFontsAndShapes);
-                        PackAndRecordFilesInPath(subelm, "*.shp", FileType.eFontsAndShapes);
+                        PackAndRecordFilesInPath(subelm, "*.shx", FileType.FontAndShape);
+                        PackAndRecordFilesInPath(subelm, "*.shp", FileType.FontAndShape);
                     }
-                    if (ctx.MigrationConfig.HasFlag(FileType.eHatchPatternFile))
+                    if (ctx.MigrationConfig.HasFlag(FileType.PatternType))
                     {
-                        PackAndRecordFilesInPath(subelm, "*.pat", FileType.eHatchPatternFile);
+                        PackAndRecordFilesInPath(subelm, "*.pat", FileType.PatternType);
                     }
-                    if (ctx.MigrationConfig.HasFlag(FileType.eLinetypes))
+                    if (ctx.MigrationConfig.HasFlag(FileType.Linetype))
                     {
-                        PackAndRecordFilesInPath(subelm, "*.lin", FileType.eLinetypes);
+                        PackAndRecordFilesInPath(subelm, "*.lin", FileType.Linetype);
                     }
-                    if (ctx.MigrationConfig.HasFlag(FileType.eSystemColor))
+                    if (ctx.MigrationConfig.HasFlag(FileType.SystemColor))
                     {
-                        PackAndRecordFilesInPath(subelm, "*.acb", FileType.eSystemColor);
+                        PackAndRecordFilesInPath(subelm, "*.acb", FileType.SystemColor);
                     }
-                    if (ctx.MigrationConfig.HasFlag(FileType.eMlineStyle))
+                    if (ctx.MigrationConfig.HasFlag(FileType.MlineStyle))
                     {
-                        PackAndRecordFilesInPath(subelm, "*.mln", FileType.eMlineStyle);
+                        PackAndRecordFilesInPath(subelm, "*.mln", FileType.MlineStyle);
                     }
-                    if (ctx.MigrationConfig.HasFlag(FileType.eInitTypeSetFile))
+                    if (ctx.MigrationConfig.HasFlag(FileType.IniTypeSet))
                     {
-                        PackAndRecordFilesInPath(subelm, "*.ini", FileType.eInitTypeSetFile);
+                        PackAndRecordFilesInPath(subelm, "*.ini", FileType.IniTypeSet);
                     }
                 }
             }
         }
-        protected void HandleDCTCUSTPathPacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandleDCTCUSTPathPacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag( FileType.eDCTFile))
+            if (!ctx.MigrationConfig.HasFlag( FileType.CustomDictionary))
                 return;
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("PackingFiles"), MigResourceUtil.GetString("MDLGCustomDictionary")));
 
@@ -780,26 +781,26 @@ namespace EvviBex
                     m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         MigResourceUtil.GetString("MDLGCustomDictionary"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFullName), "Operation");
                     RecordFileHandled(sFullName);
-                    AddFileElement(subelm,MigrateMethod.eCopyFile,FileType.eDCTFile,sFullName);
+                    AddFileElement(subelm,MigrateMethod.Cover,FileType.CustomDictionary,sFullName);
                 }
 
                 // Spelling dictionaries under the install's Support\Spell folder are always added,
                 // even when the custom dictionary file was missing. They are searched recursively
                 // for the current version and language.
-                string dictionaryfolder = ctx.ZwCadProductInstallPath(ctx.CurrentVersion, ctx.CurrentLanguage, false) + @"\Support\Spell";
-                PackAndRecordFilesInPath(subelm,dictionaryfolder,"*.aff",FileType.eDCTFile,SearchOption.AllDirectories);
-                PackAndRecordFilesInPath(subelm, dictionaryfolder, "*.dic", FileType.eDCTFile, SearchOption.AllDirectories);
+                string dictionaryfolder = ctx.ZaldeLixProductInstallPath(ctx.CurrentVersion, ctx.CurrentLanguage, false) + @"\Support\Spell";
+                PackAndRecordFilesInPath(subelm,dictionaryfolder,"*.aff",FileType.CustomDictionary,SearchOption.AllDirectories);
+                PackAndRecordFilesInPath(subelm, dictionaryfolder, "*.dic", FileType.CustomDictionary, SearchOption.AllDirectories);
             }
             catch (Exception e)
             {
                 m_packer.HandleSysException(e);
             }
         }
-        protected void HandleCustomDCTCUSTPathPacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandleCustomDCTCUSTPathPacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.eDCTFile))
+            if (!ctx.MigrationConfig.HasFlag(FileType.CustomDictionary))
                 return;
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("PackingFiles"), MigResourceUtil.GetString("MDLGCustomDictionary")));
 
@@ -844,7 +845,7 @@ namespace EvviBex
                                         m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                                             MigResourceUtil.GetString("MDLGCustomDictionary"), ZwMigratorApp.GetMigApp().Operation.ToString(), sSearchFolder), "Operation");
                                         RecordFileHandled(sSearchFolder);
-                                        AddFileElement(subelm, MigrateMethod.eCopyFile, FileType.eDCTFile, sSearchFolder);
+                                        AddFileElement(subelm, MigrateMethod.Cover, FileType.CustomDictionary, sSearchFolder);
                                     }
                                 }
                                 catch(Exception e)
@@ -861,11 +862,11 @@ namespace EvviBex
                 m_packer.HandleSysException(e);
             }
         }
-        protected void HandleFontMapPacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandleFontMapPacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.eFontMapFile))
+            if (!ctx.MigrationConfig.HasFlag(FileType.FontReplaceMapping))
                 return;
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("PackingFiles"), MigResourceUtil.GetString("MDLGFontReplaceMapping")));
 
@@ -895,7 +896,7 @@ namespace EvviBex
                     m_packer.MigrateContext.LogMedia.RecordOperation(string.Format("{0},{1},File:{2}",
                         MigResourceUtil.GetString("MDLGFontReplaceMapping"), ZwMigratorApp.GetMigApp().Operation.ToString(), sFullName), "Operation");
                     RecordFileHandled(sFullName);
-                    AddFileElement(subelm, MigrateMethod.eCopyFile,FileType.eFontMapFile,sFullName);
+                    AddFileElement(subelm, MigrateMethod.Cover,FileType.FontReplaceMapping,sFullName);
                 }
             }
             catch (Exception e)
@@ -903,11 +904,11 @@ namespace EvviBex
                 m_packer.HandleSysException(e);
             }
         }
-        protected void HandleCUIXPacking(ZwCadMigrateContext ctx, Element elm, XMLPath path)
+        protected void HandleCUIXPacking(ZaldeLixMigrateContext ctx, Element elm, XMLPath path)
         {
             if (ctx == null || elm == null)
                 return;
-            if (!ctx.MigrationConfig.HasFlag(FileType.eCustomizationFile))
+            if (!ctx.MigrationConfig.HasFlag(FileType.CUIX))
                 return;
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("PackingFiles"), MigResourceUtil.GetString("MDLGCUIX")));
 
@@ -947,12 +948,12 @@ namespace EvviBex
                 }
                 // A manifest entry is added even when GetUnhandledFileName returned null or empty.
                 // This is unlike the other handlers, which record only what they packed.
-                AddFileElement(subelm, MigrateMethod.eCopyFile, FileType.eCustomizationFile, sFullName);
+                AddFileElement(subelm, MigrateMethod.Cover, FileType.CUIX, sFullName);
                 
                     // Extra customization files that belong to the main file are packed
                     // individually. A file already handled elsewhere is not compressed again, but
                     // it still gets its own manifest entry.
-                    List<string> listCuixfile = ctx.GetCustomCuixFile(sFullName);
+                    List<string> listCuixfile = ctx.GetCustomCuixFile(sFullName).ToList();
                     foreach (string file in listCuixfile)
                     {
                         if (!string.IsNullOrEmpty(file))
@@ -967,7 +968,7 @@ namespace EvviBex
                              MigResourceUtil.GetString("MDLGCUIX"), ZwMigratorApp.GetMigApp().Operation.ToString(), file), "Operation");
                                 RecordFileHandled(file);
                             }
-                            AddFileElement(subelm, MigrateMethod.eCopyFile, FileType.eCustomizationFile, file);
+                            AddFileElement(subelm, MigrateMethod.Cover, FileType.CUIX, file);
                         }
                     }
                 

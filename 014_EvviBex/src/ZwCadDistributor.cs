@@ -14,9 +14,9 @@ using WelroVex.Domian;
 using WelroVex.ManifestHandlers;
 
 using ZwBase;
-using ZwBase.Logger;
 
 using Path = System.IO.Path;
+using File = System.IO.File;
 
 namespace EvviBex
 {
@@ -26,14 +26,14 @@ namespace EvviBex
     /// </summary>
     class ZwCadDistributor : ZwAppConfigZipFileDistributorBase
     {
-        public ZwCadDistributor(String zipFile, string tmpPath, ZwCadMigrateContext ctx, ProgressService prService) : base(ctx, zipFile, tmpPath, prService) { }
+        public ZwCadDistributor(String zipFile, string tmpPath, ZaldeLixMigrateContext ctx, ProgressService prService) : base(ctx, zipFile, tmpPath, prService) { }
 
-        public override ZwCadVer Version
+        public override ZaldeLixVer Version
         {
             get { return ZwMigratorApp.GetMigApp().CurrentVersion; }
         }
 
-        public override ZwCadVer FromVersion { get; set; }
+        public override ZaldeLixVer FromVersion { get; set; }
 
         /// <summary>
         /// Order matters: the package must be extracted before its directory info is read, and the
@@ -112,13 +112,13 @@ namespace EvviBex
         protected override void ConfigCmdAliasDir(Element elm)
         {
             // Command aliases are skipped unless the user picked them in the migration config.
-            if (!this.MigrateContext.MigrationConfig.HasFlag(FileType.CMD_ALIAS)) return;
+            if (!this.MigrateContext.MigrationConfig.HasFlag(FileType.CmdAlias)) return;
 
             // 配置文件合法性检查
             if (elm == null || elm.Attributs == null) throw new InvalidArgException(GetType().FullName, "ConfigCmdAliasDir", "null menu directory information");
             // Only Direct and Replace methods are supported; any other method rejects the package.
             MigrateMethod mmth = GetMigMethodFromDirInfo(elm);
-            if (mmth == MigrateMethod.Direct || mmth == MigrateMethod.Replace) DistributLogic.ConfigSingleDirectBinFiles(this, elm, true, FileType.CMD_ALIAS.ToString());
+            if (mmth == MigrateMethod.Cover || mmth == MigrateMethod.DirectXML) DistributLogic.ConfigSingleDirectBinFiles(this, elm, true, FileType.CmdAlias.ToString());
             else throw new UnsupportedMigMethodException("unable to distribute command alias file");
         }
 
@@ -127,7 +127,7 @@ namespace EvviBex
             // 配置文件合法性检查
             if (elm == null || elm.Attributs == null) throw new InvalidArgException(GetType().FullName, "ConfigSmartMouseDir", "null menu directory information");
             MigrateMethod mmth = GetMigMethodFromDirInfo(elm);
-            if (mmth == MigrateMethod.Direct || mmth == MigrateMethod.Replace) DistributLogic.ConfigSingleDirectBinFiles(this, elm, true, FileExtensionType.SMART_MOSE.ToString());
+            if (mmth == MigrateMethod.Cover || mmth == MigrateMethod.DirectXML) DistributLogic.ConfigSingleDirectBinFiles(this, elm, true, FileExtensionType.SmartMouse.ToString());
             else throw new UnsupportedMigMethodException("unable to distribute smartMouse file");
         }
 
@@ -136,7 +136,7 @@ namespace EvviBex
             // 配置文件合法性检查
             if (elm == null || elm.Attributs == null) throw new InvalidArgException(GetType().FullName, "ConfigStyleZusDir", "null menu directory information");
             MigrateMethod mmth = GetMigMethodFromDirInfo(elm);
-            if (mmth == MigrateMethod.Direct || mmth == MigrateMethod.Replace) DistributLogic.ConfigSingleDirectBinFiles(this, elm, true, FileExtensionType.STYLE_ZUS.ToString());
+            if (mmth == MigrateMethod.Cover || mmth == MigrateMethod.DirectXML) DistributLogic.ConfigSingleDirectBinFiles(this, elm, true, FileExtensionType.StyleZus.ToString());
             else throw new UnsupportedMigMethodException("unable to distribute styleZus file");
         }
         
@@ -186,9 +186,9 @@ namespace EvviBex
                 }
             }
             
-            // The handler is built with ZwCadVer.Unkown and the destination path passed in by the
+            // The handler is built with ZaldeLixVer.Unkown and the destination path passed in by the
             // caller.
-            var handler = new ZWCADMigrateHandlersBase(ZwCadVer.Unkown, MigrateContext, ProgressSvc,path) ;
+            var handler = new ZWCADMigrateHandlersBase(ZaldeLixVer.Unkown, MigrateContext, ProgressSvc,path) ;
             MigrateManifastReader reader = new MigrateManifastReader(MigrateContext, handler);
             doc.Serialize(reader);
         }
@@ -198,7 +198,7 @@ namespace EvviBex
             // 配置文件合法性检查
             if (elm == null || elm.Attributs == null) throw new InvalidArgException(GetType().FullName, "ConfigXrefDisplayDir", "null menu directory information");
             MigrateMethod mmth = GetMigMethodFromDirInfo(elm);
-            if (mmth == MigrateMethod.Direct || mmth == MigrateMethod.Replace) DistributLogic.ConfigSingleDirectBinFiles(this, elm, true, FileExtensionType.XREF_DISPLAY.ToString());
+            if (mmth == MigrateMethod.Cover || mmth == MigrateMethod.DirectXML) DistributLogic.ConfigSingleDirectBinFiles(this, elm, true, FileExtensionType.XrefDisplay.ToString());
             else throw new UnsupportedMigMethodException("unable to distribute XrefDisplay file");
         }
 
@@ -224,7 +224,7 @@ namespace EvviBex
                         if (!MigrateContext.MigrationConfig.HasFlag(fileType)) continue;
 
                         // Of the selected types, only PROFILE_STORAGE is acted on here.
-                        if (fileType == FileType.PROFILE_STORAGE) DistributLogic.ConfigSettingProfileStorageDir(this, subElm);
+                        if (fileType == FileType.ProfileStorage) DistributLogic.ConfigSettingProfileStorageDir(this, subElm);
                     }
                     catch (Exception e)
                     {
@@ -237,14 +237,14 @@ namespace EvviBex
 
         protected override void ConfigLooseFilesDistribute(Element elm)
         {
-            if (!this.MigrateContext.MigrationConfig.HasFlag(FileType.LOOSE_FILES)) return;
+            if (!this.MigrateContext.MigrationConfig.HasFlag(FileType.LooseFiles)) return;
 
             // 配置文件合法性检查
             if (elm == null || elm.Attributs == null) throw new InvalidArgException(GetType().FullName, "ConfigCmdAliasDir", "null menu directory information");
             MigrateMethod mmth = GetMigMethodFromDirInfo(elm);
             // Loose files allow only the Direct method, unlike the other file sections, which also
             // accept Replace.
-            if (mmth == MigrateMethod.Direct) DistributLogic.ConfigMuiltyDirectBinFiles(this, elm, true);
+            if (mmth == MigrateMethod.Cover) DistributLogic.ConfigMuiltyDirectBinFiles(this, elm, true);
             else throw new UnsupportedMigMethodException("unable to distribute command alias file");
         }
 

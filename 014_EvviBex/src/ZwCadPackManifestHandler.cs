@@ -4,7 +4,6 @@ using System.IO;
 
 
 using ZwBase;
-using ZwBase.Logger;
 
 using ZwWinBase.FileSystem;
 
@@ -16,7 +15,6 @@ using ZwXMLWin;
 using Path = System.IO.Path;
 
 using WelroVex.Packers;
-using ZwXMLWin.SystemRegistries;
 
 namespace EvviBex
 {

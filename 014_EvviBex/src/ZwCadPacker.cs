@@ -4,16 +4,13 @@ using System.Text;
 using System.Xml;
 using System.IO;
 using WelroVex.Packers;
-using ZwMigrator.UnPacker;
 using ZwXML;
 using ZwWinBase;
 using System.IO.Compression;
 using System.Globalization;
 using ZwBase;
-using ZwMigrator.Core.Utilities.Operation;
 using WelroVex;
 using WelroVex.Domian;
-using WelroVex.Domian.OEMMigrate;
 
 namespace EvviBex
 {
@@ -43,7 +40,7 @@ namespace EvviBex
         /// <param name="zipFile">要创建的压缩文件全路径名</param>
         /// <param name="ctx">迁移服务提供的context</param>
         /// <param name="prService">进度窗服务</param>
-        public ZwCadPacker(String zipFile, ZwCadMigrateContext ctx, ProgressService prService)
+        public ZwCadPacker(String zipFile, ZaldeLixMigrateContext ctx, ProgressService prService)
             : base(ctx, zipFile, prService)
         {
 
@@ -51,7 +48,7 @@ namespace EvviBex
         #endregion;
 
         #region Override properties
-        public override ZwCadVer Version
+        public override ZaldeLixVer Version
         {
             get
             {
@@ -103,8 +100,8 @@ namespace EvviBex
             //record entry info and put entry info into dir
             //add profile dir record node
             Dictionary<String, String> profDirectAttri = new Dictionary<String, String>();
-            profDirectAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Xml.ToString());
-            profDirectAttri.Add(MigrateConstant.sSourceDataTypeName, FileType.Profile.ToString());
+            profDirectAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Registry.ToString());
+            profDirectAttri.Add(MigrateConstant.sSourceDataTypeName, FileType.ProfileRegistry.ToString());
 
             // This group node, tagged with the Xml method and Profile type, hangs under the
             // directory root. The item below is attached to it, so it must exist first.
@@ -113,7 +110,7 @@ namespace EvviBex
                 null, DirectoryInfo.Root);
 
             //add item
-            String upRegLoc = MigrateContext.ZwCadProductProfileRegistryEntry(Version, Language);
+            String upRegLoc = MigrateContext.ZaldeLixProductProfileRegistryEntry(Version, Language);
             Dictionary<String, String> itemDirectAttri = new Dictionary<String, String>();
             itemDirectAttri.Add(MigrateConstant.sSourceDataLocationName, upRegLoc);
             itemDirectAttri.Add(MigrateConstant.sEntryName, MigrateConstant.sProfileEntry);
@@ -170,8 +167,8 @@ namespace EvviBex
             Dictionary<String, String> xrefDirectAttri =
                 new Dictionary<String, String>();
 
-            xrefDirectAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Copy.ToString());
-            xrefDirectAttri.Add(MigrateConstant.sSourceDataTypeName, FileExtensionType.xrefdisp.ToString());
+            xrefDirectAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Cover.ToString());
+            xrefDirectAttri.Add(MigrateConstant.sSourceDataTypeName, FileExtensionType.XrefDisplay.ToString());
 
             xrefDirectAttri.Add(MigrateConstant.sEntryName, finalPath);
             // The item name is the file name without its extension, and the Copy method means the
@@ -223,8 +220,8 @@ namespace EvviBex
             Dictionary<String, String> smmDirectAttri =
                new Dictionary<String, String>();
 
-            smmDirectAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Copy.ToString());
-            smmDirectAttri.Add(MigrateConstant.sSourceDataTypeName, FileExtensionType.sm3.ToString());
+            smmDirectAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Cover.ToString());
+            smmDirectAttri.Add(MigrateConstant.sSourceDataTypeName, FileExtensionType.SmartMouse.ToString());
 
             smmDirectAttri.Add(MigrateConstant.sEntryName, finalPath);
             // The item is added directly under the root with Copy as the method and sm3 as the
@@ -248,7 +245,7 @@ namespace EvviBex
             String finalPath = null;
             // The dcl type name is used twice: as the folder prefix inside the archive and as the
             // source data type recorded in the directory item.
-            string finaEntry = FileExtensionType.dcl.ToString();
+            string finaEntry = FileExtensionType.OEMData.ToString();
             try
             {
                 OemResut oemResut = OEMHelper.GetOemResut();
@@ -277,7 +274,7 @@ namespace EvviBex
                 Dictionary<String, String> smmDirectAttri =
                       new Dictionary<String, String>();
 
-                smmDirectAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Copy.ToString());
+                smmDirectAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Cover.ToString());
                 smmDirectAttri.Add(MigrateConstant.sSourceDataTypeName, finaEntry);
                 smmDirectAttri.Add(MigrateConstant.sEntryName, finalPath);
                 this.DirectoryInfo.AddElement(MigrateConstant.sDirItemTag,
@@ -327,8 +324,8 @@ namespace EvviBex
             Dictionary<String, String> zusDirectAttri =
                    new Dictionary<String, String>();
 
-            zusDirectAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Copy.ToString());
-            zusDirectAttri.Add(MigrateConstant.sSourceDataTypeName, FileExtensionType.zus.ToString());
+            zusDirectAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Cover.ToString());
+            zusDirectAttri.Add(MigrateConstant.sSourceDataTypeName, FileExtensionType.StyleZus.ToString());
 
             zusDirectAttri.Add(MigrateConstant.sEntryName, finalPath);
             // The item is recorded under the root with Copy as the method and zus as the source
@@ -350,8 +347,8 @@ namespace EvviBex
             // afterwards.
             if (settingDoc != null)
             {
-                String valsetProfPath = MigrateContext.ZwCadProductSettingRegistryEntry(Version, Language);
-                BuildRegistryDir(settingDoc, FileExtensionType.cus,
+                String valsetProfPath = MigrateContext.ZaldeLixProductSettingRegistryEntry(Version, Language);
+                BuildRegistryDir(settingDoc, FileExtensionType.SettingsRegistry,
                     MigrateConstant.sSettingEntry, valsetProfPath);
             }
             else
@@ -365,8 +362,8 @@ namespace EvviBex
             // null.
             if (settingDoc != null)
             {
-                String etransmitRegPath = MigrateContext.ZwCadProductETransmitRegistryEntry(Version, Language);
-                BuildRegistryDir(settingDoc, FileExtensionType.txt,
+                String etransmitRegPath = MigrateContext.ZaldeLixProductETransmitRegistryEntry(Version, Language);
+                BuildRegistryDir(settingDoc, FileExtensionType.ETransmitRegistry,
                     MigrateConstant.sETansmitEntry, etransmitRegPath);
             }
             else
@@ -393,9 +390,9 @@ namespace EvviBex
             // nothing and adds no directory item.
             switch (fileType)
             {
-                case FileExtensionType.cus://setting
-                case FileExtensionType.txt://etransmit
-                    migMethod = MigrateMethod.Xml;
+                case FileExtensionType.SettingsRegistry://setting
+                case FileExtensionType.ETransmitRegistry://etransmit
+                    migMethod = MigrateMethod.Registry;
                     //record setting
                     ZipXMLStreamSerializer settingSerializer = new ZipXMLStreamSerializer(ZipStream,
                         entry, Encoding.Unicode);
@@ -468,9 +465,9 @@ namespace EvviBex
             Dictionary<String, String> filesToBackupAttri =
                 new Dictionary<String, String>();
 
-            filesToBackupAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Copy.ToString());
+            filesToBackupAttri.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Cover.ToString());
             // The item is recorded with Copy as the method and the Pgp file type.
-            filesToBackupAttri.Add(MigrateConstant.sSourceDataTypeName, FileType.Pgp.ToString());
+            filesToBackupAttri.Add(MigrateConstant.sSourceDataTypeName, FileType.CmdAlias.ToString());
 
             filesToBackupAttri.Add(MigrateConstant.sEntryName, finalPath);
             this.DirectoryInfo.AddElement(MigrateConstant.sDirItemTag,

@@ -15,11 +15,11 @@ namespace EvviBex
     /// </summary>
     class ZwcadBackupPacker : ZwCadPacker
     {
-        public ZwcadBackupPacker(String zipFile, ZwCadMigrateContext ctx, ProgressService prService): base(zipFile, ctx, prService)
+        public ZwcadBackupPacker(String zipFile, ZaldeLixMigrateContext ctx, ProgressService prService): base(zipFile, ctx, prService)
         {
         }
 
-        public override ZwCadVer Version
+        public override ZaldeLixVer Version
         {
             get { return ZwMigratorApp.GetMigApp().CurrentVersion; }
 
@@ -85,10 +85,10 @@ namespace EvviBex
         {
             // The false/true flags are passed through unchanged to the context; the root for each
             // search folder comes from the current version and language.
-            String ConfigPath = MigrateContext.ZwCadConfigFilesRoot(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, false);//%appdata%
-            String LocalConfigPath = MigrateContext.ZwCadLocalConfigFilesRoot(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, false);//%localappdata%
+            String ConfigPath = MigrateContext.ZaldeLixConfigFilesRoot(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, false);//%appdata%
+            String LocalConfigPath = MigrateContext.ZaldeLixLocalConfigFilesRoot(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, false);//%localappdata%
 
-            String ProductInstallPath = MigrateContext.ZwCadProductInstallPath(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, true);//产品目录下
+            String ProductInstallPath = MigrateContext.ZaldeLixProductInstallPath(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage, true);//产品目录下
             String strFontsPath = string.Empty;
             String colorPath = string.Empty;
             // With no install path the font and colour entries stay empty, and GetPathAllFiles
@@ -203,8 +203,8 @@ namespace EvviBex
         {
             // 添加杂散文件对应的Element节点
             var elmAttrs = new Dictionary<String, String>();
-            elmAttrs.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Direct.ToString());
-            elmAttrs.Add(MigrateConstant.sSourceDataTypeName, FileType.LOOSE_FILES.ToString());
+            elmAttrs.Add(MigrateConstant.sMigrateMethodName, MigrateMethod.Cover.ToString());
+            elmAttrs.Add(MigrateConstant.sSourceDataTypeName, FileType.LooseFiles.ToString());
             var looseFileElm = DirectoryInfo.AddElement(MigrateConstant.sLooseFilesTag, DirectoryInfo.GenerateReasonableId(), null, elmAttrs, null, DirectoryInfo.Root);
 
             foreach (String normalizedFile in handledFiles)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ZwBase.Logger;
 using WelroVex;
 using ZwXML;
 using ZwXMLWin;
@@ -15,15 +14,15 @@ namespace EvviBex
         /// Picks the packer by the app operation: a plain packer for backup or snapshot, the
         /// loose-file packer for a revert package, and null otherwise.
         /// </summary>
-        public IZwAppConfigPacker CreatePacker(string destination, ZwCadMigrateContext ctx, int comprQuality, ProgressService prService)
+        public IZwAppConfigPacker CreatePacker(string destination, ZaldeLixMigrateContext ctx, int comprQuality, ProgressService prService)
         {
             // The level is set on the app and on the packer.
             ZwMigratorApp.GetMigApp().SetCompressionLevel(comprQuality);
             // 生成备份包
-            if (ZwMigratorApp.GetMigApp().Operation == AppOperation.Backup || ZwMigratorApp.GetMigApp().Operation == AppOperation.Snapshot)
+            if (ZwMigratorApp.GetMigApp().Operation == AppOperation.Export || ZwMigratorApp.GetMigApp().Operation == AppOperation.SilentExport)
                 return new ZwCadPacker(destination, ctx, prService) { CompressLevel = comprQuality };
             // 生成还原包
-            else if (ZwMigratorApp.GetMigApp().Operation == AppOperation.RevertBackupPack)
+            else if (ZwMigratorApp.GetMigApp().Operation == AppOperation.Reset)
                 return new ZwcadBackupPacker(destination, ctx, prService) { CompressLevel = comprQuality };
             else return null;
         }
@@ -33,7 +32,7 @@ namespace EvviBex
         /// </summary>
         /// <param name="sourcePack"></param>
         /// <returns></returns>
-        public IZwAppConfigDistributor CreateDistributor(string sourcePack,ZwCadMigrateContext ctx, ProgressService prService)
+        public IZwAppConfigDistributor CreateDistributor(string sourcePack,ZaldeLixMigrateContext ctx, ProgressService prService)
         {
             String tempPath = Path.GetTempPath();
             // Trims the trailing separator before appending, so "C:\Temp\" becomes
@@ -53,7 +52,7 @@ namespace EvviBex
         /// </summary>
         /// <param name="profileDoc"></param>
         /// <param name="ctx"></param>
-        public void CreateRegRecord(Document profileDoc, ZwCadMigrateContext ctx)
+        public void CreateRegRecord(Document profileDoc, ZaldeLixMigrateContext ctx)
         {
             // Writes one log record per registry value under "Profiles", using its path attribute
             // as the starting key.
@@ -70,7 +69,7 @@ namespace EvviBex
         /// Recurses through entry elements, adding each entry's name to the key path, and logs item
         /// elements as values.
         /// </summary>
-        private void GetElement(Element profilesEle, String path, ZwCadMigrateContext ctx)
+        private void GetElement(Element profilesEle, String path, ZaldeLixMigrateContext ctx)
         {
             if (profilesEle.SubElements == null || profilesEle.SubElements.Count == 0) return;
             foreach (Element ele in profilesEle.SubElements.Values)

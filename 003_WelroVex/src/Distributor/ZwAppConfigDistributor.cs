@@ -4,7 +4,6 @@ namespace WelroVex.Distributor
     using System.Collections.Generic;
     using System.IO;
     using ZwBase;
-    using ZwBase.FileSystem;
     using ZwWinBase;
     using WelroVex.Domian;
 
@@ -34,12 +33,12 @@ namespace WelroVex.Distributor
 
         #region Properties
 
-        public abstract ZwCadVer Version
+        public abstract ZaldeLixVer Version
         {
             get;
         }
 
-        public abstract ZwCadVer FromVersion
+        public abstract ZaldeLixVer FromVersion
         {
             get;
             set;
@@ -55,7 +54,7 @@ namespace WelroVex.Distributor
         public static readonly int sBufferSize = 1024 * 64;
 
         private bool m_bUseMT = true;
-        private ZwCadMigrateContext m_migCtx = null;
+        private ZaldeLixMigrateContext m_migCtx = null;
         private ZwThreadWorker m_workThread = null;
         protected ZwXML.Document m_dirInfo = null;
         private ZwProfiles m_MigProfiles = null;
@@ -68,7 +67,7 @@ namespace WelroVex.Distributor
         /// </summary>
         /// <param name="ctx">迁移上下文</param>
         /// <param name="prService">用于保存回调信息</param>
-        public ZwAppConfigDistributorBase(ZwCadMigrateContext ctx, ProgressService prService)
+        public ZwAppConfigDistributorBase(ZaldeLixMigrateContext ctx, ProgressService prService)
         {
             m_migCtx = ctx;
             m_prService = prService;
@@ -115,7 +114,7 @@ namespace WelroVex.Distributor
 
         #region 目标信息
 
-        public ZwCadMigrateContext MigrateContext
+        public ZaldeLixMigrateContext MigrateContext
         {
             get{ return m_migCtx; }
         }
@@ -363,10 +362,10 @@ namespace WelroVex.Distributor
                             ConfigOemDataDir(dirInfo);
                             break;
                         case FileExtensionType.SettingsRegistry:
-                            ConfigRegistryDir(dirInfo, "Settings", MigrateContext.ZwCadProductSettingRegistryEntry(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage));
+                            ConfigRegistryDir(dirInfo, "Settings", MigrateContext.ZaldeLixProductSettingRegistryEntry(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage));
                             break;
                         case FileExtensionType.ETransmitRegistry:
-                            ConfigRegistryDir(dirInfo, "ETransmit", MigrateContext.ZwCadProductETransmitRegistryEntry(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage));
+                            ConfigRegistryDir(dirInfo, "ETransmit", MigrateContext.ZaldeLixProductETransmitRegistryEntry(MigrateContext.CurrentVersion, MigrateContext.CurrentLanguage));
                             break;
                     }
                 }
@@ -622,7 +621,7 @@ namespace WelroVex.Distributor
         /// </summary>
         /// <param name="zipFile">需要额外解压的文件名</param>
         /// <param name="tmpPath">解压到的位置</param>
-        public ZwAppConfigZipFileDistributorBase(ZwCadMigrateContext ctx, string zipFile, string tmpPath, ProgressService prService)
+        public ZwAppConfigZipFileDistributorBase(ZaldeLixMigrateContext ctx, string zipFile, string tmpPath, ProgressService prService)
             : base(ctx, prService)
         {
             ZwMigrateContext = ctx;
@@ -650,7 +649,7 @@ namespace WelroVex.Distributor
             }
         }
 
-        public ZwCadMigrateContext ZwMigrateContext { get => m_ctx; set => m_ctx = value; }
+        public ZaldeLixMigrateContext ZwMigrateContext { get => m_ctx; set => m_ctx = value; }
 
         /*
          * 
@@ -712,6 +711,6 @@ namespace WelroVex.Distributor
         private string m_zipFileName = null;
         private ZwFileDecompresser m_decompresser = null;
 
-        private ZwCadMigrateContext m_ctx = null;
+        private ZaldeLixMigrateContext m_ctx = null;
     }
 }

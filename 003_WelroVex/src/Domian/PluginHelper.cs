@@ -8,7 +8,6 @@ namespace WelroVex.Domian
     using Microsoft.Win32;
     using ZwBase;
     using ZwWinBase;
-    using ZwMigrator.Migrator.Plugin;
 
     /// <summary>
     /// Lazily created single instance that reads an add-on product's registration and product XML
@@ -24,7 +23,7 @@ namespace WelroVex.Domian
         {
             // The context starts with unknown version and language and an empty string; it is used
             // only to build the add-on's basic product info once detection succeeds.
-            ctx = new ZwCadMigrateContext(new ZwMigrateReporter(), ZwCadVer.Unkown, AppLanguage.unknow, "");
+            ctx = new ZaldeLixMigrateContext(new ZwMigrateReporter(), ZaldeLixVer.Unkown, AppLanguage.unknow, "");
         }
 
         /// <summary>
@@ -45,8 +44,8 @@ namespace WelroVex.Domian
         private readonly string sKeyPluginPath = "Plugin";
         private readonly string sOemDllName = OEMMigrate.assemblyName;
         private readonly string sKeyPorductInfoPath = "ProductInfo";
-        private ZwCadVer m_curVer = ZwCadVer.Unkown;
-        private ZwCadVer m_fromVer = ZwCadVer.Unkown;
+        private ZaldeLixVer m_curVer = ZaldeLixVer.Unkown;
+        private ZaldeLixVer m_fromVer = ZaldeLixVer.Unkown;
         private string m_PluginPath = string.Empty;
         private string m_ProductInfoPath = string.Empty;
         private XmlDocument m_CurrentProductXML = null;
@@ -54,10 +53,10 @@ namespace WelroVex.Domian
         private Dictionary<string, string> m_curResVerSionSetXml = new Dictionary<string, string>();
 
         //迁移器
-        private ZwCadMigrateContext ctx = null;
+        private ZaldeLixMigrateContext ctx = null;
 
         //当前版本插件信息
-        private ZwCadMigrateContext.BasicProductInfo m_CurBasicPluginProductInfo = null;
+        private ZaldeLixMigrateContext.BasicProductInfo m_CurBasicPluginProductInfo = null;
 
         #endregion
 
@@ -77,7 +76,7 @@ namespace WelroVex.Domian
         /// </summary>
         public bool IsPlugin { get => app.IsPlugin; private set => app.IsPlugin = value; }
 
-        public ZwCadVer CurrentVersion
+        public ZaldeLixVer CurrentVersion
         {
             get
             {
@@ -89,7 +88,7 @@ namespace WelroVex.Domian
             }
         }
 
-        public ZwCadVer FromVersion
+        public ZaldeLixVer FromVersion
         {
             get
             {
@@ -107,7 +106,7 @@ namespace WelroVex.Domian
         /// Setting this also sets IsPlugin, so a null value switches plugin mode off and a non-null
         /// one switches it on.
         /// </summary>
-        public ZwCadMigrateContext.BasicProductInfo CurBasicPluginProductInfo { get => m_CurBasicPluginProductInfo; 
+        public ZaldeLixMigrateContext.BasicProductInfo CurBasicPluginProductInfo { get => m_CurBasicPluginProductInfo; 
             private set 
             { 
                 m_CurBasicPluginProductInfo = value;
@@ -118,7 +117,7 @@ namespace WelroVex.Domian
         {
             get
             {
-                ZwCadMigrateContext.BasicProductInfo curInfo = m_CurBasicPluginProductInfo;
+                ZaldeLixMigrateContext.BasicProductInfo curInfo = m_CurBasicPluginProductInfo;
                 if (curInfo != null)
                     return curInfo.displayName;
                 else return string.Empty;
@@ -193,7 +192,7 @@ namespace WelroVex.Domian
             string aliasProductName = ZwProductXML.GetProductAliasName(sPluginPath, CurrentProductXML) + "_" + app.VerSuffix;
             // A missing key gives an empty string, and Convert.ToInt32 throws on an empty string
             // rather than returning 0.
-            ZwCadVer cadver = new ZwCadVer(Convert.ToInt32(GetObject(aliasProductName)), aliasProductName);
+            ZaldeLixVer cadver = new ZaldeLixVer(Convert.ToInt32(GetObject(aliasProductName)), aliasProductName);
             if (cadver.key() == 0)
             {
                 return;
@@ -273,7 +272,7 @@ namespace WelroVex.Domian
             return string.Empty;
         }
 
-        public string ProductID(ZwCadVer ver, AppLanguage lan)
+        public string ProductID(ZaldeLixVer ver, AppLanguage lan)
         {
             // A name containing "_SP" drops its last four characters before the language is added.
             // For example, "X_SP1" becomes "X" and then "X_zh_CN". This assumes the service-pack
@@ -292,14 +291,14 @@ namespace WelroVex.Domian
         /// </summary>
         /// <param name="ver"></param>
         /// <returns></returns>
-        public ZwCadVer PluginVerToPlatVer(ZwCadVer ver)
+        public ZaldeLixVer PluginVerToPlatVer(ZaldeLixVer ver)
         {
             string curver = ver.value();
             // GetObject never returns null, so only an empty or blank version string makes this
             // return early.
             if (string.IsNullOrWhiteSpace(curver) || GetObject(curver) == null)
             {
-                return ZwCadVer.Unkown;
+                return ZaldeLixVer.Unkown;
             }
 
             string strReplaceBA2 = ZwProductXML.GetProductAliasName(app.CurrentProduct, null);//主平台中产品名字的别名
@@ -322,18 +321,18 @@ namespace WelroVex.Domian
                         object3 = ProductVerMgr.Instance().GetObject(newver);
                         if (object3 == null)
                         {
-                            return ZwCadVer.Unkown;
+                            return ZaldeLixVer.Unkown;
                         }
-                        return new ZwCadVer(Convert.ToInt32(object3), newver);
+                        return new ZaldeLixVer(Convert.ToInt32(object3), newver);
                     }
                 }
                 else
                 {
-                    return new ZwCadVer(Convert.ToInt32(object3), newver);
+                    return new ZaldeLixVer(Convert.ToInt32(object3), newver);
                 }
             }
 
-            return ZwCadVer.Unkown;
+            return ZaldeLixVer.Unkown;
         }
 
 		#endregion

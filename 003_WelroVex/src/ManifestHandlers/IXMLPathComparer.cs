@@ -1,4 +1,4 @@
-using MigrateManifastReader;
+using static WelroVex.MigrateManifastReader;
 using System.Collections.Generic;
 using ZwXML;
 

@@ -35,7 +35,7 @@ namespace WelroVex.ManifestHandlers
             File.WriteAllText(pc5File, content);
         }
 
-        public static void ConvertPlotConfigFilesToCurrentVersion(ZwCadMigrateContext ctx, string plotConfigPath)
+        public static void ConvertPlotConfigFilesToCurrentVersion(ZaldeLixMigrateContext ctx, string plotConfigPath)
         {
             if (!Directory.Exists(plotConfigPath))
                 return;
@@ -50,10 +50,10 @@ namespace WelroVex.ManifestHandlers
             }
         }
 
-        public static void ConvertPc5File(ZwCadMigrateContext ctx, string pc5File)
+        public static void ConvertPc5File(ZaldeLixMigrateContext ctx, string pc5File)
         {
             // An unknown target version is skipped, because it cannot be compared by year.
-            if (ctx == null || ctx.CurrentVersion.key() == ZwCadVer.Unkown.key())
+            if (ctx == null || ctx.CurrentVersion.key() == ZaldeLixVer.Unkown.key())
                 return;
             if (MigrateFileUtility.IsZwCadVerGtYear(ctx.CurrentVersion, 2020))
             {

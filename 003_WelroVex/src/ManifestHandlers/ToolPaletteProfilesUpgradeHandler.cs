@@ -72,7 +72,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// 将工具选项板配置文件转换为2021格式
         /// </summary>
-        public static void ConvertZtcFilesToCurrentVersion(ZwCadMigrateContext ctx, string path)
+        public static void ConvertZtcFilesToCurrentVersion(ZaldeLixMigrateContext ctx, string path)
         {
             if(!Directory.Exists(path))
                 return;

@@ -8,9 +8,9 @@ namespace WelroVex.ManifestHandlers
 
     public abstract class ZWCADMigrateFuncManifestHandlerBase : ZWCADMigrateManifestHandlerBase
     {
-        private ZwCadVer m_handleVer = ZwCadVer.Unkown;
+        private ZaldeLixVer m_handleVer = ZaldeLixVer.Unkown;
 
-        protected ZwCadMigrateContext m_migctx = null;
+        protected ZaldeLixMigrateContext m_migctx = null;
 
         #region Func Handlers
 
@@ -81,7 +81,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// Loads the map for handleVer and fills the static paths before any handler runs.
         /// </summary>
-        public ZWCADMigrateFuncManifestHandlerBase(ZwCadVer handleVer, ZwCadMigrateContext ctx, ProgressService ProgressSvc, WelroVex.MigrateManifastReader.ManifastItemHandler hBegin
+        public ZWCADMigrateFuncManifestHandlerBase(ZaldeLixVer handleVer, ZaldeLixMigrateContext ctx, ProgressService ProgressSvc, WelroVex.MigrateManifastReader.ManifastItemHandler hBegin
                     , WelroVex.MigrateManifastReader.ManifastItemHandler hLine)
             : base(new WelroVex.MigrateManifastReader.ProfileXMLPathComparer(), ProgressSvc, hBegin, hLine)
         {
@@ -97,7 +97,7 @@ namespace WelroVex.ManifestHandlers
                         
         }
 
-        protected void SetMoudleRegisteName (ZwCadVer handleVer, ZwCadMigrateContext ctx)
+        protected void SetMoudleRegisteName (ZaldeLixVer handleVer, ZaldeLixMigrateContext ctx)
         {
             // Fields below are static, so each constructed handler reloads the migration map and
             // overwrites the paths every other handler sees.

@@ -12,7 +12,7 @@ namespace WelroVex.ManifestHandlers
     /// </summary>
     public class ZWCADProfilesMigrateHandlersBase : ZWCADMigrateFuncManifestHandlerBase
     {
-        public ZWCADProfilesMigrateHandlersBase(ZwCadVer handlerVer, ZwCadMigrateContext ctx, ProgressService ProgressSvc)
+        public ZWCADProfilesMigrateHandlersBase(ZaldeLixVer handlerVer, ZaldeLixMigrateContext ctx, ProgressService ProgressSvc)
             : base(handlerVer, ctx, ProgressSvc, DefaultBeginElmHandler, DefaultManifestHandler)
         {
         }
@@ -23,16 +23,16 @@ namespace WelroVex.ManifestHandlers
         {
         }
 
-        protected static void DefaultBeginElmHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected static void DefaultBeginElmHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
 
         }
 
-        protected static void DefaultManifestHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected static void DefaultManifestHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             // This is the fallback for manifest lines with no specific handler: the value is
             // written to the current version's profile key as it stands, with no path remapping.
-            MigrateRegistryUtility.WriteRegistry(ctx, elm, ctx.ZwCadProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), false, true);
+            MigrateRegistryUtility.WriteRegistry(ctx, elm, ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), false, true);
         }
         /// <summary>
         /// 写到配置注册表的guid路径下的原则
@@ -40,9 +40,9 @@ namespace WelroVex.ManifestHandlers
         /// </summary>
         /// <param name="ctx"></param>
         /// <param name="elm"></param>
-        protected void WriteRegistry(ZwCadMigrateContext ctx, Element elm)
+        protected void WriteRegistry(ZaldeLixMigrateContext ctx, Element elm)
         {
-            MigrateRegistryUtility.WriteRegistry(ctx, elm, ctx.ZwCadProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), false, true);
+            MigrateRegistryUtility.WriteRegistry(ctx, elm, ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), false, true);
         }
         /// <summary>
         /// 单一的写注册表并记录变更的路径
@@ -50,7 +50,7 @@ namespace WelroVex.ManifestHandlers
         /// <param name="ctx"></param>
         /// <param name="elm"></param>
         /// <param name="xPath"></param>
-        protected void SimpleWriteRegistryHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void SimpleWriteRegistryHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null)
                 return;
@@ -88,7 +88,7 @@ namespace WelroVex.ManifestHandlers
         /// <param name="searchExt"></param>
         /// <param name="toPath"></param>
         /// <param name="bOverWrite"></param>
-        protected bool SimpleSearchPathCopyFileHandler(ZwCadMigrateContext ctx, string searchPath, FileType ft, string searchExt, SearchOption so, out string toPath, bool bOverWrite)
+        protected bool SimpleSearchPathCopyFileHandler(ZaldeLixMigrateContext ctx, string searchPath, FileType ft, string searchExt, SearchOption so, out string toPath, bool bOverWrite)
         {
             toPath = string.Empty;
             if (ctx == null || string.IsNullOrEmpty(searchPath) || string.IsNullOrEmpty(searchExt))
@@ -182,7 +182,7 @@ namespace WelroVex.ManifestHandlers
             }
             return true;
         }
-        protected bool SimpleSearchPathCopyFileHandler(ZwCadMigrateContext ctx, string searchPath, FileType ft, string[] searchExt, SearchOption so, out string toPath, bool bOverWrite)
+        protected bool SimpleSearchPathCopyFileHandler(ZaldeLixMigrateContext ctx, string searchPath, FileType ft, string[] searchExt, SearchOption so, out string toPath, bool bOverWrite)
         {
             toPath = string.Empty;
             // Empty extensions inside the array are skipped one by one. A null array is rejected
@@ -304,7 +304,7 @@ namespace WelroVex.ManifestHandlers
             }
             return true;
         }
-        protected void SimpleSearchPathCopyFileHandler(ZwCadMigrateContext ctx, Element elm, FileType ft, string searchExt, SearchOption so, bool bOverWrite)
+        protected void SimpleSearchPathCopyFileHandler(ZaldeLixMigrateContext ctx, Element elm, FileType ft, string searchExt, SearchOption so, bool bOverWrite)
         {
             if (ctx == null || elm == null || string.IsNullOrEmpty(searchExt))
                 return;
@@ -325,7 +325,7 @@ namespace WelroVex.ManifestHandlers
                 }
             }
         }
-        protected void SimpleSearchPathCopyFileHandler(ZwCadMigrateContext ctx, Element elm, FileType ft, string[] searchExt, SearchOption so, bool bOverWrite)
+        protected void SimpleSearchPathCopyFileHandler(ZaldeLixMigrateContext ctx, Element elm, FileType ft, string[] searchExt, SearchOption so, bool bOverWrite)
         {
             if (ctx == null || elm == null)
                 return;
@@ -350,7 +350,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// 把配置工具箱合并升级到当前版本
         /// </summary>
-        protected bool ToolPalettesCombineMigrateHandler(ZwCadMigrateContext ctx, string searchPath, FileType ft, string searchExt, SearchOption so, string toPath, bool bOverWrite, bool isCustom, string initPlguinToolpalettePath = "")
+        protected bool ToolPalettesCombineMigrateHandler(ZaldeLixMigrateContext ctx, string searchPath, FileType ft, string searchExt, SearchOption so, string toPath, bool bOverWrite, bool isCustom, string initPlguinToolpalettePath = "")
         {
 
             if (ctx == null || string.IsNullOrEmpty(searchPath) || string.IsNullOrEmpty(searchExt))
@@ -427,19 +427,19 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// 拷贝用户自定义的文件SPELL
         /// </summary>
-        private void DCTCUSTSpellPathHandler(ZwCadMigrateContext ctx)
+        private void DCTCUSTSpellPathHandler(ZaldeLixMigrateContext ctx)
         {
             if (ctx == null)
                 return;
-            ZwCadVer oldVer = ZwMigratorApp.GetMigApp().FromVersion;
-            ZwCadVer newVer = ctx.CurrentVersion;
+            ZaldeLixVer oldVer = ZwMigratorApp.GetMigApp().FromVersion;
+            ZaldeLixVer newVer = ctx.CurrentVersion;
             // The source and target are the install folders of the old and new versions, not the
             // roaming profile folders.
-            string fromPath = ctx.ZwCadProductInstallPath(oldVer, ctx.CurrentLanguage, false) + "\\Support\\Spell";
-            string destPath = ctx.ZwCadProductInstallPath(newVer, ctx.CurrentLanguage, false) + "\\Support\\Spell";
+            string fromPath = ctx.ZaldeLixProductInstallPath(oldVer, ctx.CurrentLanguage, false) + "\\Support\\Spell";
+            string destPath = ctx.ZaldeLixProductInstallPath(newVer, ctx.CurrentLanguage, false) + "\\Support\\Spell";
             SearchAndCopyFiles(ctx, fromPath, destPath, sDicExts, SearchOption.AllDirectories, true);
         }
-        private void CustomDCTCUSTPathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        private void CustomDCTCUSTPathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null)
                 return;
@@ -517,7 +517,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// 一些指定路径存储的模块的迁移公共方法
         /// </summary>
-        protected void SpecifiedPathMoudleCommonHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath, string[] searchExt, FileType ft, SearchOption so)
+        protected void SpecifiedPathMoudleCommonHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath, string[] searchExt, FileType ft, SearchOption so)
         {
             string registryValue = ZwMigratorXML.AcquireMoudelDefaultLocationFromElmName(elm.Name);
 
@@ -552,7 +552,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// 自定义词典文件单独处理
         /// </summary>
-        protected void DCTCUSTPathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void DCTCUSTPathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null)
                 return;
@@ -610,7 +610,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// 一些指定路径存储的模块的迁移公共方法
         /// </summary>
-        protected void SpecifiedPathMoudleCommonHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath, string searchExt, FileType ft, SearchOption so)
+        protected void SpecifiedPathMoudleCommonHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath, string searchExt, FileType ft, SearchOption so)
         {
             string registryValue = ZwMigratorXML.AcquireMoudelDefaultLocationFromElmName(elm.Name);
 
@@ -638,7 +638,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// PlotConfigurations功能里的Driver Search Path下的*.pc5文件拷贝并升级到当前版本
         /// </summary>
-        protected void PlotConfigPathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void PlotConfigPathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
 
             if (!ctx.MigrationConfig.HasFlag(FileType.PlotConfig))
@@ -652,7 +652,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// pmp文件拷贝
         /// </summary>
-        protected void PMPPathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void PMPPathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (!ctx.MigrationConfig.HasFlag(FileType.Pmp))
                 return;
@@ -661,7 +661,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// 打印样式路径处理
         /// </summary>
-        protected void PrintStylePathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void PrintStylePathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (!ctx.MigrationConfig.HasFlag(FileType.PrintStyle))
                 return;
@@ -692,18 +692,18 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// 配置目录的拷贝操作
         /// </summary>
-        protected void ProfileStoragePathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void ProfileStoragePathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (!ctx.MigrationConfig.HasFlag(FileType.ProfileStorage))
                 return;
             // An empty message still goes through the progress service before copying.
             ProgressSvc.Notify("");
             MigrateFileUtility.SimpleDirectPathCopyFileAndWriteRegistry(ctx, FromVersion, CurrentVersion, elm, FileType.ProfileStorage,
-                true, ctx.ZwCadProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage));
+                true, ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage));
         }
 
 
-        protected void TemplatePathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void TemplatePathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (!ctx.MigrationConfig.HasFlag(FileType.DWGTemplate))
                 return;
@@ -719,7 +719,7 @@ namespace WelroVex.ManifestHandlers
         /// <param name="fileType"></param>
         /// <param name="so"></param>
         /// <param name="bOverWrite"></param>
-        protected void SearchAndCopyFiles(ZwCadMigrateContext ctx, string fromPath, string toPath, string[] fileType, SearchOption so, bool bOverWrite)
+        protected void SearchAndCopyFiles(ZaldeLixMigrateContext ctx, string fromPath, string toPath, string[] fileType, SearchOption so, bool bOverWrite)
         {
             if (string.IsNullOrEmpty(fromPath) || string.IsNullOrEmpty(toPath) || fileType == null)
                 return;
@@ -834,7 +834,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// 简单的合并升级操作
         /// </summary>
-        protected void SimpleCombineMigrateToNewVersion(ZwCadMigrateContext ctx, string fromPath, string toPath, string[] fileType, SearchOption so, bool bOverWrite)
+        protected void SimpleCombineMigrateToNewVersion(ZaldeLixMigrateContext ctx, string fromPath, string toPath, string[] fileType, SearchOption so, bool bOverWrite)
         {
             if (string.IsNullOrEmpty(fromPath) || string.IsNullOrEmpty(toPath) || fileType == null)
                 return;
@@ -914,7 +914,7 @@ namespace WelroVex.ManifestHandlers
         /// <summary>
         /// 检索路径处理
         /// </summary>
-        protected void SearchPathPathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void SearchPathPathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (ctx == null || elm == null || string.IsNullOrEmpty(elm.Value))
                 return;
@@ -978,7 +978,7 @@ namespace WelroVex.ManifestHandlers
         /// <param name="ctx"></param>
         /// <param name="elm"></param>
         /// <param name="xPath"></param>
-        protected void FontMapPathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void FontMapPathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (!ctx.MigrationConfig.HasFlag(FileType.FontReplaceMapping))
                 return;
@@ -997,7 +997,7 @@ namespace WelroVex.ManifestHandlers
             //对于安装目录下的文件处理
             if (string.IsNullOrEmpty(directoryName))
             {
-                string externalPath = ctx.ZwCadConfigFilesRoot(FromVersion, ctx.CurrentLanguage, true);
+                string externalPath = ctx.ZaldeLixConfigFilesRoot(FromVersion, ctx.CurrentLanguage, true);
                 if (!string.IsNullOrEmpty(externalPath))
                 {
                     // externalPath is assumed to end with a separator, since "Support\" is
@@ -1008,24 +1008,24 @@ namespace WelroVex.ManifestHandlers
             elm.Value = attrPath;
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("MigratingFiles"), MigResourceUtil.GetString("MDLGFontReplaceMapping")));
             MigrateFileUtility.SimpleDirectPathCopyFileAndWriteRegistry(ctx, FromVersion, CurrentVersion, elm, FileType.FontReplaceMapping,
-                true, ctx.ZwCadProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage));
+                true, ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage));
         }
         /// <summary>
         /// 打印戳文件拷贝
         /// </summary>
-        protected void PlogStampPathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void PlogStampPathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
             if (!ctx.MigrationConfig.HasFlag(FileType.PlotStamp))
                 return;
             ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("MigratingFiles"), MigResourceUtil.GetString("MDLGPlotStamp")));
             MigrateFileUtility.SimpleDirectPathCopyFileAndWriteRegistry(ctx, FromVersion, CurrentVersion, elm, FileType.PlotStamp,
-                true, ctx.ZwCadProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage));
+                true, ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage));
         }
 
         /// <summary>
         /// 忽略一些manifest文件中的一些节点
         /// </summary>
-        protected void IgnorePathHandler(ZwCadMigrateContext ctx, Element elm, XMLPath xPath)
+        protected void IgnorePathHandler(ZaldeLixMigrateContext ctx, Element elm, XMLPath xPath)
         {
 
         }
@@ -1076,13 +1076,13 @@ namespace WelroVex.ManifestHandlers
             AddElmBeginHandler(m_MenuLoadPath, ignorePathHandler);
             AddElmBeginHandler(m_StartupPath, ignorePathHandler);
         }
-        public override ZwCadVer CurrentVersion
+        public override ZaldeLixVer CurrentVersion
         {
             get { return ZwMigratorApp.GetMigApp().CurrentVersion; }
 
 
         }
-        public override ZwCadVer FromVersion
+        public override ZaldeLixVer FromVersion
         {
             get { return ZwMigratorApp.GetMigApp().FromVersion; }
         }

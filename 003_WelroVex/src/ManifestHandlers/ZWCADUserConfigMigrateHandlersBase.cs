@@ -5,7 +5,7 @@ namespace WelroVex.ManifestHandlers
 
     public class ZWCADUserConfigMigrateHandlersBase : ZWCADMigrateFuncManifestHandlerBase
     {
-        public ZWCADUserConfigMigrateHandlersBase(ZwCadVer handleVer, ZwCadMigrateContext ctx, ProgressService ProgressSvc)
+        public ZWCADUserConfigMigrateHandlersBase(ZaldeLixVer handleVer, ZaldeLixMigrateContext ctx, ProgressService ProgressSvc)
             : base(handleVer, ctx, ProgressSvc, new WelroVex.MigrateManifastReader.ManifastItemHandler(DefaultBeginElmHandler), new WelroVex.MigrateManifastReader.ManifastItemHandler(DefaultManifestHandler))
         {
 
@@ -13,7 +13,7 @@ namespace WelroVex.ManifestHandlers
 
         #region ProfileStorage
 
-        protected void ProfileStoragePathHandler(ZwCadMigrateContext ctx, ZwXML.Element elm, XMLPath xPath)
+        protected void ProfileStoragePathHandler(ZaldeLixMigrateContext ctx, ZwXML.Element elm, XMLPath xPath)
         {
 			// Both the context and the element are needed to resolve the source path and the
 			// registry target.
@@ -21,19 +21,19 @@ namespace WelroVex.ManifestHandlers
             ProgressSvc.Notify("");
 			// Copies profile storage from the old version's location and records the new path
 			// under the current version's user-config registry entry.
-			MigrateFileUtility.SimpleDirectPathCopyFileAndWriteRegistry(ctx, FromVersion, CurrentVersion, elm, FileType.ProfileStorage, true, ctx.ZwCadProductSettingUserConfigRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage));
+			MigrateFileUtility.SimpleDirectPathCopyFileAndWriteRegistry(ctx, FromVersion, CurrentVersion, elm, FileType.ProfileStorage, true, ctx.ZaldeLixProductSettingUserConfigRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage));
 		}
 
         #endregion
 
-        protected static void DefaultManifestHandler(ZwCadMigrateContext ctx, ZwXML.Element elm, XMLPath xPath)
+        protected static void DefaultManifestHandler(ZaldeLixMigrateContext ctx, ZwXML.Element elm, XMLPath xPath)
         {
             // Every manifest line without its own handler is written under the user-config
             // registry entry for the current version and language.
-            MigrateRegistryUtility.WriteRegistry(ctx, elm, ctx.ZwCadProductSettingUserConfigRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), false, true);
+            MigrateRegistryUtility.WriteRegistry(ctx, elm, ctx.ZaldeLixProductSettingUserConfigRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), false, true);
         }
 
-	    protected static void DefaultBeginElmHandler(ZwCadMigrateContext ctx, ZwXML.Element elm, XMLPath xPath)
+	    protected static void DefaultBeginElmHandler(ZaldeLixMigrateContext ctx, ZwXML.Element elm, XMLPath xPath)
         {
         }
 
@@ -43,7 +43,7 @@ namespace WelroVex.ManifestHandlers
             // DefaultManifestHandler.
             AddElmLineHandler(ZWCADMigrateFuncManifestHandlerBase.m_UserConfigProfileStoragePath, new WelroVex.MigrateManifastReader.ManifastItemHandler(ProfileStoragePathHandler));
         }
-        public override ZwCadVer CurrentVersion
+        public override ZaldeLixVer CurrentVersion
         {
             get
             {
@@ -52,7 +52,7 @@ namespace WelroVex.ManifestHandlers
                 return ZwMigratorApp.GetMigApp().CurrentVersion;
             }
         }
-        public override ZwCadVer FromVersion
+        public override ZaldeLixVer FromVersion
         {
             get
             {
@@ -63,7 +63,7 @@ namespace WelroVex.ManifestHandlers
 
     public class ZWCADMigrateHandlersBase : ZWCADMigrateFuncManifestHandlerBase
     {
-        public ZWCADMigrateHandlersBase(ZwCadVer handleVer, ZwCadMigrateContext ctx, ProgressService ProgressSvc, string registryroot)
+        public ZWCADMigrateHandlersBase(ZaldeLixVer handleVer, ZaldeLixMigrateContext ctx, ProgressService ProgressSvc, string registryroot)
             : base(handleVer, ctx, ProgressSvc, new WelroVex.MigrateManifastReader.ManifastItemHandler(DefaultBeginElmHandler), new WelroVex.MigrateManifastReader.ManifastItemHandler(DefaultManifestHandler))
         {
             registryRoot = registryroot;
@@ -74,7 +74,7 @@ namespace WelroVex.ManifestHandlers
         /// handler's value is what DefaultManifestHandler uses for all of them.
         /// </summary>
         private static string registryRoot ="";
-        protected static void DefaultManifestHandler(ZwCadMigrateContext ctx, ZwXML.Element elm, XMLPath xPath)
+        protected static void DefaultManifestHandler(ZaldeLixMigrateContext ctx, ZwXML.Element elm, XMLPath xPath)
         {
             // With no root set, manifest lines are skipped rather than written to a blank registry
             // path.
@@ -88,7 +88,7 @@ namespace WelroVex.ManifestHandlers
             MigrateRegistryUtility.WriteRegistry(ctx, elm, registryRoot, false, false);
         }
 
-        protected static void DefaultBeginElmHandler(ZwCadMigrateContext ctx, ZwXML.Element elm, XMLPath xPath)
+        protected static void DefaultBeginElmHandler(ZaldeLixMigrateContext ctx, ZwXML.Element elm, XMLPath xPath)
         {
         }
 
@@ -96,14 +96,14 @@ namespace WelroVex.ManifestHandlers
         {
 
         }
-        public override ZwCadVer CurrentVersion
+        public override ZaldeLixVer CurrentVersion
         {
             get
             {
                 return ZwMigratorApp.GetMigApp().CurrentVersion;
             }
         }
-        public override ZwCadVer FromVersion
+        public override ZaldeLixVer FromVersion
         {
             get
             {

@@ -39,11 +39,11 @@ namespace WelroVex.OEMMigrator
             return Instance;
         }
 
-        public ZwCadMigrateContext ctx
+        public ZaldeLixMigrateContext ctx
         {
             get
             {
-                return WelroVexApp.GetMigApp().MigrateContext;
+                return ZwMigratorApp.GetMigApp().MigrateContext;
             }
         }
 
@@ -127,7 +127,7 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
@@ -153,7 +153,7 @@ namespace WelroVex.OEMMigrator
                                 oldVerRegistyDoc.Deserialize(s);
                             }
 
-                            ZWCADMigrateHandlersBase handler = new ZWCADMigrateHandlersBase(ZwCadVer.Unkown,ctx, null, destReg);
+                            ZWCADMigrateHandlersBase handler = new ZWCADMigrateHandlersBase(ZaldeLixVer.Unkown,ctx, null, destReg);
                             var reader = new MigrateManifastReader(ctx, handler);
                             // Serializing into the reader is what writes the deserialized profile
                             // into the destination key, through the handler built with destReg.
@@ -183,16 +183,16 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
                     return GetResultJsonStr<Result>(result);
                 }
 
-                // ZwCadVer.Unkown is passed because the caller supplies explicit paths rather than
+                // ZaldeLixVer.Unkown is passed because the caller supplies explicit paths rather than
                 // a detected source version.
-                ZWCADAdditionalFilesMigrater zwHandler = new ZWCADAdditionalFilesMigrater(ZwCadVer.Unkown,ctx, null);
+                ZWCADAdditionalFilesMigrater zwHandler = new ZWCADAdditionalFilesMigrater(ZaldeLixVer.Unkown,ctx, null);
                 zwHandler.MigrateToNewCommandAliasFile(ctx, srcFile, destFile, true, true);
                 result.Success = true;
             }
@@ -246,7 +246,7 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
@@ -291,7 +291,7 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
@@ -316,7 +316,7 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
@@ -350,7 +350,7 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
@@ -385,7 +385,7 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
@@ -420,7 +420,7 @@ namespace WelroVex.OEMMigrator
                 // The int is cast to FileType without a range check; only PlotConfig and Pmp map
                 // to an extension, and any other value is rejected further down.
                 FileType ft = (FileType)fileType;
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
@@ -492,14 +492,14 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
                     return GetResultJsonStr<Result>(result);
                 }
 
-                ZWCADAdditionalFilesMigrater zwHandler = new ZWCADAdditionalFilesMigrater(ZwCadVer.Unkown, ctx, null);
+                ZWCADAdditionalFilesMigrater zwHandler = new ZWCADAdditionalFilesMigrater(ZaldeLixVer.Unkown, ctx, null);
                 zwHandler.MigrateToNewSmartMouseFiles(ctx, srcFile, destFile, true);
                 result.Success = true;
             }
@@ -518,14 +518,14 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
                     return GetResultJsonStr<Result>(result);
                 }
 
-                ZWCADAdditionalFilesMigrater zwHandler = new ZWCADAdditionalFilesMigrater(ZwCadVer.Unkown, ctx, null);
+                ZWCADAdditionalFilesMigrater zwHandler = new ZWCADAdditionalFilesMigrater(ZaldeLixVer.Unkown, ctx, null);
                 zwHandler.MigrateToNewXrefDisplayFiles(ctx, srcFile, destFile, true);
                 result.Success = true;
             }
@@ -543,7 +543,7 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
@@ -609,7 +609,7 @@ namespace WelroVex.OEMMigrator
 
             try
             {
-                var ctx = WelroVexApp.GetMigApp().MigrateContext;
+                var ctx = ZwMigratorApp.GetMigApp().MigrateContext;
                 if (ctx == null)
                 {
                     result.Info = "migrateContext is null";
@@ -642,7 +642,7 @@ namespace WelroVex.OEMMigrator
                 // with a doubled separator.
                 configStr = configStr.TrimEnd('\\');
 
-                FixItemHelper.ConfigCorrespondingFilePath(configStr, tuples, WelroVexApp.GetMigApp().MigrateContext);
+                FixItemHelper.ConfigCorrespondingFilePath(configStr, tuples, ZwMigratorApp.GetMigApp().MigrateContext);
                 result.Success = true;
             }
             catch (Exception ex)
@@ -663,9 +663,9 @@ namespace WelroVex.OEMMigrator
 
         public PluginProfilesMigrateHandlers()
         {
-            var ver = WelroVexApp.GetMigApp().FromVersion;
-            targetMigrateFile = WelroVexXML.MigrateXMLReader(ver, WelroVexApp.GetMigApp().MigrateContext);
-            m_ModVersion = WelroVexXML.AcquireVersion(targetMigrateFile);
+            var ver = ZwMigratorApp.GetMigApp().FromVersion;
+            targetMigrateFile = ZwMigratorXML.MigrateXMLReader(ver, ZwMigratorApp.GetMigApp().MigrateContext);
+            m_ModVersion = ZwMigratorXML.AcquireVersion(targetMigrateFile);
             m_CurVer = m_ModVersion;
 
             // Fallback used when the XML gives no version. Only the 2018 and 2019 source versions
@@ -684,11 +684,11 @@ namespace WelroVex.OEMMigrator
         }
 
 
-        public ZwCadMigrateContext ctx
+        public ZaldeLixMigrateContext ctx
         {
             get
             {
-                return WelroVexApp.GetMigApp().MigrateContext;
+                return ZwMigratorApp.GetMigApp().MigrateContext;
             }
         }
 
@@ -790,7 +790,7 @@ namespace WelroVex.OEMMigrator
         /// <param name="searchExt">搜索的扩展名列表</param>
         /// <param name="so">搜索的模式</param>
         /// <param name="toPath">拷贝到新路径之下的列表</param>
-        public bool SimpleSearchPathCopyFileHandler(ZwCadMigrateContext ctx, string pathOldVer, string destPath,
+        public bool SimpleSearchPathCopyFileHandler(ZaldeLixMigrateContext ctx, string pathOldVer, string destPath,
             FileType ft, string[] searchExt, SearchOption so, out string toPath, bool bOverWrite = true)
         {
             toPath = string.Empty;
@@ -876,7 +876,7 @@ namespace WelroVex.OEMMigrator
                             {
                                 ctx.LogMedia.RecordOperation(string.Format("{0},{1},srcFile:{2},destFile:{3}",
                                     MigResourceUtil.GetString("MDLGToolpalette"),
-                                    WelroVexApp.GetMigApp().Operation.ToString(),
+                                    ZwMigratorApp.GetMigApp().Operation.ToString(),
                                      name,
                                      toFile), "Operation");
                             }
@@ -884,7 +884,7 @@ namespace WelroVex.OEMMigrator
                             {
                                 ctx.LogMedia.RecordOperation(string.Format("{0},{1},srcFile:{2},destFile:{3}",
                                     MigResourceUtil.GetString("MDLGDWGTemplate"),
-                                    WelroVexApp.GetMigApp().Operation.ToString(),
+                                    ZwMigratorApp.GetMigApp().Operation.ToString(),
                                       name,
                                      toFile), "Operation");
                             }
@@ -892,7 +892,7 @@ namespace WelroVex.OEMMigrator
                             {
                                 ctx.LogMedia.RecordOperation(string.Format("{0},{1},srcFile:{2},destFile:{3}",
                                      MigResourceUtil.GetString("MDLGPrintStyle"),
-                                     WelroVexApp.GetMigApp().Operation.ToString(),
+                                     ZwMigratorApp.GetMigApp().Operation.ToString(),
                                       name,
                                      toFile), "Operation");
                             }
@@ -900,7 +900,7 @@ namespace WelroVex.OEMMigrator
                             {
                                 ctx.LogMedia.RecordOperation(string.Format("{0},{1},srcFile:{2},destFile:{3}",
                                     ft.ToString(),
-                                    WelroVexApp.GetMigApp().Operation.ToString(),
+                                    ZwMigratorApp.GetMigApp().Operation.ToString(),
                                      name,
                                      toFile), "Operation");
                             }
@@ -987,7 +987,7 @@ namespace WelroVex.OEMMigrator
         /// <param name="searchExt">搜索的扩展名</param>
         /// <param name="so">搜索的模式</param>
         /// <param name="toPath">拷贝到新路径之下的列表</param>
-        public bool SimpleSearchPathCopyFileHandler(ZwCadMigrateContext ctx, string pathOldVer, string destPath,
+        public bool SimpleSearchPathCopyFileHandler(ZaldeLixMigrateContext ctx, string pathOldVer, string destPath,
             FileType ft, string searchExt, SearchOption so, out string toPath, bool bOverWrite = true)
         {
             toPath = string.Empty;
@@ -1057,7 +1057,7 @@ namespace WelroVex.OEMMigrator
                         {
                             ctx.LogMedia.RecordOperation(string.Format("{0},{1},srcFile:{2},destFile:{3}",
                                    MigResourceUtil.GetString("MDLGPlotSetting"),
-                                    WelroVexApp.GetMigApp().Operation.ToString(),
+                                    ZwMigratorApp.GetMigApp().Operation.ToString(),
                                      name,
                                      toFile), "Operation");
                         }
@@ -1065,7 +1065,7 @@ namespace WelroVex.OEMMigrator
                         {
                             ctx.LogMedia.RecordOperation(string.Format("{0},{1},srcFile:{2},destFile:{3}",
                                 ft.ToString(),
-                                WelroVexApp.GetMigApp().Operation.ToString(),
+                                ZwMigratorApp.GetMigApp().Operation.ToString(),
                                  name,
                                  toFile), "Operation");
                         }

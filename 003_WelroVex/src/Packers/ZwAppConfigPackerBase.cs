@@ -2,7 +2,6 @@ using System.IO;
 using ZwBase;
 using System.Collections.Generic;
 using ZwWinBase.FileSystem;
-using ZwAppCFG;
 using ZwXML;
 using ZwXMLWin;
 using System.Threading;
@@ -40,10 +39,10 @@ namespace WelroVex.Packers
             }
         }
 
-        private ZwCadMigrateContext m_migCtx  =null;
+        private ZaldeLixMigrateContext m_migCtx  =null;
         private ProgressService m_prService = null;
 
-        public ZwAppConfigPackerBase(ZwCadMigrateContext ctx, ProgressService prService)
+        public ZwAppConfigPackerBase(ZaldeLixMigrateContext ctx, ProgressService prService)
         {
             m_migCtx = ctx;
             m_prService = prService;
@@ -57,7 +56,7 @@ namespace WelroVex.Packers
             }
         }
 
-        public ZwCadMigrateContext MigrateContext
+        public ZaldeLixMigrateContext MigrateContext
         {
             get
             {
@@ -65,7 +64,7 @@ namespace WelroVex.Packers
             }
         }
 
-        public abstract ZwCadVer Version
+        public abstract ZaldeLixVer Version
         {
             get;
         }

@@ -10,7 +10,7 @@ namespace WelroVex.Packers
     /// </summary>
     public abstract class ZwAppConfigZipFilePackerBase : ZwAppConfigPackerBase
     {
-        public ZwAppConfigZipFilePackerBase(ZwCadMigrateContext ctx, string zipFileName, ProgressService prService)
+        public ZwAppConfigZipFilePackerBase(ZaldeLixMigrateContext ctx, string zipFileName, ProgressService prService)
             : base(ctx, prService)
         {
             this.ZipFileName = zipFileName;
