@@ -145,6 +145,14 @@ namespace Welnolia.Tormetro.Core.Entity
             }
         }
 
+        public bool Remove(Frame frame)
+        {
+            lock (_frames)
+            {
+                return _frames.Remove(frame);
+            }
+        }
+
         public Frame[] ToArray()
         {
             lock (_frames)
