@@ -3,7 +3,7 @@ using System;
 
 namespace EvnoTec.ZaldeLix.Ribbon
 {
-    public static class RibbonServices
+    public static partial class RibbonServices
     {
         /// <summary>The host reports managed exceptions of its UI code on its command line.</summary>
         public static void NetExceptionProcess(Exception ex)

@@ -9,7 +9,7 @@ namespace EvnoTec.ZaldeLix.Windows.BlockStream
     /// <summary>
     /// These converters work one way only; ConvertBack always throws NotSupportedException.
     /// </summary>
-    public class URLToDisplayPathConvertor : IValueConverter
+    public partial class URLToDisplayPathConvertor : IValueConverter
     {
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -17,7 +17,7 @@ namespace EvnoTec.ZaldeLix.Windows.BlockStream
         }
     }
 
-    public class TrimmedTextBlockVisibilityConverter : IValueConverter
+    public partial class TrimmedTextBlockVisibilityConverter : IValueConverter
     {
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -25,7 +25,7 @@ namespace EvnoTec.ZaldeLix.Windows.BlockStream
         }
     }
 
-    public class TrimmedListViewItemVisibilityConverter : IValueConverter
+    public partial class TrimmedListViewItemVisibilityConverter : IValueConverter
     {
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -1,0 +1,9 @@
+namespace EvnoTec.ZaldeLix.Windows.Features.PointCloudManager;
+
+public partial class RenameDlg
+{
+    public RenameDlg()
+    {
+        InitializeComponent();
+    }
+}
