@@ -32,8 +32,17 @@ namespace Welnolia.Tormetro.Core.Common
                     {
                         StringBuilder buffer = new StringBuilder(2048);
                         // 4608 is FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS.
-                        uint length = ExceptionHelper.FormatMessage(4608U, IntPtr.Zero, (uint)errorCode, 2052U, buffer,
-                                                                    buffer.Capacity, IntPtr.Zero);
+                        uint length;
+                        try
+                        {
+                            length = ExceptionHelper.FormatMessage(4608U, IntPtr.Zero, (uint)errorCode, 2052U, buffer,
+                                                                   buffer.Capacity, IntPtr.Zero);
+                        }
+                        catch (Exception nativeMissing) when (nativeMissing is DllNotFoundException || nativeMissing is EntryPointNotFoundException)
+                        {
+                            // No kernel32 (Mono on Linux): the runtime's own text for the code.
+                            return new Win32Exception(errorCode).Message;
+                        }
                         if (length != 0U)
                         {
                             return buffer.ToString().Trim();

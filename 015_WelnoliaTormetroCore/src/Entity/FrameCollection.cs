@@ -9,7 +9,7 @@ using Welnolia.Tormetro.Core.Plotter;
 namespace Welnolia.Tormetro.Core.Entity
 {
     /// <summary>
-    ///     图框列表，以JSON保存在 AllUsers\frame；文件不存在时为默认的标准图框
+    ///     图框列表，以JSON保存在 AllUsers\frame；文件不存在时为默认的标准图框(并写出)
     /// </summary>
     internal class FrameCollection : IEnumerable<Frame>
     {
@@ -84,6 +84,7 @@ namespace Welnolia.Tormetro.Core.Entity
                     Logger.Default.Error("读取图框列表失败，使用默认图框：" + path, ex);
                 }
             }
+            bool absent = frames == null && !File.Exists(path);
             if (frames == null)
             {
                 frames = CreateDefaultFrames();
@@ -93,6 +94,18 @@ namespace Welnolia.Tormetro.Core.Entity
             {
                 _frames.Clear();
                 _frames.AddRange(frames);
+            }
+            // 文件不存在时写出默认图框，配置库导出当前配置时需要它
+            if (absent)
+            {
+                try
+                {
+                    SaveTextRegions();
+                }
+                catch (Exception ex)
+                {
+                    Logger.Default.Error("写入默认图框失败：" + path, ex);
+                }
             }
         }
 

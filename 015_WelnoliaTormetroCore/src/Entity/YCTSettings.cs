@@ -45,8 +45,24 @@ namespace Welnolia.Tormetro.Core.Entity
             return new YCTSettings();
         }
 
+        /// <summary>
+        ///     文件不存在时写出默认设置，配置库导出当前配置时需要它
+        /// </summary>
         private static YCTSettings Load(string path)
         {
+            if (!File.Exists(path))
+            {
+                var defaults = CreateDefault();
+                try
+                {
+                    defaults.Save();
+                }
+                catch (Exception ex)
+                {
+                    Logger.Default.Error("写入默认设置失败：" + path, ex);
+                }
+                return defaults;
+            }
             if (File.Exists(path))
             {
                 try

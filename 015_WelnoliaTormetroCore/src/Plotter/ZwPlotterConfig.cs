@@ -29,9 +29,9 @@ namespace Welnolia.Tormetro.Core.Plotter
             var zwCustomizePath = Path.Combine(
                 Path.Combine(
                     Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                        "EVNOTEC" + "\\" + AppHelper.AcadInfo.ProductName),
+                        Path.Combine("EVNOTEC", AppHelper.AcadInfo.ProductName)),
                     "20" + MainVersion),
-                AppHelper.AcadInfo.Lang + "\\" + "Plotters");
+                Path.Combine(AppHelper.AcadInfo.Lang, "Plotters"));
 
             // Before ZW 2026 the per-user path under AppData is always used. From 2026 on, the
             // configured printer search paths decide.
@@ -242,7 +242,7 @@ namespace Welnolia.Tormetro.Core.Plotter
             {
                 var pc5Files = Directory.GetFiles(
                     Path.Combine(
-                        PathHelper.Workspace, "Zw\\" + PlotterConfigPath.CNS_PLOTTERS),
+                        PathHelper.Workspace, Path.Combine("Zw", PlotterConfigPath.CNS_PLOTTERS)),
                     "YCT_*.pc5");
                 foreach (var file in pc5Files)
                 {
@@ -262,7 +262,7 @@ namespace Welnolia.Tormetro.Core.Plotter
 
                 pc5Files = Directory.GetFiles(
                     Path.Combine(
-                        PathHelper.Workspace, "Zw\\" + PlotterConfigPath.CNS_PLOTTERS),
+                        PathHelper.Workspace, Path.Combine("Zw", PlotterConfigPath.CNS_PLOTTERS)),
                     "YCT_*.pmp");
                 foreach (var file in pc5Files)
                 {
