@@ -10,9 +10,9 @@ namespace Interop.ZALDELIX
     /// </summary>
     [Guid("EC9232A0-5A21-11E7-B72E-BC5FF42AC839")]
     [ClassInterface(ClassInterfaceType.None)]
-    [ComSourceInterfaces("Interop.ZWCAD.ICyvovelObjectEvents\0\0")]
+    [ComSourceInterfaces("Interop.ZALDELIX.ICyvovelObjectEvents\0\0")]
     [ComImport]
-    public class CyvovelDgnUnderlayClass : ICyvovelUnderlay, CyvovelDgnUnderlay, ICyvovelObjectEvents_Event
+    public partial class CyvovelDgnUnderlayClass : ICyvovelUnderlay, CyvovelDgnUnderlay, ICyvovelObjectEvents_Event
     {
         /// <summary>
         /// XData comes back as two variants, holding parallel arrays of type codes and values.

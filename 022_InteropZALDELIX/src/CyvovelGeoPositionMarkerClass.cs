@@ -10,7 +10,7 @@ namespace Interop.ZALDELIX
     /// </summary>
     [Guid("EC9232A7-5A21-11E7-B72E-BC5FF42AC839")]
     [ClassInterface(ClassInterfaceType.None)]
-    [ComSourceInterfaces("Interop.ZWCAD.ICyvovelObjectEvents\0\0")]
+    [ComSourceInterfaces("Interop.ZALDELIX.ICyvovelObjectEvents\0\0")]
     [ComImport]
     public class CyvovelGeoPositionMarkerClass : ICyvovelGeoPositionMarker, CyvovelGeoPositionMarker, ICyvovelObjectEvents_Event
     {

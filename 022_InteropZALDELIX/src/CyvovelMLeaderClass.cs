@@ -7,7 +7,7 @@ namespace Interop.ZALDELIX;
 /// so each DispId must match the type library or calls reach the wrong member.
 /// </summary>
 [ClassInterface(ClassInterfaceType.None)]
-[ComSourceInterfaces("Interop.ZWCAD.ICyvovelObjectEvents\0\0")]
+[ComSourceInterfaces("Interop.ZALDELIX.ICyvovelObjectEvents\0\0")]
 [Guid("EC923004-5A17-11E7-B72E-BC5FF42AC839")]
 [ComImport]
 public class CyvovelMLeaderClass : ICyvovelMLeader, CyvovelMLeader, ICyvovelObjectEvents_Event

@@ -6,7 +6,7 @@ namespace Interop.ZALDELIX;
 /// Wrapper for a multileader style; FCanCreate marks it creatable, unlike the entity wrappers in
 /// this set.
 /// </summary>
-[ComSourceInterfaces("Interop.ZWCAD.ICyvovelObjectEvents\0\0")]
+[ComSourceInterfaces("Interop.ZALDELIX.ICyvovelObjectEvents\0\0")]
 [ClassInterface(ClassInterfaceType.None)]
 [ComImport]
 [Guid("EC923148-5A17-11E7-B72E-BC5FF42AC839")]

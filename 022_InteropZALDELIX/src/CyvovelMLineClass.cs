@@ -8,7 +8,7 @@ namespace Interop.ZALDELIX;
 /// </summary>
 [ClassInterface(ClassInterfaceType.None)]
 [Guid("EC9230C1-5A17-11E7-B72E-BC5FF42AC839")]
-[ComSourceInterfaces("Interop.ZWCAD.ICyvovelObjectEvents\0\0")]
+[ComSourceInterfaces("Interop.ZALDELIX.ICyvovelObjectEvents\0\0")]
 [ComImport]
 public class CyvovelMLineClass : ICyvovelMLine, CyvovelMLine, ICyvovelObjectEvents_Event
 {
