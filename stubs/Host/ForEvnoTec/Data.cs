@@ -211,7 +211,14 @@ namespace EvnoTec.ZaldeLix.Windows.Data
         /// <summary>"BYLAYER", "BYBLOCK", an index 0-256 or "r,g,b" as a colour; anything else null.</summary>
         public static EvnoTec.ZaldeLix.Colors.Color StringToZcCmColorEx(string text)
         {
-            return EvnoTec.ZaldeLix.Colors.Color.Parse(text);
+            try
+            {
+                return new EvnoTec.ZaldeLix.Colors.ColorConverter().ConvertFrom(null, CultureInfo.InvariantCulture, text) as EvnoTec.ZaldeLix.Colors.Color;
+            }
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException || e is NotSupportedException)
+            {
+                return null;
+            }
         }
     }
 

@@ -1,9 +1,8 @@
 // Stand-in for the objects of a drawing database reached through ObjectIds (EvnoTec.ZaldeLix.DatabaseServices), as
 // far as the UI library (002) calls them. Called members only; partial. When the host stand-in's drawing database
 // is built, this file gives way to it and 002 needs there: ObjectId.IsNull/IsValid/Database,
-// TransactionManager.GetObject, BlockTableRecord.GetEnumerator() returning BlockTableRecordEnumerator,
-// BlockReference.BlockTableRecord, Solid3d, Surface, LineWeight.ByLineWeightDefault and
-// PointCloudStylizationType.kPredefIntensity/kPredefElevation/kPredefClassification.
+// TransactionManager.GetObject, BlockTableRecord.GetEnumerator() returning BlockTableRecordEnumerator and
+// BlockReference.BlockTableRecord (DatabaseServices.ForEvnoTec.cs stays).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,27 +14,6 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         ForRead,
         ForWrite,
         ForNotify
-    }
-
-    public enum LineWeight
-    {
-        ByLineWeightDefault = -3,
-        ByBlock = -2,
-        ByLayer = -1,
-        LineWeight000 = 0,
-    }
-
-    public enum PointCloudStylizationType
-    {
-        kTrueColor = 1,
-        kSingleColor,
-        kNormalRamp,
-        kHeightRamp,
-        kIntensityRamp,
-        kClassificationRamp,
-        kPredefIntensity,
-        kPredefElevation,
-        kPredefClassification
     }
 
     /// <summary>The id of an object in a database; a null id has no object.</summary>
@@ -154,13 +132,5 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
     public partial class BlockReference : DBObject
     {
         public ObjectId BlockTableRecord { get; set; }
-    }
-
-    public partial class Solid3d : DBObject
-    {
-    }
-
-    public partial class Surface : DBObject
-    {
     }
 }
