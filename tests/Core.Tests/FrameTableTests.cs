@@ -65,6 +65,25 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void FileNameRulesTranslateVariableNamesAndRejectBadText()
+        {
+            var format = new FileNameFormat();
+            Assert.True(format.RefreshFormat("{图号}-{图名}({图幅})"));
+            Assert.Equal("{0}-{1}({4})", format.Format);
+            Assert.False(format.RefreshFormat("{图号}:{图名}"));
+            Assert.False(format.RefreshFormat("{不存在}"));
+            Assert.False(format.RefreshFormat("{图号"));
+            Assert.Equal("{0}-{1}({4})", format.Format);
+
+            string path;
+            Assert.True(FileNameFormat.GetFormat(@"D:\输出\{子项}", out path));
+            Assert.Equal(@"D:\输出\{3}", path);
+            Assert.True(FileNameFormat.GetFormat(@"D:\输出", out path));
+            Assert.Equal(@"D:\输出", path);
+            Assert.False(FileNameFormat.GetFormat(@"D:\{x}", out path));
+        }
+
+        [Fact]
         public void TextsAreJoinedRowByRowAndCircledCodesReplaced()
         {
             var settings = YCTSettings.Instance;
