@@ -64,8 +64,17 @@ namespace WelroVex
             }
             catch (ZwBase.ZwException ee)
             {
-                MessageBoxUtility.MsgBox(ee.Description);
+                ShowException(ee);
             }
+        }
+
+        /// <summary>
+        /// Kept out of Main so that Main names no WPF type: the silent jobs then also run where
+        /// there is no WPF (Mono).
+        /// </summary>
+        private static void ShowException(ZwBase.ZwException ee)
+        {
+            MessageBoxUtility.MsgBox(ee.Description);
         }
 
         /// <summary>
@@ -327,7 +336,16 @@ namespace WelroVex
             int nRunningCount = 0;
             foreach (Process p in plist)
             {
-                if (p.ProcessName.Equals("ZwMigrator", StringComparison.CurrentCultureIgnoreCase)
+                string name;
+                try
+                {
+                    name = p.ProcessName;
+                }
+                catch (InvalidOperationException)
+                {
+                    continue;   // it has exited since the list was taken
+                }
+                if (name.Equals("ZwMigrator", StringComparison.CurrentCultureIgnoreCase)
                     && p.SessionId == currentP.SessionId)
                 {
                     nRunningCount++;//插件模式下需要增加一个实例运行

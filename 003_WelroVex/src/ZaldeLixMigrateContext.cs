@@ -393,8 +393,8 @@ namespace WelroVex
         {
             CheckVersionSupported(ver);
 
-            // The roaming folder is resolved once and cached with forward slashes turned into
-            // backslashes and no trailing slash; an empty result is not cached and is retried next
+            // The roaming folder is resolved once and cached with the platform separator (forward slashes turned into
+            // backslashes on Windows) and no trailing slash; an empty result is not cached and is retried next
             // call.
             if (String.IsNullOrEmpty(m_appDataRoaming))
             {
@@ -402,7 +402,7 @@ namespace WelroVex
                 if (String.IsNullOrEmpty(m_appDataRoaming))
                     return null;
 
-                m_appDataRoaming = m_appDataRoaming.Replace('/', '\\').TrimEnd('\\');
+                m_appDataRoaming = m_appDataRoaming.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar).TrimEnd('\\');
             }
 
             //@"C:\ProgramData\Roaming"
@@ -426,7 +426,7 @@ namespace WelroVex
                 if (String.IsNullOrEmpty(m_appDataLocal))
                     return null;
 
-                m_appDataLocal = m_appDataLocal.Replace('/', '\\').TrimEnd('\\');
+                m_appDataLocal = m_appDataLocal.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar).TrimEnd('\\');
             }
 
             //@"C:\ProgramData\Local"

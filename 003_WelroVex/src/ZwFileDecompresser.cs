@@ -51,9 +51,10 @@ namespace WelroVex
             {
                 ZwWinBase.FileSystem.Path.ValidatePath(value);
                 this.m_destDir = value;
-                // Normalized to backslashes with a trailing separator, so "out/dir" becomes
+                // Normalized to the platform separator (backslashes on Windows) with a trailing
+                // separator, so on Windows "out/dir" becomes
                 // "out\dir\" and entry names can be appended directly.
-                m_destDir = m_destDir.Replace('/', '\\');
+                m_destDir = m_destDir.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
                 if (!m_destDir.EndsWith("\\"))
                     m_destDir += "\\";
             }

@@ -35,12 +35,7 @@ namespace WelroVex
             if (string.IsNullOrEmpty(filePath) // 文件路径为空
                 || !File.Exists(filePath))     // 文件不存在
             {
-                MessageBoxUtility.MsgBox(string.Format(MigResourceUtil.GetString("FindFileFailed"), filePath),
-                                       MigResourceUtil.GetString("ZWMigrator"),
-                                       MessageBoxButton.OK,
-                                       MessageBoxImage.Error);
-                // Exit ends the process here, so the code below runs only when the file exists.
-                System.Environment.Exit(0);
+                ExitOnMissingFile(filePath);
             }
 
             try
@@ -62,6 +57,20 @@ namespace WelroVex
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Kept apart from MigrateXMLReader so that reading a file names no WPF type: the silent
+        /// jobs then also run where there is no WPF (Mono).
+        /// </summary>
+        private static void ExitOnMissingFile(string filePath)
+        {
+            MessageBoxUtility.MsgBox(string.Format(MigResourceUtil.GetString("FindFileFailed"), filePath),
+                                   MigResourceUtil.GetString("ZWMigrator"),
+                                   MessageBoxButton.OK,
+                                   MessageBoxImage.Error);
+            // Exit ends the process here, so the code below runs only when the file exists.
+            System.Environment.Exit(0);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace EvviBex
             String tempPath = Path.GetTempPath();
             // Trims the trailing separator before appending, so "C:\Temp\" becomes
             // "C:\Temp\ZwMigTmpPath". A leading backslash is trimmed as well.
-            tempPath = tempPath.Replace('/', '\\').Trim(new char[] { '\\' });
+            tempPath = tempPath.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar).Trim(new char[] { '\\' });
             tempPath = tempPath + "\\ZwMigTmpPath";
             // Any earlier contents are deleted so files from a previous run cannot mix with this
             // package.

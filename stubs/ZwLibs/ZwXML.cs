@@ -234,6 +234,9 @@ namespace ZwXML
             if (Root != null) Walk(Root, serializer);
             serializer.EndDocumentDelegate()(this, serializer);
             serializer.Flush();
+            // A serializer that is no container holds this one document only: it is done.
+            if (!serializer.IsContainer)
+                serializer.Close();
         }
 
         private void Walk(Element elm, ISerializer serializer)

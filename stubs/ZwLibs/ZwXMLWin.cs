@@ -82,7 +82,7 @@ namespace ZwXMLWin
     {
         public static readonly string s_strRootCls = "Registry";
         public static readonly string s_strEntry = "Entry";
-        public static readonly string s_strItem = "Value";
+        public static readonly string s_strItem = "Item";
         public static readonly string s_strAttType = "Type";
         public static readonly string s_strAttCount = "ValueCount";
         public static readonly string s_strAttPath = "Path";

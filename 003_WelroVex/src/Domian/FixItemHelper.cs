@@ -70,6 +70,8 @@ namespace WelroVex.Domian
                 return;
             if (sCustomFiles == null)
                 CustomOprate();
+            if (sCustomFiles.Count == 0)
+                return;
             ZwEnvironmentVarHandle from = new ZwEnvironmentVarHandle(MigrateFileUtility.GetZwEnvironmentVariablesFolders(ctx, ZwMigratorApp.GetMigApp().FromVersion, ctx.CurrentLanguage));
             ZwEnvironmentVarHandle to = new ZwEnvironmentVarHandle(MigrateFileUtility.GetZwEnvironmentVariablesFolders(ctx, ctx.CurrentVersion, ctx.CurrentLanguage));
             foreach (XmlElement node in sCustomFiles)
