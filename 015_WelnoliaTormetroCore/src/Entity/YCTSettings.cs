@@ -63,21 +63,18 @@ namespace Welnolia.Tormetro.Core.Entity
                 }
                 return defaults;
             }
-            if (File.Exists(path))
+            try
             {
-                try
+                var settings = JsonConvert.DeserializeObject<YCTSettings>(File.ReadAllText(path));
+                if (settings != null)
                 {
-                    var settings = JsonConvert.DeserializeObject<YCTSettings>(File.ReadAllText(path));
-                    if (settings != null)
-                    {
-                        settings.Normalize();
-                        return settings;
-                    }
+                    settings.Normalize();
+                    return settings;
                 }
-                catch (Exception ex)
-                {
-                    Logger.Default.Error("读取设置失败，使用默认设置：" + path, ex);
-                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Default.Error("读取设置失败，使用默认设置：" + path, ex);
             }
             return CreateDefault();
         }
