@@ -1,0 +1,278 @@
+// Stand-in for the CAD host's plotting services (EvnoTec.ZaldeLix.PlottingServices). Standing in for the plot
+// device, the engine writes to the output file what it was asked to plot (document, layout, device, media,
+// paper, window, rotation, scale, style sheet, file), one JSON record a page; a preview writes the same record
+// to the command line.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using EvnoTec.ZaldeLix.DatabaseServices;
+using EvnoTec.ZaldeLix.Host;
+using EvnoTec.ZaldeLix.Runtime;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace EvnoTec.ZaldeLix.PlottingServices
+{
+    public enum ProcessPlotState
+    {
+        NotPlotting = 0,
+        ForegroundPlotting = 1,
+        BackgroundPlotting = 2,
+    }
+
+    [Flags]
+    public enum PreviewEngineFlags
+    {
+        Plot = 1,
+        NextSheet = 2,
+        PreviousSheet = 4,
+    }
+
+    public enum PreviewEndPlotStatus
+    {
+        Normal = 0,
+        Plot = 1,
+        Cancel = 2,
+        Next = 3,
+        Previous = 4,
+    }
+
+    public enum MatchingPolicy
+    {
+        MatchDisabled = 1,
+        MatchEnabled = 2,
+        MatchEnabledCustom = 3,
+        MatchEnabledTmpCustom = 4,
+    }
+
+    public enum PlotMessageIndex
+    {
+        DialogTitle = 0,
+        CancelJobButtonMessage = 1,
+        CancelSheetButtonMessage = 2,
+        SheetSetProgressCaption = 3,
+        SheetProgressCaption = 4,
+        MessageCanceling = 5,
+        MessageCancelingCurrent = 6,
+        Status = 7,
+    }
+
+    public enum RefreshCode
+    {
+        All = 0,
+        DevicesOnly = 1,
+        StyleSheetsOnly = 2,
+    }
+
+    public static class PlotConfigManager
+    {
+        /// <summary>Reads the plotter folders again.</summary>
+        public static void RefreshList(RefreshCode refreshCode) => PlotSettingsValidator.Current.RefreshLists(null);
+
+        public static PlotConfig CurrentConfig { get; private set; }
+
+        public static PlotConfig SetCurrentConfig(string deviceName) => CurrentConfig = new PlotConfig(deviceName);
+    }
+
+    public class PlotConfig : IDisposable
+    {
+        internal PlotConfig(string deviceName) { DeviceName = deviceName; }
+        public string DeviceName { get; }
+        public string FullPath => PlotSettingsValidator.DevicePath(DeviceName) ?? DeviceName;
+        public bool PlotToFileCapability => true;
+        public string DefaultFileExtension => "plt";
+        public void Dispose() { }
+    }
+
+    public static class PlotFactory
+    {
+        internal static int ActiveEngines;
+
+        public static ProcessPlotState ProcessPlotState => ActiveEngines > 0 ? ProcessPlotState.ForegroundPlotting : ProcessPlotState.NotPlotting;
+
+        public static PlotEngine CreatePublishEngine() => new PlotEngine(false);
+
+        public static PlotEngine CreatePreviewEngine(int flags) => new PlotEngine(true);
+    }
+
+    public class PlotInfo : IDisposable
+    {
+        public ObjectId Layout { get; set; }
+        public PlotSettings OverrideSettings { get; set; }
+        public PlotSettings ValidatedSettings { get; internal set; }
+        public string DeviceOverride { get; set; }
+        public bool IsValidated => ValidatedSettings != null;
+        public void Dispose() { }
+    }
+
+    public class PlotInfoValidator : IDisposable
+    {
+        public MatchingPolicy MediaMatchingPolicy { get; set; } = MatchingPolicy.MatchDisabled;
+
+        /// <summary>The settings in effect (the override, else the layout's) must name a known device and media.</summary>
+        public void Validate(PlotInfo info)
+        {
+            if (info.Layout.IsNull || !(info.Layout.Target is Layout layout)) throw new Runtime.Exception(ErrorStatus.InvalidPlotInfo, "no layout");
+            PlotSettings settings = info.OverrideSettings ?? layout;
+            string device = info.DeviceOverride ?? settings.PlotConfigurationName;
+            if (device != PlotSettingsValidator.NoDevice && PlotSettingsValidator.DevicePath(device) == null)
+                throw new Runtime.Exception(ErrorStatus.DeviceNotFound, device);
+            List<PlotSettingsValidator.Media> media = PlotSettingsValidator.MediaOf(device);
+            if (media.All(m => m.Canonical != settings.CanonicalMediaName))
+            {
+                if (MediaMatchingPolicy == MatchingPolicy.MatchDisabled) throw new Runtime.Exception(ErrorStatus.InvalidPlotInfo, "no media " + settings.CanonicalMediaName);
+                PlotSettingsValidator.Current.SetClosestMediaName(settings, settings.PlotPaperSize.X, settings.PlotPaperSize.Y, settings.PlotPaperUnits, true);
+            }
+            if (settings.PlotType == PlotType.Window && settings.PlotWindowArea.MaxPoint.X - settings.PlotWindowArea.MinPoint.X <= 0)
+                throw new Runtime.Exception(ErrorStatus.InvalidPlotArea);
+            info.ValidatedSettings = settings;
+        }
+
+        public void Dispose() { }
+    }
+
+    public class PlotPageInfo : IDisposable
+    {
+        public int EntityCount { get; internal set; }
+        public int RasterCount { get; internal set; }
+        public void Dispose() { }
+    }
+
+    public class PlotProgress : IDisposable { public void Dispose() { } }
+
+    public class PreviewEndPlotInfo : IDisposable
+    {
+        public PreviewEndPlotStatus Status { get; internal set; } = PreviewEndPlotStatus.Normal;
+        public void Dispose() { }
+    }
+
+    public class PlotProgressDialog : IDisposable
+    {
+        private readonly Dictionary<PlotMessageIndex, string> m_messages = new Dictionary<PlotMessageIndex, string>();
+
+        public PlotProgressDialog(bool isPreview, int sheets, bool showCancelSheetButton) { IsPreview = isPreview; }
+
+        public bool IsPreview { get; }
+        public int LowerPlotProgressRange { get; set; }
+        public int UpperPlotProgressRange { get; set; }
+        public int PlotProgressPos { get; set; }
+        public int LowerSheetProgressRange { get; set; }
+        public int UpperSheetProgressRange { get; set; }
+        public int SheetProgressPos { get; set; }
+        public bool IsPlotCancelled { get; set; }
+        public bool IsSheetCancelled { get; set; }
+        public bool IsVisible { get; set; }
+        public bool IsCancelJobButtonVisible { get; set; }
+
+        public void set_PlotMsgString(PlotMessageIndex index, string message) => m_messages[index] = message;
+        public string get_PlotMsgString(PlotMessageIndex index) => m_messages.TryGetValue(index, out string message) ? message : "";
+
+        public void OnBeginPlot() { }
+        public void OnEndPlot() { }
+        public void OnBeginSheet() { }
+        public void OnEndSheet() { }
+        public void Destroy() { }
+        public void Dispose() { }
+    }
+
+    public class PlotEngine : IDisposable
+    {
+        private readonly bool m_preview;
+        private readonly List<JObject> m_pages = new List<JObject>();
+        private PlotInfo m_info;
+        private string m_document;
+        private bool m_toFile;
+        private string m_fileName;
+        private bool m_disposed;
+
+        internal PlotEngine(bool preview)
+        {
+            m_preview = preview;
+            PlotFactory.ActiveEngines++;
+        }
+
+        public bool IsBackgroundPackaging => false;
+
+        public void BeginPlot(PlotProgressDialog plotProgress, object parameters) { }
+
+        public void BeginDocument(PlotInfo plotInfo, string documentName, object parameters, int copies, bool plotToFile, string fileName)
+        {
+            m_info = plotInfo;
+            m_document = documentName;
+            m_toFile = plotToFile;
+            m_fileName = fileName;
+            m_pages.Clear();
+        }
+
+        /// <summary>Records the page as the device would receive it.</summary>
+        public void BeginPage(PlotPageInfo pageInfo, PlotInfo plotInfo, bool lastPage, object parameters)
+        {
+            PlotSettings settings = plotInfo.ValidatedSettings ?? throw new Runtime.Exception(ErrorStatus.InvalidPlotInfo, "the plot info is not validated");
+            var layout = (Layout)plotInfo.Layout.Target;
+            var window = settings.PlotWindowArea;
+            string scale = settings.UseStandardScale
+                ? settings.StdScaleType.ToString()
+                : string.Format(CultureInfo.InvariantCulture, "{0}:{1}", settings.CustomPrintScale.Numerator, settings.CustomPrintScale.Denominator);
+            string media = settings.CanonicalMediaName;
+            string localeMedia = PlotSettingsValidator.MediaOf(settings.PlotConfigurationName).FirstOrDefault(m => m.Canonical == media)?.Locale ?? media;
+            pageInfo.EntityCount = (layout.BlockTableRecordId.Target as BlockTableRecord)?.LiveEntities.Count() ?? 0;
+            m_pages.Add(new JObject
+            {
+                ["Document"] = m_document,
+                ["Layout"] = layout.LayoutName,
+                ["Device"] = settings.PlotConfigurationName,
+                ["Media"] = media,
+                ["LocaleMedia"] = localeMedia,
+                ["PaperSize"] = new JArray(settings.PlotPaperSize.X, settings.PlotPaperSize.Y),
+                ["PaperUnits"] = settings.PlotPaperUnits.ToString(),
+                ["PlotType"] = settings.PlotType.ToString(),
+                ["Window"] = new JArray(window.MinPoint.X, window.MinPoint.Y, window.MaxPoint.X, window.MaxPoint.Y),
+                ["Rotation"] = settings.PlotRotation.ToString(),
+                ["Scale"] = scale,
+                ["Centered"] = settings.PlotCentered,
+                ["StyleSheet"] = settings.CurrentStyleSheet,
+                ["Lineweights"] = settings.PrintLineweights,
+                ["ScaleLineweights"] = settings.ScaleLineweights,
+                ["File"] = m_toFile ? m_fileName : null,
+                ["Entities"] = pageInfo.EntityCount,
+            });
+        }
+
+        public void BeginGenerateGraphics(object parameters) { }
+        public void EndGenerateGraphics(object parameters) { }
+
+        public void EndPage(object parameters)
+        {
+            if (parameters is PreviewEndPlotInfo end) end.Status = PreviewEndPlotStatus.Normal;
+        }
+
+        /// <summary>Writes the document's pages: to the file when plotting to a file, else to the command line.</summary>
+        public void EndDocument(object parameters)
+        {
+            if (m_pages.Count == 0) return;
+            string record = JsonConvert.SerializeObject(m_pages.Count == 1 ? (JToken)m_pages[0] : new JArray(m_pages), Formatting.Indented);
+            if (m_toFile && !m_preview && !string.IsNullOrEmpty(m_fileName))
+            {
+                string directory = Path.GetDirectoryName(Path.GetFullPath(m_fileName));
+                if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
+                File.WriteAllText(m_fileName, record);
+            }
+            else
+                HostCommandLine.Output.WriteLine((m_preview ? "[preview] " : "[plot] ") + record);
+            m_pages.Clear();
+        }
+
+        public void EndPlot(object parameters) { }
+
+        public void Destroy() => Dispose();
+
+        public void Dispose()
+        {
+            if (m_disposed) return;
+            m_disposed = true;
+            PlotFactory.ActiveEngines--;
+        }
+    }
+}
