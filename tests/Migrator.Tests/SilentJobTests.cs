@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
+using Microsoft.Win32;
+using WelroVex;
+using Xunit;
+
+namespace Migrator.Tests
+{
+    [Collection("migrator")]
+    public class SilentJobTests
+    {
+        private readonly MigratorFixture m_fx;
+
+        public SilentJobTests(MigratorFixture fx)
+        {
+            m_fx = fx;
+            m_fx.Seed();
+        }
+
+        private string Pack { get { return Path.Combine(m_fx.Work, "settings.zip"); } }
+
+        private void Run(AppOperation operation)
+        {
+            Assert.True(m_fx.StartSilently(operation, Pack));
+            ZwMigratorApp.GetMigApp().RunSilently();
+        }
+
+        private XElement Manifest()
+        {
+            // The package carries a 16-byte timestamp trailer after the zip.
+            byte[] bytes = File.ReadAllBytes(Pack);
+            using (var zip = new ZipArchive(new MemoryStream(bytes, 0, bytes.Length - 16)))
+            using (Stream s = zip.GetEntry(MigrateConstant.sDirectoryInfoXMLEntry).Open())
+                return XElement.Load(s);
+        }
+
+        [Fact]
+        public void SilentExportPacksAZipThatSilentImportDistributesBack()
+        {
+            Run(AppOperation.SilentExport);
+
+            XElement manifest = Manifest();
+            Assert.Equal("ZWCAD_2024", (string)manifest.Attribute(MigrateConstant.sAppVerName));
+            var types = manifest.Elements(MigrateConstant.sDirItemTag).Select(e => (string)e.Attribute(MigrateConstant.sSourceDataTypeName)).ToList();
+            Assert.Contains(FileType.ProfileRegistry.ToString(), types);
+            Assert.Contains(FileType.CmdAlias.ToString(), types);
+
+            File.Delete(Path.Combine(m_fx.Roaming, "Support", "zwcad.pgp"));
+            File.Delete(Path.Combine(m_fx.Roaming, "Plotters", "MyPlotter.pc5"));
+            using (RegistryKey config = m_fx.ProfileConfig())
+                config.SetValue("MYSETTING", "changed");
+
+            Run(AppOperation.SilentImport);
+
+            Assert.True(File.Exists(Path.Combine(m_fx.Roaming, "Support", "zwcad.pgp")));
+            Assert.Equal("plotter", File.ReadAllText(Path.Combine(m_fx.Roaming, "Plotters", "MyPlotter.pc5")));
+            using (RegistryKey config = m_fx.ProfileConfig())
+                Assert.Equal("original", config.GetValue("MYSETTING"));
+        }
+
+        [Fact]
+        public void CompareFindsEqualAfterExportAndLocalNewerAfterAChange()
+        {
+            Run(AppOperation.SilentExport);
+            ZwMigratorApp app = ZwMigratorApp.GetMigApp();
+            ZaldeLixMigrateContext ctx = app.MigrateContext;
+            string evidence = ctx.SupportPath(ctx.CurrentVersion, ctx.CurrentLanguage, true) + "zcsstatexml.evd";
+            // The policies the Compare job judges with.
+            ILCCPolicy justice = new Justice(new List<ILCCPolicy>
+            {
+                new LORVATECFileExistsPolicy(Pack),
+                new LocalEvidencePolicy(evidence, Pack, ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), ctx.MigrationConfig)
+            });
+
+            Assert.Equal(eLCCResult.DrawGame, justice.Adjudge());
+
+            using (RegistryKey config = m_fx.ProfileConfig())
+                config.SetValue("MYSETTING", "changed");
+            Assert.Equal(eLCCResult.LocalWin, justice.Adjudge());
+        }
+
+        [Fact]
+        public void SilentJobsDoNotStartWhileTheSyncSwitchIsOff()
+        {
+            m_fx.SetSyncSwitch(0);
+
+            Assert.False(m_fx.StartSilently(AppOperation.SilentExport, Pack));
+        }
+    }
+}
