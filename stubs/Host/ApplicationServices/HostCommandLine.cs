@@ -18,11 +18,17 @@ namespace EvnoTec.ZaldeLix.Host
         /// <summary>Commands queued by SendStringToExecute, in order.</summary>
         public static Queue<string> PendingCommands { get; } = new Queue<string>();
 
+        /// <summary>Answers queued with a sent command; they are read before the command input.</summary>
+        public static Queue<string> PendingInput { get; } = new Queue<string>();
+
+        /// <summary>The next queued answer, else the next line of the command input; null at its end.</summary>
+        public static string ReadLine() => PendingInput.Count > 0 ? PendingInput.Dequeue() : Input.ReadLine();
+
         /// <summary>Writes the prompt, reads the answer and echoes it; null at the end of the input.</summary>
         public static string Prompt(string message)
         {
             Output.Write(message);
-            string line = Input.ReadLine();
+            string line = ReadLine();
             Output.WriteLine(line == null ? "" : line);
             return line?.Trim();
         }

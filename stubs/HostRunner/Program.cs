@@ -1,0 +1,191 @@
+// The host's part of a plug-in's start, standing in for the CAD host program: loads the plug-in's assembly,
+// creates its IExtensionApplication and calls Initialize, opens a drawing (a stand-in JSON drawing file; a new
+// empty one when none is given), then runs each command given after the drawing on the command line and then
+// each line of standard input. Commands are found by their [CommandMethod] global name, or as a public static
+// method of a class named Commands; the lines after a command answer its prompts. The host's own commands
+// NEW, OPEN file, SAVEAS file and QUIT are known too; a line starting with ';' is a comment.
+// Usage: HostRunner.exe plugin.dll [drawing] [command ...] < input.txt
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using EvnoTec.ZaldeLix.ApplicationServices;
+using EvnoTec.ZaldeLix.DatabaseServices;
+using EvnoTec.ZaldeLix.Host;
+using EvnoTec.ZaldeLix.Runtime;
+using Exception = System.Exception;
+using CoreApplication = EvnoTec.ZaldeLix.ApplicationServices.Core.Application;
+
+namespace HostRunner
+{
+    internal static class Program
+    {
+        private static readonly Dictionary<string, MethodInfo> s_commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<Type, object> s_instances = new Dictionary<Type, object>();
+
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.Error.WriteLine("Usage: HostRunner.exe plugin.dll [drawing] [command ...] < input.txt");
+                return 2;
+            }
+            var output = new StreamWriter(Console.OpenStandardOutput(), new System.Text.UTF8Encoding(false)) { AutoFlush = true };
+            Console.SetOut(output);
+            HostCommandLine.Output = output;
+            string pluginPath = Path.GetFullPath(args[0]);
+            IExtensionApplication application;
+            try
+            {
+                Assembly plugin = Assembly.LoadFrom(pluginPath);
+                FindCommands(plugin);
+                application = CreateApplication(plugin);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("Cannot load " + pluginPath + ": " + Describe(e));
+                return 1;
+            }
+
+            // A drawing that names a file is opened (it must exist); otherwise the host starts with a new one.
+            int next = 1;
+            if (args.Length > 1 && (File.Exists(args[1]) || !s_commands.ContainsKey(args[1]) && Path.HasExtension(args[1])))
+            {
+                if (!Run(() => CoreApplication.DocumentManager.Open(args[1]))) return 1;
+                next = 2;
+            }
+            else
+                CoreApplication.DocumentManager.Add((string)null);
+
+            if (application != null)
+            {
+                HostCommandLine.Output.WriteLine("Loading " + Path.GetFileName(pluginPath));
+                if (!Run(application.Initialize)) return 1;
+            }
+
+            var lines = new Queue<string>(args.Skip(next));
+            while (true)
+            {
+                RunPending();
+                string line = lines.Count > 0 ? lines.Dequeue() : HostCommandLine.ReadLine();
+                if (line == null) break;
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith(";", StringComparison.Ordinal)) continue;
+                if (!Execute(line)) break;
+            }
+            RunPending();
+            if (application != null) Run(application.Terminate);
+            return 0;
+        }
+
+        /// <summary>[CommandMethod] methods of every type, then the public static methods of a class named Commands.</summary>
+        private static void FindCommands(Assembly plugin)
+        {
+            Type[] types;
+            try { types = plugin.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            foreach (Type type in types)
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance))
+                    foreach (CommandMethodAttribute command in method.GetCustomAttributes<CommandMethodAttribute>())
+                        s_commands[command.GlobalName] = method;
+            foreach (Type type in types.Where(t => t.Name == "Commands"))
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static).Where(m => m.GetParameters().Length == 0))
+                    if (!s_commands.ContainsKey(method.Name)) s_commands[method.Name] = method;
+        }
+
+        /// <summary>The type the assembly names with [ExtensionApplication], else its one IExtensionApplication class.</summary>
+        private static IExtensionApplication CreateApplication(Assembly plugin)
+        {
+            Type type = plugin.GetCustomAttribute<ExtensionApplicationAttribute>()?.Type
+                        ?? plugin.GetTypes().FirstOrDefault(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface);
+            return type == null ? null : (IExtensionApplication)Activator.CreateInstance(type, true);
+        }
+
+        /// <summary>Runs the commands sent to the host while the last one ran.</summary>
+        private static void RunPending()
+        {
+            while (HostCommandLine.PendingCommands.Count > 0)
+            {
+                string sent = HostCommandLine.PendingCommands.Dequeue().Replace("^C", "");
+                // The first word is the command; the rest of the text answers its prompts, a space or
+                // a new line ending each answer.
+                string[] words = sent.Split(new[] { ' ', '\n', '\r' }, StringSplitOptions.None);
+                foreach (string word in words.Skip(1).Take(Math.Max(0, words.Length - 2))) HostCommandLine.PendingInput.Enqueue(word);
+                if (words[0].Trim().Length > 0 && !Execute(words[0].Trim())) return;
+            }
+        }
+
+        /// <summary>Runs one command line; false when the host is asked to quit.</summary>
+        private static bool Execute(string line)
+        {
+            string[] words = line.Split(new[] { ' ' }, 2);
+            string name = words[0].TrimStart('_', '.', '\'');
+            string argument = words.Length > 1 ? words[1].Trim() : null;
+            HostCommandLine.Output.WriteLine("Command: " + line);
+            Document document = CoreApplication.DocumentManager.MdiActiveDocument;
+            switch (name.ToUpperInvariant())
+            {
+                case "QUIT":
+                case "EXIT":
+                    return false;
+                case "NEW":
+                    Run(() => CoreApplication.DocumentManager.Add((string)null));
+                    return true;
+                case "OPEN":
+                    Run(() => CoreApplication.DocumentManager.Open(argument ?? HostCommandLine.Prompt("File to open: ")));
+                    return true;
+                case "SAVEAS":
+                case "SAVE":
+                    Run(() => document.Database.SaveAs(argument ?? HostCommandLine.Prompt("File name: "), DwgVersion.Current));
+                    return true;
+            }
+            if (!s_commands.TryGetValue(name, out MethodInfo method))
+            {
+                HostCommandLine.Output.WriteLine("Unknown command \"" + name.ToUpperInvariant() + "\".");
+                return true;
+            }
+            if (argument != null) HostCommandLine.PendingInput.Enqueue(argument);
+            document?.RaiseCommandWillStart(name.ToUpperInvariant());
+            bool ok = Run(() =>
+            {
+                object target = method.IsStatic ? null : Instance(method.DeclaringType);
+                object result = method.Invoke(target, new object[method.GetParameters().Length]);
+                if (result != null && method.ReturnType != typeof(void)) HostCommandLine.Output.WriteLine(Convert.ToString(result));
+            });
+            document = CoreApplication.DocumentManager.MdiActiveDocument ?? document;
+            if (ok) document?.RaiseCommandEnded(name.ToUpperInvariant());
+            else document?.RaiseCommandFailed(name.ToUpperInvariant());
+            HostCommandLine.PendingInput.Clear();
+            return true;
+        }
+
+        /// <summary>The host keeps one object of a command class for its instance commands.</summary>
+        private static object Instance(Type type)
+        {
+            if (!s_instances.TryGetValue(type, out object instance)) s_instances[type] = instance = Activator.CreateInstance(type, true);
+            return instance;
+        }
+
+        private static bool Run(Action action)
+        {
+            try
+            {
+                action();
+                return true;
+            }
+            catch (Exception e)
+            {
+                HostCommandLine.Output.WriteLine("; error: " + Describe(e));
+                return false;
+            }
+        }
+
+        private static string Describe(Exception e)
+        {
+            while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+            return e.GetType().Name + ": " + e.Message;
+        }
+    }
+}
