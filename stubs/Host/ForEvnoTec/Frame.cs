@@ -13,7 +13,7 @@ using EvnoTec.Windows.ToolBars;
 
 namespace EvnoTec.Windows
 {
-    public static class ComponentManager
+    public static partial class ComponentManager
     {
         private static bool s_isApplicationButtonVisible = true;
 

@@ -10,7 +10,7 @@ using EvnoTec.Internal.Windows;
 
 namespace EvnoTec.Windows
 {
-    public class RibbonItem
+    public partial class RibbonItem
     {
         public string Id { get; set; }
         public string Name { get; set; }
@@ -73,7 +73,7 @@ namespace EvnoTec.Windows
     {
     }
 
-    public class RibbonButton : RibbonCommandButton
+    public partial class RibbonButton : RibbonCommandButton
     {
     }
 
@@ -122,7 +122,7 @@ namespace EvnoTec.Windows
         public RibbonItemCollection Items { get; } = new RibbonItemCollection();
     }
 
-    public class RibbonRowPanel : RibbonItem
+    public partial class RibbonRowPanel : RibbonItem
     {
         public RibbonItemCollection Items { get; } = new RibbonItemCollection();
     }
@@ -152,12 +152,12 @@ namespace EvnoTec.Windows
     {
     }
 
-    public class RibbonTab
+    public partial class RibbonTab
     {
         public object Tag { get; set; }
     }
 
-    public class RibbonPanelSource
+    public partial class RibbonPanelSource
     {
         public object Tag { get; set; }
     }
