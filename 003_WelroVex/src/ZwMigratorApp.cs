@@ -179,11 +179,20 @@ namespace WelroVex
             foreach (Process p in allProcess)
             {
                 if (null == p) continue;
-                if (string.IsNullOrEmpty(p.ProcessName)) continue;
+                string name;
+                try
+                {
+                    name = p.ProcessName;
+                }
+                catch (InvalidOperationException)
+                {
+                    continue;   // it has exited since the list was taken
+                }
+                if (string.IsNullOrEmpty(name)) continue;
                 // Matches either the base product process name or the current product name,
                 // ignoring case.
-                if (p.ProcessName.Equals(ZaldeLixMigrateContext.sZwcad, StringComparison.CurrentCultureIgnoreCase) ||
-                    p.ProcessName.Equals(CurrentProduct, StringComparison.CurrentCultureIgnoreCase))
+                if (name.Equals(ZaldeLixMigrateContext.sZwcad, StringComparison.CurrentCultureIgnoreCase) ||
+                    name.Equals(CurrentProduct, StringComparison.CurrentCultureIgnoreCase))
                 {
                     ProcessModule pm = null;
                     try

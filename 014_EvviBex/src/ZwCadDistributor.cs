@@ -186,9 +186,9 @@ namespace EvviBex
                 }
             }
             
-            // The handler is built with the package's version (it loads that version's migration
-            // map) and the destination path passed in by the caller.
-            var handler = new ZWCADMigrateHandlersBase(Version, MigrateContext, ProgressSvc,path) ;
+            // The handler is built with ZaldeLixVer.Unkown and the destination path passed in by the
+            // caller.
+            var handler = new ZWCADMigrateHandlersBase(ZaldeLixVer.Unkown, MigrateContext, ProgressSvc,path) ;
             MigrateManifastReader reader = new MigrateManifastReader(MigrateContext, handler);
             doc.Serialize(reader);
         }

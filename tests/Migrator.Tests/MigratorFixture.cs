@@ -28,6 +28,9 @@ namespace Migrator.Tests
         private readonly bool m_ownsUninstall;
         private readonly string m_hostFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zwcad.exe");
 
+        /// <summary>The current version is installed where the migrator is.</summary>
+        public string InstallFolder { get { return AppDomain.CurrentDomain.BaseDirectory; } }
+
         public MigratorFixture()
         {
             using (RegistryKey existing = Registry.LocalMachine.OpenSubKey(m_uninstall))
@@ -99,6 +102,8 @@ namespace Migrator.Tests
                 Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(Roaming)), true);
             if (Directory.Exists(Work))
                 Directory.Delete(Work, true);
+            if (Directory.Exists(Path.Combine(InstallFolder, "UserDataCache")))
+                Directory.Delete(Path.Combine(InstallFolder, "UserDataCache"), true);
         }
 
         public void Dispose()

@@ -82,6 +82,32 @@ namespace Migrator.Tests
             Assert.Equal(eLCCResult.LocalWin, justice.Adjudge());
         }
 
+        private static void WriteCuix(string path, params string[] parts)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+                foreach (string part in parts)
+                    using (var w = new StreamWriter(zip.CreateEntry(part).Open()))
+                        w.Write("<" + Path.GetFileNameWithoutExtension(part) + "/>");
+        }
+
+        [Fact]
+        public void SilentMigrateMergesTheNewVersionsCustomizationIntoTheUsers()
+        {
+            string userCuix = Path.Combine(m_fx.Roaming, "Support", "ZWCAD.CUIX");
+            WriteCuix(userCuix, "Mine.xml");
+            WriteCuix(Path.Combine(m_fx.InstallFolder, "UserDataCache", "en-US", "Support", "ZWCAD.CUIX"), "Mine.xml", "NewRibbon.xml");
+            // The product asks for the merge through this key.
+            Registry.CurrentUser.CreateSubKey(m_fx.RegRoot + @"\UpdateUserFile").Close();
+
+            Run(AppOperation.SilentMigrate);
+
+            using (ZipArchive zip = ZipFile.OpenRead(userCuix))
+                Assert.Equal(new[] { "Mine.xml", "NewRibbon.xml" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n));
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(m_fx.RegRoot + @"\UpdateUserFile"))
+                Assert.Equal(1, key.GetValue("ZwCuixMerge"));
+        }
+
         [Fact]
         public void SilentJobsDoNotStartWhileTheSyncSwitchIsOff()
         {
