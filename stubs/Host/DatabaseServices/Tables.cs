@@ -344,12 +344,4 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         public void MoveBelow(ObjectIdCollection ids, ObjectId target) =>
             Move(ids, (rest, moved) => { int at = Math.Max(0, rest.IndexOf(target.HandleValue)); rest.InsertRange(at, moved); return rest; });
     }
-
-    public class TableStyle : DBObject
-    {
-        [JsonProperty] public string Name { get; set; }
-        [JsonProperty] public double HorizontalCellMargin { get; set; } = 1.5;
-        [JsonProperty] public double VerticalCellMargin { get; set; } = 1.5;
-        [JsonProperty] public ObjectId TextStyle { get; set; }
-    }
 }
