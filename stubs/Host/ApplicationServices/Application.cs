@@ -336,6 +336,7 @@ namespace EvnoTec.ZaldeLix.ApplicationServices
 
         /// <summary>Opens a stand-in drawing file (JSON).</summary>
         public Document Open(string fileName) => Open(fileName, false, null);
+        public Document Open(string fileName, bool forReadOnly) => Open(fileName, forReadOnly, null);
 
         public Document Open(string fileName, bool forReadOnly, string password)
         {

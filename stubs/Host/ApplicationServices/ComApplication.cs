@@ -45,8 +45,18 @@ namespace ZWCAD
         CyvovelLayout Item(object index);
     }
 
+    public interface CyvovelSelectionSet : IEnumerable
+    {
+        string Name { get; }
+        int Count { get; }
+        CyvovelObject Item(object index);
+    }
+
     public interface CyvovelDocument
     {
+        CyvovelSelectionSet ActiveSelectionSet { get; }
+        CyvovelSelectionSet PickfirstSelectionSet { get; }
+        void Wblock(string fileName, CyvovelSelectionSet selectionSet);
         string Name { get; }
         string FullName { get; }
         string Path { get; }
@@ -310,6 +320,16 @@ namespace EvnoTec.ZaldeLix.Host
         public ZWCAD.CyvovelBlock ModelSpace => new ComBlock((BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(Db).Target);
         public ZWCAD.CyvovelBlock PaperSpace => new ComBlock((BlockTableRecord)SymbolUtilityServices.GetBlockPaperSpaceId(Db).Target);
 
+        public ZWCAD.CyvovelSelectionSet ActiveSelectionSet => new ComSelectionSet("CURRENT", Document.Editor.PreviousSelection);
+        public ZWCAD.CyvovelSelectionSet PickfirstSelectionSet => new ComSelectionSet("PICKFIRST", Document.Editor.ImpliedSelection);
+
+        /// <summary>Writes the selected objects to a new drawing file.</summary>
+        public void Wblock(string fileName, ZWCAD.CyvovelSelectionSet selectionSet)
+        {
+            var ids = new ObjectIdCollection(((ComSelectionSet)selectionSet).Ids);
+            using (Database target = Db.Wblock(ids, Geometry.Point3d.Origin)) target.SaveAs(fileName, DwgVersion.Current);
+        }
+
         public void SendCommand(string command) => Document.SendStringToExecute(command, true, false, true);
         public void SaveAs(string fullFileName, object saveAsType = null, object securityParams = null) => Db.SaveAs(fullFileName, DwgVersion.Current);
         public void Save() => Db.SaveAs(Db.Filename, DwgVersion.Current);
@@ -371,6 +391,16 @@ namespace EvnoTec.ZaldeLix.Host
         public string Handle => Target.Handle.ToString();
         public string ObjectName => Target.GetRXClass().Name;
         public long ObjectID => Target.HandleValue;
+    }
+
+    public class ComSelectionSet : ZWCAD.CyvovelSelectionSet
+    {
+        internal ComSelectionSet(string name, ObjectId[] ids) { Name = name; Ids = ids; }
+        internal ObjectId[] Ids { get; }
+        public string Name { get; }
+        public int Count => Ids.Length;
+        public ZWCAD.CyvovelObject Item(object index) => new ComObject(Ids[Convert.ToInt32(index)].Target);
+        public IEnumerator GetEnumerator() => Ids.Select(id => new ComObject(id.Target)).GetEnumerator();
     }
 
     public class ComMenuItem : ZWCAD.CyvovelPopupMenuItem

@@ -76,6 +76,8 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
 
         internal void SetVariable(string name, object value) => m_variables[name] = value;
 
+        /// <summary>True for colour-dependent plot styles, false for named ones.</summary>
+        public bool PlotStyleMode { get => Variable("PSTYLEMODE", 1) != 0; set => SetVariable("PSTYLEMODE", value ? 1 : 0); }
         public bool TileMode { get => Variable("TILEMODE", 1) != 0; set => SetVariable("TILEMODE", value ? 1 : 0); }
         public UnitsValue Insunits { get => (UnitsValue)Variable("INSUNITS", 4); set => SetVariable("INSUNITS", (int)value); }
         public double Longitude { get => Variable("LONGITUDE", 0.0); set => SetVariable("LONGITUDE", value); }
@@ -247,6 +249,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         public void SaveAs(string fileName, bool bBakAndRename, DwgVersion version, SecurityParameters security) => Save(fileName);
         public void SaveAs(string fileName, DwgVersion version, bool bBakAndRename) => Save(fileName);
         public void DxfOut(string fileName, int precision, DwgVersion dwgVersion) => Save(fileName);
+        public void DxfOut(string fileName, int precision, DwgVersion dwgVersion, bool saveThumbnailImage) => Save(fileName);
 
         private void Save(string fileName)
         {
@@ -433,7 +436,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
     public enum UnitsValue
     {
         Undefined = 0, Inches = 1, Feet = 2, Miles = 3, Millimeters = 4, Centimeters = 5, Meters = 6, Kilometers = 7,
-        MicroInches = 8, Mils = 9, Yards = 10, Angstroms = 11, Nanometers = 12, Microns = 13, Decimeters = 14,
+        Microinches = 8, Mils = 9, Yards = 10, Angstroms = 11, Nanometers = 12, Microns = 13, Decimeters = 14,
         Dekameters = 15, Hectometers = 16, Gigameters = 17, Astronomical = 18, LightYears = 19, Parsecs = 20,
         USSurveyFeet = 21, USSurveyInch = 22, USSurveyYard = 23, USSurveyMile = 24,
     }

@@ -45,7 +45,12 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             return new ObjectId(OwnerDatabase, entry.Value);
         }
 
-        public ObjectId this[string key] => GetAt(key);
+        /// <summary>The id of the entry (read); setting adds or replaces the entry with the object.</summary>
+        public object this[string key]
+        {
+            get => GetAt(key);
+            set => SetAt(key, (DBObject)value);
+        }
 
         /// <summary>Adds (or replaces) the entry; a new object is added to the database with this dictionary as owner.</summary>
         public ObjectId SetAt(string searchKey, DBObject newValue)
@@ -357,5 +362,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         ExtendedDataScale = 1042,
         ExtendedDataInteger16 = 1070,
         ExtendedDataInteger32 = 1071,
+        BlockVisibility = 60,
+        BlockIsAttributesFollowing = 66,
     }
 }

@@ -139,6 +139,18 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
 
         internal override void ForgetChild(long handle) => Entities.Remove(handle);
 
+        /// <summary>Moves the entities from the blocks that own them into this one.</summary>
+        public void AssumeOwnershipOf(ObjectIdCollection entitiesToMove)
+        {
+            foreach (ObjectId id in entitiesToMove)
+            {
+                var entity = (Entity)id.Target;
+                (entity.OwnerId.Target as BlockTableRecord)?.Entities.Remove(id.HandleValue);
+                entity.OwnerId = ObjectId;
+                Entities.Add(id.HandleValue);
+            }
+        }
+
         internal IEnumerable<Entity> LiveEntities =>
             Entities.Select(h => OwnerDatabase?.Find(h) as Entity).Where(e => e != null && (IncludingErased || !e.IsErased));
 

@@ -392,6 +392,18 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         public DynamicBlockReferencePropertyCollection DynamicBlockReferencePropertyCollection => new DynamicBlockReferencePropertyCollection();
         public Scale3d ScaleFactorsForMultiViewBlocks => ScaleFactors;
         public ObjectId BlockId => OwnerId;
+        public Matrix3d CompoundObjectTransform => BlockTransform;
+
+        /// <summary>The box of the block's geometry in block coordinates, seen through the block transform.</summary>
+        public Extents3d GeometryExtentsBestFit() => GeometryExtentsBestFit(Matrix3d.Identity);
+
+        public Extents3d GeometryExtentsBestFit(Matrix3d parentTransform)
+        {
+            var block = BlockTableRecord.Target as BlockTableRecord;
+            Extents3d box = block?.ComputeExtents(Matrix3d.Identity) ?? throw new Runtime.Exception(ErrorStatus.InvalidExtents);
+            box.TransformBy(parentTransform * BlockTransform);
+            return box;
+        }
 
         /// <summary>Block coordinates to world: scale about the base point, turn, then move to the position.</summary>
         public Matrix3d BlockTransform

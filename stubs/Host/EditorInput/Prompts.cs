@@ -300,7 +300,7 @@ namespace EvnoTec.ZaldeLix.EditorInput
     }
 
     /// <summary>Filters selected entities by DXF group codes: type (0), layer (8), block name (2), colour (62),
-    /// application data (1001), with the -4 operators &lt;and, &lt;or, &lt;not, &lt;xor and their ends.</summary>
+    /// visibility (60), attributes following (66), application data (1001), with the -4 operators &lt;and, &lt;or, &lt;not, &lt;xor and their ends.</summary>
     public class SelectionFilter
     {
         private readonly TypedValue[] m_values;
@@ -356,6 +356,8 @@ namespace EvnoTec.ZaldeLix.EditorInput
                 case (short)DxfCode.Color: return entity.ColorIndex == Convert.ToInt32(value.Value);
                 case (short)DxfCode.ExtendedDataRegAppName: return entity.GetXDataForApplication(text) != null;
                 case (short)DxfCode.LinetypeName: return Wildcard(text, entity.Linetype);
+                case (short)DxfCode.Visibility: return (entity.Visible ? 0 : 1) == Convert.ToInt32(value.Value);
+                case (short)DxfCode.HasSubentities: return ((entity as BlockReference)?.AttributeCollection.Count > 0 ? 1 : 0) == Convert.ToInt32(value.Value);
                 case (short)DxfCode.LayoutName: return Wildcard(text, (entity.OwnerId.Target as BlockTableRecord)?.LayoutId.Target is Layout layout ? layout.LayoutName : "");
                 default: return true;
             }
