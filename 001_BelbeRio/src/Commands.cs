@@ -2,7 +2,6 @@ namespace BelbeRio
 {
     using EvnoTec.ZaldeLix.Runtime;
     using EvnoTec.ZaldeLix.Windows;
-    using System.Windows.Forms;
     using EvnoTec.ZaldeLix.DatabaseServices;
     using EvnoTec.ZaldeLix.Geometry;
     using EvnoTec.ZaldeLix.ApplicationServices;
@@ -170,14 +169,14 @@ namespace BelbeRio
             {
                 if (result.Value == true)
                 {
-                    if (null != GISLinkManagePalette.GISLinkManagePaletteVM.Instance)
+                    if (null != ViewModel.GISLinkManagePalette.GISLinkManagePaletteVM.Instance)
                     {
 
                         string zoomToMap = "";
                         // The palette's zoom setting is reloaded from the ZWMAPZOOMTOMAP config;
                         // only the exact value "1" turns it on.
                         ZwMapServiceUtilityManaged.GetZwMapConfig("ZWMAPZOOMTOMAP", ref zoomToMap);
-                        GISLinkManagePalette.GISLinkManagePaletteVM.Instance.ZoomToMap = null != zoomToMap && zoomToMap == "1";
+                        ViewModel.GISLinkManagePalette.GISLinkManagePaletteVM.Instance.ZoomToMap = null != zoomToMap && zoomToMap == "1";
                     }
                     if (null != vm && vm.ZoomToMap && null != vm.SelectedMap)
                     {
@@ -185,7 +184,7 @@ namespace BelbeRio
                         // The zoom runs inside a transaction that is never committed.
                         using (Transaction trans = tm.StartTransaction())
                         {
-                            Utility.Utility.ZoomTo(new ZwMapBoundingBoxManaged(vm.SelectedMap.CoordinateText, new ZwMapRectangleManaged(vm.SelectedMap.Extent.MinimumPoint, vm.SelectedMap.Extent.MaximumPoint)));
+                            Utility.Utility.ZoomTo(new ZwMapBoundingBoxManaged(vm.SelectedMap.CoordinateText, new ZwMapRectangleManaged(vm.SelectedMap.Extent.MinPoint, vm.SelectedMap.Extent.MaxPoint)));
                         }
                     }
                 }
@@ -223,7 +222,7 @@ namespace BelbeRio
         static public void AddGeoService()
         {
             //如果创建了GIS服务，则打开GIS列表管理器
-            if (BelbeRio.ViewModel.GISLinkManagePalette.GISLinkManagePaletteVM.Instance.addCustomServices(null, MapLayerType.Drawing))
+            if (BelbeRio.ViewModel.GISLinkManagePalette.GISLinkManagePaletteVM.Instance.addCustomServices(null, MapLayerType.Unknown))
             {
                 MapCatalogue();
             }

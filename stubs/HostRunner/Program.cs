@@ -36,6 +36,12 @@ namespace HostRunner
             Console.SetOut(output);
             HostCommandLine.Output = output;
             string pluginPath = Path.GetFullPath(args[0]);
+            // As the host does, a plug-in's own libraries are taken from its folder, whatever version it names.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string file = Path.Combine(Path.GetDirectoryName(pluginPath), new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
             IExtensionApplication application;
             try
             {
@@ -86,10 +92,17 @@ namespace HostRunner
             Type[] types;
             try { types = plugin.GetTypes(); }
             catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            // Types and methods that name what cannot load here (WPF under Mono) offer no command.
+            types = types.Where(t => { try { t.GetMethods(); return true; } catch (Exception) { return false; } }).ToArray();
             foreach (Type type in types)
                 foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance))
-                    foreach (CommandMethodAttribute command in method.GetCustomAttributes<CommandMethodAttribute>())
+                {
+                    IEnumerable<CommandMethodAttribute> commands;
+                    try { commands = method.GetCustomAttributes<CommandMethodAttribute>(); }
+                    catch (Exception) { continue; }
+                    foreach (CommandMethodAttribute command in commands)
                         s_commands[command.GlobalName] = method;
+                }
             foreach (Type type in types.Where(t => t.Name == "Commands"))
                 foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static).Where(m => m.GetParameters().Length == 0))
                     if (!s_commands.ContainsKey(method.Name)) s_commands[method.Name] = method;
@@ -98,8 +111,11 @@ namespace HostRunner
         /// <summary>The type the assembly names with [ExtensionApplication], else its one IExtensionApplication class.</summary>
         private static IExtensionApplication CreateApplication(Assembly plugin)
         {
+            Type[] types;
+            try { types = plugin.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
             Type type = plugin.GetCustomAttribute<ExtensionApplicationAttribute>()?.Type
-                        ?? plugin.GetTypes().FirstOrDefault(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface);
+                        ?? types.FirstOrDefault(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface);
             return type == null ? null : (IExtensionApplication)Activator.CreateInstance(type, true);
         }
 

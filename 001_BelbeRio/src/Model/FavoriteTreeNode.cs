@@ -6,7 +6,6 @@ using EvnoTec.ZaldeLix.Geometry;
 using System.Windows;
 using EvnoTec.ZaldeLix.ApplicationServices;
 using EvnoTec.ZaldeLix.DatabaseServices;
-using EvnoTec.ZaldeLix.GraphicsInterface;
 using EvnoTec.ZaldeLix.Runtime;
 using System.Collections.ObjectModel;
 using System.Windows.Forms;
@@ -19,24 +18,6 @@ using ZwGeoManaged;
 
 namespace BelbeRio.Model
 {
-    public enum FavoriteTreeNodeType
-    {
-        /// <summary>
-        /// Layer
-        /// </summary>  
-        Layer = 0,
-
-        /// <summary>
-        /// Group
-        /// </summary>
-        Group = 1,
-
-        /// <summary>
-        /// Folder
-        /// </summary>
-        Folder = 2,
-    }
-
     /// <summary>
     /// One node of the favourites tree. Layer nodes hold a MapLayer and have no Children; other
     /// node types own an observable Children list that keeps ParentNode, IsLastOne and HasGISLayer
@@ -290,7 +271,7 @@ namespace BelbeRio.Model
             set
             {
                 mapLayer = value;
-                RaisePropertyChanged("Layer");
+                RaisePropertyChanged("MapLayer");
             }
         }
 
@@ -778,7 +759,7 @@ namespace BelbeRio.Model
             ObservableCollection<FavoriteTreeNode> list = new ObservableCollection<FavoriteTreeNode>();
             // Recurses in child order; called on a Layer node, it returns a one-item list holding
             // that node.
-            if (FavoriteTreeNodeType.Group == NodeType || FavoriteTreeNodeType.Folder == NodeType)
+            if (FavoriteTreeNodeType.Root == NodeType || FavoriteTreeNodeType.Folder == NodeType)
             {
                 foreach (FavoriteTreeNode node in this.Children)
                 {

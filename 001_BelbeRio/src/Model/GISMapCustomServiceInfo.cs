@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using ZwInteropServices = EvnoTec.ZaldeLix.Runtime.InteropServices;
 using EvnoTec.ZaldeLix.DatabaseServices;
 using ZwGeoManaged;
 using System.Collections.Generic;
@@ -90,7 +89,7 @@ namespace BelbeRio.Model
         {
             get
             {
-                if (Type != MapLayerType.MapLayerTypeXYZ)
+                if (Type != MapLayerType.XYZ)
                     return "";
                 int minLevel = MinLevel;
                 int maxLevel = MaxLevel;
@@ -163,8 +162,8 @@ namespace BelbeRio.Model
         /// True in the default state too; only a running or failed load blocks import.
         /// </summary>
         public bool CanImport { get { return !IsLoadFail && !IsLoading; } }
-        public bool IsNOXYZServices { get { return Type != MapLayerType.MapLayerTypeXYZ; } }
-        public bool IsXYZServices { get { return Type == MapLayerType.MapLayerTypeXYZ; } }
+        public bool IsNOXYZServices { get { return Type != MapLayerType.XYZ; } }
+        public bool IsXYZServices { get { return Type == MapLayerType.XYZ; } }
         public void SetIsLoading()
         {
             IsLoading = true;
@@ -197,9 +196,9 @@ namespace BelbeRio.Model
         public static GISMapCustomServiceInfo FromManaged(MapCustomServiceInfoManaged managed)
         {
             GISMapCustomServiceInfo model = new GISMapCustomServiceInfo();
-            if (managed.Type == "WMTS") model.Type = MapLayerType.MapLayerTypeWMTS;
-            else if (managed.Type == "WMS") model.Type = MapLayerType.MapLayerTypeWMS;
-            else if (managed.Type == "XYZ") model.Type = MapLayerType.MapLayerTypeXYZ;
+            if (managed.Type == "WMTS") model.Type = MapLayerType.WMTS;
+            else if (managed.Type == "WMS") model.Type = MapLayerType.WMS;
+            else if (managed.Type == "XYZ") model.Type = MapLayerType.XYZ;
             model.ServiceName = managed.ServiceName;
             model.ServiceUrl = managed.ServiceUrl;
             model.ServiceVersion = managed.ServiceVersion;
@@ -229,10 +228,10 @@ namespace BelbeRio.Model
             MapCustomServiceInfoManaged managed = new MapCustomServiceInfoManaged();
             // Any type value not listed here leaves managed.Type as whatever the new object starts
             // with.
-            if (Type == MapLayerType.MapLayerTypeUnknown) managed.Type = "Unknown";
-            else if (Type == MapLayerType.MapLayerTypeWMTS) managed.Type = "WMTS";
-            else if (Type == MapLayerType.MapLayerTypeWMS) managed.Type = "WMS";
-            else if (Type == MapLayerType.MapLayerTypeXYZ) managed.Type = "XYZ";
+            if (Type == MapLayerType.Unknown) managed.Type = "Unknown";
+            else if (Type == MapLayerType.WMTS) managed.Type = "WMTS";
+            else if (Type == MapLayerType.WMS) managed.Type = "WMS";
+            else if (Type == MapLayerType.XYZ) managed.Type = "XYZ";
             managed.ServiceName = ServiceName;
             managed.ServiceUrl = ServiceUrl;
             // Null strings are stored as empty strings; name and URL are copied as they are.
@@ -342,7 +341,7 @@ namespace BelbeRio.Model
                     layerModel.ServiceInfo = this;
                     layerModel.LayerName = wmsLayers[i].Title;
                     layerModel.LayerIdentifier = wmsLayers[i].Name;
-                    layerModel.MapType = MapLayerType.MapLayerTypeWMS;
+                    layerModel.MapType = MapLayerType.WMS;
                     layerModel.DataType = GISMapLayerModelType.Layer;
                     layerModel.OriginalUrl = ServiceUrl;
                     // 搜索其他坐标系的范围 得到layerCRS和 extents
@@ -373,7 +372,7 @@ namespace BelbeRio.Model
                                 GISMapLayerModel styleLayer = new GISMapLayerModel();
                                 styleLayer.ServiceInfo = this;
                                 styleLayer.LayerName = item.Title;
-                                styleLayer.MapType = MapLayerType.MapLayerTypeWMS;
+                                styleLayer.MapType = MapLayerType.WMS;
                                 styleLayer.DataType = GISMapLayerModelType.Style;
                                 styleLayer.OriginalUrl = ServiceUrl;
                                 styleLayer.Parent = layerModel;
@@ -413,7 +412,7 @@ namespace BelbeRio.Model
                         GISMapLayerModel tileMatrixLayer = new GISMapLayerModel();
                         tileMatrixLayer.ServiceInfo = this;
                         tileMatrixLayer.LayerName = item.Key;
-                        tileMatrixLayer.MapType = MapLayerType.MapLayerTypeWMTS;
+                        tileMatrixLayer.MapType = MapLayerType.WMTS;
                         tileMatrixLayer.DataType = GISMapLayerModelType.TileMatrixSet;
                         tileMatrixLayer.LayerCRS = tileMatrix.Crs;
                         tileMatrixLayer.MapExtent = ToExtents2d(tileMatrix.GetBBox().Rect);
@@ -435,7 +434,7 @@ namespace BelbeRio.Model
                     GISMapLayerModel StyleaLyer = new GISMapLayerModel();
                     StyleaLyer.ServiceInfo = this;
                     StyleaLyer.LayerName = item.Key;
-                    StyleaLyer.MapType = MapLayerType.MapLayerTypeWMTS;
+                    StyleaLyer.MapType = MapLayerType.WMTS;
                     StyleaLyer.DataType = GISMapLayerModelType.Style;
                     StyleaLyer.OriginalUrl = ServiceUrl;
                     StyleaLyer.Parent = layerTree;
@@ -449,7 +448,7 @@ namespace BelbeRio.Model
                             GISMapLayerModel tileMatrixLayer = new GISMapLayerModel();
                             tileMatrixLayer.ServiceInfo = this;
                             tileMatrixLayer.LayerName = matrix.Key;
-                            tileMatrixLayer.MapType = MapLayerType.MapLayerTypeWMTS;
+                            tileMatrixLayer.MapType = MapLayerType.WMTS;
                             tileMatrixLayer.DataType = GISMapLayerModelType.TileMatrixSet;
                             tileMatrixLayer.LayerCRS = tileMatrix.Crs;
                             tileMatrixLayer.MapExtent = ToExtents2d(tileMatrix.GetBBox().Rect);
@@ -490,7 +489,7 @@ namespace BelbeRio.Model
                     layerTree.ServiceInfo = this;
                     layerTree.LayerName = xmlContent.Layers[i].Title;
                     layerTree.LayerIdentifier = xmlContent.Layers[i].Name;
-                    layerTree.MapType = MapLayerType.MapLayerTypeWMS;
+                    layerTree.MapType = MapLayerType.WMS;
                     layerTree.DataType = GISMapLayerModelType.Layer;
                     // 搜索图幅范围和坐标系
                     {
@@ -540,7 +539,7 @@ namespace BelbeRio.Model
                     layerTree.ServiceInfo = this;
                     layerTree.LayerName = xmlContent.TileLayers[i].Title;
                     layerTree.LayerIdentifier = xmlContent.TileLayers[i].Identifier;
-                    layerTree.MapType = MapLayerType.MapLayerTypeWMTS;
+                    layerTree.MapType = MapLayerType.WMTS;
                     layerTree.DataType = GISMapLayerModelType.Layer;
                     // 搜索图幅大小和坐标系
                     {

@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using System;
 using System.Collections.ObjectModel;
-using ZwInteropServices = EvnoTec.ZaldeLix.Runtime.InteropServices;
 using EvnoTec.ZaldeLix.DatabaseServices;
 using ZwGeoManaged;
 using System.ComponentModel.DataAnnotations;

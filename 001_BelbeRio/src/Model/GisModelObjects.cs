@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using EvnoTec.ZaldeLix.Internal;
 using BelbeRio.Properties;
 using System.Collections.Generic;
 
@@ -24,5 +23,6 @@ namespace BelbeRio.Model
         Layer,
         Style,
         TileMatrixSet,
+        Server,
     }
 }

@@ -260,6 +260,15 @@ namespace BelbeRio.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        public static string IDS_ADDMAP_CONFIG_READ_FAIL {
+            get {
+                return ResourceManager.GetString("IDS_ADDMAP_CONFIG_READ_FAIL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         public static string IDS_ADDGEOMAP_ALL_MAP_TYPE_LOCALNAME {
             get {
                 return ResourceManager.GetString("IDS_ADDGEOMAP_ALL_MAP_TYPE_LOCALNAME", resourceCulture);

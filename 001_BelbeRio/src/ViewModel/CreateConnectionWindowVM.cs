@@ -153,7 +153,7 @@ namespace BelbeRio.ViewModel
             LinkTypeSelected = GISMaplayerType;
             ServicesVersionTypeList.Clear();
 
-            if (GISMaplayerType.ServiceType == MapLayerType.ARCGIS_WMTS)
+            if (GISMaplayerType.ServiceType == MapLayerType.WMTS)
             {
                 ServiceType = "WMTS";
                 IsXYZLink = false;
@@ -161,7 +161,7 @@ namespace BelbeRio.ViewModel
                 ServicesVersionTypeList.Add("1.0.0");
                 ServiceVersion = ServicesVersionTypeList[0];
             }
-            else if (GISMaplayerType.ServiceType == MapLayerType.ARCGIS_WMS)
+            else if (GISMaplayerType.ServiceType == MapLayerType.WMS)
             {
                 ServiceType = "WMS";
                 IsXYZLink = false;
@@ -172,7 +172,7 @@ namespace BelbeRio.ViewModel
                 ServicesVersionTypeList.Add("1.3.0");
                 ServiceVersion = ServicesVersionTypeList[0];
             }
-            else if (GISMaplayerType.ServiceType == MapLayerType.ARCGIS_XYZ)
+            else if (GISMaplayerType.ServiceType == MapLayerType.XYZ)
             {
                 ServiceType = "XYZ";
                 IsXYZLink = true;
@@ -206,15 +206,15 @@ namespace BelbeRio.ViewModel
                 MinLevel = info.MinLevel;
                 IsReverseYAxis = info.IsReverseYAxis;
                 var st = "";
-                if (info.Type == MapLayerType.ARCGIS_WMS)
+                if (info.Type == MapLayerType.WMS)
                 {
                     st = "WMS";
                 }
-                else if (info.Type == MapLayerType.ARCGIS_WMTS)
+                else if (info.Type == MapLayerType.WMTS)
                 {
                     st = "WMTS";
                 }
-                else if (info.Type == MapLayerType.ARCGIS_XYZ)
+                else if (info.Type == MapLayerType.XYZ)
                 {
                     st = "XYZ";
                     IsXYZLink = true;
@@ -229,27 +229,27 @@ namespace BelbeRio.ViewModel
                 IsCreate = true;
                 WindowTitle = BelbeRioRes.IDS_CUSTOMSERVICES_NEW_TITLE_LOCALNAME;
                 var sType = "WMS";
-                var mype = MapLayerType.ARCGIS_WMS;
+                var mype = MapLayerType.WMS;
                 if (type == MapLayerType.Unknown)
                 {
                     LinkTypeList.Add(new LinkType {
-                        TypeName = MapLayerType.ARCGIS_WMS.Convert2String(), ServiceType = MapLayerType.ARCGIS_WMS
+                        TypeName = MapLayerType.WMS.Convert2String(), ServiceType = MapLayerType.WMS
                     });
                     LinkTypeList.Add(new LinkType
                     {
-                        TypeName = MapLayerType.ARCGIS_WMTS.Convert2String(),
-                        ServiceType = MapLayerType.ARCGIS_WMTS
+                        TypeName = MapLayerType.WMTS.Convert2String(),
+                        ServiceType = MapLayerType.WMTS
                     });
                     LinkTypeList.Add(new LinkType
                     {
-                        TypeName = MapLayerType.ARCGIS_XYZ.Convert2String(),
-                        ServiceType = MapLayerType.ARCGIS_XYZ
+                        TypeName = MapLayerType.XYZ.Convert2String(),
+                        ServiceType = MapLayerType.XYZ
                     });
                 }
                 else
                 {
                     mype = type;
-                    if (type == MapLayerType.ARCGIS_XYZ)
+                    if (type == MapLayerType.XYZ)
                     {
                         IsXYZLink = true;
                     }

@@ -418,8 +418,8 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         }
     }
 
-    public class Ray : Line { }
-    public class Xline : Line { }
+    public partial class Ray : Line { }
+    public partial class Xline : Line { }
 
     public class DBPoint : Entity
     {
@@ -430,7 +430,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         public override void TransformBy(Matrix3d transform) => Position = Position.TransformBy(transform);
     }
 
-    public class Circle : Curve
+    public partial class Circle : Curve
     {
         [JsonProperty] public Point3d Center { get; set; }
         [JsonProperty] public double Radius { get; set; }
@@ -454,7 +454,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         }
     }
 
-    public class Arc : Curve
+    public partial class Arc : Curve
     {
         [JsonProperty] public Point3d Center { get; set; }
         [JsonProperty] public double Radius { get; set; }
@@ -732,7 +732,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
     }
 
     /// <summary>An old-style polyline: its vertices are kept with it.</summary>
-    public class Polyline2d : Curve
+    public partial class Polyline2d : Curve
     {
         [JsonProperty] internal List<Point3d> Points = new List<Point3d>();
         [JsonProperty] private bool m_closed;
@@ -751,7 +751,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         }
     }
 
-    public class Polyline3d : Curve
+    public partial class Polyline3d : Curve
     {
         [JsonProperty] internal List<Point3d> Points = new List<Point3d>();
         [JsonProperty] private bool m_closed;
@@ -782,9 +782,11 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         }
     }
 
-    public abstract class Vertex : Entity
+    public abstract partial class Vertex : Entity
     {
-        [JsonProperty] public Point3d Position { get; set; }
+        [JsonProperty] public Point3d Position { get => m_position; set { m_position = value; PositionChanged(); } }
+        private Point3d m_position;
+        partial void PositionChanged();
         internal override IEnumerable<Point3d> OutlinePoints() => new[] { Position };
         public override void TransformBy(Matrix3d transform) => Position = Position.TransformBy(transform);
     }
@@ -876,9 +878,9 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         FullGraphics = 2,
     }
 
-    public class Leader : Polyline3d { }
+    public partial class Leader : Polyline3d { }
     public class MLeader : CornerEntity { }
-    public class Mline : CornerEntity { }
+    public partial class Mline : CornerEntity { }
 
     public abstract class Dimension : CornerEntity
     {
@@ -920,7 +922,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         }
     }
 
-    public class RasterImage : ImageEntity
+    public class RasterImage : Image
     {
         [JsonProperty] internal long ImageDefHandle;
         [JsonProperty] public bool ShowImage { get; set; } = true;
@@ -1009,13 +1011,13 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
 
         public double WcsWidth => UVector.Length;
         public double WcsHeight => VVector.Length;
-        public OleType Type => OleType.Embedded;
-    }
+        [JsonProperty] public ItemType Type { get; set; } = ItemType.Embedded;
 
-    public enum OleType
-    {
-        Link = 1,
-        Embedded = 2,
-        Static = 3,
+        public enum ItemType
+        {
+            Link = 1,
+            Embedded = 2,
+            Static = 3,
+        }
     }
 }

@@ -21,7 +21,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Media3D;
 using System.Windows.Media.TextFormatting;
-using BelbeRio.View.Controls;
 using BelbeRio.View.Windows;
 
 

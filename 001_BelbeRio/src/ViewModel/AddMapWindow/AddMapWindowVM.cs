@@ -288,15 +288,15 @@ namespace BelbeRio.ViewModel.AddMapWindow
                 EvnoTec.ZaldeLix.DatabaseServices.MapLayerType layerType = default(EvnoTec.ZaldeLix.DatabaseServices.MapLayerType);
                 if (SelectedMap.MapInfo.Type == "WMTS")
                 {
-                    layerType = EvnoTec.ZaldeLix.DatabaseServices.MapLayerType.eWMTS;
+                    layerType = EvnoTec.ZaldeLix.DatabaseServices.MapLayerType.WMTS;
                 }
                 else if (SelectedMap.MapInfo.Type == "WMS")
                 {
-                    layerType = EvnoTec.ZaldeLix.DatabaseServices.MapLayerType.eWMS;
+                    layerType = EvnoTec.ZaldeLix.DatabaseServices.MapLayerType.WMS;
                 }
                 else if (SelectedMap.MapInfo.Type == "XYZ")
                 {
-                    layerType = EvnoTec.ZaldeLix.DatabaseServices.MapLayerType.eXYZ;
+                    layerType = EvnoTec.ZaldeLix.DatabaseServices.MapLayerType.XYZ;
                 }
 
                 string baseCoordinateSys = SelectedMap.CoordinateText;

@@ -12,7 +12,6 @@ using EvnoTec.ZaldeLix.Runtime;
 using EvnoTec.ZaldeLix.EditorInput;
 using EvnoTec.ZaldeLix.DatabaseServices;
 using EvnoTec.ZaldeLix.ApplicationServices;
-using ZwManaged;
 using ZwGeoManaged;
 using BelbeRio.Model;
 using BelbeRio.Utility;

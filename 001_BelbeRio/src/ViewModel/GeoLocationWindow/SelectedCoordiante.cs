@@ -267,7 +267,7 @@ namespace BelbeRio.ViewModel.GeoLocationWindow
             Oblateness = csinfo.Ellipsoid.flatteningRatio;
             // Only projected systems carry a projection code and parameters; any other type just
             // clears IsProjection.
-            if (csinfo.Type == GeoCSType.GEO_CSTYPE_PROJECTED)
+            if (csinfo.Type == GeoCSType.Projection)
             {
                 IsProjection = true;
                 Projection = csinfo.ProjectionCode.ToString();
