@@ -168,7 +168,7 @@ namespace HostRunner
             {
                 object target = method.IsStatic ? null : Instance(method.DeclaringType);
                 object result = method.Invoke(target, new object[method.GetParameters().Length]);
-                if (result != null && method.ReturnType != typeof(void)) HostCommandLine.Output.WriteLine(Convert.ToString(result));
+                if (result != null && method.ReturnType != typeof(void)) HostCommandLine.Output.WriteLine("\n" + Convert.ToString(result));
             });
             document = CoreApplication.DocumentManager.MdiActiveDocument ?? document;
             if (ok) document?.RaiseCommandEnded(name.ToUpperInvariant());
