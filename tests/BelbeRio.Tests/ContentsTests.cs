@@ -1,5 +1,7 @@
 using System.Linq;
 using BelbeRio.ViewModel.GISContentManagePalette;
+using EvnoTec.ZaldeLix.DatabaseServices;
+using EvnoTec.ZaldeLix.Geometry;
 using ZwGeoManaged;
 using Xunit;
 
@@ -7,9 +9,9 @@ namespace BelbeRio.Tests
 {
     public class ContentsTests : Drawing
     {
-        private static void Import(string name)
+        private static void Import(string name, ZwMapBoundingBoxManaged extents = null)
         {
-            var layer = new FavoriteLayerManaged { Name = name, Type = "XYZ", Url = "file:///tiles/{z}/{x}/{y}.png" };
+            var layer = new FavoriteLayerManaged { Name = name, Type = "XYZ", Url = "file:///tiles/{z}/{x}/{y}.png", MapExtents = extents };
             Assert.True(layer.ImportToDb());
         }
 
@@ -29,6 +31,33 @@ namespace BelbeRio.Tests
             vm.RemoveCommand.Execute(vm.ImportedLayerList[0]);
             vm.RefreshUI();
             Assert.Equal(new[] { "first" }, vm.ImportedLayerList.Select(l => l.Name));
+        }
+    
+
+        [Fact]
+        public void ZoomToShowsTheLayerInDrawingUnits()
+        {
+            Database db = Doc.Database;
+            using (Transaction trans = db.TransactionManager.StartTransaction())
+            {
+                var location = new GeoLocationData { BlockId = SymbolUtilityServices.GetBlockModelSpaceId(db), CoordinateSystem = "EPSG:3857" };
+                location.UpdateTransformationMatrix();
+                location.postToDb();
+                trans.AddNewlyCreatedDBObject(location, true);
+                trans.Commit();
+            }
+            Import("roads", new ZwMapBoundingBoxManaged("EPSG:4326", new ZwMapRectangleManaged { MinX = 116, MinY = 39, MaxX = 117, MaxY = 40 }));
+            GISContentManagePaletteVM vm = GISContentManagePaletteVM.Instance;
+            vm.RefreshUI();
+
+            vm.ZoomToCommand.Execute(vm.ImportedLayerList.Single());
+
+            using (ViewTableRecord view = Doc.Editor.GetCurrentView())
+            {
+                Assert.Equal(12968720.68, view.CenterPoint.X, 1);
+                Assert.Equal(4793806.92, view.CenterPoint.Y, 1);
+                Assert.Equal(144270.71, view.Height, 1);
+            }
         }
     }
 }
