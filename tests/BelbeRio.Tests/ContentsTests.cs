@@ -59,5 +59,25 @@ namespace BelbeRio.Tests
                 Assert.Equal(144270.71, view.Height, 1);
             }
         }
+    
+
+        [Fact]
+        public void ContentsFollowTheActiveDrawingOnceTheReactorRuns()
+        {
+            Import("first");
+            Commands.InitPaletteRector();
+            var other = EvnoTec.ZaldeLix.ApplicationServices.Core.Application.DocumentManager.Add((string)null);
+            try
+            {
+                Assert.Empty(GISContentManagePaletteVM.Instance.ImportedLayerList);
+                EvnoTec.ZaldeLix.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument = Doc;
+                Assert.Equal("first", GISContentManagePaletteVM.Instance.ImportedLayerList.Single().Name);
+            }
+            finally
+            {
+                Commands.UnInitPaletteRector();
+                EvnoTec.ZaldeLix.ApplicationServices.Core.Application.DocumentManager.Close(other);
+            }
+        }
     }
 }
