@@ -102,6 +102,9 @@ namespace Migrator.Tests
                 Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(Roaming)), true);
             if (Directory.Exists(Work))
                 Directory.Delete(Work, true);
+            // The customization merge's work folder.
+            if (Directory.Exists(Path.Combine(Path.GetTempPath(), "ZWCAD_2024_en_US")))
+                Directory.Delete(Path.Combine(Path.GetTempPath(), "ZWCAD_2024_en_US"), true);
             if (Directory.Exists(Path.Combine(InstallFolder, "UserDataCache")))
                 Directory.Delete(Path.Combine(InstallFolder, "UserDataCache"), true);
         }

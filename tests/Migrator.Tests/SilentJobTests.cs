@@ -62,6 +62,36 @@ namespace Migrator.Tests
         }
 
         [Fact]
+        public void SilentImportRefusesAPackOfAnotherLanguage()
+        {
+            Run(AppOperation.SilentExport);
+            // The same pack, stamped anew, but saying it was made for another language.
+            byte[] bytes = File.ReadAllBytes(Pack);
+            var zipBytes = new MemoryStream();
+            zipBytes.Write(bytes, 0, bytes.Length - 16);
+            using (var zip = new ZipArchive(zipBytes, ZipArchiveMode.Update, true))
+            {
+                ZipArchiveEntry entry = zip.GetEntry(MigrateConstant.sDirectoryInfoXMLEntry);
+                string xml;
+                using (var r = new StreamReader(entry.Open()))
+                    xml = r.ReadToEnd();
+                entry.Delete();
+                using (var w = new StreamWriter(zip.CreateEntry(MigrateConstant.sDirectoryInfoXMLEntry).Open(), System.Text.Encoding.Unicode))
+                    w.Write(xml.Replace("AppLang=\"en_US\"", "AppLang=\"zh_CN\""));
+            }
+            zipBytes.Position = 0;
+            using (var stamped = File.Create(Pack))
+                LORVATECTimeStampHelper.AddTimeStampAndWriteTo(zipBytes, System.DateTime.UtcNow, stamped);
+            using (RegistryKey config = m_fx.ProfileConfig())
+                config.SetValue("MYSETTING", "changed");
+
+            Run(AppOperation.SilentImport);
+
+            using (RegistryKey config = m_fx.ProfileConfig())
+                Assert.Equal("changed", config.GetValue("MYSETTING"));
+        }
+
+        [Fact]
         public void CompareFindsEqualAfterExportAndLocalNewerAfterAChange()
         {
             Run(AppOperation.SilentExport);
