@@ -150,7 +150,9 @@ namespace ZwXML
 
         public Element AddElement(string cls, string id, string name, Dictionary<string, string> attrs, string value, Element parent)
         {
+            int given;
             if (string.IsNullOrEmpty(id)) id = GenerateReasonableId();
+            else if (int.TryParse(id, out given) && given > m_lastId) m_lastId = given;   // ids read back stay unique
             Element elm = new Element(this, cls, id, name, value, parent);
             if (attrs != null)
                 foreach (var kv in attrs) elm.Attributs[kv.Key] = kv.Value;
