@@ -23,7 +23,8 @@ namespace BelbeRio.Tests
                 },
             };
 
-            FavoriteTreeNode root = Utility.Utility.TreeNodeUnManaged(stored, FavoriteTreeNodeType.Root, false, true, false);
+            var root = new FavoriteTreeNode("root", FavoriteTreeNodeType.Root);
+            root.AddChildByMgd(stored);
 
             Assert.Equal(new[] { "folder", "top" }, root.Children.Select(c => c.Name));
             Assert.Equal(FavoriteTreeNodeType.Folder, root.Children[0].NodeType);
