@@ -3,7 +3,7 @@
 // empty one when none is given), then runs each command given after the drawing on the command line and then
 // each line of standard input. Commands are found by their [CommandMethod] global name, or as a public static
 // method of a class named Commands; the lines after a command answer its prompts. The host's own commands
-// NEW, OPEN file, SAVEAS file and QUIT are known too; a line starting with ';' is a comment.
+// NEW, OPEN file, SAVEAS file, ZOOM, REGEN and QUIT are known too; a line starting with ';' is a comment.
 // Usage: HostRunner.exe plugin.dll [drawing] [command ...] < input.txt
 using System;
 using System.Collections.Generic;
@@ -75,13 +75,12 @@ namespace HostRunner
             while (true)
             {
                 RunPending();
-                string line = lines.Count > 0 ? lines.Dequeue() : HostCommandLine.ReadLine();
+                string line = HostCommandLine.PendingInput.Count == 0 && lines.Count > 0 ? lines.Dequeue() : HostCommandLine.ReadLine();
                 if (line == null) break;
                 line = line.Trim();
                 if (line.Length == 0 || line.StartsWith(";", StringComparison.Ordinal)) continue;
                 if (!Execute(line)) break;
             }
-            RunPending();
             if (application != null) Run(application.Terminate);
             return 0;
         }
@@ -119,17 +118,17 @@ namespace HostRunner
             return type == null ? null : (IExtensionApplication)Activator.CreateInstance(type, true);
         }
 
-        /// <summary>Runs the commands sent to the host while the last one ran.</summary>
+        /// <summary>
+        /// Text sent to the host while a command ran goes to the command line: a space or a new line ends each
+        /// command or answer in it (an unended last word is dropped); escape and ^C cancel and are skipped.
+        /// </summary>
         private static void RunPending()
         {
             while (HostCommandLine.PendingCommands.Count > 0)
             {
-                string sent = HostCommandLine.PendingCommands.Dequeue().Replace("^C", "");
-                // The first word is the command; the rest of the text answers its prompts, a space or
-                // a new line ending each answer.
-                string[] words = sent.Split(new[] { ' ', '\n', '\r' }, StringSplitOptions.None);
-                foreach (string word in words.Skip(1).Take(Math.Max(0, words.Length - 2))) HostCommandLine.PendingInput.Enqueue(word);
-                if (words[0].Trim().Length > 0 && !Execute(words[0].Trim())) return;
+                string[] words = HostCommandLine.PendingCommands.Dequeue().Replace("^C", "").Replace("\x1B", "")
+                    .Split(new[] { ' ', '\n', '\r' }, StringSplitOptions.None);
+                HostCommandLine.PendingInput.AddRange(words.Take(words.Length - 1).Where(w => w.Length > 0));
             }
         }
 
@@ -156,13 +155,20 @@ namespace HostRunner
                 case "SAVE":
                     Run(() => document.Database.SaveAs(argument ?? HostCommandLine.Prompt("File name: "), DwgVersion.Current));
                     return true;
+                case "ZOOM":
+                    string option = argument ?? HostCommandLine.Prompt("[All/Extents]: ") ?? "";
+                    if (option.StartsWith("E", StringComparison.OrdinalIgnoreCase) || option.StartsWith("A", StringComparison.OrdinalIgnoreCase))
+                        Run(ComApplication.Instance.ZoomExtents);
+                    return true;
+                case "REGEN":
+                    return true;
             }
             if (!s_commands.TryGetValue(name, out MethodInfo method))
             {
                 HostCommandLine.Output.WriteLine("Unknown command \"" + name.ToUpperInvariant() + "\".");
                 return true;
             }
-            if (argument != null) HostCommandLine.PendingInput.Enqueue(argument);
+            if (argument != null) HostCommandLine.PendingInput.Insert(0, argument);
             document?.RaiseCommandWillStart(name.ToUpperInvariant());
             bool ok = Run(() =>
             {
@@ -173,7 +179,6 @@ namespace HostRunner
             document = CoreApplication.DocumentManager.MdiActiveDocument ?? document;
             if (ok) document?.RaiseCommandEnded(name.ToUpperInvariant());
             else document?.RaiseCommandFailed(name.ToUpperInvariant());
-            HostCommandLine.PendingInput.Clear();
             return true;
         }
 

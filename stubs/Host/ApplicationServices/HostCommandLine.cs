@@ -18,11 +18,17 @@ namespace EvnoTec.ZaldeLix.Host
         /// <summary>Commands queued by SendStringToExecute, in order.</summary>
         public static Queue<string> PendingCommands { get; } = new Queue<string>();
 
-        /// <summary>Answers queued with a sent command; they are read before the command input.</summary>
-        public static Queue<string> PendingInput { get; } = new Queue<string>();
+        /// <summary>Input sent to the command line (commands and their answers); it is read before the command input.</summary>
+        public static List<string> PendingInput { get; } = new List<string>();
 
-        /// <summary>The next queued answer, else the next line of the command input; null at its end.</summary>
-        public static string ReadLine() => PendingInput.Count > 0 ? PendingInput.Dequeue() : Input.ReadLine();
+        /// <summary>The next sent input, else the next line of the command input; null at its end.</summary>
+        public static string ReadLine()
+        {
+            if (PendingInput.Count == 0) return Input.ReadLine();
+            string line = PendingInput[0];
+            PendingInput.RemoveAt(0);
+            return line;
+        }
 
         /// <summary>Writes the prompt, reads the answer and echoes it; null at the end of the input.</summary>
         public static string Prompt(string message)
