@@ -217,20 +217,9 @@ namespace Welnolia.Tormetro
         [CommandMethod("YCT_SZTMTH")]
         public void SetFrameName()
         {
-            //根据用户选择的识别方式执行
-            if(YCTSettings.Instance.WenziShibieFangshi == FrameTextWay.Ocr)
-            {
-                // Both recognition modes currently queue the same command.
-                string command = $"YCT_SZTMTH_WCS\n";
-                ((ZWCAD.CyvovelApplication)Application.CyvovelApplication).ActiveDocument.SendCommand(command);
-                return;
-            }
-            else
-            {
-                string command = $"YCT_SZTMTH_WCS\n";
-                ((ZWCAD.CyvovelApplication)Application.CyvovelApplication).ActiveDocument.SendCommand(command);
-                return;
-            }
+            // Every recognition mode queues the same command.
+            string command = $"YCT_SZTMTH_WCS\n";
+            ((ZWCAD.CyvovelApplication)Application.CyvovelApplication).ActiveDocument.SendCommand(command);
         }
 
         /// <summary>

@@ -138,7 +138,7 @@ namespace Welnolia.Tormetro
             JsonSerializer serializer = new JsonSerializer();
 
             //serialize
-            using (TextWriter sw = new StringWriter())
+            using (StringWriter sw = new StringWriter())
             {
                 using (JsonWriter jsonWriter = new JsonTextWriter(sw))
                 {

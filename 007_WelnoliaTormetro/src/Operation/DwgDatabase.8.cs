@@ -12,7 +12,6 @@ using EvnoTec.ZaldeLix.Runtime;
 using EvnoTec.ZaldeLix.Geometry;
 using EvnoTec.ZaldeLix.EditorInput;
 using EvnoTec.ZaldeLix.DatabaseServices;
-using EvnoTec.ZaldeLix.Interop.Common;
 using EvnoTec.ZaldeLix.Internal;
 using Welnolia.Tormetro.Core.Analytics;
 using System.Windows.Forms;

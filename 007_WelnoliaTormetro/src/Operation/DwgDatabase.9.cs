@@ -19,7 +19,6 @@ using Welnolia.Tormetro.Core.Interface;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Geometry;
 
-using EvnoTec.ZaldeLix.Interop.Common;
 using System.Windows;
 
 

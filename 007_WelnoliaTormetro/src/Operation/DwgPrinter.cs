@@ -783,7 +783,7 @@ namespace Welnolia.Tormetro.Operation
                                 throw new YCTPrintException(frameBlock, "无法找到转正后的栅格纸张，请重新生成打印格式");
                             }
                             media = new KeyValuePair<string, DirectionMode>(canonicalName,
-                                landscape ? DirectionMode.Horizontal : DirectionMode.Vertical);
+                                landscape ? DirectionMode.Landscape : DirectionMode.Portrait);
                             mediaNames[rasterMediaName] = media;
                         }
                         mediaName = media.Key;
@@ -952,13 +952,13 @@ namespace Welnolia.Tormetro.Operation
         private PlotRotation GetPlotRotation(Rectangle plotRegion, Rotation rotation, DirectionMode directionMode)
         {
             // DirectionMode.None is treated as Horizontal.
-            DirectionMode mode = directionMode == DirectionMode.Vertical ? DirectionMode.Vertical : DirectionMode.Horizontal;
+            DirectionMode mode = directionMode == DirectionMode.Portrait ? DirectionMode.Portrait : DirectionMode.Landscape;
             System.Drawing.Size size = new System.Drawing.Size(
                 (int)(Math.Abs(plotRegion.RightTop.X - plotRegion.LeftBottom.X) + 0.5),
                 (int)(Math.Abs(plotRegion.RightTop.Y - plotRegion.LeftBottom.Y) + 0.5));
             if (size.Width > size.Height)
             {
-                if (mode == DirectionMode.Vertical)
+                if (mode == DirectionMode.Portrait)
                 {
                     return rotation == Rotation.Rotation270 ? PlotRotation.Degrees270 : PlotRotation.Degrees090;
                 }
@@ -966,7 +966,7 @@ namespace Welnolia.Tormetro.Operation
             }
             if (size.Width < size.Height)
             {
-                if (mode == DirectionMode.Horizontal)
+                if (mode == DirectionMode.Landscape)
                 {
                     return rotation == Rotation.Rotation270 ? PlotRotation.Degrees270 : PlotRotation.Degrees090;
                 }
@@ -1081,7 +1081,7 @@ namespace Welnolia.Tormetro.Operation
             // the frame's shape.
             if (IsRasterDevice(deviceName))
             {
-                directionMode = frameSize.Width > frameSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                directionMode = frameSize.Width > frameSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                 PlotSettingsValidator.Current.SetPlotConfigurationName(acPlSet, deviceName, null);
                 return FindRasterMedia(acPlSet, PlotterConfigHelper.GetRasterMediaName(frameBlock.Frame.MediaName, frameSize));
             }
@@ -1111,7 +1111,7 @@ namespace Welnolia.Tormetro.Operation
                     System.Drawing.SizeF mediaSize = GetMediaSize(media.Value);
                     if (mediaSize != System.Drawing.SizeF.Empty)
                     {
-                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                         return media.Key;
                     }
                 }
@@ -1128,7 +1128,7 @@ namespace Welnolia.Tormetro.Operation
                     System.Drawing.SizeF mediaSize = GetMediaSize(media.Value);
                     if (mediaSize != System.Drawing.SizeF.Empty)
                     {
-                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                         return media.Key;
                     }
                 }
@@ -1141,7 +1141,7 @@ namespace Welnolia.Tormetro.Operation
                     UtilityHelper.DoubleEqual(mediaSize.Width, frameSize.Width, 1e-6) &&
                     UtilityHelper.DoubleEqual(mediaSize.Height, frameSize.Height, 1e-6))
                 {
-                    directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                    directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                     return media.Key;
                 }
             }
@@ -1153,7 +1153,7 @@ namespace Welnolia.Tormetro.Operation
                     UtilityHelper.DoubleEqual(Math.Min(mediaSize.Width, mediaSize.Height), Math.Min(frameSize.Width, frameSize.Height), 1e-6) &&
                     UtilityHelper.DoubleEqual(Math.Max(mediaSize.Width, mediaSize.Height), Math.Max(frameSize.Width, frameSize.Height), 1e-6))
                 {
-                    directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                    directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                     return media.Key;
                 }
             }
@@ -1167,7 +1167,7 @@ namespace Welnolia.Tormetro.Operation
                     System.Drawing.SizeF mediaSize = GetMediaSize(media.Value);
                     if (mediaSize != System.Drawing.SizeF.Empty)
                     {
-                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                         return media.Key;
                     }
                 }
@@ -1182,7 +1182,7 @@ namespace Welnolia.Tormetro.Operation
                     System.Drawing.SizeF mediaSize = GetMediaSize(media.Value);
                     if (mediaSize != System.Drawing.SizeF.Empty)
                     {
-                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                         return media.Key;
                     }
                 }
@@ -1201,7 +1201,7 @@ namespace Welnolia.Tormetro.Operation
                     UtilityHelper.DoubleEqual(mediaSize.Width, noPadding.Width, 1) &&
                     UtilityHelper.DoubleEqual(mediaSize.Height, noPadding.Height, 1))
                 {
-                    directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                    directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                     Logger.Default.InfoFormat("search media name: {0}", media.Value);
                     return media.Key;
                 }
@@ -1214,7 +1214,7 @@ namespace Welnolia.Tormetro.Operation
                     UtilityHelper.DoubleEqual(Math.Min(mediaSize.Width, mediaSize.Height), Math.Min(noPadding.Width, noPadding.Height), 1) &&
                     UtilityHelper.DoubleEqual(Math.Max(mediaSize.Width, mediaSize.Height), Math.Max(noPadding.Width, noPadding.Height), 1))
                 {
-                    directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                    directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                     Logger.Default.InfoFormat("search media name: {0}", media.Value);
                     return media.Key;
                 }
@@ -1228,7 +1228,7 @@ namespace Welnolia.Tormetro.Operation
                     System.Drawing.SizeF mediaSize = GetMediaSize(media.Value);
                     if (mediaSize != System.Drawing.SizeF.Empty)
                     {
-                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                         return media.Key;
                     }
                 }
@@ -1241,7 +1241,7 @@ namespace Welnolia.Tormetro.Operation
                     System.Drawing.SizeF mediaSize = GetMediaSize(media.Value);
                     if (mediaSize != System.Drawing.SizeF.Empty)
                     {
-                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Horizontal : DirectionMode.Vertical;
+                        directionMode = mediaSize.Width > mediaSize.Height ? DirectionMode.Landscape : DirectionMode.Portrait;
                         return media.Key;
                     }
                 }
@@ -1668,7 +1668,7 @@ namespace Welnolia.Tormetro.Operation
                     stop = stop || acPlProgDlg.IsPlotCancelled || acPlProgDlg.IsSheetCancelled;
                     if (stop)
                     {
-                        result = new PrintResultArg(request.FrameBlock, PrintResultArg.Status.Cancel)
+                        result = new PrintResultArg(request.FrameBlock, PrintResultArg.Status.Cancelled)
                         { ErrorMsg = Views.Properties.Resources.cancel1 };
                     }
                     else
@@ -1730,7 +1730,7 @@ namespace Welnolia.Tormetro.Operation
                 catch (OperationCanceledException)
                 {
                     stop = true;
-                    result = new PrintResultArg(request.FrameBlock, PrintResultArg.Status.Cancel)
+                    result = new PrintResultArg(request.FrameBlock, PrintResultArg.Status.Cancelled)
                     { ErrorMsg = Views.Properties.Resources.cancel1 };
                 }
                 catch (EvnoTec.ZaldeLix.Runtime.Exception exception)
@@ -1744,7 +1744,7 @@ namespace Welnolia.Tormetro.Operation
                             break;
                         case UserCanceledStatus:
                         case PlotCanceledStatus:
-                            result = new PrintResultArg(request.FrameBlock, PrintResultArg.Status.Cancel)
+                            result = new PrintResultArg(request.FrameBlock, PrintResultArg.Status.Cancelled)
                             { ErrorMsg = Views.Properties.Resources.cancel1 };
                             stop = true;
                             break;

@@ -194,7 +194,7 @@ namespace Welnolia.Tormetro.Operation
                     // The start point is moved from UCS to world, so the returned rectangle is in
                     // world coordinates.
                     var start = srcPs.Value.TransformBy(ed.CurrentUserCoordinateSystem);
-                    var jigger = new WindowJigger(new CyvovelGeo.Point3d(start.X, start.Y, start.Z));
+                    var jigger = new WindowJigger(new CyvovelGeo.Point3d(start.X, start.Y, start.Z), 0, 0);
                     var ret = ed.Drag(jigger);
                     if (ret.Status == CyvovelEd.PromptStatus.OK)
                     {

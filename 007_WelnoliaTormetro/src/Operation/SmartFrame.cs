@@ -1196,7 +1196,7 @@ namespace Welnolia.Tormetro.Operation
                     {
                         // 优先匹配方向
                         frames = frames
-                            .OrderBy(p => p.DirectionMode == DirectionMode.Horizontal ? 0 : p.DirectionMode == DirectionMode.Vertical ? 1 : 2)
+                            .OrderBy(p => p.DirectionMode == DirectionMode.Landscape ? 0 : p.DirectionMode == DirectionMode.Portrait ? 1 : 2)
                             .ToList();
                     }
                     break;
@@ -1204,7 +1204,7 @@ namespace Welnolia.Tormetro.Operation
                 case Rotation.Rotation270:
                     {
                         frames = frames
-                            .OrderByDescending(p => p.DirectionMode == DirectionMode.Horizontal ? 0 : p.DirectionMode == DirectionMode.Vertical ? 1 : 2)
+                            .OrderByDescending(p => p.DirectionMode == DirectionMode.Landscape ? 0 : p.DirectionMode == DirectionMode.Portrait ? 1 : 2)
                             .ToList();
                     }
                     break;
@@ -1587,7 +1587,7 @@ namespace Welnolia.Tormetro.Operation
                     {
                         // 优先匹配方向
                         frames = frames
-                            .OrderBy(p => p.DirectionMode == DirectionMode.Horizontal ? 0 : p.DirectionMode == DirectionMode.Vertical ? 1 : 2)
+                            .OrderBy(p => p.DirectionMode == DirectionMode.Landscape ? 0 : p.DirectionMode == DirectionMode.Portrait ? 1 : 2)
                             .ToList();
                     }
                     break;
@@ -1595,7 +1595,7 @@ namespace Welnolia.Tormetro.Operation
                 case Rotation.Rotation270:
                     {
                         frames = frames
-                            .OrderByDescending(p => p.DirectionMode == DirectionMode.Horizontal ? 0 : p.DirectionMode == DirectionMode.Vertical ? 1 : 2)
+                            .OrderByDescending(p => p.DirectionMode == DirectionMode.Landscape ? 0 : p.DirectionMode == DirectionMode.Portrait ? 1 : 2)
                             .ToList();
                     }
                     break;
