@@ -85,14 +85,27 @@ namespace HostRunner
             return 0;
         }
 
-        /// <summary>[CommandMethod] methods of every type, then the public static methods of a class named Commands.</summary>
+        /// <summary>
+        /// The classes named by [CommandClass] when the assembly has any (as the host does), else every type
+        /// that loads here (types that name WPF do not load under Mono).
+        /// </summary>
+        private static Type[] CommandTypes(Assembly plugin)
+        {
+            Type[] named = plugin.GetCustomAttributes<CommandClassAttribute>().Select(a => a.Type).ToArray();
+            return named.Length > 0 ? named : LoadableTypes(plugin);
+        }
+
+        private static Type[] LoadableTypes(Assembly plugin)
+        {
+            try { return plugin.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+        }
+
+        /// <summary>[CommandMethod] methods, then the public static methods of a class named Commands.</summary>
         private static void FindCommands(Assembly plugin)
         {
-            Type[] types;
-            try { types = plugin.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-            // Types and methods that name what cannot load here (WPF under Mono) offer no command.
-            types = types.Where(t => { try { t.GetMethods(); return true; } catch (Exception) { return false; } }).ToArray();
+            // Types and methods that name what cannot load here offer no command.
+            Type[] types = CommandTypes(plugin).Where(t => { try { t.GetMethods(); return true; } catch (Exception) { return false; } }).ToArray();
             foreach (Type type in types)
                 foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance))
                 {
@@ -110,11 +123,8 @@ namespace HostRunner
         /// <summary>The type the assembly names with [ExtensionApplication], else its one IExtensionApplication class.</summary>
         private static IExtensionApplication CreateApplication(Assembly plugin)
         {
-            Type[] types;
-            try { types = plugin.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
             Type type = plugin.GetCustomAttribute<ExtensionApplicationAttribute>()?.Type
-                        ?? types.FirstOrDefault(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface);
+                        ?? LoadableTypes(plugin).FirstOrDefault(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface);
             return type == null ? null : (IExtensionApplication)Activator.CreateInstance(type, true);
         }
 
