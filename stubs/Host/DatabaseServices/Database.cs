@@ -220,6 +220,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             if (OwnerDatabase == null) throw new Runtime.Exception(ErrorStatus.NotInDatabase);
             OwnerDatabase.TransactionManager.TopTransaction?.Snapshot(this);
             Erased = erasing;
+            if (erasing) OwnerDatabase.RaiseErased(this);
         }
 
         public void UpgradeOpen()
@@ -247,7 +248,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         /// <summary>A copy not in any database, with the same data.</summary>
         public virtual object Clone()
         {
-            var copy = (DBObject)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(this, GetType(), DrawingFile.Settings), GetType(), DrawingFile.Settings);
+            var copy = (DBObject)DrawingFile.Copy(this, OwnerDatabase, json => JsonConvert.DeserializeObject(json, GetType(), DrawingFile.Settings));
             copy.HandleValue = 0;
             copy.OwnerHandle = 0;
             copy.ExtensionDictionaryHandle = 0;
@@ -273,7 +274,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             var settings = DrawingFile.Settings;
             var keepHandle = HandleValue;
             var keepOwner = OwnerHandle;
-            JsonConvert.PopulateObject(JsonConvert.SerializeObject(source, source.GetType(), settings), this, settings);
+            DrawingFile.Copy(source, ContextDatabase, json => { JsonConvert.PopulateObject(json, this, settings); return this; });
             HandleValue = keepHandle;
             OwnerHandle = keepOwner;
         }
@@ -398,6 +399,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             if (m_ended) return;
             m_ended = true;
             m_manager.End(this);
+            Database outer = ObjectIdConverter.Reading;
             ObjectIdConverter.Reading = m_database;
             try
             {
@@ -409,7 +411,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             }
             finally
             {
-                ObjectIdConverter.Reading = null;
+                ObjectIdConverter.Reading = outer;
             }
             foreach (DBObject obj in m_added)
                 m_database.RemoveObject(obj);
@@ -500,6 +502,22 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             {
                 assemblyName = null;
                 typeName = serializedType.FullName;
+            }
+        }
+
+        /// <summary>Reads the object's drawing-file form back, its ids taken in the given database.</summary>
+        internal static object Copy(object source, Database database, Func<string, object> read)
+        {
+            string json = JsonConvert.SerializeObject(source, source.GetType(), Settings);
+            Database outer = ObjectIdConverter.Reading;
+            ObjectIdConverter.Reading = database;
+            try
+            {
+                return read(json);
+            }
+            finally
+            {
+                ObjectIdConverter.Reading = outer;
             }
         }
 

@@ -496,6 +496,14 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
 
         public void ResetBlock() { }
 
+        /// <summary>The reference's attributes go with it.</summary>
+        public override void Erase(bool erasing)
+        {
+            base.Erase(erasing);
+            foreach (long handle in AttributeHandles)
+                if (Database.Find(handle) is AttributeReference attribute) attribute.Erase(erasing);
+        }
+
         internal override void AfterClone(DBObject source)
         {
             base.AfterClone(source);
