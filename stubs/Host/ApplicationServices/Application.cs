@@ -27,11 +27,44 @@ namespace EvnoTec.ZaldeLix.ApplicationServices.Core
 
         public static MainWindow MainWindow { get; } = new MainWindow();
 
-        public static object GetSystemVariable(string name) => ApplicationServices.Application.UIBindings.SystemVariables[name].Value;
+        /// <summary>The variable's value; the drawing's own variables come from the active drawing.</summary>
+        public static object GetSystemVariable(string name)
+        {
+            Database db = DocumentManager.MdiActiveDocument?.Database;
+            if (db != null)
+                switch (name.ToUpperInvariant())
+                {
+                    case "CTAB": return db.CurrentLayoutName;
+                    case "TILEMODE": return (short)(db.TileMode ? 1 : 0);
+                    case "CVPORT": return (short)(db.TileMode ? 2 : 1);
+                    case "PSTYLEMODE": return (short)(db.PlotStyleMode ? 1 : 0);
+                    case "INSUNITS": return (short)db.Insunits;
+                    case "DWGNAME": return System.IO.Path.GetFileName(DocumentManager.MdiActiveDocument.Name);
+                    case "DWGPREFIX":
+                        string folder = System.IO.Path.GetDirectoryName(db.Filename);
+                        return string.IsNullOrEmpty(folder) ? Environment.CurrentDirectory + System.IO.Path.DirectorySeparatorChar : folder + System.IO.Path.DirectorySeparatorChar;
+                }
+            return ApplicationServices.Application.UIBindings.SystemVariables[name].Value;
+        }
 
         public static void SetSystemVariable(string name, object value)
         {
-            ApplicationServices.Application.UIBindings.SystemVariables[name].Value = value;
+            Database db = DocumentManager.MdiActiveDocument?.Database;
+            switch (db == null ? "" : name.ToUpperInvariant())
+            {
+                case "CTAB":
+                    LayoutManager.Current.CurrentLayout = Convert.ToString(value);
+                    break;
+                case "TILEMODE":
+                    db.TileMode = Convert.ToInt32(value) != 0;
+                    break;
+                case "PSTYLEMODE":
+                    db.PlotStyleMode = Convert.ToInt32(value) != 0;
+                    break;
+                default:
+                    ApplicationServices.Application.UIBindings.SystemVariables[name].Value = value;
+                    break;
+            }
             SystemVariableChanged?.Invoke(null, new SystemVariableChangedEventArgs(name, true));
         }
 
@@ -67,9 +100,8 @@ namespace EvnoTec.ZaldeLix.ApplicationServices
             foreach (var pair in new Dictionary<string, object>
             {
                 { "VERLAN", "zh-CN" }, { "LOCALE", "CHS" }, { "PRODUCT", "ZWCAD" }, { "ACADVER", "24.0" }, { "OSMODE", (short)0 },
-                { "FILEDIA", (short)1 }, { "CMDECHO", (short)1 }, { "BACKGROUNDPLOT", (short)0 }, { "LWDISPLAY", (short)0 },
-                { "MCTSTATE", (short)0 }, { "MCTTSTATE", (short)0 }, { "PICKFIRST", (short)1 }, { "TILEMODE", (short)1 },
-                { "DWGPREFIX", Environment.CurrentDirectory + System.IO.Path.DirectorySeparatorChar }, { "DWGNAME", "Drawing1.dwg" },
+                { "FILEDIA", (short)1 }, { "ORTHOMODE", (short)0 }, { "PROXYNOTICE", (short)1 }, { "CMDECHO", (short)1 }, { "BACKGROUNDPLOT", (short)0 }, { "LWDISPLAY", (short)0 },
+                { "MCTSTATE", (short)0 }, { "MCTTSTATE", (short)0 }, { "PICKFIRST", (short)1 },
                 { "ROAMABLEROOTPREFIX", System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ZaldeLix") },
             })
             {
@@ -296,11 +328,7 @@ namespace EvnoTec.ZaldeLix.ApplicationServices
                 if (value != null) DocumentToBeActivated?.Invoke(this, new DocumentCollectionEventArgs(value));
                 m_active = value;
                 HostApplicationServices.WorkingDatabase = value?.Database;
-                if (value != null)
-                {
-                    Application.UIBindings.SystemVariables["DWGNAME"].Value = System.IO.Path.GetFileName(value.Name);
-                    DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(value));
-                }
+                if (value != null) DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(value));
             }
         }
 

@@ -78,7 +78,17 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
 
         /// <summary>True for colour-dependent plot styles, false for named ones.</summary>
         public bool PlotStyleMode { get => Variable("PSTYLEMODE", 1) != 0; set => SetVariable("PSTYLEMODE", value ? 1 : 0); }
-        public bool TileMode { get => Variable("TILEMODE", 1) != 0; set => SetVariable("TILEMODE", value ? 1 : 0); }
+        /// <summary>True while the model tab is current; turning it off makes the first paper layout current.</summary>
+        public bool TileMode
+        {
+            get => Variable("TILEMODE", 1) != 0;
+            set
+            {
+                if (value == TileMode) return;
+                var layouts = (DBDictionary)Find(LayoutDictionaryId.HandleValue);
+                CurrentLayoutName = value ? "Model" : layouts.Select(e => (Layout)Find(e.Value.HandleValue)).Where(l => !l.ModelType).OrderBy(l => l.TabOrder).First().LayoutName;
+            }
+        }
         public UnitsValue Insunits { get => (UnitsValue)Variable("INSUNITS", 4); set => SetVariable("INSUNITS", (int)value); }
         public double Longitude { get => Variable("LONGITUDE", 0.0); set => SetVariable("LONGITUDE", value); }
         public double Latitude { get => Variable("LATITUDE", 0.0); set => SetVariable("LATITUDE", value); }
@@ -241,7 +251,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             set
             {
                 SetVariable("CTAB", value);
-                TileMode = string.Equals(value, "Model", StringComparison.OrdinalIgnoreCase);
+                SetVariable("TILEMODE", string.Equals(value, "Model", StringComparison.OrdinalIgnoreCase) ? 1 : 0);
             }
         }
 
