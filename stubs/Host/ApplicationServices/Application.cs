@@ -102,7 +102,8 @@ namespace EvnoTec.ZaldeLix.ApplicationServices
                 { "VERLAN", "zh-CN" }, { "LOCALE", "CHS" }, { "PRODUCT", "ZWCAD" }, { "ACADVER", "24.0" }, { "OSMODE", (short)0 },
                 { "FILEDIA", (short)1 }, { "ORTHOMODE", (short)0 }, { "PROXYNOTICE", (short)1 }, { "CMDECHO", (short)1 }, { "BACKGROUNDPLOT", (short)0 }, { "LWDISPLAY", (short)0 },
                 { "MCTSTATE", (short)0 }, { "MCTTSTATE", (short)0 }, { "PICKFIRST", (short)1 },
-                { "ROAMABLEROOTPREFIX", System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ZaldeLix") },
+                // The host's per-user folder: <AppData>/EVNOTEC/<product>/20<major version>/<language>/, holding Plotters.
+                { "ROAMABLEROOTPREFIX", System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "EVNOTEC", "ZWCAD", "20" + Core.Application.Version.Major, "zh-CN") + System.IO.Path.DirectorySeparatorChar },
             })
             {
                 if (UIBindings.SystemVariables[pair.Key].Value == null) UIBindings.SystemVariables[pair.Key].Value = pair.Value;
