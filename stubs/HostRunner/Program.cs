@@ -75,6 +75,8 @@ namespace HostRunner
             while (true)
             {
                 RunPending();
+                // Between commands the host is idle.
+                if (HostCommandLine.PendingInput.Count == 0) Run(CoreApplication.RaiseIdle);
                 string line = HostCommandLine.PendingInput.Count == 0 && lines.Count > 0 ? lines.Dequeue() : HostCommandLine.ReadLine();
                 if (line == null) break;
                 line = line.Trim();
