@@ -3,7 +3,8 @@
 // empty one when none is given), then runs each command given after the drawing on the command line and then
 // each line of standard input. Commands are found by their [CommandMethod] global name, or as a public static
 // method of a class named Commands; the lines after a command answer its prompts. The host's own commands
-// NEW, OPEN file, SAVEAS file, ZOOM, REGEN and QUIT are known too; a line starting with ';' is a comment.
+// NEW, OPEN file, SAVEAS file, SETVAR name value, ZOOM, REGEN and QUIT are known too; a line starting with ';'
+// is a comment.
 // Usage: HostRunner.exe plugin.dll [drawing] [command ...] < input.txt
 using System;
 using System.Collections.Generic;
@@ -173,6 +174,12 @@ namespace HostRunner
                         Run(ComApplication.Instance.ZoomExtents);
                     return true;
                 case "REGEN":
+                    return true;
+                case "SETVAR":
+                    // SETVAR name value: whole numbers are set as the host keeps them (short).
+                    string variable = argument?.Split(' ')[0] ?? HostCommandLine.Prompt("Variable name: ");
+                    string text = argument?.Contains(" ") == true ? argument.Substring(argument.IndexOf(' ') + 1) : HostCommandLine.Prompt("New value: ");
+                    Run(() => CoreApplication.SetSystemVariable(variable, short.TryParse(text, out short number) ? (object)number : text));
                     return true;
             }
             if (!s_commands.TryGetValue(name, out MethodInfo method))
