@@ -6,7 +6,7 @@ using Welnolia.Tormetro.Core.App;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.License;
 using Welnolia.Tormetro.Core.Login;
-using Welnolia.Tormetro.DotNetPart.Linq;
+using System.Linq;
 using Welnolia.Tormetro.Views.Properties;
 using LicenseManager = Welnolia.Tormetro.Core.License.LicenseManager;
 

@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using Welnolia.Tormetro.Core.Entity;
-using Welnolia.Tormetro.Core.Extension;
-using Welnolia.Tormetro.Views.Modern.Win32;
 
 namespace Welnolia.Tormetro.Views.Window;
 

@@ -10,14 +10,8 @@ using Welnolia.Tormetro.Core.Async;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Geometry;
-using Welnolia.Tormetro.DotNetPart;
-using Welnolia.Tormetro.DotNetPart.Delegates;
-using Welnolia.Tormetro.DotNetPart.Linq;
-using Welnolia.Tormetro.Views.Common;
-using Welnolia.Tormetro.Views.Controls;
-using Welnolia.Tormetro.Views.Entity;
+using System.Linq;
 using Welnolia.Tormetro.Views.Properties;
-using Welnolia.Tormetro.Views.Task;
 
 namespace Welnolia.Tormetro.Views.Window
 {
@@ -426,7 +420,7 @@ namespace Welnolia.Tormetro.Views.Window
                 }
                 foreach (string key in spaceOrder) {
                         var frameList = frames[key];
-                        if (YCTSettings.Instance.IndexBuildRule == IndexBuildRule.LeftTop) {
+                        if (YCTSettings.Instance.IndexBuildRule == IndexBuildRule.LRTB) {
                             // The yLines are read as pairs (band-1, band). A frame falls in the
                             // highest band whose range holds its rounded top and bottom. With an
                             // even count, a frame in no band ends at -1 and sorts apart from the
@@ -446,7 +440,7 @@ namespace Welnolia.Tormetro.Views.Window
                                 }
                                 return band;
                             }).ThenBy(p => (long)p.FrameBounds.LeftBottom.X).ToList();
-                        } else if (YCTSettings.Instance.IndexBuildRule == IndexBuildRule.LeftBottom) {
+                        } else if (YCTSettings.Instance.IndexBuildRule == IndexBuildRule.LRBT) {
                         var yLines = getYLine(frameList);
 
                             frameList = frameList.OrderBy(p => {
@@ -458,7 +452,7 @@ namespace Welnolia.Tormetro.Views.Window
                                 }
                                 return band;
                             }).ThenBy(p => (long)p.FrameBounds.LeftBottom.X).ToList();
-                        } else if (YCTSettings.Instance.IndexBuildRule == IndexBuildRule.RightTop) {
+                        } else if (YCTSettings.Instance.IndexBuildRule == IndexBuildRule.TBLR) {
                         var xLines = getXLine(frameList);
 
                             // The right-side rules band by X instead of Y. Right-top then orders
@@ -472,7 +466,7 @@ namespace Welnolia.Tormetro.Views.Window
                                 }
                                 return band;
                             }).ThenByDescending(p => (long)p.FrameBounds.RightTop.Y).ToList();
-                        } else if (YCTSettings.Instance.IndexBuildRule == IndexBuildRule.RightBottom) {
+                        } else if (YCTSettings.Instance.IndexBuildRule == IndexBuildRule.BTLR) {
                         var xLines = getXLine(frameList);
 
                             frameList = frameList.OrderBy(p => {

@@ -9,12 +9,9 @@ using System.Windows.Forms;
 using Welnolia.Tormetro.Core.Analytics;
 using Welnolia.Tormetro.Core.App;
 using Welnolia.Tormetro.Core.Common;
-using Welnolia.Tormetro.Core.Drawing;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Plotter;
-using Welnolia.Tormetro.Core.Print;
 using Welnolia.Tormetro.Core.Interface;
-using Welnolia.Tormetro.Core.Winform;
 using Welnolia.Tormetro.Views.Properties;
 
 namespace Welnolia.Tormetro.Views.Window
@@ -318,7 +315,7 @@ namespace Welnolia.Tormetro.Views.Window
         {
             string unRestart = string.Empty;
             string strApp = Path.Combine(Application.StartupPath, "pc3exe.exe");
-            if (AppHelper.AcadInfo.Company == Core.Install.CadCompany.EVNOTEC)
+            if (AppHelper.AcadInfo.Company == Core.Install.CadCompany.ZWCAD)
                 strApp = Path.Combine(Application.StartupPath, "ZwPC5Edit.exe");
 
             // Without the external editor, this message also tells the user that the CAD program
@@ -372,7 +369,7 @@ namespace Welnolia.Tormetro.Views.Window
             try
             {
                 string strApp = Path.Combine(Application.StartupPath, "pc3exe.exe");
-                if (AppHelper.AcadInfo.Company == Core.Install.CadCompany.EVNOTEC)
+                if (AppHelper.AcadInfo.Company == Core.Install.CadCompany.ZWCAD)
                     strApp = Path.Combine(Application.StartupPath, "ZwPC5Edit.exe");
                 if (!File.Exists(strApp))
                 {
@@ -444,7 +441,7 @@ namespace Welnolia.Tormetro.Views.Window
             try
             {
                 string strApp = Path.Combine(Application.StartupPath, "styexe.exe");
-                if (AppHelper.AcadInfo.Company == Core.Install.CadCompany.EVNOTEC)
+                if (AppHelper.AcadInfo.Company == Core.Install.CadCompany.ZWCAD)
                     strApp = Path.Combine(Application.StartupPath, "ZwPStyleEdit.exe");
                 if (!File.Exists(strApp))
                 {

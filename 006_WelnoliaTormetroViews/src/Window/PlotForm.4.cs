@@ -12,11 +12,7 @@ using Welnolia.Tormetro.Core.Async;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Interface;
-using Welnolia.Tormetro.DotNetPart.DG;
-using Welnolia.Tormetro.DotNetPart.DG.Bookmark;
-using Welnolia.Tormetro.DotNetPart.DG.UI;
-using Welnolia.Tormetro.DotNetPart.Linq;
-using Welnolia.Tormetro.DotNetPart.Net.Http;
+using System.Linq;
 using Welnolia.Tormetro.Views.Properties;
 
 namespace Welnolia.Tormetro.Views.Window
@@ -323,222 +319,228 @@ namespace Welnolia.Tormetro.Views.Window
                     // A deferred opener is created only for printing (not splitting) when the
                     // print range is Frame. When it is null, the code below switches space and
                     // zooms instead.
-                    BatchDrawingOpen opening = !_split && Welnolia.Tormetro.Core.Entity.YCTSettings.Instance.PrintRange == Core.Entity.PrintRange.Frame ? new BatchDrawingOpen(dwgFile.FullFileName) : null;
+                    BatchDrawingOpen opening = !_split && Welnolia.Tormetro.Core.Entity.YCTSettings.Instance.PrintRange == Core.Entity.PrintRange.Current ? new BatchDrawingOpen(dwgFile.FullFileName) : null;
                     var space = "Model";
                     if (!File.Exists(dwgFile.FullFileName))
                     {
                         unopened++;
                         dwgFile.Stop = true;
                         AddPrintLog("文件不存在或不可访问，未打印：" + dwgFile.FullFileName, Color.Red);
+                        continue;
                     }
-                    else
+                    // Reads the frames of the opened drawing: the fast source (library frames merged with the
+                    // recognised ones) first, the smart insertion when it fails; with an opening, the frames of
+                    // its space are then read on their own.
+                    System.Windows.Forms.MethodInvoker readFrames = delegate
                     {
-                        System.Windows.Forms.MethodInvoker readFrames = delegate
-                        {
-                            _database.StartOpenFile(dwgFile.FullFileName, out _, false, false);
-                            space = _database.GetActiveSpaceName();
-                            if (_database.IsUsesharedDwg())
-                            {
-                                dwgFile.LastTotal = _database.GetOwnerCount();
-                                _database.ClearRubbish();
-                                dwgFile.ClearedTotal = _database.GetOwnerCount();
-                            }
-                            dwgFile.RecognizeFirst = Welnolia.Tormetro.Core.Entity.YCTSettings.Instance.RecognizeFirst;
-                            if (dwgFile.RecognizeFirst)
-                            {
-                                _recognizeNonStandard.SafeInvoke(() => _recognizeNonStandard.Enabled = false);
-                                // 识别非标图框
-                                if (_recognizeNonStandard.Checked)
-                                    _smartFrame.NonStandardConverter();
-                                _recognizeNonStandard.SafeInvoke(() => _recognizeNonStandard.Enabled = true);
-                            }
-
-                            _frameBlocks = new List<FrameBlock>();
-                            var snapshot = _database.GetFrameSourceSnapshot();
-                            dwgFile.FrameSourceSnapshot = snapshot;
-                            AddPrintLog($"{dwgFile.FileName} 图框读取：{FrameSourceSnapshotFormatter.Display(snapshot)}", Color.DimGray);
-                            if (snapshot.Fast && FrameCollection.Instance.IconLibraryVersion > 0)
-                                batchFrames = _database.ReadFastFrames(FrameCollection.Instance.IconLibraryVersion);
-                            else
-                                useFastFrameSource = false;
-                            dwgFile.FrameTotal = CheckExpression.MatchCount(_database.GetFrameExpression(), "=>0x");
-                            // A drawing with no matching frame expression counts as not processed
-                            // and is flagged to stop, so it is skipped without plotting.
-                            unopened += dwgFile.FrameTotal == 0 ? 1 : 0;
-                            dwgFile.Stop = dwgFile.FrameTotal == 0;
-                        };
-
-                        if (!TryInvokeBatchStep(this, readFrames))
-                        {
-                            dwgFile.Stop = true;
-                            AddPrintLog($"{dwgFile.FileName} 加载或识别未完成，批次已停止", Color.Red);
+                        _pendingBatchOpen = null;
+                        if (_closing)
                             return;
-                        }
-                        // For a deferred open, the document may not be ready after the first read.
-                        // The code waits for it, then reads frames a second time so that the
-                        // counts come from the opened document.
-                        if (!dwgFile.Stop && opening != null && opening.Deferred)
+                        labFilePrint.Text = "正在识别图框...";
+                        if (opening != null)
                         {
-                            Predicate<object> batchShouldStop = _ => _closing || context.NeedStop || _printCancelled;
-                            if (!opening.WaitForDocument(batchShouldStop))
-                            {
-                                // The wait failed or was stopped. Open drawing documents are
-                                // closed asynchronously and the file is marked stopped. The retry
-                                // return is still awaited so that the opener does not outlive this
-                                // iteration.
-                                SafeBeginInvoke(_database.CloseActiveDrawingDocuments);
-                                Logger.Default.Info($"异常开图未完成：{opening.PathName}，{opening.Error}，耗时 {opening.WaitMilliseconds} ms");
-                                dwgFile.Stop = true;
-                                AddPrintLog($"{dwgFile.FullFileName} 未打印：{opening.Error}", Color.Red);
-                                opening.WaitForRetryReturn(batchShouldStop);
-                            }
-                            else
-                            {
-                                opening.WaitForRetryReturn(batchShouldStop);
-                                // If the batch was stopped during the wait, or the second read did
-                                // not finish, the batch ends here instead of going on with stale
-                                // frame data.
-                                if (batchShouldStop(null) || !TryInvokeBatchStep(this, readFrames))
-                                    return;
-                            }
+                            if (!CheckBatchDocument(opening))
+                                return;
+                            space = opening.Space;
                         }
-                        if (dwgFile.Stop)
-                        {
-                            unopened++;
-                            continue;
-                        }
-                        // The stop conditions are checked again because the invoke and the waits
-                        // above can take a long time.
-                        if (_closing || context.NeedStop || _printCancelled)
+                        _database.SwitchToSpaceAndZoomAll(space);
+                        // DoEvents may close or switch the document; the check after it stops work on a stale one.
+                        Application.DoEvents();
+                        if (!CheckBatchDocument(opening))
                             return;
-                        if (opening is null)
-                            _database.SwitchToSpaceAndZoomAll(space);
-                        // If extraction does not finish, the whole batch ends, not just this file,
-                        // because the later steps rely on _frameBlocks being filled.
-                        if (!ExtractFramesCore(context, 0, null, null, _loadState, frameTotalCount + Welnolia.Tormetro.Core.Entity.YCTSettings.Instance.StartIndex,
-                            batchFrames, true))
+                        if (!useFastFrameSource)
                         {
-                            dwgFile.Stop = true;
-                            AddPrintLog(dwgFile.FileName + " 图框提取未完成，批次已停止", Color.Red);
-                            return;
+                            _smartFrame.SmartInsertFrame(OnSmartFrameReadProgress, null);
                         }
-                        System.Windows.Forms.MethodInvoker processPathFile = delegate
+                        else
                         {
-                            _smartFrame.RecognizeNonStandard = _recognizeNonStandard.Checked;
-                            checkBox_autodetec.Checked = _recognizeNonStandard.Checked;
-                            var stopWatch = Stopwatch.StartNew();
                             try
                             {
-                                if (!_smartFrame.UiStarted)
-                                {
-                                    AddPrintLog($" 启动UI检测", Color.DimGray);
-                                    _smartFrame.UiStarted = true;
-                                }
-                                var block = _frameBlocks[indexTemp];
-                                block.Build();
-                                // Output records are grouped by full path. The dictionary is
-                                // cleared at batch start; without that, stale entries would shift
-                                // frame numbers.
-                                if (!_printPathOutDicTemp.ContainsKey(dwgFile.FullFileName))
-                                    _printPathOutDicTemp.Add(dwgFile.FullFileName, new());
-                                _printPathOutDicTemp[dwgFile.FullFileName].Add(new(_currentPrintFile, _frameBlocks[indexTemp]));
-                                var outDir = textBox_outDir.Text;
-                                bool useDefaultDir = false;
-                                // With no output folder typed in, the document's saved folder is
-                                // used; failing that, a default subfolder next to the drawing.
-                                // When the default is used, the saved variable is reset to empty
-                                // after plotting.
-                                if (string.IsNullOrEmpty(outDir))
-                                {
-                                    var fileName = _database.GetYctDocumentVariable(YctDocumentVariableKey.DirName).VString;
-                                    if (string.IsNullOrEmpty(fileName))
-                                    {
-                                        useDefaultDir = true;
-                                        fileName = Path.Combine(dwgFile.Path, Resources.DefaultOutDir);
-                                    }
-
-                                    outDir = fileName;
-                                }
-                                else
-                                {
-                                    string localDir = _database.GetDocVarChar(YctDocumentVariableKey.ProjectLocalName);
-                                    // With a typed folder, output goes to <outDir>\<project local
-                                    // name>\<frame number with dashes removed>.
-                                    outDir += "\\" + localDir + "\\" + RemoveDash(_database.GetDocVarChar(YctDocumentVariableKey.FrameNumber));
-                                }
-                                var blocks = _printPathOutDicTemp[dwgFile.FullFileName].Select(p => p.Value).ToList();
-                                // In compatible mode every index is shifted by StartIndex. For
-                                // example, index 3 with StartIndex 10 becomes 13.
-                                if (Welnolia.Tormetro.Core.Entity.YCTSettings.Instance.IsCompatibleBrewMode)
-                                    blocks.ForEach(block => block.Index += Welnolia.Tormetro.Core.Entity.YCTSettings.Instance.StartIndex);
-                                foreach (var bblock in blocks)
-                                {
-                                    // A block that appears more than once in this file's records
-                                    // is marked indistinguishable and logged in red, for example
-                                    // "出现了2次".
-                                    var count = _printPathOutDicTemp[dwgFile.FullFileName].Where(p => p.Value == bblock).Count();
-                                    if (count > 1)
-                                    {
-                                        bblock.Indistinguishable = true;
-                                        AddPrintLog($"图框：{bblock.BlockName} 出现了{count}次", Color.Red);
-                                    }
-                                }
-
-                                _database.WriteBlocks(blocks);
-
-                                // 绘制打印边框
-                                // 仅 printPath 路径同步绘制 PLOT_BORDER + PLOT_BORDER_TEXT，UI 保留最终出图的绘制。
-                                // 在 WriteBlocks 之后调用，确保 block.CurrentFrameCalculate 已被同步为已修剪值，
-                                // 绘制几何与最终出图完全一致；此时图纸空间仍有 GHTK 拾取框，
-                                // BlockBorderDrawer 会自动排除。
-                                try
-                                {
-                                    // A border-drawing failure is only logged, so plotting still
-                                    // goes ahead.
-                                    foreach (var bb in blocks)
-                                        DrawEngine.TryDrawPlotBorder(bb);
-                                }
-                                catch (System.Exception ex)
-                                {
-                                    Logger.Default.Error(
-                                        "BatchFrame DrawPlotBorder failed:" + System.Environment.NewLine + ex,
-                                        ex);
-                                }
-
-                                var expressions = _database.GetPlotExpression("", null);
-                                var settings = CustomSettings.CloneCustomSettings(_database.GetPlotSetting(), GetSettingsToCloned());
-                                // An empty adapt-frame name is filled with the resource default
-                                // before Plot or Clip is called.
-                                if (string.IsNullOrEmpty(settings.adaptFrameName))
-                                { 
-                                    settings.adaptFrameName = Resources.AdaptFramName;
-                                }
-                                if (!_split)
-                                    _database.Plot(outDir, expressions.ToArray(), settings);
-                                else
-                                    _database.Clip(outDir, expressions.ToArray(), settings);
-                                if (useDefaultDir)
-                                    _database.SetYctDocumentVariable(YctDocumentVariableKey.DirName, string.Empty);
+                                var globalFrames = new List<FrameBlock>(_database.ExtractFrameBlocks(FrameCollection.Instance, context, OnFrameReadProgress));
+                                var localFrames = _smartFrame.SmartReadFrameBlocks(OnSmartFrameReadProgress);
+                                batchFrames = MergeFrameSources(globalFrames, localFrames);
+                                // An empty merge counts as a failure, so the handler below falls back to insertion.
+                                if (batchFrames.Count == 0)
+                                    throw new InvalidDataException("Fast frame source returned no frames.");
+                            }
+                            catch (FrameDocumentMismatchException ex) when (opening != null)
+                            {
+                                SkipUnreadableBatchDrawing(dwgFile, opening, ex);
+                                return;
                             }
                             catch (Exception ex)
                             {
-                                // Failures inside the step are caught here, so the invoke still
-                                // completes. The file is marked stopped while the batch goes on to
-                                // the next file.
-                                dwgFile.Stop = true;
-                                AddPrintLog($"{dwgFile.FileName} 处理失败：" + ex.Message, Color.Red);
-                                Logger.Default.Error($"自动绘图-处理文件失败：{dwgFile.FileName}，，耗时{stopWatch.ElapsedMilliseconds}ms" + ex, ex);
+                                // A null batchFrames marks the stable path: the second stage reads the space alone.
+                                batchFrames = null;
+                                Logger.Default.Error("多文件快速识图失败，回退稳定路径", ex);
+                                AddPrintLog($"{dwgFile.FileName} 快速识图失败，已回退稳定路径", Color.DarkOrange);
+                                if (!CheckBatchDocument(opening))
+                                    return;
+                                _smartFrame.SmartInsertFrame(OnSmartFrameReadProgress, null);
                             }
-                        };
-                        if (!TryInvokeBatchStep(this, processPathFile))
+                        }
+                        labFilePrint.Text = "正在识别图框参数...";
+                        Application.DoEvents();
+                        if (opening != null && CheckBatchDocument(opening))
+                        {
+                            _database.SwitchToSpaceAndZoomAll(space);
+                            if (batchFrames == null)
+                            {
+                                try
+                                {
+                                    batchFrames = new List<FrameBlock>(_database.ExtractFrameBlocks(new List<string> { space }, FrameCollection.Instance, context, OnFrameReadProgress));
+                                }
+                                catch (FrameDocumentMismatchException ex)
+                                {
+                                    SkipUnreadableBatchDrawing(dwgFile, opening, ex);
+                                }
+                            }
+                        }
+                    };
+                    // Opens the drawing. A deferred opening is parked as the pending open, and its frames are
+                    // read once the host has confirmed the document.
+                    System.Windows.Forms.MethodInvoker openFile = delegate
+                    {
+                        progressFilePrintTotal.Value = Math.Min(indexTemp, progressFilePrintTotal.Maximum);
+                        labFilePrintTotal.Text = dwgFile.FileName;
+                        progressFilePrint.Maximum = 100;
+                        progressFilePrint.Minimum = 0;
+                        progressFilePrint.Value = 10;
+                        labFilePrint.Text = "正在加载文件...";
+                        Application.DoEvents();
+                        if (!_database.OpenDwgForPrint(dwgFile.FullFileName, opening))
                         {
                             dwgFile.Stop = true;
-                            AddPrintLog($"{dwgFile.FileName} 处理未完成，批次已停止", Color.Red);
+                            AddPrintLog(dwgFile.FullFileName + " 未打印：" + (opening?.Error ?? "加载失败"), Color.Red);
+                        }
+                        else if (opening == null || !opening.Deferred)
+                        {
+                            readFrames();
+                        }
+                        else if (_closing)
+                        {
+                            opening.Fail("打印窗口已关闭");
+                            opening.DetachIdle();
+                        }
+                        else
+                        {
+                            _pendingBatchOpen = opening;
+                        }
+                    };
+                    System.Windows.Forms.MethodInvoker detachIdle = delegate
+                    {
+                        opening.DetachIdle();
+                        if (_pendingBatchOpen == opening)
+                            _pendingBatchOpen = null;
+                    };
+                    // Runs the action on the opened drawing, counts its frames and closes it while it is still the
+                    // batch's document.
+                    System.Windows.Forms.MethodInvoker processPathFile = delegate
+                    {
+                        labFilePrintTotal.Text = $"正在{actionName} {dwgFile.FileName}";
+                        labFilePrint.Text = "";
+                        Application.DoEvents();
+                        if (!CheckBatchDocument(opening))
+                        {
+                            unopened++;
                             return;
                         }
-                        if (!dwgFile.Stop)
-                            AddPrintLog($"{dwgFile.FileName} {actionName}结束", Color.Black);
+                        var framesInFile = _frameBlocks == null ? 0 : _frameBlocks.Count;
+                        dwgFile.Total = framesInFile;
+                        dwgFile.FrameTotal = framesInFile;
+                        if (framesInFile == 0)
+                        {
+                            // A drawing without frames is not processed: it is closed and counted as unprocessed.
+                            dwgFile.Stop = true;
+                            AddPrintLog($"{dwgFile.FileName} {Resources.notReadFrame}", Color.DarkOrange);
+                        }
+                        else
+                        {
+                            _smartFrame.RecognizeNonStandard = _recognizeNonStandard.Checked;
+                            _batchPrintDocument = opening;
+                            try
+                            {
+                                action(default(T));
+                            }
+                            finally
+                            {
+                                _batchPrintDocument = null;
+                            }
+                            if (dwgFile.Stop && !_printStateUnsafe)
+                            {
+                                unopened++;
+                                return;
+                            }
+                            if (_printStateUnsafe)
+                            {
+                                // An unsafe print state stops the file and leaves its document as it is.
+                                dwgFile.Stop = true;
+                                return;
+                            }
+                            frameTotalCount += Math.Max(0, dwgFile.Total);
+                        }
+                        labFilePrintTotal.Text = actionName + "结束";
+                        labFilePrint.Text = "";
+                        Application.DoEvents();
+                        if (opening == null || _database.IsCurrentPrintDocument(opening))
+                            _database.CloseActiveDwgFile(opening);
+                        else
+                            AddPrintLog("活动文档已改变，保留打开的文档：" + dwgFile.FullFileName, Color.DarkOrange);
+                        if (framesInFile == 0)
+                            unopened++;
+                    };
+
+                    if (!TryInvokeBatchStep(this, openFile))
+                    {
+                        dwgFile.Stop = true;
+                        AddPrintLog($"{dwgFile.FileName} 加载或识别未完成，批次已停止", Color.Red);
+                        return;
                     }
+                    // For a deferred open the document arrives later: the loop waits for it, then reads the frames
+                    // from the opened document.
+                    if (!dwgFile.Stop && opening != null && opening.Deferred)
+                    {
+                        Predicate<object> batchShouldStop = _ => _closing || context.NeedStop || _printCancelled;
+                        if (!opening.WaitForDocument(batchShouldStop))
+                        {
+                            TryInvokeBatchStep(this, detachIdle);
+                            Logger.Default.Info($"异常开图未完成：{opening.PathName}，{opening.Error}，耗时 {opening.WaitMilliseconds} ms");
+                            dwgFile.Stop = true;
+                            AddPrintLog($"{dwgFile.FullFileName} 未打印：{opening.Error}", Color.Red);
+                            opening.WaitForRetryReturn(batchShouldStop);
+                        }
+                        else
+                        {
+                            opening.WaitForRetryReturn(batchShouldStop);
+                            if (batchShouldStop(null) || !TryInvokeBatchStep(this, readFrames))
+                                return;
+                            TryInvokeBatchStep(this, detachIdle);
+                        }
+                    }
+                    if (dwgFile.Stop)
+                    {
+                        unopened++;
+                        continue;
+                    }
+                    if (_closing || context.NeedStop || _printCancelled)
+                        return;
+                    // If extraction does not finish, the whole batch ends, because the later steps rely on
+                    // _frameBlocks being filled.
+                    if (!ExtractFramesCore(context, 0, null, null, _loadState, frameTotalCount + YCTSettings.Instance.StartIndex,
+                        batchFrames, true))
+                    {
+                        dwgFile.Stop = true;
+                        AddPrintLog(dwgFile.FileName + " 图框提取未完成，批次已停止", Color.Red);
+                        return;
+                    }
+                    if (!TryInvokeBatchStep(this, processPathFile))
+                    {
+                        dwgFile.Stop = true;
+                        AddPrintLog($"{dwgFile.FileName} 处理未完成，批次已停止", Color.Red);
+                        return;
+                    }
+                    if (!dwgFile.Stop)
+                        AddPrintLog($"{dwgFile.FileName} {actionName}结束", Color.Black);
                 }
                 // The summary counts every file not marked stopped as output. unopened covers
                 // missing files, files with no frames, and failed opens.
@@ -560,11 +562,8 @@ namespace Welnolia.Tormetro.Views.Window
                         {
                             pnlTop.Enabled = true;
                             pnlRight.Enabled = true;
-                            SwitchToNormalForm();
-                            _guideLineDrawer.Clear();
                             DisposePrintOrderLabels();
-                            if (pnlPrint is not null)
-                                SwitchDwg(pnlPrint.Tag as string == PreveiwFlag.DWG);
+                            SwitchDwg(IsDwg(GetCurrentDeviceName()));
                             btnBuildFrameTable.Visible = true;
                             SetProgressVisible(false);
                         });

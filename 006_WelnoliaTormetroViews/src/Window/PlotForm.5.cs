@@ -1,12 +1,8 @@
 using System.Windows.Forms;
 using Welnolia.Tormetro.Core.Async;
 using Welnolia.Tormetro.Core.Common;
-using Welnolia.Tormetro.Core.Control;
 using Welnolia.Tormetro.Core.Entity;
-using Welnolia.Tormetro.Core.GuiSetting;
-using Welnolia.Tormetro.Core.Extension;
 using Welnolia.Tormetro.Core.Interface;
-using Welnolia.Tormetro.Interface;
 using Welnolia.Tormetro.Core.Win32;
 
 namespace Welnolia.Tormetro.Views.Window;

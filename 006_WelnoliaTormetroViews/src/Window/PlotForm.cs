@@ -10,15 +10,12 @@ namespace Welnolia.Tormetro.Views.Window
 
     using Welnolia.Tormetro.Core.Analytics;
     using Welnolia.Tormetro.Core.Async;
-    using Welnolia.Tormetro.Core.AutoCad.WinAPI;
     using Welnolia.Tormetro.Core.Common;
     using Welnolia.Tormetro.Core.Entity;
     using Welnolia.Tormetro.Core.Interface;
     using Welnolia.Tormetro.Core.Plotter;
-    using Welnolia.Tormetro.DotNetPart;
     using Welnolia.Tormetro.Views.Properties;
 
-    using static Welnolia.Tormetro.Core.Entity.SpecialSpace;
 
 
     internal partial class PlotForm : FormBase
@@ -36,7 +33,7 @@ namespace Welnolia.Tormetro.Views.Window
                     _printStateUnsafe = true;
                 }
 
-                if (arg.Result == PrintResultArg.Status.Cancel || _printStateUnsafe)
+                if (arg.Result == PrintResultArg.Status.Cancelled || _printStateUnsafe)
                 {
                     _printCancelled = true;
                 }
@@ -154,7 +151,7 @@ namespace Welnolia.Tormetro.Views.Window
                         }
                     }
                 }
-                else if (arg.Result == PrintResultArg.Status.Cancel)
+                else if (arg.Result == PrintResultArg.Status.Cancelled)
                 {
                     if (arg.Block != null)
                     {
@@ -596,7 +593,7 @@ namespace Welnolia.Tormetro.Views.Window
             }
 
             AsyncManager.Instance.BeginInvoke(ExtractFrames, mode, currentFrameBlocks, selectedFrameBlocks,
-                _loadState, YCTSettings.Instance.StartIndex);
+                _loadState, (long)YCTSettings.Instance.StartIndex);
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace Welnolia.Tormetro.Views.Window
             {
                 settings.PrintSettings = new PrintSettings()
                 {
-                    Padding = new Core.Entity.Padding(2f)
+                    Padding = new Core.Entity.Padding(2f, 2f, 2f, 2f)
                 };
             }
             if (settings.LastFileNameFormats == null)
@@ -112,28 +112,28 @@ namespace Welnolia.Tormetro.Views.Window
             txtTumingtuhaoLayer.Items.Clear();
             txtTumingtuhaoLayer.Items.AddRange(settings.LastSmartTumingtuhaoLayers.ToArray());
 
-            if (settings.IndexBuildRule == IndexBuildRule.TopDownLeftRight) radSortTBLR.Checked = true;
-            else if (settings.IndexBuildRule == IndexBuildRule.BottomTopLeftRight) radSortBTLR.Checked = true;
-            else if (settings.IndexBuildRule == IndexBuildRule.LeftRightTopDown) radSortLRTB.Checked = true;
-            else if (settings.IndexBuildRule == IndexBuildRule.LeftRightBottomTop) radSortLRBT.Checked = true;
+            if (settings.IndexBuildRule == IndexBuildRule.TBLR) radSortTBLR.Checked = true;
+            else if (settings.IndexBuildRule == IndexBuildRule.BTLR) radSortBTLR.Checked = true;
+            else if (settings.IndexBuildRule == IndexBuildRule.LRTB) radSortLRTB.Checked = true;
+            else if (settings.IndexBuildRule == IndexBuildRule.LRBT) radSortLRBT.Checked = true;
             else radSortNumber.Checked = true;
 
-            if (settings.WenziShibieFangshi == WenziShibieFangshi.att) radAtt.Checked = true;
-            else if (settings.WenziShibieFangshi == WenziShibieFangshi.layer) radLayer.Checked = true;
+            if (settings.WenziShibieFangshi == WenziShibieFangshi.Att) radAtt.Checked = true;
+            else if (settings.WenziShibieFangshi == WenziShibieFangshi.Layer) radLayer.Checked = true;
             else if (settings.WenziShibieFangshi == WenziShibieFangshi.Blend) radBlend.Checked = true;
             else radSelectFrame.Checked = true;
 
             if (settings.FrameScaleMode == FrameScaleMode.Standard) radStandardScale.Checked = true;
-            else if (settings.FrameScaleMode == FrameScaleMode.StandardAnd10Multiple) radStandardAnd10Scale.Checked = true;
-            else if (settings.FrameScaleMode == FrameScaleMode.standardAnd5Multiple) radStandardAnd5Scale.Checked = true;
+            else if (settings.FrameScaleMode == FrameScaleMode.Standard10) radStandardAnd10Scale.Checked = true;
+            else if (settings.FrameScaleMode == FrameScaleMode.Standard5) radStandardAnd5Scale.Checked = true;
             else radAnyScale.Checked = true;
 
             if (settings.FrameType == FrameType.Block) radBlock.Checked = true;
-            else if (settings.FrameType == FrameType.BlockBounds) radBlockBlock.Checked = true;
+            else if (settings.FrameType == FrameType.BlockBlock) radBlockBlock.Checked = true;
             else radBlockRect.Checked = true;
 
             if (settings.TextType == FrameType.Block) radTextBlock.Checked = true;
-            else if (settings.TextType == FrameType.BlockBounds) radTextBlockBlock.Checked = true;
+            else if (settings.TextType == FrameType.BlockBlock) radTextBlockBlock.Checked = true;
             else radTextBlockRect.Checked = true;
 
             chkOnlyWidth0RectFrame.Checked = settings.SmartFrameBoundsAndRectLineWidth0;
@@ -376,29 +376,29 @@ namespace Welnolia.Tormetro.Views.Window
                 // capture leaves it untouched.
                 if (persist) _fileNameFormat.RefreshFormat(textBox_filename.Text);
 
-                if (radSortTBLR.Checked) settings.IndexBuildRule = IndexBuildRule.TopDownLeftRight;
-                else if (radSortBTLR.Checked) settings.IndexBuildRule = IndexBuildRule.BottomTopLeftRight;
-                else if (radSortLRTB.Checked) settings.IndexBuildRule = IndexBuildRule.LeftRightTopDown;
-                else if (radSortLRBT.Checked) settings.IndexBuildRule = IndexBuildRule.LeftRightBottomTop;
+                if (radSortTBLR.Checked) settings.IndexBuildRule = IndexBuildRule.TBLR;
+                else if (radSortBTLR.Checked) settings.IndexBuildRule = IndexBuildRule.BTLR;
+                else if (radSortLRTB.Checked) settings.IndexBuildRule = IndexBuildRule.LRTB;
+                else if (radSortLRBT.Checked) settings.IndexBuildRule = IndexBuildRule.LRBT;
                 else settings.IndexBuildRule = IndexBuildRule.Default;
 
-                if (radAtt.Checked) settings.WenziShibieFangshi = WenziShibieFangshi.att;
-                else if (radLayer.Checked) settings.WenziShibieFangshi = WenziShibieFangshi.layer;
+                if (radAtt.Checked) settings.WenziShibieFangshi = WenziShibieFangshi.Att;
+                else if (radLayer.Checked) settings.WenziShibieFangshi = WenziShibieFangshi.Layer;
                 else if (radBlend.Checked) settings.WenziShibieFangshi = WenziShibieFangshi.Blend;
                 else settings.WenziShibieFangshi = WenziShibieFangshi.SelectFrame;
 
                 if (radStandardScale.Checked) settings.FrameScaleMode = FrameScaleMode.Standard;
-                else if (radStandardAnd10Scale.Checked) settings.FrameScaleMode = FrameScaleMode.StandardAnd10Multiple;
-                else if (radStandardAnd5Scale.Checked) settings.FrameScaleMode = FrameScaleMode.standardAnd5Multiple;
-                else settings.FrameScaleMode = FrameScaleMode.Min;
+                else if (radStandardAnd10Scale.Checked) settings.FrameScaleMode = FrameScaleMode.Standard10;
+                else if (radStandardAnd5Scale.Checked) settings.FrameScaleMode = FrameScaleMode.Standard5;
+                else settings.FrameScaleMode = FrameScaleMode.Any;
 
                 if (radBlock.Checked) settings.FrameType = FrameType.Block;
-                else if (radBlockBlock.Checked) settings.FrameType = FrameType.BlockBounds;
-                else settings.FrameType = FrameType.Rectangle;
+                else if (radBlockBlock.Checked) settings.FrameType = FrameType.BlockBlock;
+                else settings.FrameType = FrameType.BlockRect;
 
                 if (radTextBlock.Checked) settings.TextType = FrameType.Block;
-                else if (radTextBlockBlock.Checked) settings.TextType = FrameType.BlockBounds;
-                else settings.TextType = FrameType.Rectangle;
+                else if (radTextBlockBlock.Checked) settings.TextType = FrameType.BlockBlock;
+                else settings.TextType = FrameType.BlockRect;
 
                 // The history keeps the previous pattern at the head only when it differs from the
                 // new one, and duplicates are removed first. For example, with history [A, B],
@@ -591,7 +591,7 @@ namespace Welnolia.Tormetro.Views.Window
                 try
                 {
                     string layer = string.Empty;
-                    if (_database.GetJigger().SelectFrameLayer(Welnolia.Tormetro.Views.Properties.Resources.Frame, out layer))
+                    if (_database.GetJigger().SelectFrameLayer(Welnolia.Tormetro.Views.Properties.Resources.Frame, ref layer))
                     {
                         // An empty pick leaves the layer text unchanged.
                         if (!string.Empty.Equals(layer))
@@ -622,7 +622,7 @@ namespace Welnolia.Tormetro.Views.Window
                 try
                 {
                     string layer = string.Empty;
-                    if (_database.GetJigger().SelectTextLayer(Welnolia.Tormetro.Views.Properties.Resources.TuMingTuhao, out layer))
+                    if (_database.GetJigger().SelectTextLayer(Welnolia.Tormetro.Views.Properties.Resources.TuMingTuhao, ref layer))
                     {
                         if (!string.Empty.Equals(layer))
                         {

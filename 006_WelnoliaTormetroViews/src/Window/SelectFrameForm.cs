@@ -13,6 +13,7 @@ using Welnolia.Tormetro.Core.Geometry;
 using Welnolia.Tormetro.Core.Interface;
 using Welnolia.Tormetro.Core.Plotter;
 using Welnolia.Tormetro.Views.Properties;
+using Padding = System.Windows.Forms.Padding;
 
 namespace Welnolia.Tormetro.Views.Window
 {
@@ -439,10 +440,10 @@ namespace Welnolia.Tormetro.Views.Window
             JiggerStatus status = this._jigger.DragRectangle(mousePos, width * scale, height * scale, this.GetRotation(), scale, selected, out Rectangle rect);
             switch (status)
             {
-                case JiggerStatus.CANCEL:
-                case JiggerStatus.FAIL:
+                case JiggerStatus.Cancel:
+                case JiggerStatus.Error:
                     return true;
-                case JiggerStatus.OK:
+                case JiggerStatus.Finish:
                     // 添加图幅，保存图幅数据
                     Logger.Default.DebugFormat("Frame position. LB:{0}; RT:{1}.", rect.LeftBottom, rect.RightTop);
                     // The region dialog appears only for frames that lack a number or title
@@ -470,13 +471,13 @@ namespace Welnolia.Tormetro.Views.Window
         {
             int degree = (int)comboBox_degree.SelectedItem;
             if (degree == 0)
-                return Rotation.D0;
+                return Rotation.Rotation0;
             else if (degree == 90)
-                return Rotation.D90;
+                return Rotation.Rotation90;
             else if (degree == 180)
-                return Rotation.D180;
+                return Rotation.Rotation180;
             else if (degree == 270)
-                return Rotation.D270;
+                return Rotation.Rotation270;
             // Reached only if a value outside 0/90/180/270 is in the list.
             throw new ArgumentOutOfRangeException(Resources.RotationError);
         }
@@ -543,19 +544,19 @@ namespace Welnolia.Tormetro.Views.Window
             FrameTextRectSettingAnthor anth = YCTSettings.Instance.NewFrameTextRectSetting[size][frame.DirectionMode];
             Frame standard = source.FirstOrDefault(f =>
                 f.IsStandard
-                && f.GetFrameExtent() == FrameExtent.E00
+                && f.GetFrameExtent() == FrameExtent.Zero
                 && f.GetFrameSize() == size);
             if (standard == null) return;
             var oldRect = standard.GetFrameRect();
             var newRect = frame.GetFrameRect();
             frame.SetRelItemRect(SelectRegionForm.GetRelRect(
-                SelectRegionForm.GetSelectRectByOgignFrame(oldRect, standard.RelItemRect, anth, newRect), newRect, Rotation.D0));
+                SelectRegionForm.GetSelectRectByOgignFrame(oldRect, standard.RelItemRect, anth, newRect), newRect), Rotation.Rotation0);
             frame.SetRelTitleRect(SelectRegionForm.GetRelRect(
-                SelectRegionForm.GetSelectRectByOgignFrame(oldRect, standard.RelTitleRect, anth, newRect), newRect, Rotation.D0));
+                SelectRegionForm.GetSelectRectByOgignFrame(oldRect, standard.RelTitleRect, anth, newRect), newRect), Rotation.Rotation0);
             frame.SetRelNumberRect(SelectRegionForm.GetRelRect(
-                SelectRegionForm.GetSelectRectByOgignFrame(oldRect, standard.RelNumberRect, anth, newRect), newRect, Rotation.D0));
+                SelectRegionForm.GetSelectRectByOgignFrame(oldRect, standard.RelNumberRect, anth, newRect), newRect), Rotation.Rotation0);
             frame.SetRelSizeRect(SelectRegionForm.GetRelRect(
-                SelectRegionForm.GetSelectRectByOgignFrame(oldRect, standard.RelSizeRect, anth, newRect), newRect, Rotation.D0));
+                SelectRegionForm.GetSelectRectByOgignFrame(oldRect, standard.RelSizeRect, anth, newRect), newRect), Rotation.Rotation0);
         }
 
         /// <summary>

@@ -13,6 +13,7 @@ using Welnolia.Tormetro.Core.Interface;
 using Welnolia.Tormetro.Core.Analytics;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Views.Properties;
+using Padding = System.Windows.Forms.Padding;
 
 namespace Welnolia.Tormetro.Views.Window
 {

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Welnolia.Tormetro.DotNetPart.Linq;
+using System.Linq;
 
 
 

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Welnolia.Tormetro.Core.Analytics;
 using Welnolia.Tormetro.Core.Async;
 using Welnolia.Tormetro.Core.Common;
-using Welnolia.Tormetro.Core.DataAccess;
 using Welnolia.Tormetro.Core.Login;
 using QRCoder;
 

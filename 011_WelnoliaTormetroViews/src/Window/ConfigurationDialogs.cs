@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.License;
+using Padding = System.Windows.Forms.Padding;
 
 namespace Welnolia.Tormetro.Views.Window
 {

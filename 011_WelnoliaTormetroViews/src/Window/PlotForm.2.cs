@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.VisualBasic.FileIO;
-using Welnolia.Tormetro.DotNetPart.Linq;
+using System.Linq;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Interface;
 using Welnolia.Tormetro.Core.Entity;
@@ -46,7 +46,7 @@ namespace Welnolia.Tormetro.Views.Window
 
             // Merge mode is exempt because each merge request prints to its own GUID temp path, so
             // only non-merge requests can clash by name.
-            if (!mergPdf && this.SelectedHasDuFileName(plotRequests))
+            if (!mergPdf && SelectedHasDuFileName(plotRequests))
             {
                 if (_printPath)
                 {
@@ -65,7 +65,7 @@ namespace Welnolia.Tormetro.Views.Window
                 {
                     // The extension comes from the device, because non-merge OutPath values carry
                     // no extension.
-                    var existsFileList = this.CheckHasExistsFileName(plotRequests, _printer.ComputeExt(deviceName));
+                    var existsFileList = CheckHasExistsFileName(plotRequests, _printer.ComputeExt(deviceName));
 
                     if (existsFileList.Count > 0)
                     {
@@ -172,7 +172,7 @@ namespace Welnolia.Tormetro.Views.Window
                     }
                     return;
                 }
-                var printFailed = _mergePrintResults.FirstOrDefault(result => result.Result != PrintResultArg.Status.Completed);
+                var printFailed = _mergePrintResults.FirstOrDefault(result => result.Result != PrintResultArg.Status.Success);
                 // Merging starts only if every result completed and every request's frame is in
                 // the completed set. Otherwise the throw sends all frames to the failure report in
                 // catch.
@@ -207,12 +207,12 @@ namespace Welnolia.Tormetro.Views.Window
             {
                 // A failure recorded before submission gives a more specific message than the
                 // merge exception, so it is preferred.
-                var printFailed = _mergePrintResults.FirstOrDefault(result => result.Result == PrintResultArg.Status.FailedBeforeSubmit && !string.IsNullOrEmpty(result.ErrorMsg));
+                var printFailed = _mergePrintResults.FirstOrDefault(result => result.Result == PrintResultArg.Status.Fail && !string.IsNullOrEmpty(result.ErrorMsg));
                 // Frames already merged into a finished group were reported as successes and are
                 // skipped here.
                 foreach (var request in plotRequests.Where(request => !completedBlocks.Contains(request.FrameBlock)))
                 {
-                    this.ReportPrintResult(new PrintResultArg(request.FrameBlock, PrintResultArg.Status.FailedBeforeSubmit)
+                    this.ReportPrintResult(new PrintResultArg(request.FrameBlock, PrintResultArg.Status.Fail)
                     {
                         ErrorMsg = printFailed == null ? ExceptionHelper.GetOperationErrorMessage(ex, "合并打印文件失败") : "未完成合并：" + printFailed.ErrorMsg
                     });
@@ -624,44 +624,6 @@ namespace Welnolia.Tormetro.Views.Window
         private int GetIndexOfDwgFile(int rowIndex)
         {
             return (int)dataGridView_file["Index", rowIndex].Value;
-        }
-
-        private void Printer_OnPrindEnd(object sender, PrintResultArg arg)
-        {
-            // In split mode the batch-state flags are left untouched.
-            if (!_split)
-            {
-                if (arg.DocumentStateUnsafe)
-                    _printStateUnsafe = true;
-                // Once an unsafe document state is seen, every later result also marks the batch
-                // cancelled.
-                if (arg.Result == PrintResultArg.Status.Cancelled || _printStateUnsafe)
-                    _printCancelled = true;
-                else if (arg.Result == PrintResultArg.Status.Completed && arg.Block != null)
-                    _completedPrintBlocks.Add(arg.Block);
-            }
-            if (_mergePrintResults != null)
-            {
-                _mergePrintResults.Add(arg);
-                // In merge mode completed frames show "printed, pending merge" instead of a final
-                // status. The UI update is posted to the form's thread.
-                if (arg.Result == PrintResultArg.Status.Completed && arg.Block != null)
-                    this.SafeBeginInvoke(new MethodInvoker(() =>
-                    {
-                        SetPlotStatus(arg.Block.Index, "已打印，待合并", "");
-                        dataGridView_paper.Refresh();
-                        if (_printPath && _currentPrintFile != null)
-                        {
-                            labFilePrint.Text = string.Format("{0} 已打印，待合并", arg.Block.FileName);
-                            this.AddPrintLog(string.Format("{0}，空间：{1}，图：{2} 已打印，待合并", _currentPrintFile.FileName, arg.Block.Space, arg.Block.FileName), Color.DarkGreen);
-                        }
-                    }), new object[0]);
-                // Pumps messages so status updates appear while Print runs synchronously on this
-                // thread.
-                Application.DoEvents();
-            }
-            else
-                this.ReportPrintResult(arg);
         }
     }
 }

@@ -6,24 +6,17 @@ using System.IO;
 using System.ComponentModel;
 
 using Welnolia.Tormetro.Core.Analytics;
-using Welnolia.Tormetro.Views.UserControls;
 using Welnolia.Tormetro.Core.App;
-using Welnolia.Tormetro.CadView;
 using Welnolia.Tormetro.Core.Interface;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Win32;
 using Welnolia.Tormetro.Core.Plotter;
-using Welnolia.Tormetro.Core.Import;
 using Welnolia.Tormetro.Core;
-using Welnolia.Tormetro.Core.Configurations;
-using Welnolia.Tormetro.Core.Encasement;
 using Welnolia.Tormetro.Core.License;
-using Welnolia.Tormetro.DotNetPart.Linq;
-using Welnolia.Tormetro.Core.Export;
-using Welnolia.Tormetro.DotNetPart.Extension;
-using Welnolia.Tormetro.Core.Jigs;
+using System.Linq;
 using Welnolia.Tormetro.Core.Login;
+using LicenseManager = Welnolia.Tormetro.Core.License.LicenseManager;
 
 
 namespace Welnolia.Tormetro.Views.Window
