@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's plotting services (EvnoTec.ZaldeLix.PlottingServices). Standing in for the plot
 // device, the engine writes to the output file what it was asked to plot (document, layout, device, media,
-// paper, window, rotation, scale, style sheet, file), one JSON record a page; a preview writes the same record
-// to the command line.
+// paper, window, rotation, scale, style sheet, file), one JSON record a page, in the file form the output's
+// extension names (PDF, image, else the JSON text); a preview writes the record to the command line.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -248,7 +248,12 @@ namespace EvnoTec.ZaldeLix.PlottingServices
             if (parameters is PreviewEndPlotInfo end) end.Status = PreviewEndPlotStatus.Normal;
         }
 
-        /// <summary>Writes the document's pages: to the file when plotting to a file, else to the command line.</summary>
+        /// <summary>
+        /// Writes the document's pages: to the file when plotting to a file, else to the command line. The file
+        /// has the form its extension names, as the device would make it: a PDF with a page of the paper size a
+        /// plotted page, an image of the paper size, or else the JSON record; the PDF and the image carry the
+        /// record as their text.
+        /// </summary>
         public void EndDocument(object parameters)
         {
             if (m_pages.Count == 0) return;
@@ -257,11 +262,69 @@ namespace EvnoTec.ZaldeLix.PlottingServices
             {
                 string directory = Path.GetDirectoryName(Path.GetFullPath(m_fileName));
                 if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
-                File.WriteAllText(m_fileName, record);
+                switch (Path.GetExtension(m_fileName).ToLowerInvariant())
+                {
+                    case ".pdf": WritePdf(); break;
+                    case ".png":
+                    case ".jpg":
+                    case ".jpeg":
+                    case ".bmp":
+                        WriteImage(); break;
+                    default: File.WriteAllText(m_fileName, record); break;
+                }
             }
             else
                 HostCommandLine.Output.WriteLine((m_preview ? "[preview] " : "[plot] ") + record);
             m_pages.Clear();
+        }
+
+        /// <summary>The page's paper size: in PDF points, or in pixels (one a millimetre unless given in pixels).</summary>
+        private static double[] PaperSize(JObject page, bool points)
+        {
+            double[] size = page["PaperSize"].ToObject<double[]>();
+            string units = (string)page["PaperUnits"];
+            double factor = units == nameof(PlotPaperUnit.Pixels) ? 1 : units == nameof(PlotPaperUnit.Inches) ? 25.4 : 1;
+            if (points && units != nameof(PlotPaperUnit.Pixels)) factor *= 72 / 25.4;
+            return new[] { Math.Max(1, size[0] * factor), Math.Max(1, size[1] * factor) };
+        }
+
+        private void WritePdf()
+        {
+            double[] first = PaperSize(m_pages[0], true);
+            var document = new iTextSharp.text.Document(new iTextSharp.text.Rectangle((float)first[0], (float)first[1]), 18, 18, 18, 18);
+            using (var stream = new FileStream(m_fileName, FileMode.Create, FileAccess.Write))
+            {
+                iTextSharp.text.pdf.PdfWriter.GetInstance(document, stream);
+                document.AddSubject(JsonConvert.SerializeObject(m_pages));
+                document.AddCreator("EvnoTec.ZaldeLix host stand-in plot device");
+                for (int i = 0; i < m_pages.Count; i++)
+                {
+                    double[] size = PaperSize(m_pages[i], true);
+                    document.SetPageSize(new iTextSharp.text.Rectangle((float)size[0], (float)size[1]));
+                    if (i == 0) document.Open();
+                    else document.NewPage();
+                    var font = iTextSharp.text.FontFactory.GetFont(iTextSharp.text.FontFactory.COURIER, 6);
+                    document.Add(new iTextSharp.text.Paragraph(m_pages[i].ToString(Formatting.Indented), font));
+                }
+                document.Close();
+            }
+        }
+
+        private void WriteImage()
+        {
+            double[] size = PaperSize(m_pages[0], false);
+            using (var bitmap = new System.Drawing.Bitmap((int)Math.Round(size[0]), (int)Math.Round(size[1])))
+            {
+                using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
+                using (var font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 8))
+                {
+                    graphics.Clear(System.Drawing.Color.White);
+                    graphics.DrawString(m_pages[0].ToString(Formatting.Indented), font, System.Drawing.Brushes.Black, 4, 4);
+                }
+                string extension = Path.GetExtension(m_fileName).ToLowerInvariant();
+                bitmap.Save(m_fileName, extension == ".png" ? System.Drawing.Imaging.ImageFormat.Png
+                    : extension == ".bmp" ? System.Drawing.Imaging.ImageFormat.Bmp : System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
         }
 
         public void EndPlot(object parameters) { }
