@@ -22,7 +22,7 @@ namespace EvnoTec.ZaldeLix.Geometry
 
     public struct Point2d
     {
-        public Point2d(double x, double y) { X = x; Y = y; }
+        [Newtonsoft.Json.JsonConstructor] public Point2d(double x, double y) { X = x; Y = y; }
         public double X { get; }
         public double Y { get; }
         public static Point2d Origin => new Point2d(0, 0);
@@ -45,7 +45,7 @@ namespace EvnoTec.ZaldeLix.Geometry
 
     public struct Vector2d
     {
-        public Vector2d(double x, double y) { X = x; Y = y; }
+        [Newtonsoft.Json.JsonConstructor] public Vector2d(double x, double y) { X = x; Y = y; }
         public double X { get; }
         public double Y { get; }
         public static Vector2d XAxis => new Vector2d(1, 0);
@@ -79,7 +79,7 @@ namespace EvnoTec.ZaldeLix.Geometry
 
     public struct Point3d
     {
-        public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+        [Newtonsoft.Json.JsonConstructor] public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
         public Point3d(double[] xyz) : this(xyz[0], xyz[1], xyz.Length > 2 ? xyz[2] : 0) { }
         public double X { get; }
         public double Y { get; }
@@ -118,7 +118,7 @@ namespace EvnoTec.ZaldeLix.Geometry
 
     public struct Vector3d
     {
-        public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+        [Newtonsoft.Json.JsonConstructor] public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
@@ -192,7 +192,7 @@ namespace EvnoTec.ZaldeLix.Geometry
     public struct Scale3d
     {
         public Scale3d(double factor) : this(factor, factor, factor) { }
-        public Scale3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+        [Newtonsoft.Json.JsonConstructor] public Scale3d(double x, double y, double z) { X = x; Y = y; Z = z; }
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
