@@ -264,7 +264,7 @@ namespace EvnoTec.ZaldeLix.PlottingServices
                 if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
                 switch (Path.GetExtension(m_fileName).ToLowerInvariant())
                 {
-                    case ".pdf": WritePdf(); break;
+                    case ".pdf": WritePdf(record); break;
                     case ".png":
                     case ".jpg":
                     case ".jpeg":
@@ -288,14 +288,15 @@ namespace EvnoTec.ZaldeLix.PlottingServices
             return new[] { Math.Max(1, size[0] * factor), Math.Max(1, size[1] * factor) };
         }
 
-        private void WritePdf()
+        private void WritePdf(string record)
         {
             double[] first = PaperSize(m_pages[0], true);
             var document = new iTextSharp.text.Document(new iTextSharp.text.Rectangle((float)first[0], (float)first[1]), 18, 18, 18, 18);
             using (var stream = new FileStream(m_fileName, FileMode.Create, FileAccess.Write))
             {
-                iTextSharp.text.pdf.PdfWriter.GetInstance(document, stream);
-                document.AddSubject(JsonConvert.SerializeObject(m_pages));
+                // Uncompressed, so the record stays readable in the file.
+                iTextSharp.text.pdf.PdfWriter.GetInstance(document, stream).CompressionLevel = iTextSharp.text.pdf.PdfStream.NO_COMPRESSION;
+                document.AddSubject(record);
                 document.AddCreator("EvnoTec.ZaldeLix host stand-in plot device");
                 for (int i = 0; i < m_pages.Count; i++)
                 {
