@@ -344,9 +344,9 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             {
                 if (!(Find(id.HandleValue) is Entity entity)) continue;
                 var copy = (Entity)entity.Clone();
-                copy.TransformBy(Matrix3d.Displacement(Point3d.Origin - basePoint));
                 space.AppendEntity(copy);
                 copy.ImportFrom(this);
+                copy.TransformBy(Matrix3d.Displacement(Point3d.Origin - basePoint));
             }
             return target;
         }

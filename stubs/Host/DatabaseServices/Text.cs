@@ -507,7 +507,45 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         internal override void AfterClone(DBObject source)
         {
             base.AfterClone(source);
+            m_sourceAttributes = AttributeHandles;
             AttributeHandles = new List<long>();
+        }
+
+        /// <summary>The source's attributes, for a copy that goes into a database.</summary>
+        private List<long> m_sourceAttributes = new List<long>();
+
+        /// <summary>
+        /// After a copy into a database: the block definition is taken from the source by its name (copied when
+        /// the target lacks it), and copies of the source reference's attributes are attached.
+        /// </summary>
+        internal override void ImportFrom(Database source)
+        {
+            base.ImportFrom(source);
+            var sourceBlock = source.Find(BlockTableRecordHandle) as BlockTableRecord;
+            if (sourceBlock != null && source != OwnerDatabase)
+            {
+                var blocks = (BlockTable)OwnerDatabase.Find(OwnerDatabase.BlockTableId.HandleValue);
+                if (blocks.Has(sourceBlock.Name)) BlockTableRecordHandle = blocks[sourceBlock.Name].HandleValue;
+                else
+                {
+                    var block = new BlockTableRecord { Name = sourceBlock.Name, Origin = sourceBlock.Origin, Comments = sourceBlock.Comments, Units = sourceBlock.Units };
+                    BlockTableRecordHandle = blocks.Add(block).HandleValue;
+                    foreach (Entity entity in sourceBlock.LiveEntities)
+                    {
+                        var copy = (Entity)entity.Clone();
+                        block.AppendEntity(copy);
+                        copy.ImportFrom(source);
+                    }
+                }
+            }
+            foreach (long handle in m_sourceAttributes)
+            {
+                if (!(source.Find(handle) is AttributeReference attribute) || attribute.IsErased) continue;
+                var copy = (AttributeReference)attribute.Clone();
+                AttributeCollection.AppendAttribute(copy);
+                copy.ImportFrom(source);
+            }
+            m_sourceAttributes = new List<long>();
         }
     }
 
