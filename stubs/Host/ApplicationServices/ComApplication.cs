@@ -348,6 +348,7 @@ namespace EvnoTec.ZaldeLix.Host
             {
                 var copy = (Entity)item.Target.Clone();
                 target.AppendEntity(copy);
+                copy.ImportFrom(item.Target.Database);
             }
         }
 

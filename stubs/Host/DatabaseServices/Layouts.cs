@@ -284,8 +284,12 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             var sourceBlock = (BlockTableRecord)source.BlockTableRecordId.Target;
             var block = (BlockTableRecord)layout.BlockTableRecordId.Target;
             foreach (Entity entity in block.LiveEntities.ToList()) { entity.Erase(); }
-            foreach (Entity entity in sourceBlock.LiveEntities.ToList())
-                block.AppendEntity((Entity)entity.Clone());
+            foreach (Entity entity in sourceBlock.LiveEntities.Where(e => !(e is AttributeReference)).ToList())
+            {
+                var copy = (Entity)entity.Clone();
+                block.AppendEntity(copy);
+                copy.ImportFrom(entity.Database);
+            }
         }
 
         public void DeleteLayout(string delname)
