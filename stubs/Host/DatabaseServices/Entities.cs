@@ -911,7 +911,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         }
 
         internal override IEnumerable<Point3d> OutlinePoints() =>
-            new[] { OriginPoint, OriginPoint + UVector, OriginPoint + UVector + VVector, OriginPoint + VVector };
+            new[] { OriginPoint, OriginPoint + UVector, OriginPoint + UVector + VVector, OriginPoint + VVector, OriginPoint };
 
         public override void TransformBy(Matrix3d transform)
         {

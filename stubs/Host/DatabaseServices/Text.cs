@@ -73,11 +73,12 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         internal static double Width(string text, double height, double widthFactor) =>
             (text ?? "").Sum(c => c >= 0x2E80 ? 1.0 : 0.7) * height * (widthFactor == 0 ? 1 : widthFactor);
 
-        /// <summary>The corners of a box of width w and height h whose reference point is at (dx, dy) of it, turned by rotation about the point.</summary>
+        /// <summary>The closed outline of a box of width w and height h whose reference point is at (dx, dy) of it, turned by rotation about the point.</summary>
         internal static IEnumerable<Point3d> Box(Point3d point, double rotation, double w, double h, double dx, double dy)
         {
             Matrix3d turn = Matrix3d.Rotation(rotation, Vector3d.ZAxis, point);
-            foreach (var corner in new[] { new Vector3d(-dx, -dy, 0), new Vector3d(w - dx, -dy, 0), new Vector3d(w - dx, h - dy, 0), new Vector3d(-dx, h - dy, 0) })
+            // The first corner closes the outline.
+            foreach (var corner in new[] { new Vector3d(-dx, -dy, 0), new Vector3d(w - dx, -dy, 0), new Vector3d(w - dx, h - dy, 0), new Vector3d(-dx, h - dy, 0), new Vector3d(-dx, -dy, 0) })
                 yield return (point + corner).TransformBy(turn);
         }
 
