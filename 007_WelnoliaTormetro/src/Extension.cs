@@ -98,7 +98,7 @@ namespace Welnolia.Tormetro
             double ang = Math.Atan2(p1.Y - p0.Y, p1.X - p0.X);
 
             // sin(2a) is zero only at multiples of 90 degrees, so any tilted edge falls through to
-            // Rotate0.
+            // Rotation0.
             if (Math.Abs(Math.Sin(ang * 2)) < 1e-8) // 确定是水平或者垂直方向
             {
                 // Atan2 can be negative; adding 4 before the second % 4 maps e.g. -PI/2 (-1) to 3.

@@ -198,7 +198,7 @@ namespace Welnolia.Tormetro
 
         private void ComponentManager_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Any property change on the ribbon resets the theme to Bright, whatever theme was set
+            // Any property change on the ribbon resets the theme to Light, whatever theme was set
             // before.
             YCTThemeManager.Instance.CurrentTheme = YCTTheme.Light;
         }

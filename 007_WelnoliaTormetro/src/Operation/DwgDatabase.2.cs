@@ -44,11 +44,11 @@ namespace Welnolia.Tormetro.Operation
                 // entities out of the selection before any object is opened.
                 filter.Add(new TypedValue(60, 0));
                 // The outer OR joins two branches: block references on the frame layers, when the
-                // text type is not Common, and text-like entities on the requested layer.
+                // text type is not Block, and text-like entities on the requested layer.
                 filter.Add(new TypedValue((int)DxfCode.Operator, "<or"));
 
-                // Block references are selected only for non-Common text types, because only then
-                // is frame text read from inside blocks. With Common, the OR holds just the text
+                // Block references are selected only for non-Block text types, because only then
+                // is frame text read from inside blocks. With Block, the OR holds just the text
                 // branch.
                 if (YCTSettings.Instance.TextType != FrameType.Block)
                 {

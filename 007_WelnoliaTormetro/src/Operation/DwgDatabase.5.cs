@@ -273,7 +273,7 @@ namespace Welnolia.Tormetro.Operation
             if (range == PrintRange.AllLayout || range == PrintRange.ModelAndLayout)
             {
                 List<string> spaceNames = GetAllSpaceNames();
-                // "Model" is dropped for AllLayout and kept for AllLayoutWithModel.
+                // "Model" is dropped for AllLayout and kept for ModelAndLayout.
                 if (YCTSettings.Instance.PrintRange == PrintRange.AllLayout)
                     spaceNames.Remove("Model");
 
@@ -583,7 +583,7 @@ namespace Welnolia.Tormetro.Operation
             frameRotation = Welnolia.Tormetro.Core.Entity.Rotation.Rotation0;
 
             // Only block references can be frames; anything else returns false, with the out
-            // values left null and R0.
+            // values left null and Rotation0.
             if (!(ent is BlockReference br))
                 return false;
 
@@ -706,7 +706,7 @@ namespace Welnolia.Tormetro.Operation
             Rectangle localTextBounds,
             WenziShibieFangshi mode)
         {
-            // WenziKuang searches the text frame first and goes through viewports only when that
+            // SelectFrame searches the text frame first and goes through viewports only when that
             // gives nothing. An empty list is returned directly when localTextBounds is null.
             if (mode == WenziShibieFangshi.SelectFrame)
             {
@@ -738,8 +738,8 @@ namespace Welnolia.Tormetro.Operation
                     frameRange));
             }
 
-            // && binds tighter than ||. So TuceningLayer always searches by layer, while
-            // WenziAndShuxingAndTuceng searches by layer only when the attribute search found
+            // && binds tighter than ||. So Layer always searches by layer, while
+            // Blend searches by layer only when the attribute search found
             // nothing.
             if (mode == WenziShibieFangshi.Layer || mode == WenziShibieFangshi.Blend && result.Count == 0)
             {
@@ -757,7 +757,7 @@ namespace Welnolia.Tormetro.Operation
             }
 
             // Any mode that still has no text falls back to searching through viewports with the
-            // same frame range. This also applies to WenziAndShuxingAndTuceng after all three
+            // same frame range. This also applies to Blend after all three
             // direct searches have failed.
             if (result.Count == 0)
             {

@@ -96,7 +96,7 @@ namespace Welnolia.Tormetro.Operation
                     if (views.Count == 0) return results;
                     var blockTable = (BlockTable)tr.GetObject(document.Database.BlockTableId, OpenMode.ForRead);
                     var model = (BlockTableRecord)tr.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-                    // In Auto mode the modes are tried in this order, and the first mode that
+                    // In Blend mode the modes are tried in this order, and the first mode that
                     // finds any text decides the result. Later modes are not tried.
                     foreach (var currentMode in mode == WenziShibieFangshi.Blend ? new[] { WenziShibieFangshi.Att, WenziShibieFangshi.Layer, WenziShibieFangshi.SelectFrame } : new[] { mode })
                     {
@@ -118,7 +118,7 @@ namespace Welnolia.Tormetro.Operation
                         if (found.Count == 0) continue;
                         // Attribute and layer modes must yield a single value. Repeats of the same
                         // string, compared by exact case, count as one; any differing string stops
-                        // the read with a warning. Coordinates mode returns every hit.
+                        // the read with a warning. SelectFrame mode returns every hit.
                         if (currentMode != WenziShibieFangshi.SelectFrame)
                         {
                             string first = found[0].Text;

@@ -225,8 +225,8 @@ namespace Welnolia.Tormetro.Operation
                                 #region 图块参照 递归查找
                                 else if (obj is BlockReference)
                                 {
-                                    // With OnlyNative, nested blocks are never searched. With
-                                    // OnlyBaseLine, a nested block is entered only from the
+                                    // With Block, nested blocks are never searched. With
+                                    // BlockRect, a nested block is entered only from the
                                     // outermost block, that is, only while the chain holds a
                                     // single reference.
                                     if (YCTSettings.Instance.TextType == FrameType.Block)
@@ -502,9 +502,9 @@ namespace Welnolia.Tormetro.Operation
                                 #region 图块
                                 else if (obj is BlockReference)
                                 {//嵌套块 递归
-                                    // Nested blocks are searched here only with BothFrames, unlike
+                                    // Nested blocks are searched here only with BlockBlock, unlike
                                     // the attribute search, which also allows one nesting level
-                                    // with OnlyBaseLine.
+                                    // with BlockRect.
                                     if (YCTSettings.Instance.TextType != FrameType.BlockBlock)
                                     {
                                         continue;

@@ -197,7 +197,7 @@ namespace Welnolia.Tormetro.Operation
                 // they are opened.
                 filterValue.Add(new TypedValue((int)DxfCode.Visibility, 0));
                 filterValue.Add(new TypedValue((int)DxfCode.Operator, "<or"));
-                // Block references are selected only when TextType is not Default. The
+                // Block references are selected only when TextType is not Block. The
                 // BlockReference branch below checks the same condition, so both places must
                 // change together.
                 if (YCTSettings.Instance.TextType != FrameType.Block)

@@ -728,7 +728,7 @@ namespace Welnolia.Tormetro.Operation
             }
             Point3D ans = new Point3D(localPt.X * scale.X, localPt.Y * scale.Y, localPt.Z * scale.Z);
             var temp = ans + origvt;
-            // Only quarter-turn rotations are applied. O0 and any other value fall back to plain
+            // Only quarter-turn rotations are applied. Rotation0 and any other value fall back to plain
             // scale plus offset.
             if (rot == Core.Entity.Rotation.Rotation90)
             {

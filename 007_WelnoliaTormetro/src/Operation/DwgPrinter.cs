@@ -947,7 +947,7 @@ namespace Welnolia.Tormetro.Operation
         /// <summary>
         /// This picks the plot rotation that fits the region's shape to the media direction. For
         /// example, a 420x297 region on Vertical media gives 90°, or 270° when the frame rotation
-        /// is Degree270. A square region always gives 0°.
+        /// is Rotation270. A square region always gives 0°.
         /// </summary>
         private PlotRotation GetPlotRotation(Rectangle plotRegion, Rotation rotation, DirectionMode directionMode)
         {

@@ -43,7 +43,7 @@ namespace Welnolia.Tormetro.Operation
                 var start = new CyvovelGeo.Point3d(startPt.X, startPt.Y, startPt.Z);
                 double rectWidth = width;
                 double rectHeight = height;
-                // East and West turn the frame a quarter turn, so the dragged outline swaps sides:
+                // Rotation90 and Rotation270 turn the frame a quarter turn, so the dragged outline swaps sides:
                 // a 420 x 297 frame drags as 297 x 420. The unswapped width and height still go to
                 // AppendMyFrame, because the block is drawn unrotated and then turned.
                 if (rotation == Core.Entity.Rotation.Rotation90 || rotation == Core.Entity.Rotation.Rotation270)
