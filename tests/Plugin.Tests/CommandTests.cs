@@ -3,6 +3,7 @@ using Xunit;
 
 namespace Plugin.Tests
 {
+    [Collection("Plugin")]
     public class CommandTests : Drawing
     {
         [Fact]
