@@ -321,7 +321,7 @@ namespace EvnoTec.ZaldeLix.EditorInput
             while (index < m_values.Length)
             {
                 TypedValue value = m_values[index];
-                if (value.TypeCode == (short)DxfCode.Operator && ((string)value.Value).StartsWith(">", StringComparison.Ordinal)) { index++; return result; }
+                if (value.TypeCode == (short)DxfCode.Operator && ((string)value.Value).EndsWith(">", StringComparison.Ordinal)) { index++; return result; }
                 result &= MatchOne(entity, ref index);
             }
             return result;
@@ -333,7 +333,7 @@ namespace EvnoTec.ZaldeLix.EditorInput
             if (value.TypeCode != (short)DxfCode.Operator) return MatchCode(entity, value);
             string op = ((string)value.Value).Trim().ToLowerInvariant();
             var results = new List<bool>();
-            while (index < m_values.Length && !(m_values[index].TypeCode == (short)DxfCode.Operator && ((string)m_values[index].Value).Trim().StartsWith(">", StringComparison.Ordinal)))
+            while (index < m_values.Length && !(m_values[index].TypeCode == (short)DxfCode.Operator && ((string)m_values[index].Value).Trim().EndsWith(">", StringComparison.Ordinal)))
                 results.Add(MatchOne(entity, ref index));
             index++;
             switch (op)
