@@ -100,6 +100,12 @@ namespace Welnolia.Tormetro.Views.Window
             dataGridView_file.Columns.Add(new GridViewCheckBoxColumn { Name = "Selected", DataPropertyName = "Selected", HeaderText = "", ReadOnly = true });
 
             dataGridView_paper.CellMouseDown += DataGridView_paper_CellClick;
+            // The frame columns come with the first bound frames.
+            dataGridView_paper.DataBindingComplete += (sender, e) =>
+            {
+                if (dataGridView_paper.Columns.Contains("Number"))
+                    SetColStyle();
+            };
             dataGridView_paper.DataBindingComplete += DataGridView_paper_DataBindingComplete;
             dataGridView_paper.ColumnHeaderMouseClick += DataGridView_paper_ColumnHeaderMouseClick;
             dataGridView_file.CellMouseDown += DataGridView_file_CellClick;
@@ -112,7 +118,6 @@ namespace Welnolia.Tormetro.Views.Window
             ConfigurationLibrary.FramesChanged += OnConfigurationApplied;
 
             SetDataSource(_frameBlocks, false);
-            SetColStyle();
             SetLastConfig();
             SetPlotDevice();
             SetProgressVisible(true);
