@@ -87,7 +87,7 @@ namespace Views.Tests
         public static Type Type(string name) => System.Type.GetType("Welnolia.Tormetro.Core." + name + ", Welnolia.Tormetro.Core", true);
 
         public static object New(string name, params object[] args) =>
-            Activator.CreateInstance(Type(name), All, null, args, null);
+            Activator.CreateInstance(Type(name), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, args, null);
 
         public static object Enum(string name, string member) => System.Enum.Parse(Type(name), member);
 

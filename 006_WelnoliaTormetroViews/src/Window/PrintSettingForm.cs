@@ -827,7 +827,7 @@ namespace Welnolia.Tormetro.Views.Window
                 int row = pnlMain.GetRow(control);
                 if (row < 5) pnlMain.SetRow(control, row + 1);
             }
-            pnlMain.RowStyles.RemoveAt(5);
+            if (pnlMain.RowStyles.Count > 5) pnlMain.RowStyles.RemoveAt(5); // the layout may come without its row styles (Mono does not apply LayoutSettings)
             pnlMain.RowStyles.Insert(0, new RowStyle(SizeType.AutoSize));
             pnlMain.Controls.Add(_configurationRow, 0, 0);
             pnlMain.SetColumnSpan(_configurationRow, 2);
