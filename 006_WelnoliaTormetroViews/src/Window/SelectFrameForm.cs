@@ -85,7 +85,7 @@ namespace Welnolia.Tormetro.Views.Window
             row.Controls.Add(flowLayoutPanel1, 2, 0);
             pnlMain.Controls.Add(row, 0, 0);
             pnlMain.SetColumnSpan(row, 4);
-            pnlMain.RowStyles[0].SizeType = SizeType.AutoSize;
+            if (pnlMain.RowStyles.Count > 0) pnlMain.RowStyles[0].SizeType = SizeType.AutoSize; // without row styles (Mono does not apply LayoutSettings) every row sizes to its content already
             // The picker height is set to match button_OK only once the form is shown. Button
             // sizes are final only after DPI scaling and layout.
             Shown += delegate
