@@ -137,7 +137,8 @@ namespace Views.Tests
             }
             catch (TargetInvocationException ex)
             {
-                throw ex.InnerException;
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                throw;
             }
         }
 

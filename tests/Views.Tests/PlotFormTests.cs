@@ -107,7 +107,7 @@ namespace Views.Tests
         }
 
         [Fact]
-        public void FolderBatchPrintsEachDrawingAndClosesIt()
+        public void FolderBatchPrintsEachDrawingsFramesAndClosesIt()
         {
             var folder = Path.Combine(Path.GetTempPath(), "views-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -120,15 +120,16 @@ namespace Views.Tests
             {
                 Core.Call(form, "InitFileBatchPrint", folder, smartFrame.Instance);
                 var files = (IList)Core.Get(form, "_dwgFilePrintInfos");
-                var selected = (IList)Activator.CreateInstance(files.GetType());
-                foreach (var f in files) selected.Add(f);
+                ((ComboBox)Core.Get(form, "textBox_outDir")).Text = Path.Combine(folder, "out");
                 File.Delete(Path.Combine(folder, "b.dwg"));
-                var done = 0;
+                var printed = 0;
+                _printer.Answers["Print"] = args => { printed += ((IList)args[0]).Count; return null; };
 
-                Core.Call(form, "ForeachPathDwg", new object[] { Context(), new Action<object>(_ => done++), "打印", selected }, typeof(object));
-                Application.DoEvents();
+                Core.Call(form, "PrintPath");
+                for (var wait = DateTime.Now.AddSeconds(30); (bool)Core.Get(form, "_printPathNow") && DateTime.Now < wait;)
+                    Application.DoEvents();
 
-                Assert.Equal(1, done);
+                Assert.Equal(1, printed);
                 Assert.Equal(1, _database.Calls.Count(c => c == "CloseActiveDwgFile"));
                 Assert.Equal(1, (int)Core.Get(files[0], "Total"));
                 Assert.True((bool)Core.Get(files[1], "Stop"));

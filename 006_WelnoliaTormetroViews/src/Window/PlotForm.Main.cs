@@ -100,6 +100,10 @@ namespace Welnolia.Tormetro.Views.Window
             dataGridView_file.Columns.Add(new GridViewCheckBoxColumn { Name = "Selected", DataPropertyName = "Selected", HeaderText = "", ReadOnly = true });
 
             dataGridView_paper.CellMouseDown += DataGridView_paper_CellClick;
+            // The code finds the bound columns by property name, as .NET names them; Mono names them by their
+            // display name, so the name is set to the property here.
+            dataGridView_paper.DataBindingComplete += NameColumnsByProperty;
+            dataGridView_file.DataBindingComplete += NameColumnsByProperty;
             // The frame columns come with the first bound frames.
             dataGridView_paper.DataBindingComplete += (sender, e) =>
             {
@@ -160,6 +164,17 @@ namespace Welnolia.Tormetro.Views.Window
                 comboBox_device.SelectedIndex = index;
             }
             SwitchDwg(true);
+        }
+
+        private static void NameColumnsByProperty(object sender, DataGridViewBindingCompleteEventArgs e)
+        {
+            foreach (DataGridViewColumn column in ((DataGridView)sender).Columns)
+            {
+                if (!string.IsNullOrEmpty(column.DataPropertyName) && column.Name != column.DataPropertyName)
+                {
+                    column.Name = column.DataPropertyName;
+                }
+            }
         }
 
         private string getDwgFileName()
