@@ -19,6 +19,7 @@ namespace Views.Tests
         public PlotFormTests()
         {
             Settings.Isolate();
+            Core.Set(Core.Get(Core.Type("Entity.YCTSettings"), "Instance"), "IndexBuildRule", Core.Enum("Entity.IndexBuildRule", "Default"));
             _database.Answers["ExtractFrameBlocks"] = args => Typed(_frames);
             _database.Answers["IsCurrentPrintDocument"] = args => true;
             _database.Answers["OpenDwgForPrint"] = args => true;
@@ -66,6 +67,31 @@ namespace Views.Tests
                 var ids = grid.Rows.Cast<DataGridViewRow>().Select(r => (long)Core.Get(r.DataBoundItem, "ObjectID")).ToArray();
                 Assert.Equal(new long[] { 3, 2, 1 }, ids);
                 Assert.True((bool)Core.Get(Core.Get(form, "_loadState"), "FramesLoaded"));
+            }
+        }
+
+        [Fact]
+        public void PrintSendsTheCheckedFramesWithTheirOutputNames()
+        {
+            _frames.Add(Core.FrameBlock(0, 0, 420, 297, 1));
+            _frames.Add(Core.FrameBlock(500, 0, 420, 297, 2));
+            Core.Set(_frames[0], "Number", "S-01");
+            Core.Set(_frames[0], "Name", "平面图");
+            var requests = new List<object>();
+            _printer.Answers["Print"] = args => { requests.AddRange(((IList)args[0]).Cast<object>()); return null; };
+            using (var form = NewForm())
+            {
+                Core.Call(form, "ExtractFramesCore", Context(), 0, null, null, Core.Get(form, "_loadState"), 1L, null, true);
+                var outDir = Path.Combine(Path.GetTempPath(), "views-tests-" + Guid.NewGuid().ToString("N"));
+                ((ComboBox)Core.Get(form, "textBox_outDir")).Text = outDir;
+                Core.Call(form, "button_print_Click", null, EventArgs.Empty);
+
+                Assert.Equal(2, requests.Count);
+                Assert.Equal(2, Core.Get(form, "PrintedCount"));
+                // A frame without number and name falls back to its index in the list (the unnamed frame sorts first).
+                Assert.Equal(new[] { Path.Combine(outDir, "1"), Path.Combine(outDir, "S-01_平面图") },
+                    requests.Select(r => (string)Core.Get(r, "OutPath")).ToArray());
+                Directory.Delete(outDir, true);
             }
         }
 
