@@ -226,7 +226,7 @@ namespace Welnolia.Tormetro.Core.Entity
 
         public string StartIndexStr { get; set; } = string.Empty;
 
-        public string FileNameFormat { get; set; } = string.Empty;
+        public string FileNameFormat { get; set; }
 
         public List<string> LastFileNameFormats { get; set; } = new List<string>();
 
