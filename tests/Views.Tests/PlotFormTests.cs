@@ -1,10 +1,11 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
+using Welnolia.Tormetro.Core.Async;
+using Welnolia.Tormetro.Core.Entity;
+using Welnolia.Tormetro.Core.Interface;
 using Welnolia.Tormetro.Views.Window;
 using Xunit;
 
@@ -12,85 +13,80 @@ namespace Views.Tests
 {
     public class PlotFormTests
     {
-        private readonly Fake _printer = new Fake("Interface.IPrinter");
-        private readonly Fake _database = new Fake("Interface.IDatabase");
-        private readonly List<object> _frames = new List<object>();
+        private readonly FakePrinter _printer = new FakePrinter();
+        private readonly FakeDatabase _database = new FakeDatabase
+        {
+            CurrentPrintDocument = true,
+            OpensForPrint = true,
+            SpaceName = "Model",
+            PlotDevices = new[] { "YCT_PDF.pc5", "Other.pc5" },
+            YctPlotDevices = new[] { "YCT_PDF.pc5" },
+            YctAvaiableDevices = new[] { "YCT_PDF" },
+            StyleSheets = new[] { "monochrome.ctb" },
+        };
 
         public PlotFormTests()
         {
             Settings.Isolate();
-            Core.Set(Core.Get(Core.Type("Entity.YCTSettings"), "Instance"), "IndexBuildRule", Core.Enum("Entity.IndexBuildRule", "Default"));
-            _database.Answers["ExtractFrameBlocks"] = args => Typed(_frames);
-            _database.Answers["IsCurrentPrintDocument"] = args => true;
-            _database.Answers["OpenDwgForPrint"] = args => true;
-            _database.Answers["GetCurrentSpaceName"] = args => "Model";
-            _database.Answers["GetPlotDevices"] = args => new[] { "YCT_PDF.pc5", "Other.pc5" };
-            _database.Answers["GetYctPlotDevices"] = args => new[] { "YCT_PDF.pc5" };
-            _database.Answers["GetYctAvaiableDevices"] = args => new[] { "YCT_PDF" };
-            _database.Answers["GetStyleSheets"] = args => new[] { "monochrome.ctb" };
-        }
-
-        private static IList Typed(List<object> frames)
-        {
-            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(Core.Type("Entity.FrameBlock")));
-            frames.ForEach(f => list.Add(f));
-            return list;
+            YCTSettings.Instance.IndexBuildRule = IndexBuildRule.Default;
         }
 
         private PlotForm NewForm()
         {
-            var form = (PlotForm)Activator.CreateInstance(typeof(PlotForm), BindingFlags.Public | BindingFlags.Instance, null,
-                new[] { _printer.Instance, _database.Instance }, null);
+            var form = new PlotForm(_printer, _database);
             var handle = form.Handle;
             return form;
         }
 
-        private static object Context() => Core.New("Async.AsyncContext", new Action(() => { }), Core.Get(Core.Type("Async.AsyncManager"), "Instance"));
+        private static AsyncContext Context() => new AsyncContext(new Action(() => { }), AsyncManager.Instance);
+
+        private static object ExtractFrames(PlotForm form) =>
+            Screen.Call(form, "ExtractFramesCore", Context(), 0, null, null, Screen.Get<FrameLoadState>(form, "_loadState"), 1L, null, true);
 
         [Fact]
         public void ListsTheDrawingsFramesInPrintOrder()
         {
             // Two rows of frames; left-right then top-down numbers the top row first.
-            Core.Set(Core.Get(Core.Type("Entity.YCTSettings"), "Instance"), "IndexBuildRule", Core.Enum("Entity.IndexBuildRule", "LRTB"));
-            _frames.Add(Core.FrameBlock(500, 0, 420, 297, 1));
-            _frames.Add(Core.FrameBlock(0, 0, 420, 297, 2));
-            _frames.Add(Core.FrameBlock(0, 400, 420, 297, 3));
+            YCTSettings.Instance.IndexBuildRule = IndexBuildRule.LRTB;
+            _database.Frames.Add(Settings.FrameBlock(500, 0, 420, 297, 1));
+            _database.Frames.Add(Settings.FrameBlock(0, 0, 420, 297, 2));
+            _database.Frames.Add(Settings.FrameBlock(0, 400, 420, 297, 3));
             using (var form = NewForm())
             {
-                var loaded = Core.Call(form, "ExtractFramesCore", Context(), 0, null, null, Core.Get(form, "_loadState"), 1L, null, true);
+                var loaded = ExtractFrames(form);
                 Application.DoEvents();
 
                 Assert.Equal(true, loaded);
-                var grid = (DataGridView)Core.Get(form, "dataGridView_paper");
+                var grid = Screen.Get<DataGridView>(form, "dataGridView_paper");
                 Assert.Equal(3, grid.Rows.Count);
                 Assert.Equal("Selected", grid.Columns[0].Name);
-                var ids = grid.Rows.Cast<DataGridViewRow>().Select(r => (long)Core.Get(r.DataBoundItem, "ObjectID")).ToArray();
+                var ids = grid.Rows.Cast<DataGridViewRow>().Select(r => ((FrameBlock)r.DataBoundItem).ObjectID).ToArray();
                 Assert.Equal(new long[] { 3, 2, 1 }, ids);
-                Assert.True((bool)Core.Get(Core.Get(form, "_loadState"), "FramesLoaded"));
+                Assert.True(Screen.Get<FrameLoadState>(form, "_loadState").FramesLoaded);
             }
         }
 
         [Fact]
         public void PrintSendsTheCheckedFramesWithTheirOutputNames()
         {
-            _frames.Add(Core.FrameBlock(0, 0, 420, 297, 1));
-            _frames.Add(Core.FrameBlock(500, 0, 420, 297, 2));
-            Core.Set(_frames[0], "Number", "S-01");
-            Core.Set(_frames[0], "Name", "平面图");
-            var requests = new List<object>();
-            _printer.Answers["Print"] = args => { requests.AddRange(((IList)args[0]).Cast<object>()); return null; };
+            _database.Frames.Add(Settings.FrameBlock(0, 0, 420, 297, 1));
+            _database.Frames.Add(Settings.FrameBlock(500, 0, 420, 297, 2));
+            _database.Frames[0].Number = "S-01";
+            _database.Frames[0].Name = "平面图";
+            var requests = new List<PlotRequest>();
+            _printer.OnPrint = requests.AddRange;
             using (var form = NewForm())
             {
-                Core.Call(form, "ExtractFramesCore", Context(), 0, null, null, Core.Get(form, "_loadState"), 1L, null, true);
+                ExtractFrames(form);
                 var outDir = Path.Combine(Path.GetTempPath(), "views-tests-" + Guid.NewGuid().ToString("N"));
-                ((ComboBox)Core.Get(form, "textBox_outDir")).Text = outDir;
-                Core.Call(form, "button_print_Click", null, EventArgs.Empty);
+                Screen.Get<ComboBox>(form, "textBox_outDir").Text = outDir;
+                Screen.Call(form, "button_print_Click", null, EventArgs.Empty);
 
                 Assert.Equal(2, requests.Count);
-                Assert.Equal(2, Core.Get(form, "PrintedCount"));
+                Assert.Equal(2, form.PrintedCount);
                 // A frame without number and name falls back to its index in the list (the unnamed frame sorts first).
                 Assert.Equal(new[] { Path.Combine(outDir, "1"), Path.Combine(outDir, "S-01_平面图") },
-                    requests.Select(r => (string)Core.Get(r, "OutPath")).ToArray());
+                    requests.Select(r => r.OutPath).ToArray());
                 Directory.Delete(outDir, true);
             }
         }
@@ -100,15 +96,13 @@ namespace Views.Tests
         {
             using (var form = NewForm())
             {
-                var first = Core.FrameBlock(0, 0, 420, 297, 1);
-                var second = Core.FrameBlock(500, 0, 420, 297, 2);
-                var unsafeResult = Core.New("Interface.PrintResultArg", first, Core.Enum("Interface.PrintResultArg+Status", "Fail"));
-                Core.Set(unsafeResult, "DocumentStateUnsafe", true);
-                _printer.Raise("OnPrindEnd", _printer.Instance, unsafeResult);
-                _printer.Raise("OnPrindEnd", _printer.Instance, Core.New("Interface.PrintResultArg", second, "b.pdf"));
+                var first = Settings.FrameBlock(0, 0, 420, 297, 1);
+                var second = Settings.FrameBlock(500, 0, 420, 297, 2);
+                _printer.RaisePrintEnd(new PrintResultArg(first, PrintResultArg.Status.Fail) { DocumentStateUnsafe = true });
+                _printer.RaisePrintEnd(new PrintResultArg(second, "b.pdf"));
 
-                Assert.True((bool)Core.Get(form, "_printCancelled"));
-                Assert.Empty((IList)Core.Get(form, "_completedPrintBlocks"));
+                Assert.True(Screen.Get<bool>(form, "_printCancelled"));
+                Assert.Empty(Screen.Get<List<FrameBlock>>(form, "_completedPrintBlocks"));
             }
         }
 
@@ -117,18 +111,18 @@ namespace Views.Tests
         {
             using (var form = NewForm())
             {
-                var a = Core.FrameBlock(0, 0, 420, 297, 1);
-                var b = Core.FrameBlock(500, 0, 420, 297, 2);
-                var c = Core.FrameBlock(1000, 0, 420, 297, 3);
-                Core.Set(a, "FileName", "S-01");
-                Core.Set(b, "FileName", "s-01");
-                Core.Set(c, "FileName", "S-02");
-                ((ComboBox)Core.Get(form, "textBox_outDir")).Text = Path.GetTempPath();
-                Core.Call(form, "RefreshChongming", Typed(new List<object> { a, b, c }));
+                var a = Settings.FrameBlock(0, 0, 420, 297, 1);
+                var b = Settings.FrameBlock(500, 0, 420, 297, 2);
+                var c = Settings.FrameBlock(1000, 0, 420, 297, 3);
+                a.FileName = "S-01";
+                b.FileName = "s-01";
+                c.FileName = "S-02";
+                Screen.Get<ComboBox>(form, "textBox_outDir").Text = Path.GetTempPath();
+                Screen.Call(form, "RefreshChongming", new List<FrameBlock> { a, b, c });
 
-                Assert.True((bool)Core.Get(a, "Chongming"));
-                Assert.True((bool)Core.Get(b, "Chongming"));
-                Assert.False((bool)Core.Get(c, "Chongming"));
+                Assert.True(a.Chongming);
+                Assert.True(b.Chongming);
+                Assert.False(c.Chongming);
             }
         }
 
@@ -139,26 +133,24 @@ namespace Views.Tests
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "a.dwg"), "");
             File.WriteAllText(Path.Combine(folder, "b.dwg"), "");
-            _frames.Add(Core.FrameBlock(0, 0, 420, 297, 7));
-            var smartFrame = new Fake("Interface.ISmartFrame");
-            smartFrame.Answers["SmartReadFrameBlocks"] = args => Typed(new List<object>());
+            _database.Frames.Add(Settings.FrameBlock(0, 0, 420, 297, 7));
             using (var form = NewForm())
             {
-                Core.Call(form, "InitFileBatchPrint", folder, smartFrame.Instance);
-                var files = (IList)Core.Get(form, "_dwgFilePrintInfos");
-                ((ComboBox)Core.Get(form, "textBox_outDir")).Text = Path.Combine(folder, "out");
+                form.InitFileBatchPrint(folder, new FakeSmartFrame());
+                var files = Screen.Get<List<DwgFilePrintInfo>>(form, "_dwgFilePrintInfos");
+                Screen.Get<ComboBox>(form, "textBox_outDir").Text = Path.Combine(folder, "out");
                 File.Delete(Path.Combine(folder, "b.dwg"));
                 var printed = 0;
-                _printer.Answers["Print"] = args => { printed += ((IList)args[0]).Count; return null; };
+                _printer.OnPrint = requests => printed += requests.Count;
 
-                Core.Call(form, "PrintPath");
-                for (var wait = DateTime.Now.AddSeconds(30); (bool)Core.Get(form, "_printPathNow") && DateTime.Now < wait;)
+                Screen.Call(form, "PrintPath");
+                for (var wait = DateTime.Now.AddSeconds(30); Screen.Get<bool>(form, "_printPathNow") && DateTime.Now < wait;)
                     Application.DoEvents();
 
                 Assert.Equal(1, printed);
-                Assert.Equal(1, _database.Calls.Count(c => c == "CloseActiveDwgFile"));
-                Assert.Equal(1, (int)Core.Get(files[0], "Total"));
-                Assert.True((bool)Core.Get(files[1], "Stop"));
+                Assert.Equal(1, _database.ClosedDwgFiles);
+                Assert.Equal(1, files[0].Total);
+                Assert.True(files[1].Stop);
             }
             Directory.Delete(folder, true);
         }

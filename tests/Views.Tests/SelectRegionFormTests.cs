@@ -1,7 +1,7 @@
-using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
+using Welnolia.Tormetro.Core.Entity;
+using Welnolia.Tormetro.Core.Geometry;
 using Welnolia.Tormetro.Views.Window;
 using Xunit;
 
@@ -9,21 +9,17 @@ namespace Views.Tests
 {
     public class SelectRegionFormTests
     {
-        private static string Corners(object rect) =>
-            string.Format("{0},{1}-{2},{3}", Core.Get(Core.Get(rect, "LeftBottom"), "X"), Core.Get(Core.Get(rect, "LeftBottom"), "Y"),
-                Core.Get(Core.Get(rect, "RightTop"), "X"), Core.Get(Core.Get(rect, "RightTop"), "Y"));
+        private static string Corners(Rectangle rect) =>
+            string.Format("{0},{1}-{2},{3}", rect.LeftBottom.X, rect.LeftBottom.Y, rect.RightTop.X, rect.RightTop.Y);
 
         [Fact]
         public void PickedTitleRegionIsStoredRelativeToTheFrame()
         {
             Settings.Isolate();
-            var jigger = new Fake("Interface.IJigger");
-            jigger.Answers["SelectWindow"] = args => { args[args.Length - 1] = Core.Rect(110, 60, 160, 80); return true; };
-            var frames = Core.Get(Core.Type("Entity.FrameCollection"), "Instance");
-            var frame = Core.Call(frames, "ToArray") is Array all ? all.GetValue(0) : null;
-            var form = (SelectRegionForm)Activator.CreateInstance(typeof(SelectRegionForm), BindingFlags.Public | BindingFlags.Instance, null,
-                new[] { new Fake("Interface.IDatabase").Instance, jigger.Instance, frame, frames, Core.Rect(100, 50, 200, 100), Core.Enum("Entity.Rotation", "Rotation0") }, null);
-            using (form)
+            var jigger = new FakeJigger { Window = Settings.Rect(110, 60, 160, 80) };
+            var frames = FrameCollection.Instance;
+            var frame = frames.ToArray()[0];
+            using (var form = new SelectRegionForm(new FakeDatabase(), jigger, frame, frames, Settings.Rect(100, 50, 200, 100), Rotation.Rotation0))
             {
                 form.Show();
                 Application.DoEvents();
@@ -32,7 +28,7 @@ namespace Views.Tests
                 form.Controls.OfType<Button>().First(b => b.Name == "btnOK").PerformClick();
 
                 Assert.False(form.Cancelled);
-                Assert.Equal("0.1,0.2-0.6,0.6", Corners(Core.Get(frame, "RelTitleRect")));
+                Assert.Equal("0.1,0.2-0.6,0.6", Corners(frame.RelTitleRect));
             }
         }
 
@@ -40,9 +36,8 @@ namespace Views.Tests
         public void RegionKeepsItsDistanceToTheAnchorCornerOnALargerFrame()
         {
             // A title block 10 from the right and bottom edges of a 100 x 50 frame stays 10 from them on 300 x 80.
-            var rel = Core.Rect(0.5, 0.2, 0.9, 0.6);
-            var moved = Core.Call(typeof(SelectRegionForm), "GetSelectRectByOgignFrame", Core.Rect(0, 0, 100, 50), rel,
-                Core.Enum("Entity.FrameTextRectSettingAnthor", "RB"), Core.Rect(0, 0, 300, 80));
+            var rel = Settings.Rect(0.5, 0.2, 0.9, 0.6);
+            var moved = SelectRegionForm.GetSelectRectByOgignFrame(Settings.Rect(0, 0, 100, 50), rel, FrameTextRectSettingAnthor.RB, Settings.Rect(0, 0, 300, 80));
             Assert.Equal("250,10-290,30", Corners(moved));
         }
     }
