@@ -1,0 +1,160 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using EvnoTec.ZaldeLix.DatabaseServices;
+using Welnolia.Tormetro.Core.Common;
+using Welnolia.Tormetro.Core.Entity;
+using Welnolia.Tormetro.Core.Geometry;
+using Welnolia.Tormetro.Core.Login;
+using Welnolia.Tormetro.Operation;
+using Welnolia.Tormetro.Views.Window;
+using Xunit;
+
+namespace Plugin.Tests
+{
+    /// <summary>The screens the commands open, made as the commands make them, on the started plug-in and the host stand-in.</summary>
+    [Collection("Plugin")]
+    public class FormsTests : Drawing
+    {
+        public FormsTests()
+        {
+            AddToModel(Rectangle(1000, 1000, 42000, 29700));
+        }
+
+        [Fact]
+        public void SmartInsertFrameFormRecognisesTheOutlineWhenShown()
+        {
+            using (var form = new SmartInsertFrameForm(new SmartFrame(false)))
+            {
+                form.Show();
+                Pump(() => form.TotalCount > 0);
+                Assert.Equal(1, form.TotalCount);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void SelectRegionFormOpensOnTheMarkedFrame()
+        {
+            new SmartFrame(false).SmartInsertFrame(null);
+            using (var tx = Doc.Database.TransactionManager.StartTransaction())
+            {
+                var model = (BlockTableRecord)tx.GetObject(((BlockTable)tx.GetObject(Doc.Database.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+                var block = model.Cast<ObjectId>().Select(id => tx.GetObject(id, OpenMode.ForRead)).OfType<BlockReference>().Single();
+                Assert.True(DwgDatabase.IsFrameBlock(block, FrameCollection.Instance, tx, out Frame frame, out _, out _, out Rotation rotation, out Rectangle rect));
+                using (var form = new SelectRegionForm(new DwgDatabase(), new Jigger(), frame, FrameCollection.Instance, rect, rotation, DwgDatabase.GetMarkedFrameGeometry(block, FrameCollection.Instance, tx)))
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    Assert.Equal(6, form.Controls.OfType<Button>().Count(b => b.Visible));
+                    form.Close();
+                }
+                tx.Commit();
+            }
+        }
+
+        [Fact]
+        public void WxLoginFormShowsTheOfflineCode()
+        {
+            using (var form = new WxLoginForm { ShowInTaskbar = true })
+            {
+                form.Show();
+                var code = (PictureBox)form.Controls.Find("picOfflineQrcode", true).Single();
+                Pump(() => code.Image != null);
+                Assert.NotNull(code.Image);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void PrintSettingDialogsOpenOnTheSavedSettings()
+        {
+            using (var form = new LicenseSettingForm { LicenseEnabled = YCTSettings.Instance.EnabledLicenseService, Content = YCTSettings.Instance.LicenseServiceConfig })
+            {
+                form.Show();
+                Application.DoEvents();
+                Assert.True(form.Controls.Find("txtContent", true).Single().Visible);
+                form.Close();
+            }
+            using (var form = new FrameManagementForm())
+            {
+                form.Show();
+                Application.DoEvents();
+                Assert.NotEmpty(((ListBox)form.Controls.Find("frameList", true).Single()).Items);
+                form.Close();
+            }
+            var index = ConfigurationLibrary.ReadIndex();
+            using (var form = new ConfigurationExportForm(index))
+            {
+                form.Show();
+                Application.DoEvents();
+                Assert.Equal(index.Profiles.Count, ((CheckedListBox)form.Controls.Find("exportConfigurationList", true).Single()).Items.Count);
+                form.Close();
+            }
+            using (var form = new ConfigurationNameForm("新增配置", "", index.Profiles, true) { RequireUniqueName = true })
+            {
+                form.Show();
+                Application.DoEvents();
+                Assert.Equal(index.Current, form.ReferenceName);
+                form.Close();
+            }
+            // Ask and the catalog settings open their own modal forms: each is answered once it is up.
+            WhenShown<Form>(f => ((Button)f.AcceptButton).PerformClick());
+            Assert.Equal(2, ConfigurationDialogs.Ask(null, "切换配置", "当前配置有尚未保存的修改，如何处理？", "保存", "不保存", "取消"));
+            decimal scale = 0;
+            WhenShown<CatalogSettingForm>(f => { scale = ((NumericUpDown)f.Controls.Find("nudScale", true).Single()).Value; f.Close(); });
+            Assert.False(CatalogSettingForm.GetSetting(null, YCTSettings.Instance.CatalogSetting));
+            Assert.Equal(YCTSettings.Instance.CatalogSetting.Scale, scale);
+        }
+
+        [Fact]
+        public void PlotFormListsTheDrawingsFramesOnceSignedIn()
+        {
+            new SmartFrame(false).SmartInsertFrame(null);
+            // The plug-in's own PDF plotter installed in the host's plotter folder (without it the form warns and waits).
+            var plotters = ((ZWCAD.CyvovelApplication)EvnoTec.ZaldeLix.ApplicationServices.Application.CyvovelApplication).Preferences.Files.PrinterConfigPath;
+            Directory.CreateDirectory(plotters);
+            File.WriteAllText(Path.Combine(plotters, Devices.ZPDF + ".pc5"), "[Meta]\r\n");
+            var login = LoginHelper.Instance;
+            login.GetLoginQrcode();
+            login.OfflineLogin(login.QrcodeVo.id);
+            using (var form = new PlotForm(new DwgPrinter(), new DwgDatabase()) { ShowInTaskbar = true, StartPosition = FormStartPosition.CenterParent })
+            {
+                form.Show();
+                var frames = (DataGridView)form.Controls.Find("dataGridView_paper", true).Single();
+                Pump(() => frames.Rows.Count > 0);
+                Assert.True(frames.Visible);
+                Assert.Equal(1, frames.Rows.Count);
+                Assert.Equal(Devices.ZPDF + ".pc5", ((ComboBox)form.Controls.Find("comboBox_device", true).Single()).Text);
+                form.Close();
+            }
+        }
+
+        /// <summary>Answers the next modal form of the type from its own message loop, once it is up.</summary>
+        private static void WhenShown<TForm>(Action<TForm> answer) where TForm : Form
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.OfType<TForm>().FirstOrDefault(f => f.Visible && f.Modal);
+                if (form == null) return;
+                timer.Dispose();
+                answer(form);
+            };
+            timer.Start();
+        }
+
+        /// <summary>Lets the form's own messages and background work run until it is done (at most ten seconds).</summary>
+        private static void Pump(Func<bool> done)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done() && clock.ElapsedMilliseconds < 10000)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+    }
+}
