@@ -94,6 +94,15 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             AddPoint(src.MaxPoint);
         }
 
+        /// <summary>The box around both, where either may be missing.</summary>
+        internal static Extents3d? Union(Extents3d? a, Extents3d? b)
+        {
+            if (a == null || b == null) return a ?? b;
+            Extents3d merged = a.Value;
+            merged.AddExtents(b.Value);
+            return merged;
+        }
+
         /// <summary>The box around the eight corners seen through the transform.</summary>
         public void TransformBy(Matrix3d transform)
         {

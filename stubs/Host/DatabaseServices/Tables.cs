@@ -172,15 +172,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             foreach (Entity entity in LiveEntities)
             {
                 if (entity is AttributeDefinition || !entity.Visible) continue;
-                Extents3d? extents = entity.ComputeExtents(transform);
-                if (extents == null) continue;
-                if (result == null) result = extents;
-                else
-                {
-                    Extents3d merged = result.Value;
-                    merged.AddExtents(extents.Value);
-                    result = merged;
-                }
+                result = Extents3d.Union(result, entity.ComputeExtents(transform));
             }
             return result;
         }

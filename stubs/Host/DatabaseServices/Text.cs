@@ -447,15 +447,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             {
                 var attribute = (AttributeReference)id.Target;
                 if (attribute.Invisible || !attribute.Visible || string.IsNullOrEmpty(attribute.TextString)) continue;
-                Extents3d? extents = attribute.ComputeExtents(transform);
-                if (extents == null) continue;
-                if (result == null) result = extents;
-                else
-                {
-                    Extents3d merged = result.Value;
-                    merged.AddExtents(extents.Value);
-                    result = merged;
-                }
+                result = Extents3d.Union(result, attribute.ComputeExtents(transform));
             }
             return result;
         }
