@@ -57,7 +57,8 @@ namespace Core.Tests
             Assert.True(started.WaitOne(5000));
             Assert.True(manager.IsRunning(job));
             manager.StopInvoke(job);
-            for (int i = 0; i < 500 && !running.IsCompleted; i++) Thread.Sleep(10);
+            // The job's context leaves the list in the completion callback, which runs just after IsCompleted turns true.
+            for (int i = 0; i < 500 && manager.IsRunning(job); i++) Thread.Sleep(10);
             Assert.True(running.IsCompleted);
             Assert.False(manager.IsRunning(job));
         }
