@@ -1,5 +1,6 @@
 // Stand-in for the CAD host application (EvnoTec.ZaldeLix.ApplicationServices): the open documents, system
-// variables, the main window and the host's COM application; there is no host window behind them.
+// variables, the main window (a hidden window, there only to own the plug-in's windows) and the host's COM
+// application; there is no drawing window.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -175,9 +176,21 @@ namespace EvnoTec.ZaldeLix.ApplicationServices
             s_contextMenus.TryGetValue(runtimeClass, out var list) ? list : new List<Windows.ContextMenuExtension>();
     }
 
+    /// <summary>
+    /// The host's main window: a hidden window of the stand-in's own over the screen (as the host's maximised
+    /// one), made when first asked for, that the plug-in's windows take as owner.
+    /// </summary>
     public class MainWindow
     {
-        public IntPtr Handle => IntPtr.Zero;
+        private System.Windows.Forms.Form m_window;
+
+        public IntPtr Handle => (m_window ?? (m_window = new System.Windows.Forms.Form
+        {
+            Text = Text,
+            ShowInTaskbar = false,
+            StartPosition = System.Windows.Forms.FormStartPosition.Manual,
+            Bounds = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea,
+        })).Handle;
         public string Text { get; set; } = "ZaldeLix";
         public bool Visible { get; set; } = true;
     }
