@@ -42,8 +42,6 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             Height = h,
         };
 
-        private StringCollection m_devices;
-
         /// <summary>The plotter folders the host is configured with.</summary>
         internal static IEnumerable<string> PlotterFolders =>
             (ComApplication.Instance.Preferences.Files.PrinterConfigPath ?? "").Split(';').Select(p => p.Trim()).Where(p => p.Length > 0 && Directory.Exists(p));
@@ -51,17 +49,18 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
         internal static string DevicePath(string deviceName) =>
             PlotterFolders.Select(f => Path.Combine(f, deviceName)).FirstOrDefault(File.Exists);
 
-        /// <summary>The device list as last refreshed (null before the first refresh).</summary>
-        public StringCollection GetPlotDeviceList() => m_devices;
-
-        public void RefreshLists(PlotSettings plotSet)
+        /// <summary>The devices of the plotter folders as they are when asked.</summary>
+        public StringCollection GetPlotDeviceList()
         {
             var devices = new StringCollection { NoDevice };
             foreach (string folder in PlotterFolders)
                 foreach (string file in Directory.GetFiles(folder).Where(f => f.EndsWith(".pc5", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".pc3", StringComparison.OrdinalIgnoreCase)).OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
                     if (!devices.Contains(Path.GetFileName(file))) devices.Add(Path.GetFileName(file));
-            m_devices = devices;
+            return devices;
         }
+
+        /// <summary>The lists are read when asked for, so there is nothing to refresh.</summary>
+        public void RefreshLists(PlotSettings plotSet) { }
 
         public StringCollection GetPlotStyleSheetList()
         {
