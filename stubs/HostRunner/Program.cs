@@ -4,13 +4,16 @@
 // each line of standard input. Commands are found by their [CommandMethod] global name, or as a public static
 // method of a class named Commands; the lines after a command answer its prompts. The host's own commands
 // NEW, OPEN file, SAVEAS file, SETVAR name value, ZOOM, REGEN and QUIT are known too; a line starting with ';'
-// is a comment.
+// is a comment. Standard input is read on a thread of its own: while the runner waits for a line, the windows
+// a command left open stay usable, and text they send to the command line runs as the next command.
 // Usage: HostRunner.exe plugin.dll [drawing] [command ...] < input.txt
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using EvnoTec.ZaldeLix.ApplicationServices;
 using EvnoTec.ZaldeLix.DatabaseServices;
 using EvnoTec.ZaldeLix.Host;
@@ -36,6 +39,8 @@ namespace HostRunner
             var output = new StreamWriter(Console.OpenStandardOutput(), new System.Text.UTF8Encoding(false)) { AutoFlush = true };
             Console.SetOut(output);
             HostCommandLine.Output = output;
+            var input = new WindowInput(Console.In);
+            HostCommandLine.Input = input;
             string pluginPath = Path.GetFullPath(args[0]);
             // As the host does, a plug-in's own libraries are taken from its folder, whatever version it names.
             AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
@@ -78,6 +83,7 @@ namespace HostRunner
                 RunPending();
                 // Between commands the host is idle.
                 if (HostCommandLine.PendingInput.Count == 0) Run(CoreApplication.RaiseIdle);
+                if (HostCommandLine.PendingInput.Count == 0 && lines.Count == 0 && input.Wait(() => HostCommandLine.PendingCommands.Count > 0)) continue;
                 string line = HostCommandLine.PendingInput.Count == 0 && lines.Count > 0 ? lines.Dequeue() : HostCommandLine.ReadLine();
                 if (line == null) break;
                 line = line.Trim();
@@ -219,6 +225,43 @@ namespace HostRunner
             {
                 HostCommandLine.Output.WriteLine("; error: " + Describe(e));
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// The command input, read on a thread of its own; while a line is awaited, the open windows' messages
+        /// run on the waiting (UI) thread.
+        /// </summary>
+        private sealed class WindowInput : TextReader
+        {
+            private readonly BlockingCollection<string> m_lines = new BlockingCollection<string>();
+
+            public WindowInput(TextReader input)
+            {
+                new Thread(() =>
+                {
+                    for (string line; (line = input.ReadLine()) != null;) m_lines.Add(line);
+                    m_lines.CompleteAdding();
+                }) { IsBackground = true }.Start();
+            }
+
+            /// <summary>Runs the windows' messages until a line or the end of the input is there; true when <paramref name="stop"/> held first.</summary>
+            public bool Wait(Func<bool> stop)
+            {
+                while (m_lines.Count == 0 && !m_lines.IsAddingCompleted)
+                {
+                    if (stop()) return true;
+                    // With no window open there is nothing to run (and no display may be there).
+                    if (System.Windows.Forms.Application.OpenForms.Count > 0) System.Windows.Forms.Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+                return false;
+            }
+
+            public override string ReadLine()
+            {
+                Wait(() => false);
+                return m_lines.TryTake(out string line) ? line : null;
             }
         }
 
