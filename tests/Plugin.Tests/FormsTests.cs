@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using EvnoTec.ZaldeLix.DatabaseServices;
+using Welnolia.Tormetro;
 using Welnolia.Tormetro.Core.Common;
 using Welnolia.Tormetro.Core.Entity;
 using Welnolia.Tormetro.Core.Geometry;
@@ -11,6 +12,7 @@ using Welnolia.Tormetro.Core.Login;
 using Welnolia.Tormetro.Operation;
 using Welnolia.Tormetro.Views.Window;
 using Xunit;
+using HostApplication = EvnoTec.ZaldeLix.ApplicationServices.Application;
 
 namespace Plugin.Tests
 {
@@ -21,6 +23,33 @@ namespace Plugin.Tests
         public FormsTests()
         {
             AddToModel(Rectangle(1000, 1000, 42000, 29700));
+        }
+
+        [Fact]
+        public void InsertFrameCommandOpensItsWindowOverTheHostAndPlacesThePickedFrame()
+        {
+            HostApplication.SetSystemVariable("OSMODE", (short)183);
+            var commands = new BatchPlotCommands();
+            commands.InsertFrameWCS();
+            var form = Application.OpenForms.OfType<SelectFrameForm>().Single();
+            Assert.True(form.Visible);
+            Assert.Equal(HostApplication.MainWindow.Handle, form.Owner.Handle);
+            // A frame picked and OK: the next input line is its corner, an empty one ends the placing.
+            ((ListBox)form.Controls.Find("listBox_frames", true).Single()).SelectedIndex = 0;
+            EvnoTec.ZaldeLix.Host.HostCommandLine.Input = new StringReader("1000,2000\n\n");
+            WhenShown<SelectRegionForm>(f => f.Close());
+            ((Button)form.Controls.Find("button_OK", true).Single()).PerformClick();
+            using (var tx = Doc.Database.TransactionManager.StartTransaction())
+            {
+                var model = (BlockTableRecord)tx.GetObject(((BlockTable)tx.GetObject(Doc.Database.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+                var block = model.Cast<ObjectId>().Select(id => tx.GetObject(id, OpenMode.ForRead)).OfType<BlockReference>().Single();
+                Assert.Equal(new EvnoTec.ZaldeLix.Geometry.Point3d(1000, 2000, 0), block.Position);
+            }
+            // Closed, the window gives OSMODE back, and the command opens it again.
+            form.Close();
+            Assert.Equal((short)183, HostApplication.GetSystemVariable("OSMODE"));
+            commands.InsertFrameWCS();
+            Application.OpenForms.OfType<SelectFrameForm>().Single().Close();
         }
 
         [Fact]
@@ -110,24 +139,28 @@ namespace Plugin.Tests
         }
 
         [Fact]
-        public void PlotFormListsTheDrawingsFramesOnceSignedIn()
+        public void PlotFormListsTheDrawingsFramesAndPlottersOnceSignedIn()
         {
             new SmartFrame(false).SmartInsertFrame(null);
             // The plug-in's own PDF plotter installed in the host's plotter folder (without it the form warns and waits).
-            var plotters = ((ZWCAD.CyvovelApplication)EvnoTec.ZaldeLix.ApplicationServices.Application.CyvovelApplication).Preferences.Files.PrinterConfigPath;
+            var plotters = ((ZWCAD.CyvovelApplication)HostApplication.CyvovelApplication).Preferences.Files.PrinterConfigPath;
             Directory.CreateDirectory(plotters);
             File.WriteAllText(Path.Combine(plotters, Devices.ZPDF + ".pc5"), "[Meta]\r\n");
+            File.WriteAllText(Path.Combine(plotters, "Plotter.pc3"), "[Meta]\r\n");
             var login = LoginHelper.Instance;
             login.GetLoginQrcode();
             login.OfflineLogin(login.QrcodeVo.id);
             using (var form = new PlotForm(new DwgPrinter(), new DwgDatabase()) { ShowInTaskbar = true, StartPosition = FormStartPosition.CenterParent })
             {
-                form.Show();
+                // Shown as the batch print command shows it (behind its licence check), over the host's window.
+                form.Show(new WinWrap(HostApplication.MainWindow.Handle));
                 var frames = (DataGridView)form.Controls.Find("dataGridView_paper", true).Single();
                 Pump(() => frames.Rows.Count > 0);
                 Assert.True(frames.Visible);
                 Assert.Equal(1, frames.Rows.Count);
-                Assert.Equal(Devices.ZPDF + ".pc5", ((ComboBox)form.Controls.Find("comboBox_device", true).Single()).Text);
+                var devices = (ComboBox)form.Controls.Find("comboBox_device", true).Single();
+                Assert.Equal(Devices.ZPDF + ".pc5", devices.Text);
+                Assert.Contains(devices.Items.Cast<object>(), d => d.ToString().EndsWith("Plotter.pc3"));
                 form.Close();
             }
         }
