@@ -4,9 +4,16 @@ namespace BelbeRio.View
     using System.Windows;
     using System.Windows.Input;
     using System;
+    using BelbeRio.Model;
+    using BelbeRio.Utility;
+    using BelbeRio.ViewModel.GISContentManagePalette;
 
     public partial class GISContentManagePalette : UserControl
     {
+        private Point dragStart;
+
+        private ListBoxItem draggedItem;
+
         public GISContentManagePalette()
         {
             InitializeComponent();
@@ -59,6 +66,50 @@ namespace BelbeRio.View
                 // indeterminate state stays null.
                 checkBox.IsChecked = !checkBox.IsChecked;
             }
+        }
+
+        private void ImportedLayerList_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            dragStart = e.GetPosition(null);
+            draggedItem = ImportedLayerList.ContainerFromElement((DependencyObject)e.OriginalSource) as ListBoxItem;
+        }
+
+        /// <summary>
+        /// A pressed layer is dragged once the mouse has moved past the system's drag distance.
+        /// </summary>
+        private void ImportedLayerList_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            Point position = e.GetPosition(null);
+            if (e.LeftButton == MouseButtonState.Pressed && draggedItem != null
+                && (Math.Abs(position.X - dragStart.X) > SystemParameters.MinimumHorizontalDragDistance
+                    || Math.Abs(position.Y - dragStart.Y) > SystemParameters.MinimumVerticalDragDistance))
+            {
+                ListBoxItem item = draggedItem;
+                draggedItem = null;
+                DragDrop.DoDragDrop(item, new DataObject(typeof(ImportedLayerModel), item.DataContext), DragDropEffects.Move);
+            }
+        }
+
+        /// <summary>
+        /// Hands the drop to the view model's DropCommand. The upper half of the target row puts
+        /// the layer before it, the lower half after it; the target index is counted before the
+        /// layer is taken out, as the layer group's move counts it.
+        /// </summary>
+        private void ImportedLayerList_Drop(object sender, DragEventArgs e)
+        {
+            ImportedLayerModel source = e.Data.GetData(typeof(ImportedLayerModel)) as ImportedLayerModel;
+            ListBoxItem target = ImportedLayerList.ContainerFromElement((DependencyObject)e.OriginalSource) as ListBoxItem;
+            GISContentManagePaletteVM vm = DataContext as GISContentManagePaletteVM;
+            if (source == null || target == null || vm == null)
+            {
+                return;
+            }
+            int targetIndex = ImportedLayerList.ItemContainerGenerator.IndexFromContainer(target);
+            if (e.GetPosition(target).Y > target.ActualHeight / 2)
+            {
+                targetIndex++;
+            }
+            vm.DropCommand.Execute(new DragDropArgs { SourceItem = source, SourceIndex = ImportedLayerList.Items.IndexOf(source), TargetIndex = targetIndex });
         }
     }
 }
