@@ -778,6 +778,9 @@ namespace BelbeRio.ViewModel.GISLinkManagePalette
             CancelXYZFavoriteCommand = new RelayCommand<GISMapCustomServiceInfo>(cancelXYZFavorite);
             ImportXYZCommand = new RelayCommand<object>(importXYZ);
             DetailMinMaxCommand = new RelayCommand(detailMinMax);
+            AddCustomServicesCommand = new RelayCommand(() => addCustomServices());
+            ClearAllCommand = new RelayCommand(clearAll);
+            RefreshAllCommand = new RelayCommand(refreshAll);
 
             // Must run before any code that dispatches to the UI thread through DispatcherHelper.
             DispatcherHelper.Initialize();
