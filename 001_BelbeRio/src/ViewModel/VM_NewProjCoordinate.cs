@@ -17,16 +17,25 @@ namespace BelbeRio.ViewModel
     {
         
         /// <summary>
-        /// Neither argument is stored here, so ProjectionCS and GeoCSList stay null unless they are
-        /// set elsewhere before use.
+        /// The dialog edits geoCoordinateSystem (ProjectionCS) and offers listGeographaCS as the
+        /// geographic systems to pick from (GeoCSList, left null when no list is given).
         /// </summary>
         public VM_NewProjCoordinate(GeoCoordinateSystem geoCoordinateSystem, List<GeoCoordinateSystem> listGeographaCS)
         {
+            ProjectionCS = geoCoordinateSystem;
+            if (listGeographaCS != null)
+            {
+                GeoCSList = new ObservableCollection<GeoCoordinateSystem>(listGeographaCS);
+            }
             Name = "NewProjectedCoordinate";
-            // Runs while GeoCSList is still null, so only the name changes and the field defaults
-            // below are kept.
+            // A system of GeoCSList with this id fills the geographic fields; without a match only
+            // the name changes and the field defaults below are kept.
             GeoCSName = "WGS_1984";
-    
+            // The view model owns its window and binds itself as the DataContext, as the
+            // geographic dialog does.
+            Window window = new NewProjectedCoordinateSystem();
+            UI = window;
+            window.DataContext = this;
         }
         ObservableCollection<CSAttributeModel> _LinerUnitList;
         public ObservableCollection<CSAttributeModel> LinerUnitList
