@@ -17,7 +17,7 @@ namespace BelbeRio.ViewModel
         public ObservableCollection<Model.CSAttributeModel> AngelUnitList { get; set; }
         public ObservableCollection<Model.CSAttributeModel> PrimemList { get; set; }
         public ObservableCollection<Model.CSAttributeModel> DatumList { get; set; }
-        public ObservableCollection<Model.ProjectionParaModel> ProjectionParas { get; set; }
+        public ObservableCollection<Model.ProjectionParaModel> ProjectionParas { get; set; } = new ObservableCollection<Model.ProjectionParaModel>();
  
         /// <summary>
         /// Placeholders: name, datum, spheroid, semi-major axis, inverse flattening, prime
