@@ -269,6 +269,8 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
 
     /// <summary>
     /// Point transform between two systems given as anything GeoCoordinateSystem.Create reads.
+    /// Create gives null for a pair it cannot transform (an unknown system, or one ProjNET cannot
+    /// reach), as the plug-in's callers expect.
     /// </summary>
     public class GeoCoordinateSystemTransformer
     {
@@ -285,9 +287,16 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             GeoCoordinateSystem dst = GeoCoordinateSystem.Create(target);
             if (src == null || dst == null)
             {
-                throw new EvnoTec.ZaldeLix.Runtime.Exception(EvnoTec.ZaldeLix.Runtime.ErrorStatus.InvalidInput, "unknown coordinate system");
+                return null;
             }
-            return new GeoCoordinateSystemTransformer(new CoordinateTransformationFactory().CreateFromCoordinateSystems(src.ProjCs, dst.ProjCs).MathTransform);
+            try
+            {
+                return new GeoCoordinateSystemTransformer(new CoordinateTransformationFactory().CreateFromCoordinateSystems(src.ProjCs, dst.ProjCs).MathTransform);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         public Point3d transformPoint(Point3d point)

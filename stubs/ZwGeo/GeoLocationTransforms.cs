@@ -36,7 +36,7 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
             }
             double[] m = location.TransformationMatrix;
             var inSystem = new Point3d(m[0] * point.X + m[1] * point.Y + m[2], m[3] * point.X + m[4] * point.Y + m[5], point.Z);
-            Point3d lonLat = GeoCoordinateSystemTransformer.Create(location.CoordinateSystem, "4326").transformPoint(inSystem);
+            Point3d lonLat = Transform(location.CoordinateSystem, "4326", inSystem);
             return new Point3d(lonLat.X, lonLat.Y, (point.Z - location.DesignPoint.Z) * location.VerticalUnitsScale + location.ReferencePoint.Z);
         }
 
@@ -48,11 +48,22 @@ namespace EvnoTec.ZaldeLix.DatabaseServices
                 location.UpdateTransformationMatrix();
             }
             double[] m = location.TransformationMatrix;
-            Point3d q = GeoCoordinateSystemTransformer.Create("4326", location.CoordinateSystem).transformPoint(lonLatAlt);
+            Point3d q = Transform("4326", location.CoordinateSystem, lonLatAlt);
             double dx = q.X - m[2], dy = q.Y - m[5];
             double det = m[0] * m[4] - m[1] * m[3];
             return new Point3d((m[4] * dx - m[1] * dy) / det, (m[0] * dy - m[3] * dx) / det,
                 (lonLatAlt.Z - location.ReferencePoint.Z) / location.VerticalUnitsScale + location.DesignPoint.Z);
+        }
+
+        /// <summary>The point in the target system; throws when the pair cannot be transformed.</summary>
+        private static Point3d Transform(string source, string target, Point3d point)
+        {
+            GeoCoordinateSystemTransformer transformer = GeoCoordinateSystemTransformer.Create(source, target);
+            if (transformer == null)
+            {
+                throw new EvnoTec.ZaldeLix.Runtime.Exception(EvnoTec.ZaldeLix.Runtime.ErrorStatus.InvalidInput, "no transform between the coordinate systems");
+            }
+            return transformer.transformPoint(point);
         }
     }
 }

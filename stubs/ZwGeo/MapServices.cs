@@ -326,12 +326,8 @@ namespace ZwGeoManaged
             {
                 return false;
             }
-            GeoCoordinateSystemTransformer transformer;
-            try
-            {
-                transformer = GeoCoordinateSystemTransformer.Create(src.Crs, dst.Crs);
-            }
-            catch (Exception)
+            GeoCoordinateSystemTransformer transformer = GeoCoordinateSystemTransformer.Create(src.Crs, dst.Crs);
+            if (transformer == null)
             {
                 return false;
             }
