@@ -62,9 +62,11 @@ namespace BelbeRio.View
             CheckBox checkBox = sender as CheckBox;
             if (checkBox != null)
             {
-                // The toggle happens on the preview press; IsChecked is nullable, so an
+                // The toggle happens on the preview press, which is then handled so that the
+                // check box's own click does not toggle it back; IsChecked is nullable, so an
                 // indeterminate state stays null.
                 checkBox.IsChecked = !checkBox.IsChecked;
+                e.Handled = true;
             }
         }
 

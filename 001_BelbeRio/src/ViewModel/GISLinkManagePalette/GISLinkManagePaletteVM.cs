@@ -355,6 +355,11 @@ namespace BelbeRio.ViewModel.GISLinkManagePalette
             if (ZwMapServiceIOManaged.ClearCustomServices())
             {
                 CustomServiceList.Clear();
+                // The groups of the tree hold the same services.
+                foreach (var serviceType in MapTypeList)
+                {
+                    serviceType.Services.Clear();
+                }
             }
         }
 
