@@ -355,6 +355,11 @@ namespace BelbeRio.ViewModel.GISLinkManagePalette
             if (ZwMapServiceIOManaged.ClearCustomServices())
             {
                 CustomServiceList.Clear();
+                // The groups of the tree hold the same services.
+                foreach (var serviceType in MapTypeList)
+                {
+                    serviceType.Services.Clear();
+                }
             }
         }
 
@@ -778,6 +783,9 @@ namespace BelbeRio.ViewModel.GISLinkManagePalette
             CancelXYZFavoriteCommand = new RelayCommand<GISMapCustomServiceInfo>(cancelXYZFavorite);
             ImportXYZCommand = new RelayCommand<object>(importXYZ);
             DetailMinMaxCommand = new RelayCommand(detailMinMax);
+            AddCustomServicesCommand = new RelayCommand(() => addCustomServices());
+            ClearAllCommand = new RelayCommand(clearAll);
+            RefreshAllCommand = new RelayCommand(refreshAll);
 
             // Must run before any code that dispatches to the UI thread through DispatcherHelper.
             DispatcherHelper.Initialize();
