@@ -197,8 +197,9 @@ namespace ZwXML
             }
         }
 
-        /// <summary>Equal when both trees hold the same classes, names, values and attributes in
-        /// the same order; ids are compared only when asked.</summary>
+        /// <summary>Equal when both trees hold the same classes, names, values and attributes, child
+        /// elements matched by their class and name whatever their order; ids are compared only
+        /// when asked.</summary>
         public bool ContentEqualTo(Document other, bool compareIds)
         {
             if (other == null) return false;
@@ -217,7 +218,7 @@ namespace ZwXML
                 if (!b.Attributs.TryGetValue(kv.Key, out v) || v != kv.Value) return false;
             }
             if (a.SubElements.Count != b.SubElements.Count) return false;
-            return a.SubElements.Values.Zip(b.SubElements.Values, (x, y) => SameElement(x, y, compareIds)).All(r => r);
+            return a.SubElements.Values.All(x => SameElement(x, b.SubElements.Values.FirstOrDefault(y => y.Class == x.Class && (y.Name ?? "") == (x.Name ?? "")), compareIds));
         }
 
         public void Deserialize(IDeserializer deserializer)
