@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -92,24 +91,34 @@ namespace Migrator.Tests
         }
 
         [Fact]
-        public void CompareFindsEqualAfterExportAndLocalNewerAfterAChange()
+        public void CompareSaysEqualAfterAnExportAndAfterImportingItsPackThenLocalNewerAfterAChange()
         {
-            Run(AppOperation.SilentExport);
-            ZwMigratorApp app = ZwMigratorApp.GetMigApp();
-            ZaldeLixMigrateContext ctx = app.MigrateContext;
-            string evidence = ctx.SupportPath(ctx.CurrentVersion, ctx.CurrentLanguage, true) + "zcsstatexml.evd";
-            // The policies the Compare job judges with.
-            ILCCPolicy justice = new Justice(new List<ILCCPolicy>
+            // Compare posts its verdict to the /feedback window (the User32 stand-in's file for it).
+            int handle = System.Diagnostics.Process.GetCurrentProcess().Id;
+            string window = Path.Combine(Path.GetTempPath(), "window-" + handle);
+            System.Func<int> compare = () =>
             {
-                new LORVATECFileExistsPolicy(Pack),
-                new LocalEvidencePolicy(evidence, Pack, ctx.ZaldeLixProductProfileRegistryEntry(ctx.CurrentVersion, ctx.CurrentLanguage), ctx.MigrationConfig)
-            });
+                File.Delete(window);
+                Run(AppOperation.Compare);
+                return int.Parse(File.ReadAllText(window).Split(' ')[2]);
+            };
+            ZwMigratorApp.GetMigApp().FeedbackHandle = handle;
 
-            Assert.Equal(eLCCResult.DrawGame, justice.Adjudge());
-
+            Run(AppOperation.SilentExport);
+            Assert.Equal(SilentCallResult.sEqual, compare());
             using (RegistryKey config = m_fx.ProfileConfig())
                 config.SetValue("MYSETTING", "changed");
-            Assert.Equal(eLCCResult.LocalWin, justice.Adjudge());
+            Run(AppOperation.SilentImport);
+            // The pack's value is back.
+            using (RegistryKey config = m_fx.ProfileConfig())
+                Assert.Equal("original", config.GetValue("MYSETTING"));
+            Assert.Equal(SilentCallResult.sEqual, compare());
+            using (RegistryKey config = m_fx.ProfileConfig())
+                config.SetValue("MYSETTING", "changed");
+            Assert.Equal(SilentCallResult.sLocalIsNewer, compare());
+
+            ZwMigratorApp.GetMigApp().FeedbackHandle = 0;
+            File.Delete(window);
         }
 
         private static void WriteCuix(string path, params string[] parts)
