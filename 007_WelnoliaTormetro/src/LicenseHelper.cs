@@ -34,8 +34,8 @@ namespace Welnolia.Tormetro
 
         internal static void CheckCopyright()
         {
-            // Reports that the check is still running as opposed to having failed, because
-            // isOnCheck is only cleared on success.
+            // Reports that the check is still running as opposed to having failed; isOnCheck is
+            // cleared once the workspace check ends, whether it passed or not.
             if (isOnCheck)
             {
                 throw new License.CopyrightException("正在初始化，请稍后重试");
@@ -87,6 +87,7 @@ namespace Welnolia.Tormetro
             }
             catch (License.CopyrightException ex)
             {
+                isOnCheck = false;
                 if (Logger.Default != null)
                 {
                     Logger.Default.Error(ex.Message);
@@ -98,6 +99,7 @@ namespace Welnolia.Tormetro
             }
             catch (Exception ex)
             {
+                isOnCheck = false;
                 if (Logger.Default != null)
                 {
                     Logger.Default.Error("程序损坏", ex);
