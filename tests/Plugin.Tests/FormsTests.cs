@@ -69,6 +69,28 @@ namespace Plugin.Tests
         }
 
         [Fact]
+        public void PrintSettingsAcceptTheirDefaults()
+        {
+            // OK on the untouched dialog of YCT_DYSZ: a message box instead of the dialog closing is a refusal.
+            _ = FrameCollection.Instance; // the frame library, which the start writes after a passed licence check
+            string refusal = null;
+            bool clicked = false;
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.OfType<Form>().LastOrDefault(f => f.Visible && f.Modal);
+                // The click is posted, so that a message box it raises runs its loop outside this tick.
+                if (form is PrintSettingForm && !clicked) { clicked = true; form.BeginInvoke(new MethodInvoker(((Button)form.Controls.Find("button_ok", true).Single()).PerformClick)); }
+                else if (form != null) { refusal = refusal ?? form.Text; form.Close(); }
+            };
+            timer.Start();
+            new Welnolia.Tormetro.BatchPlotCommands().PrintSetting();
+            timer.Dispose();
+            Assert.True(clicked);
+            Assert.Null(refusal);
+        }
+
+        [Fact]
         public void PrintSettingDialogsOpenOnTheSavedSettings()
         {
             using (var form = new LicenseSettingForm { LicenseEnabled = YCTSettings.Instance.EnabledLicenseService, Content = YCTSettings.Instance.LicenseServiceConfig })

@@ -224,7 +224,7 @@ namespace Welnolia.Tormetro.Core.Entity
 
         public int StartIndex { get; set; } = 1;
 
-        public string StartIndexStr { get; set; } = string.Empty;
+        public string StartIndexStr { get; set; } = "1";
 
         public string FileNameFormat { get; set; }
 
