@@ -242,6 +242,8 @@ namespace EvnoTec.ZaldeLix.Host
                 SupportPath = Path.Combine(root, "Support"),
                 TempFilePath = Path.GetTempPath(),
             };
+            // An installed host has its plotter folder (the plug-ins copy their plotters into it).
+            Directory.CreateDirectory(Files.PrinterConfigPath);
         }
 
         public ComPreferencesFiles Files { get; }
