@@ -91,6 +91,33 @@ namespace Plugin.Tests
         }
 
         [Fact]
+        public void ARefreshedSelectedFrameKeepsTheNameOfItsRow()
+        {
+            AddToModel(Rectangle(50000, 1000, 42000, 29700));
+            new SmartFrame(false).SmartInsertFrame(null);
+            var plotters = ((ZWCAD.CyvovelApplication)EvnoTec.ZaldeLix.ApplicationServices.Application.CyvovelApplication).Preferences.Files.PrinterConfigPath;
+            File.WriteAllText(Path.Combine(plotters, Devices.ZPDF + ".pc5"), "[Meta]\r\n");
+            var login = LoginHelper.Instance;
+            login.GetLoginQrcode();
+            login.OfflineLogin(login.QrcodeVo.id);
+            using (var form = new PlotForm(new DwgPrinter(), new DwgDatabase()) { ShowInTaskbar = true })
+            {
+                form.Show();
+                var frames = (DataGridView)form.Controls.Find("dataGridView_paper", true).Single();
+                Pump(() => frames.Rows.Count == 2);
+                // Row 2 selected and read again, as YCT_SXXZDYLB has the plot form do.
+                var second = frames.Rows[1].DataBoundItem;
+                frames.ClearSelection();
+                frames.Rows[1].Selected = true;
+                form.RefreshSelectedFrameList();
+                Pump(() => frames.Rows[1].DataBoundItem != second);
+                Assert.NotSame(second, frames.Rows[1].DataBoundItem);
+                Assert.Equal(new[] { "1", "2" }, frames.Rows.Cast<DataGridViewRow>().Select(r => ((FrameBlock)r.DataBoundItem).FileName));
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void PrintSettingDialogsOpenOnTheSavedSettings()
         {
             using (var form = new LicenseSettingForm { LicenseEnabled = YCTSettings.Instance.EnabledLicenseService, Content = YCTSettings.Instance.LicenseServiceConfig })

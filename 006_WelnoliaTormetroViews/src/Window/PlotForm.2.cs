@@ -320,7 +320,6 @@ namespace Welnolia.Tormetro.Views.Window
                     try {
                         if (mode == 1 || mode == 2) {
                             if (currentFrameBlocks != null) {
-                                frameBlocks = RefreshOutFileNameByFormat(frameBlocks, false);
                                 if (mode == 2) {
                                     // Only frames whose bounds lie fully inside the view are kept.
                                     // A frame partly outside the view is left out.
@@ -339,6 +338,8 @@ namespace Welnolia.Tormetro.Views.Window
                                     }
                                     foreach (var frame in frameBlocks) {
                                         if (oldIndexByObjectId.ContainsKey(frame.ObjectID)) {
+                                            // The frame read again keeps its row's print number.
+                                            frame.SortNo = _frameBlocks[oldIndexByObjectId[frame.ObjectID]].SortNo;
                                             _frameBlocks[oldIndexByObjectId[frame.ObjectID]] = frame;
                                         }
                                         else {
@@ -346,6 +347,13 @@ namespace Welnolia.Tormetro.Views.Window
                                         }
                                     }
                                 }
+                                // The subset read again was numbered from 1: the rows are numbered by their
+                                // place in the whole list, as SetDataSource numbers them, before the output
+                                // names are made from those numbers.
+                                for (int i = 0; i < _frameBlocks.Count; i++) {
+                                    _frameBlocks[i].Index = i + 1;
+                                }
+                                _frameBlocks = RefreshOutFileNameByFormat(_frameBlocks, false);
                             } else {
                                 _frameBlocks = RefreshOutFileNameByFormat(frameBlocks, false);
                             }
