@@ -98,6 +98,55 @@ namespace Plugin.Tests
         }
 
         [Fact]
+        public void PrintSettingsAcceptTheirDefaults()
+        {
+            // OK on the untouched dialog of YCT_DYSZ: a message box instead of the dialog closing is a refusal.
+            _ = FrameCollection.Instance; // the frame library, which the start writes after a passed licence check
+            string refusal = null;
+            bool clicked = false;
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.OfType<Form>().LastOrDefault(f => f.Visible && f.Modal);
+                // The click is posted, so that a message box it raises runs its loop outside this tick.
+                if (form is PrintSettingForm && !clicked) { clicked = true; form.BeginInvoke(new MethodInvoker(((Button)form.Controls.Find("button_ok", true).Single()).PerformClick)); }
+                else if (form != null) { refusal = refusal ?? form.Text; form.Close(); }
+            };
+            timer.Start();
+            new Welnolia.Tormetro.BatchPlotCommands().PrintSetting();
+            timer.Dispose();
+            Assert.True(clicked);
+            Assert.Null(refusal);
+        }
+
+        [Fact]
+        public void ARefreshedSelectedFrameKeepsTheNameOfItsRow()
+        {
+            AddToModel(Rectangle(50000, 1000, 42000, 29700));
+            new SmartFrame(false).SmartInsertFrame(null);
+            var plotters = ((ZWCAD.CyvovelApplication)EvnoTec.ZaldeLix.ApplicationServices.Application.CyvovelApplication).Preferences.Files.PrinterConfigPath;
+            File.WriteAllText(Path.Combine(plotters, Devices.ZPDF + ".pc5"), "[Meta]\r\n");
+            var login = LoginHelper.Instance;
+            login.GetLoginQrcode();
+            login.OfflineLogin(login.QrcodeVo.id);
+            using (var form = new PlotForm(new DwgPrinter(), new DwgDatabase()) { ShowInTaskbar = true })
+            {
+                form.Show();
+                var frames = (DataGridView)form.Controls.Find("dataGridView_paper", true).Single();
+                Pump(() => frames.Rows.Count == 2);
+                // Row 2 selected and read again, as YCT_SXXZDYLB has the plot form do.
+                var second = frames.Rows[1].DataBoundItem;
+                frames.ClearSelection();
+                frames.Rows[1].Selected = true;
+                form.RefreshSelectedFrameList();
+                Pump(() => frames.Rows[1].DataBoundItem != second);
+                Assert.NotSame(second, frames.Rows[1].DataBoundItem);
+                Assert.Equal(new[] { "1", "2" }, frames.Rows.Cast<DataGridViewRow>().Select(r => ((FrameBlock)r.DataBoundItem).FileName));
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void PrintSettingDialogsOpenOnTheSavedSettings()
         {
             using (var form = new LicenseSettingForm { LicenseEnabled = YCTSettings.Instance.EnabledLicenseService, Content = YCTSettings.Instance.LicenseServiceConfig })
