@@ -123,12 +123,7 @@ namespace Plugin.Tests
         public void ARefreshedSelectedFrameKeepsTheNameOfItsRow()
         {
             AddToModel(Rectangle(50000, 1000, 42000, 29700));
-            new SmartFrame(false).SmartInsertFrame(null);
-            var plotters = ((ZWCAD.CyvovelApplication)EvnoTec.ZaldeLix.ApplicationServices.Application.CyvovelApplication).Preferences.Files.PrinterConfigPath;
-            File.WriteAllText(Path.Combine(plotters, Devices.ZPDF + ".pc5"), "[Meta]\r\n");
-            var login = LoginHelper.Instance;
-            login.GetLoginQrcode();
-            login.OfflineLogin(login.QrcodeVo.id);
+            ReadyToPlot();
             using (var form = new PlotForm(new DwgPrinter(), new DwgDatabase()) { ShowInTaskbar = true })
             {
                 form.Show();
@@ -190,15 +185,7 @@ namespace Plugin.Tests
         [Fact]
         public void PlotFormListsTheDrawingsFramesAndPlottersOnceSignedIn()
         {
-            new SmartFrame(false).SmartInsertFrame(null);
-            // The plug-in's own PDF plotter installed in the host's plotter folder (without it the form warns and waits).
-            var plotters = ((ZWCAD.CyvovelApplication)HostApplication.CyvovelApplication).Preferences.Files.PrinterConfigPath;
-            Directory.CreateDirectory(plotters);
-            File.WriteAllText(Path.Combine(plotters, Devices.ZPDF + ".pc5"), "[Meta]\r\n");
-            File.WriteAllText(Path.Combine(plotters, "Plotter.pc3"), "[Meta]\r\n");
-            var login = LoginHelper.Instance;
-            login.GetLoginQrcode();
-            login.OfflineLogin(login.QrcodeVo.id);
+            ReadyToPlot();
             using (var form = new PlotForm(new DwgPrinter(), new DwgDatabase()) { ShowInTaskbar = true, StartPosition = FormStartPosition.CenterParent })
             {
                 // Shown as the batch print command shows it (behind its licence check), over the host's window.
@@ -212,6 +199,19 @@ namespace Plugin.Tests
                 Assert.Contains(devices.Items.Cast<object>(), d => d.ToString().EndsWith("Plotter.pc3"));
                 form.Close();
             }
+        }
+
+        /// <summary>Frames inserted, the plug-in's PDF plotter and another plotter in the host's plotter folder, and the user signed in, as the plot form needs.</summary>
+        private static void ReadyToPlot()
+        {
+            new SmartFrame(false).SmartInsertFrame(null);
+            // Without its own plotter the form warns and waits.
+            string plotters = ((ZWCAD.CyvovelApplication)HostApplication.CyvovelApplication).Preferences.Files.PrinterConfigPath;
+            File.WriteAllText(Path.Combine(plotters, Devices.ZPDF + ".pc5"), "[Meta]\r\n");
+            File.WriteAllText(Path.Combine(plotters, "Plotter.pc3"), "[Meta]\r\n");
+            var login = LoginHelper.Instance;
+            login.GetLoginQrcode();
+            login.OfflineLogin(login.QrcodeVo.id);
         }
 
         /// <summary>Answers the next modal form of the type from its own message loop, once it is up.</summary>
