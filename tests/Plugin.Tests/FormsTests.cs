@@ -78,6 +78,10 @@ namespace Plugin.Tests
                     form.Show();
                     Application.DoEvents();
                     Assert.Equal(6, form.Controls.OfType<Button>().Count(b => b.Visible));
+                    // The title region, picked with its two corners on the host's command line.
+                    EvnoTec.ZaldeLix.Host.HostCommandLine.Input = new StringReader("30000,2000\n37000,4500\n");
+                    ((Button)form.Controls.Find("btnRegion0", true).Single()).PerformClick();
+                    Assert.Equal("已选择", form.Controls.Find("labRegion0", true).Single().Text);
                     form.Close();
                 }
                 tx.Commit();
