@@ -15,6 +15,10 @@ namespace Core.Tests
         [Fact]
         public void ProfilesAreCreatedSwitchedAndCarryTheirOwnSettings()
         {
+            // What the plug-in's start does once the licence has passed: it reads and saves the frame library, whose
+            // save reads the settings and so writes them when there are none yet.
+            FrameCollection.Instance.ReadFromFile();
+            FrameCollection.Instance.Save();
             ConfigurationLibrary.EnsureCurrent();
             string first = ConfigurationLibrary.ReadIndex().Current;
             Assert.NotNull(first);
