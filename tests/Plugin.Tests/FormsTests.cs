@@ -138,7 +138,7 @@ namespace Plugin.Tests
                 frames.ClearSelection();
                 frames.Rows[1].Selected = true;
                 form.RefreshSelectedFrameList();
-                Pump(() => frames.Rows[1].DataBoundItem != second);
+                Pump(() => frames.Rows.Count == 2 && frames.Rows[1].DataBoundItem != second);
                 Assert.NotSame(second, frames.Rows[1].DataBoundItem);
                 Assert.Equal(new[] { "1", "2" }, frames.Rows.Cast<DataGridViewRow>().Select(r => ((FrameBlock)r.DataBoundItem).FileName));
                 form.Close();
