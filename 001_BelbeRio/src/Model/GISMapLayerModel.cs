@@ -94,7 +94,7 @@ namespace BelbeRio.Model
                         bool isReverseYAxis = ServiceInfo.IsReverseYAxis;
                         uid = ZwGeoManaged.ZwMapServiceIOManaged.GenerateMapLayerUid(ServiceInfo.ServiceUrl, minLevel, maxLevel, isReverseYAxis);
                     }
-                    else if (MapLayerType.WMS == MapType || MapLayerType.WMTS == MapType)
+                    else if ((MapLayerType.WMS == MapType || MapLayerType.WMTS == MapType) && layerNode != null)
                     {
                         // WMS and WMTS need a resolved layer node, and a Server node yields none.
                         string title = layerNode.LayerIdentifier;
@@ -395,7 +395,7 @@ namespace BelbeRio.Model
                             ZwMapBoundingBoxManaged desMRect = new ZwMapBoundingBoxManaged();
                             desMRect.Crs = tileMatrixSet.Crs;
                             bool isSuccessed = ZwMapServiceUtilityManaged.TransformBoundingBox(srcMRect, ref desMRect);
-                            if (!isSuccessed && desMRect.IsValid())
+                            if (!isSuccessed || !desMRect.IsValid())
                             {
                                 break;
                             }
