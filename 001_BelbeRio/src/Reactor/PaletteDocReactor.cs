@@ -30,8 +30,8 @@ namespace BelbeRio.Reactor
             // Floating and docking a drawing window run the same handler as activation.
             EvnoTec.ZaldeLix.ApplicationServices.Application.DocumentWindowCollection.DocumentWindowFloated += new EvnoTec.ZaldeLix.ApplicationServices.MultiDocWindowFloatedEventHandler(DocumentManager_DocumentActivated);
             EvnoTec.ZaldeLix.ApplicationServices.Application.DocumentWindowCollection.DocumentWindowDocked += new EvnoTec.ZaldeLix.ApplicationServices.MultiDocWindowDockedEventHandler(DocumentManager_DocumentActivated);
-            // Throws when no drawing is active.
-            Database database = Application.DocumentManager.MdiActiveDocument.Database;
+            // Null when no drawing is active.
+            Database database = Application.DocumentManager.MdiActiveDocument != null ? Application.DocumentManager.MdiActiveDocument.Database : null;
             DocumentManager_DocumentActivated(null, null);
         }
 
