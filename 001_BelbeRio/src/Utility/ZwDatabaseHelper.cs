@@ -265,6 +265,7 @@ namespace BelbeRio.Utility
                             continue;
                         }
                         //取hd开始到hd[1]的实体对象id
+                        if (entId.Handle.Value < hd.Value) continue;
                         if (entId.Handle != hd) break;
                         lstIDs.Add(entId);
                         if (lstHandle.Count > 1)
@@ -337,9 +338,9 @@ namespace BelbeRio.Utility
                     lstEnts.Add(entity);
 
                 }
-                // Entities are read on parallel threads, so the rows in srcFieldsData are in no
-                // fixed order; ConcurrentBag makes the shared adds thread-safe.
-                Parallel.ForEach(lstEnts, entity => GetEntityXData(strAppName, entity, ref srcData));
+                // Entities are read one at a time on this thread; the rows in srcFieldsData come
+                // from a ConcurrentBag, so they are in no fixed order.
+                foreach (Entity entity in lstEnts) GetEntityXData(strAppName, entity, ref srcData);
                 srcFieldsData = srcData.ToList();
             }
         }
