@@ -427,7 +427,7 @@ namespace BelbeRio.View {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/BelbeRio;component/view/windows/geolocationwindow.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/BelbeRio;component/view/geolocationwindow.xaml", System.UriKind.Relative);
             
             #line 1 "..\..\..\..\View\GeoLocationWindow.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);
