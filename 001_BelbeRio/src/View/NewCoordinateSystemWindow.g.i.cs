@@ -56,7 +56,7 @@ namespace BelbeRio.View {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/BelbeRio;component/view/windows/newcoordinatesystemwindow.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/BelbeRio;component/view/newcoordinatesystemwindow.xaml", System.UriKind.Relative);
             
             #line 1 "..\..\..\..\View\NewCoordinateSystemWindow.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);
