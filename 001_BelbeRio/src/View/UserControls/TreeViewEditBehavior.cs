@@ -37,10 +37,17 @@ namespace BelbeRio.View.UserControls
                         if (textBox != null)
                         {
                             textBox.Focus();
-                            // Setting the property back to false does nothing here, so it does not
-                            // release this capture or focus.
+                            // Setting the property back to false releases this capture.
                             Mouse.Capture(textBox);
                             textBox.SelectAll();
+                        }
+                    }
+                    else
+                    {
+                        var textBox = VisualHelper.FindVisualChild<TextBox>(item);
+                        if (textBox != null && textBox.IsMouseCaptured)
+                        {
+                            textBox.ReleaseMouseCapture();
                         }
                     }
                 }));
