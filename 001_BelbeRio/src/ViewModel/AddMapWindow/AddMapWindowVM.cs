@@ -334,10 +334,11 @@ namespace BelbeRio.ViewModel.AddMapWindow
             // CurrentItem becomes the first map that passes the filter, or null when none does.
             PlatformMapListView.MoveCurrentToFirst();
             // Counting the view enumerates only items that pass the filter. When none pass,
-            // SelectedMap keeps whatever it held before.
+            // SelectedMap is cleared.
             if (PlatformMapListView.Cast<object>().Count() == 0)
             {
                 IsNoMapFound = true;
+                SelectedMap = null;
                 return;
             }
             SelectedMap = (MapViewModel)PlatformMapListView.CurrentItem;
@@ -363,7 +364,7 @@ namespace BelbeRio.ViewModel.AddMapWindow
         /// <summary>
         /// Appends to MapList without clearing it. RefreshMapList clears first, and InitMapList
         /// runs on the still-empty list. Only nodes carrying a MapLayer become entries. Selecting
-        /// the first entry loads its metadata through the SelectedMap setter.
+        /// the first entry that passes the view filter loads its metadata through the SelectedMap setter.
         /// </summary>
         private void CopyDataToMapList(ObservableCollection<FavoriteTreeNode> allMapLayer)
         {
@@ -379,10 +380,11 @@ namespace BelbeRio.ViewModel.AddMapWindow
             if (MapList.Count == 0)
             {
                 IsNoMapFound = true;
+                SelectedMap = null;
                 return;
             }
-            SelectedMap = MapList.FirstOrDefault();
-            IsNoMapFound = false;
+            SelectedMap = MapList.FirstOrDefault(m => PlatformMapListView.Filter == null || PlatformMapListView.Filter(m));
+            IsNoMapFound = SelectedMap == null;
         }
         private void InitMapList()
         {
