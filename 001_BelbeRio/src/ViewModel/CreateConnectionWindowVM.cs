@@ -33,6 +33,7 @@ namespace BelbeRio.ViewModel
         public ObservableCollection<LinkType> LinkTypeList { get; set; } = new ObservableCollection<LinkType>();
         public LinkType _linkTypeSelected;
         private bool IsCreate;
+        private string _originalServiceName = "";
 
         List<GISMapCustomServiceInfo> AllServices = new List<GISMapCustomServiceInfo>();
         private bool isLoading = false;
@@ -194,6 +195,7 @@ namespace BelbeRio.ViewModel
             {
                 WindowTitle = BelbeRioRes.IDS_CUSTOMSERVICES_EDIT_TITLE_LOCALNAME;
                 ServiceName = info.ServiceName;
+                _originalServiceName = info.ServiceName;
                 LinkTypeSelected = new LinkType { TypeName = info.Type.Convert2String(), ServiceType = info.Type };
                 LinkTypeList.Add(LinkTypeSelected);
                 ServiceURL = info.ServiceUrl;
@@ -279,6 +281,10 @@ namespace BelbeRio.ViewModel
             if (LinkTypeList?.Count > 0)
             {
                 LinkTypeSelectionChanged_Excuse(LinkTypeList[0]);
+                if (info != null)
+                {
+                    ServiceVersion = info.ServiceVersion;
+                }
             }
         }
 
@@ -344,9 +350,9 @@ namespace BelbeRio.ViewModel
             }
             var AllCustomServices = AllServices.Where(x => x.ServiceName == ServiceName).ToList();
             // When editing, the service being edited is already in AllServices under its old name,
-            // so one match is allowed; when creating, any match is a clash. Renaming an edited
-            // service to another existing name still gives one match and passes this check.
-            if ((!IsCreate && AllCustomServices.Count > 1) || (IsCreate && AllCustomServices.Count > 0))
+            // so one match is allowed while it keeps that name; when creating or renaming, any
+            // match is a clash.
+            if (AllCustomServices.Count > ((IsCreate || ServiceName != _originalServiceName) ? 0 : 1))
             {
                 message = BelbeRioRes.IDS_CUSTOMSERVICES_NAME_EXISTS_LOCALNAME;
                 return false;
