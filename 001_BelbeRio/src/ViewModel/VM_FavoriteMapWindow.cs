@@ -59,10 +59,8 @@ namespace BelbeRio.ViewModel
         {
             get { return reMark; }
             set { reMark = value; RaisePropertyChanged(nameof(ReMark));
-                // Writes through to the layer object right away, so the description changes even
-                // if the dialog is then cancelled. MapLayer must be assigned before ReMark is
-                // first set.
-                MapLayer.Description = value;
+                // The description is applied to the layer object only when the dialog is
+                // confirmed.
             }
         }
 
@@ -269,6 +267,7 @@ namespace BelbeRio.ViewModel
                     }
                     FavoriteTreeNode mapFavorite = new FavoriteTreeNode(Name, FavoriteTreeNodeType.Layer, true, false, false);
                     MapLayer.Name = Name;
+                    MapLayer.Description = ReMark;
                     mapFavorite.MapLayer = MapLayer;
                     selectedNode.Children.Add(mapFavorite);
                 }
