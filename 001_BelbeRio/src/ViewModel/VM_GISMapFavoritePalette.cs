@@ -94,7 +94,7 @@ namespace BelbeRio.ViewModel
             {
                 if (node.Children != null && node.Children.Count > 0)
                 {
-                    foreach (var item in node.Children)
+                    foreach (var item in node.Children.ToList())
                     {
                         RemoveLayerByUid(uid, item);
                     }
