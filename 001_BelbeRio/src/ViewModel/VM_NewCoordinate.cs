@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 
@@ -337,9 +338,9 @@ namespace BelbeRio.ViewModel
 
         public string GetCurrentCSWKT()
         {
-            // Numbers are formatted with the current culture, so a culture using a decimal comma
-            // would add extra commas to the WKT.
-            string outCS = string.Format(GeoCSTemplate, Name, Datum, SpheroId,LongHalfAxis, Oblateness,
+            // Numbers are formatted with the invariant culture, so the WKT always uses a decimal
+            // point.
+            string outCS = string.Format(CultureInfo.InvariantCulture, GeoCSTemplate, Name, Datum, SpheroId,LongHalfAxis, Oblateness,
                 Primem, PositiveLongitude, AngelUnit, RadianPerUnit);
             if (!this.IsProjection)
                 return outCS;
@@ -350,9 +351,9 @@ namespace BelbeRio.ViewModel
             // writes no parameters.
             foreach(var param in ProjectionParas)
             {
-                paramList += string.Format(ParamTemplate, param.ParaName, param.ParaValue) + ",";
+                paramList += string.Format(CultureInfo.InvariantCulture, ParamTemplate, param.ParaName, param.ParaValue) + ",";
             }
-            string outProj = string.Format(ProjCSTemplate, Name, outCS, Projection
+            string outProj = string.Format(CultureInfo.InvariantCulture, ProjCSTemplate, Name, outCS, Projection
                 , paramList, LinerUnit, MeterPerUnit);
             return outProj;
         }
