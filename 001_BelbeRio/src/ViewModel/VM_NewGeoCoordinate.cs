@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Globalization;
 using BelbeRio.Model;
 using BelbeRio.Utility;
 using EvnoTec.ZaldeLix.DatabaseServices;
@@ -119,7 +120,7 @@ namespace BelbeRio.ViewModel
                     string tmp = obj.wkt.Replace("UNIT[\""+value+"\",", "").Replace("]", "");
                     double dTmp;
                     // A failed parse leaves dTmp at 0, so RadianPerUnit becomes 0.
-                    double.TryParse(tmp, out dTmp);
+                    double.TryParse(tmp, NumberStyles.Float, CultureInfo.InvariantCulture, out dTmp);
                     RadianPerUnit = dTmp;
                 }
             }
@@ -156,7 +157,7 @@ namespace BelbeRio.ViewModel
                    // PRIMEM["Name",2.5] gives 2.5.
                    string tmp= obj.wkt.Replace("PRIMEM[\"" + value + "\",", "").Replace("]", "");
                    double dTmp;
-                   double.TryParse(tmp, out dTmp);
+                   double.TryParse(tmp, NumberStyles.Float, CultureInfo.InvariantCulture, out dTmp);
                    // Splits decimal degrees into whole degrees, minutes and seconds by truncation,
                    // e.g. 2.5 gives 2° 30' 0". For negative values every part truncates toward
                    // zero and keeps the sign.
@@ -206,9 +207,9 @@ namespace BelbeRio.ViewModel
                         return;
                     SpheroId = tmp[0].Replace("SPHEROID[\"", "").Replace("\"", "");
                     double tmpD;
-                    double.TryParse(tmp[1], out tmpD);
+                    double.TryParse(tmp[1], NumberStyles.Float, CultureInfo.InvariantCulture, out tmpD);
                     LongHalfAxis = tmpD;
-                    double.TryParse(tmp[2], out tmpD);
+                    double.TryParse(tmp[2], NumberStyles.Float, CultureInfo.InvariantCulture, out tmpD);
                     Oblateness = tmpD;
                     // Inverse flattening near zero is treated as a sphere, which avoids dividing
                     // by zero.
