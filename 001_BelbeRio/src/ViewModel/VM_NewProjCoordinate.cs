@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using BelbeRio.Model;
@@ -243,11 +244,11 @@ namespace BelbeRio.ViewModel
                 if (obj != null)
                 {
                     // Same parsing as the angular unit: UNIT["Meter",1.0] gives 1.0. A failed
-                    // parse sets MeterPerUnit to 0.
+                    // parse keeps the current MeterPerUnit.
                     string tmp = obj.wkt.Replace("UNIT[\"" + value + "\",", "").Replace("]", "");
                     double dTmp;
-                    double.TryParse(tmp, out dTmp);
-                    MeterPerUnit = dTmp;
+                    if (double.TryParse(tmp, NumberStyles.Float, CultureInfo.InvariantCulture, out dTmp))
+                        MeterPerUnit = dTmp;
                 }
                 RaisePropertyChanged("LinerUnit");
             }
