@@ -321,9 +321,11 @@ namespace BelbeRio.ViewModel
             if ((CurrentCSInfo != null) && !IsSelectCS)
             {
                 var db = Application.DocumentManager.MdiActiveDocument.Database;
-                // The lock is released by the Dispose call after the transaction block, so an
-                // exception inside the transaction skips that call and the document stays locked.
+                // The lock is released by the Dispose call in the finally block after the
+                // transaction block.
                 var docLock = Application.DocumentManager.MdiActiveDocument.LockDocument();
+                try
+                {
                 using (var trans = db.TransactionManager.StartTransaction())
                 {
                     // Units are matched by display name, so CurrentUnitsName must equal a
@@ -399,7 +401,11 @@ namespace BelbeRio.ViewModel
 
 
                 }
-                docLock.Dispose();
+                }
+                finally
+                {
+                    docLock.Dispose();
+                }
             }
             // In select-only mode nothing is written, and the result is true whenever any system
             // is selected.
