@@ -197,6 +197,11 @@ namespace BelbeRio.ViewModel
             ConvertingBtnEnable = true;
             // e.Result holds a SwitchStatus only when DoWork finished normally. An exception from
             // ConvertDwg leaves no result to cast.
+            if (e.Error != null)
+            {
+                WindowManager.OkMessageWindow(BelbeRioRes.IDS_GEO_SWITCH_CS_FAIL);
+                return;
+            }
             SwitchStatus vStatus = (SwitchStatus)e.Result;
             switch(vStatus)
             {
@@ -274,6 +279,11 @@ namespace BelbeRio.ViewModel
                 {
                     BlockTable bt = (BlockTable)trans.GetObject(db.BlockTableId, OpenMode.ForRead);
                     BlockTableRecord btr = (BlockTableRecord)trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                    ObjectId vGeoId = GeoLocationData.GetGeoLocationObjId(db);
+                    if (!vGeoId.IsNull)
+                    {
+                        geoLocationData = trans.GetObject(vGeoId, OpenMode.ForRead) as GeoLocationData;
+                    }
                     double vTransScale = GetTransformScale(db);
                     List<ObjectId> ids = new List<ObjectId>();
                     // The ids are copied before the loop because curves turned into polylines
@@ -1292,7 +1302,11 @@ namespace BelbeRio.ViewModel
                     // The rotation is the negated angle between the flattened old and new
                     // diagonals, applied about the same pivot as the scaling.
                     Matrix3d mat3 = Matrix3d.Rotation(-oldVec.GetAngleTo(newVec), Vector3d.ZAxis, originPoint);
-                    ent.UpgradeOpen();
+                    bool vUpgraded = !ent.IsWriteEnabled;
+                    if (vUpgraded)
+                    {
+                        ent.UpgradeOpen();
+                    }
 
                     // Scaling and rotating both pivot on the old centre, so the displacement has
                     // to come last, after the entity has been reshaped in place. Moving it first
@@ -1301,7 +1315,10 @@ namespace BelbeRio.ViewModel
                     ent.TransformBy(mat3);
                     ent.TransformBy(mat1);
 
-                    ent.DowngradeOpen();
+                    if (vUpgraded)
+                    {
+                        ent.DowngradeOpen();
+                    }
                     return true;
                 }
                 return false;
