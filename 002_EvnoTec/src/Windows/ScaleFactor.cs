@@ -58,9 +58,8 @@ namespace EvnoTec.Windows
         [PublicAPI]
         public override bool Equals(object obj)
         {
-            // obj is compared as a boxed ScaleFactor against the double, so passing a ScaleFactor
-            // to this overload returns false.
-            return Factor.Equals(obj);
+            // obj is equal only when it is a boxed ScaleFactor with the same factor.
+            return obj is ScaleFactor && Equals((ScaleFactor)obj);
         }
 
         public override int GetHashCode()
