@@ -100,7 +100,7 @@ namespace EvnoTec.ZaldeLix
             // Returns a size only when both Width and Height are set locally on the element.
             if (width != DependencyProperty.UnsetValue && height != DependencyProperty.UnsetValue)
             {
-                return new System.Windows.Size((double)width, (double)height);
+                return new System.Windows.Size(fe.Width, fe.Height);
             }
             return null;
         }
