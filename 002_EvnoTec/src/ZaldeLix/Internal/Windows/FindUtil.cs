@@ -160,9 +160,10 @@ internal class FindUtil
             minLength = pixPart.Length;
         }
 
-        // The pattern is not anchored, so later candidates are walked with NextMatch until one
-        // satisfies the prefix rule.
-        Match m = Regex.Match(text, expression, RegexOptions.IgnoreCase);
+        // The pattern is not anchored, so later candidates are tried from each next start position
+        // until one satisfies the prefix rule.
+        Regex regex = new Regex(expression, RegexOptions.IgnoreCase);
+        Match m = regex.Match(text);
 
         // Search until match index condition be satisfied.
         while (m.Success && ((m.Index < minLength) ||
@@ -171,7 +172,7 @@ internal class FindUtil
 
             (!matchAnyLength && (m.Index != minLength) && char.IsLetterOrDigit(text, m.Index - minLength - 1))))
         {
-            m = m.NextMatch();
+            m = m.Index < text.Length ? regex.Match(text, m.Index + 1) : Match.Empty;
         }
         return m.Success;
     }
@@ -245,7 +246,7 @@ internal class FindUtil
         // If all keyword found in command's text or macro_string.
         // The match type is nor match.
         if ((ContainAnyKeywordInText(text, findRData.Keys))
-            || ContainAnyKeywordInText(commandString, findRData.Keys))
+            | ContainAnyKeywordInText(commandString, findRData.Keys))
         {
             if (AllKeywordFound(findRData.Keys))
             {
