@@ -538,7 +538,7 @@ namespace EvnoTec.ZaldeLix.Ribbon
                 m_sMainCapture = sHead;
                 // m_sAppCapture always has the form "Main - [child]" while a child title is set.
                 // The split logic above works on the child part.
-                m_sAppCapture = m_sMainCapture + " - [" + this.m_sChildTitle + "]";
+                m_sAppCapture = string.IsNullOrWhiteSpace(this.m_sChildTitle) ? m_sMainCapture : m_sMainCapture + " - [" + this.m_sChildTitle + "]";
                 if (m_pToolBarTrayControl != null)
                 {
                     UpdateTitleText(this.ActualWidth - m_pToolBarTrayControl.ActualWidth);
