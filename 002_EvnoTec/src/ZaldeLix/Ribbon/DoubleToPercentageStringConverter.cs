@@ -18,7 +18,7 @@ namespace EvnoTec.ZaldeLix.Ribbon
         }
 
         /// <summary>
-        /// Null shows a resource string; only strings in 0..100 are accepted, others throw.
+        /// Null shows a resource string; only strings or doubles in 0..100 are accepted, others throw.
         /// </summary>
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -27,7 +27,7 @@ namespace EvnoTec.ZaldeLix.Ribbon
                 return (SupportResourceUtil.GetString("ID_RB4310"));
             }
 
-            if (!(value is string))
+            if (!(value is string) && !(value is double))
             {
                 throw new NotSupportedException();
             }
