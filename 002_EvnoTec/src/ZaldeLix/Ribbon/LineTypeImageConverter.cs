@@ -37,10 +37,11 @@ namespace EvnoTec.ZaldeLix.Ribbon
                     // The drawing routine reports its background colour through the ref argument;
                     // pixels of that colour become transparent.
                     bitmap.MakeTransparent(backgroundcolor);
-                    // The stream is not rewound after Save; the image reads from that stream as it
+                    // The stream is rewound after Save; the image reads from that stream as it
                     // stands after EndInit.
                     Stream stream = new MemoryStream();
                     bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                    stream.Position = 0;
                     BitmapImage image = new BitmapImage();
                     image.BeginInit();
                     image.StreamSource = stream;
