@@ -41,6 +41,7 @@ namespace EvnoTec.ZaldeLix.Ribbon
                 bitmap.MakeTransparent(backgroundcolor);
                 Stream stream = new MemoryStream();
                 bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                stream.Position = 0;
                 BitmapImage image = new BitmapImage();
                 image.BeginInit();
                 image.StreamSource = stream;
