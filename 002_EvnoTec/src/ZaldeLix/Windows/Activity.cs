@@ -64,8 +64,8 @@ namespace EvnoTec.ZaldeLix.Windows
 		}
 		/// <summary>
 		/// Builds a JSON-like object from the arguments, e.g. Name "w", ValueType "url", Value "x",
-		/// no verb gives {"w" : { "url": 'x'}}. Values are wrapped in single quotes and nothing is
-		/// escaped; an empty list gives {}.
+		/// no verb gives {"w" : { "url": 'x'}}. Values are wrapped in single quotes; backslashes and
+		/// quotes in values and verbs are backslash-escaped; an empty list gives {}.
 		/// </summary>
 		public virtual string getArgumentsStr(List<ActivityArgument> args)
 		{
@@ -82,12 +82,17 @@ namespace EvnoTec.ZaldeLix.Windows
 				// A null Verb is not equal to "", so it still emits a verb entry.
 				if (arg.Verb != "")
 				{
-					optionalVerb = ", \"verb\":\"" + arg.Verb + "\"";
+					optionalVerb = ", \"verb\":\"" + EscapeArgumentText(arg.Verb) + "\"";
 				}
-				string argPair = "\"" + arg.Name + "\" : { \"" + arg.ValueType + "\": '" + arg.Value + "'" + optionalVerb + "}";
+				string argPair = "\"" + arg.Name + "\" : { \"" + arg.ValueType + "\": '" + EscapeArgumentText(arg.Value) + "'" + optionalVerb + "}";
 				argName += argPair;
 			}
 			return "{" + argName + "}";
+		}
+		private static string EscapeArgumentText(object value)
+		{
+			string text = Convert.ToString(value);
+			return text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("'", "\\'");
 		}
 		public virtual bool isInvalid()
 		{
