@@ -119,13 +119,12 @@ namespace WelroVex
             if(string.IsNullOrEmpty(EntryName))
                 throw new LogicalException(GetType().FullName, "Compress", "you must specify a valid entry name before compressing");
 
-            // The bytes come from the file whose path is EntryName, not from StreamToCompress, so
-            // the entry name must be a readable file path.
+            // The bytes come from StreamToCompress, which must be readable before compressing.
             ZipArchiveEntry tem = m_compresser.CreateEntry(EntryName, ZwMigratorApp.GetMigApp().GetCompressionLevel());
 
             using(Stream tem_1 = tem.Open())
             {
-                using(FileStream tem_2 = System.IO.File.OpenRead(EntryName))
+                Stream tem_2 = StreamToCompress;
                 {
                     int nLen = 0;
                     while((nLen = tem_2.Read(Buffer, 0, BufferSize)) > 0)
@@ -141,8 +140,8 @@ namespace WelroVex
     }
 
     /// <summary>
-    /// Checks that FileName exists before compressing; the bytes themselves are still read through
-    /// EntryName.
+    /// Checks that FileName exists before compressing; the bytes themselves are read from
+    /// FileName.
     /// </summary>
     public class DirectBinaryFileZipCompresser : DirectBinaryZipCompresser
     {
@@ -179,7 +178,18 @@ namespace WelroVex
             if(!System.IO.File.Exists(FileName))
                 throw new FileNotExistsException(GetType().FullName, "Compress", FileName);
 
-            base.Compress();
+            using(FileStream fileStream = System.IO.File.OpenRead(FileName))
+            {
+                StreamToCompress = fileStream;
+                try
+                {
+                    base.Compress();
+                }
+                finally
+                {
+                    StreamToCompress = null;
+                }
+            }
         }
 
     }
