@@ -325,10 +325,9 @@ namespace WelroVex.Distributor
             // 遍历子文件夹
             ZwXML.Element root = DirectoryInfo.Root;
             Dictionary<string, ZwXML.Element> subDirs = root.SubElements;
-            // With no subdirectories this returns before EndConfig, the fix-up steps and the
-            // finished callback, and the distributor is not disposed.
+            // With no subdirectories the loop below does nothing and the remaining steps still run.
             if (subDirs == null)
-                return MigResult.Succeed;
+                subDirs = new Dictionary<string, ZwXML.Element>();
 
             #region 处理每个数据类型文件夹
             foreach (KeyValuePair<string, ZwXML.Element> kvp in subDirs)
@@ -369,8 +368,11 @@ namespace WelroVex.Distributor
                             break;
                     }
                 }
-                catch (Exception)
-                {}
+                catch (Exception expt)
+                {
+                    if (feType != FileExtensionType.Unkown)
+                        HandleSysException(expt);
+                }
 
                 //非扩展
                 try
