@@ -222,19 +222,19 @@ namespace WelroVex
 				{
 					log = string.Format("{0},{1},srcFile:{2},destFile:{3}", MigResourceUtil.GetString("MDLGFontReplaceMapping"),
 						ZwMigratorApp.GetMigApp().Operation.ToString(), elm.Value, strOutPath);
-					SimpleCombineMigrateFMP(ctx, elm.Value, strOutPath, bOverWrite);
+					SimpleCombineMigrateFMP(ctx, migFilePath, strOutPath, bOverWrite);
 				}
 				else if (ft == FileType.PlotStamp)
 				{
                     log = string.Format("{0},{1},srcFile:{2},destFile:{3}", MigResourceUtil.GetString("MDLGPlotStamp"),
                         ZwMigratorApp.GetMigApp().Operation.ToString(), elm.Value, strOutPath);
-                    SimpleFileCopyMigrate(elm.Value, strOutPath, bOverWrite);
+                    SimpleFileCopyMigrate(migFilePath, strOutPath, bOverWrite);
 				}
 				else
 				{
 					log = string.Format("{0},{1},srcFile:{2},destFile:{3}", ft.ToString(),
 						ZwMigratorApp.GetMigApp().Operation.ToString(), elm.Value, strOutPath);
-					SimpleFileCopyMigrate(elm.Value, strOutPath, bOverWrite);
+					SimpleFileCopyMigrate(migFilePath, strOutPath, bOverWrite);
 				}
 				// The registry gets the destination path, even if the copy was skipped because the
 				// source did not exist.
