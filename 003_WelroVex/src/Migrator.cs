@@ -196,12 +196,12 @@ namespace WelroVex
 
                 thisMigrator.m_additionalFilesMigrate.Migrate();
 
-                // ProgressSvc is null here unless the profiles handler was the ZWCAD type. Notify
-                // can also throw the abort exception when the user cancels.
-                ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("MigratingFiles"), MigResourceUtil.GetString("MDLGCustomItem")));
+                // ProgressSvc is null here unless the profiles handler was the ZWCAD type, so
+                // Notify is skipped then. Notify can also throw the abort exception when the user cancels.
+                if (ProgressSvc != null) ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("MigratingFiles"), MigResourceUtil.GetString("MDLGCustomItem")));
                 FixItemHelper.MigrateCustomFiles(true);
 
-                ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("MigratingFiles"), MigResourceUtil.GetString("MDLGFixItem")));
+                if (ProgressSvc != null) ProgressSvc.Notify(string.Format(MigResourceUtil.GetString("MigratingFiles"), MigResourceUtil.GetString("MDLGFixItem")));
                 FixItemHelper.FixRegInfo();
 
                 // Custom files are migrated in two passes, before and after FixRegInfo, with the
@@ -247,10 +247,10 @@ namespace WelroVex
             {
                 ExceptionHandlerUtility.HandleSysException(migCtx, ee);
 
-                // After an error this callback runs and then the success callback below runs too,
-                // so listeners receive both.
+                // After an error only this callback runs; the success callback below is skipped.
                 if (profilesHandler.ProcedureFinishedCallback != null)
                     profilesHandler.ProcedureFinishedCallback("Error", MigResult.Error);
+                return;
             }
             if (profilesHandler.ProcedureFinishedCallback != null)
                 profilesHandler.ProcedureFinishedCallback("Successfully done", MigResult.Succeed);
