@@ -48,7 +48,7 @@ namespace WelroVex
                     if (System.IO.File.Exists(m_localEvidenceXMLFilePath) == false)
                     {
                         string dirName = Path.GetDirectoryName(m_localEvidenceXMLFilePath);
-                        if ((Directory.Exists(dirName) == false))
+                        if (!string.IsNullOrEmpty(dirName) && (Directory.Exists(dirName) == false))
                         {
                             Directory.CreateDirectory(dirName);
                         }
@@ -154,7 +154,7 @@ namespace WelroVex
                     if (System.IO.File.Exists(m_localEvidenceXMLFilePath) == false)
                     {
                         string dirName = Path.GetDirectoryName(m_localEvidenceXMLFilePath);
-                        if ((Directory.Exists(dirName) == false))
+                        if (!string.IsNullOrEmpty(dirName) && (Directory.Exists(dirName) == false))
                         {
                             Directory.CreateDirectory(dirName);
                         }
@@ -189,7 +189,7 @@ namespace WelroVex
                         // 加入时间戳
                         using (var fileStreamSrc = File.Open(zipTempPath, FileMode.Open, FileAccess.Read))
                         {
-                            if (!Directory.Exists(Path.GetDirectoryName((m_sourcePath))))
+                            if (!string.IsNullOrEmpty(Path.GetDirectoryName(m_sourcePath)) && !Directory.Exists(Path.GetDirectoryName((m_sourcePath))))
                             {
                                 Directory.CreateDirectory(Path.GetDirectoryName((m_sourcePath)));
                             }
