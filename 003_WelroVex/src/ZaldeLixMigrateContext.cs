@@ -264,10 +264,12 @@ namespace WelroVex
             // -- FullName : ZD10521-32-EN0102
             // -- InstallLocation : E:\ZALDELIX2012\ZALDELIX-32-CH\
             String regPath6 = string.Empty;
-            // This dereferences the cached current product without loading it, so
-            // CurBasicProductInfo must have been read first and found a product, or this throws
-            // NullReferenceException.
-            if (m_curBasicProductInfo.platform == Platform.Platform32)
+            // The current product decides which uninstall key is probed; when it is not
+            // registered, both the 32-bit and the 64-bit keys are tried in turn.
+            BasicProductInfo curInfo = CurBasicProductInfo;
+            if (curInfo == null)
+                return GetPluginBaseProductInfo(ver, lan, ZwCADProductId.ProductID(ver, lan));
+            if (curInfo.platform == Platform.Platform32)
                 regPath6 = ZaldeLixProductInfoRegistry32Entry();
             else
                 regPath6 = ZaldeLixProductInfoRegistry64Entry();
