@@ -106,10 +106,11 @@ namespace WelroVex
         {
             ZwWinBase.FileSystem.Path.CreateDirectory(DestinationDirectory);
             byte[] buffer = new byte[this.MemoryBufSize];
+            bool allExtracted = true;
             foreach(var en in Decompresser.Entries)
             {
-                // A failing entry is skipped silently and the rest still extract, so Decompress
-                // returns true even when some files are missing.
+                // A failing entry is skipped and the rest still extract, but Decompress then
+                // returns false.
                 try
                 {
                     // Folder entries (a trailing "/" or an empty Name) are skipped. Folders are
@@ -156,11 +157,11 @@ namespace WelroVex
                 }
                 catch (Exception)
                 {
-
+                    allExtracted = false;
                 }
             }
 
-            return true;
+            return allExtracted;
         }
 
         public void Dispose()
