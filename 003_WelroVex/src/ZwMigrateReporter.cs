@@ -27,6 +27,9 @@ namespace WelroVex
         /// 根下故障记录
         private Element m_logError = null;
 
+        /// 是否已记录事件、失败或错误
+        private bool m_hasFault = false;
+
         /// 根下操作记录
         private Element m_logOperation = null;
 
@@ -119,7 +122,7 @@ namespace WelroVex
                 throw new InvalidArgException(GetType().FullName, "Noise", "null exception 'e'");
 
             //	给出错误提示信息
-            string str = string.Format(
+            string str = string.Format("{0}",
                 string.Format(
                     MigResourceUtil.GetString("ExceptionPrompt"),
                     /*0 ends*/"\n",
@@ -191,6 +194,7 @@ namespace WelroVex
                 m_logEvent = m_logDoc.AddElement("Events", m_logDoc.GenerateReasonableId(), null, "Properties", "Events", null, null, m_logDoc.Root);
 
             m_logDoc.AddElement("Event", m_logDoc.GenerateReasonableId(), null, message, m_logEvent);
+            m_hasFault = true;
         }
 
         /// <summary>
@@ -206,6 +210,7 @@ namespace WelroVex
                 m_logFailure = m_logDoc.AddElement("Failures", m_logDoc.GenerateReasonableId(), null, "Properties", "Failures", null, null, m_logDoc.Root);
 
             m_logDoc.AddElement("Failure", m_logDoc.GenerateReasonableId(), null, message, m_logFailure);
+            m_hasFault = true;
         }
 
         /// <summary>
@@ -221,6 +226,7 @@ namespace WelroVex
                 m_logError = m_logDoc.AddElement("Errors", m_logDoc.GenerateReasonableId(), null, "Properties", "Errors", null, null, m_logDoc.Root);
 
             m_logDoc.AddElement("Error", m_logDoc.GenerateReasonableId(), null, message, m_logError);
+            m_hasFault = true;
         }
 
         /// <summary>
@@ -304,7 +310,7 @@ namespace WelroVex
             {
                 // The result line is added before the buffered fail and registry entries are
                 // written, so it is built from the sections as they stand at this point.
-                if (null != m_logEvent || null != m_logFailure || null != m_logError)
+                if (m_hasFault)
                     // 说明有失败，或有错误
                     m_logDoc.AddElement("Result", m_logDoc.GenerateReasonableId(), "", string.Format(MigResourceUtil.GetString("LogFailResult"), Operation2String(ZwMigratorApp.GetMigApp().Operation)), m_logDoc.Root);
                 else // 说明操作执行成功，无失败和错误
@@ -379,6 +385,7 @@ namespace WelroVex
                 m_logDoc.Dispose();
 
             m_logDoc = new Document(new ValidatorFactory());
+            m_hasFault = false;
             // The root must exist first, since every section below is attached to m_logDoc.Root.
             // The order of the next lines sets the section order in the file.
             m_logDoc.AddElement("MigLog", m_logDoc.GenerateReasonableId(), null, null, null);
