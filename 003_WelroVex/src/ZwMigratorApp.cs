@@ -1115,7 +1115,7 @@ namespace WelroVex
             {
                 string profile_entry = m_migCtx.ZaldeLixProductRegistryRootEntry(CurrentVersion, CurrentLanguage);
                 // A missing root key blocks migration by returning false.
-                RegistryKey profile_key = SystemRegistry.OpenRegistry(profile_entry, false, false);
+                RegistryKey profile_key = SystemRegistry.OpenRegistry(profile_entry, true, false);
                 if (null == profile_key) return false;
                 object obj_mstate = profile_key.GetValue("AutoMigrate");
                 if (null == obj_mstate)
