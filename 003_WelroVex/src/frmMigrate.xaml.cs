@@ -475,6 +475,7 @@ namespace WelroVex
 		private void cbInstalledProducts_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			EnableCheckboxes();
+			RefreshMigrateSelection(false);
 			RefreshMigrateSelection(true);
 		}
 
