@@ -136,8 +136,8 @@ namespace Welnolia.Tormetro.Operation {
                             // A fixed row height takes the place of the style's vertical margin.
                             // Only when no row height is set is the margin scaled and applied.
                             if (rowHeight > 0) {
-                                // This table-wide height is multiplied by scale, but the per-row
-                                // SetRowHeight calls further down pass rowHeight without scale.
+                                // This table-wide height is multiplied by scale, as are the
+                                // per-row SetRowHeight calls further down.
                                 entTable.SetRowHeight(rowHeight * scale);
                             }
                             else {
@@ -165,28 +165,28 @@ namespace Welnolia.Tormetro.Operation {
                             entTable.SetTextStyle(0, 0, tableStyle.TextStyle(RowType.TitleRow));
                             entTable.SetTextHeight(0, 0, textMargin * scale);
                             entTable.SetMargin(0, 0, CellMargins.Top | CellMargins.Bottom, vMargin2 * scale);
-                            // The left and right margins are also set from the vertical margin
-                            // value. hMargin2 is used only in the unreachable else branch above.
-                            entTable.SetMargin(0, 0, CellMargins.Left | CellMargins.Right, vMargin2 * scale);
-                            if (rowHeight > 0) { entTable.SetRowHeight(0, rowHeight); }
+                            // The left and right margins are set from the horizontal margin
+                            // value.
+                            entTable.SetMargin(0, 0, CellMargins.Left | CellMargins.Right, hMargin2 * scale);
+                            if (rowHeight > 0) { entTable.SetRowHeight(0, rowHeight * scale); }
                             entTable.SetAlignment(0, 0, GetCellAlignmentFromLocaltion(catalogSetting.TitleLocation, tableStyle, RowType.TitleRow));
                             #endregion
 
                             #region 插入第2行
-                            if (rowHeight > 0) { entTable.SetRowHeight(1, rowHeight); }
+                            if (rowHeight > 0) { entTable.SetRowHeight(1, rowHeight * scale); }
                             entTable.SetTextString(1, 0, Welnolia.Tormetro.Core.Properties.Resources.COL_INDEX);
                             entTable.SetTextStyle(1, 0, tableStyle.TextStyle(RowType.HeaderRow));
                             entTable.SetTextHeight(1, 0, textMargin1 * scale);
                             entTable.SetAlignment(1, 0, GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, tableStyle, RowType.HeaderRow));
                             entTable.SetMargin(1, 0, CellMargins.Top | CellMargins.Bottom, vMargin2 * scale);
-                            entTable.SetMargin(1, 0, CellMargins.Left | CellMargins.Right, vMargin2 * scale);
+                            entTable.SetMargin(1, 0, CellMargins.Left | CellMargins.Right, hMargin2 * scale);
 
                             entTable.SetTextString(1, 1, Welnolia.Tormetro.Core.Properties.Resources.COL_NUMBER);
                             entTable.SetTextStyle(1, 1, tableStyle.TextStyle(RowType.HeaderRow));
                             entTable.SetTextHeight(1, 1, textMargin1 * scale);
                             entTable.SetAlignment(1, 1, GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, tableStyle, RowType.HeaderRow));
                             entTable.SetMargin(1, 1, CellMargins.Top | CellMargins.Bottom, vMargin2 * scale);
-                            entTable.SetMargin(1, 1, CellMargins.Left | CellMargins.Right, vMargin2 * scale);
+                            entTable.SetMargin(1, 1, CellMargins.Left | CellMargins.Right, hMargin2 * scale);
 
 
                             entTable.SetTextString(1, 2, Welnolia.Tormetro.Core.Properties.Resources.COL_NAME);
@@ -194,14 +194,14 @@ namespace Welnolia.Tormetro.Operation {
                             entTable.SetTextHeight(1, 2, textMargin1 * scale);
                             entTable.SetAlignment(1, 2, GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, tableStyle, RowType.HeaderRow));
                             entTable.SetMargin(1, 2, CellMargins.Top | CellMargins.Bottom, vMargin2 * scale);
-                            entTable.SetMargin(1, 2, CellMargins.Left | CellMargins.Right, vMargin2 * scale);
+                            entTable.SetMargin(1, 2, CellMargins.Left | CellMargins.Right, hMargin2 * scale);
 
                             entTable.SetTextString(1, 3, Welnolia.Tormetro.Core.Properties.Resources.COL_FRAMESIZE);
                             entTable.SetTextStyle(1, 3, tableStyle.TextStyle(RowType.HeaderRow));
                             entTable.SetTextHeight(1, 3, textMargin1 * scale);
                             entTable.SetAlignment(1, 3, GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, tableStyle, RowType.HeaderRow));
                             entTable.SetMargin(1, 3, CellMargins.Top | CellMargins.Bottom, vMargin2 * scale);
-                            entTable.SetMargin(1, 3, CellMargins.Left | CellMargins.Right, vMargin2 * scale);
+                            entTable.SetMargin(1, 3, CellMargins.Left | CellMargins.Right, hMargin2 * scale);
 
                             #endregion
 
@@ -209,7 +209,7 @@ namespace Welnolia.Tormetro.Operation {
                             int rowIndex = 0;
                             for (var i = 0; i < frameBlocks.Length; i++) {
                                 rowIndex = i + 2;
-                                if (rowHeight > 0) { entTable.SetRowHeight(rowIndex, rowHeight); }
+                                if (rowHeight > 0) { entTable.SetRowHeight(rowIndex, rowHeight * scale); }
                                 // The index column counts from 1, because data starts at row 2 and
                                 // rowIndex - 1 is shown.
                                 entTable.SetTextString(rowIndex, 0, (rowIndex - 1).ToString());
@@ -217,7 +217,7 @@ namespace Welnolia.Tormetro.Operation {
                                 entTable.SetTextHeight(rowIndex, 0, textMargin2 * scale);
                                 entTable.SetAlignment(rowIndex, 0, GetCellAlignmentFromLocaltion(catalogSetting.NoLocation, tableStyle, RowType.DataRow));
                                 entTable.SetMargin(rowIndex, 0, CellMargins.Top | CellMargins.Bottom, vMargin2 * scale);
-                                entTable.SetMargin(rowIndex, 0, CellMargins.Left | CellMargins.Right, vMargin2 * scale);
+                                entTable.SetMargin(rowIndex, 0, CellMargins.Left | CellMargins.Right, hMargin2 * scale);
 
                                 // Null text is written as an empty string so that every cell gets
                                 // a value.
@@ -226,21 +226,21 @@ namespace Welnolia.Tormetro.Operation {
                                 entTable.SetTextHeight(rowIndex, 1, textMargin2 * scale);
                                 entTable.SetAlignment(rowIndex, 1, GetCellAlignmentFromLocaltion(catalogSetting.NumberLocation, tableStyle, RowType.DataRow));
                                 entTable.SetMargin(rowIndex, 1, CellMargins.Top | CellMargins.Bottom, vMargin2 * scale);
-                                entTable.SetMargin(rowIndex, 1, CellMargins.Left | CellMargins.Right, vMargin2 * scale);
+                                entTable.SetMargin(rowIndex, 1, CellMargins.Left | CellMargins.Right, hMargin2 * scale);
 
                                 entTable.SetTextString(rowIndex, 2, frameBlocks[i].Name == null ? string.Empty : frameBlocks[i].Name);
                                 entTable.SetTextStyle(rowIndex, 2, tableStyle.TextStyle(RowType.DataRow));
                                 entTable.SetTextHeight(rowIndex, 2, textMargin2 * scale);
                                 entTable.SetAlignment(rowIndex, 2, GetCellAlignmentFromLocaltion(catalogSetting.NameLocation, tableStyle, RowType.DataRow));
                                 entTable.SetMargin(rowIndex, 2, CellMargins.Top | CellMargins.Bottom, vMargin2 * scale);
-                                entTable.SetMargin(rowIndex, 2, CellMargins.Left | CellMargins.Right, vMargin2 * scale);
+                                entTable.SetMargin(rowIndex, 2, CellMargins.Left | CellMargins.Right, hMargin2 * scale);
 
                                 entTable.SetTextString(rowIndex, 3, frameBlocks[i].SizeName == null ? string.Empty : frameBlocks[i].SizeName);
                                 entTable.SetTextStyle(rowIndex, 3, tableStyle.TextStyle(RowType.DataRow));
                                 entTable.SetTextHeight(rowIndex, 3, textMargin2 * scale);
                                 entTable.SetAlignment(rowIndex, 3, GetCellAlignmentFromLocaltion(catalogSetting.FrameLocation, tableStyle, RowType.DataRow));
                                 entTable.SetMargin(rowIndex, 3, CellMargins.Top | CellMargins.Bottom, vMargin2 * scale);
-                                entTable.SetMargin(rowIndex, 3, CellMargins.Left | CellMargins.Right, vMargin2 * scale);
+                                entTable.SetMargin(rowIndex, 3, CellMargins.Left | CellMargins.Right, hMargin2 * scale);
                             }
                             #endregion
 
@@ -322,7 +322,7 @@ namespace Welnolia.Tormetro.Operation {
         }
 
         /// <summary>
-        /// Collects attribute tags from every item in the block table, with duplicates removed and
+        /// Collects attribute tags from every block reference in the block table records, with duplicates removed and
         /// the list sorted. Like GetLayers, it returns whatever was gathered before any error.
         /// </summary>
         public string[] GetAttTags() {
@@ -344,12 +344,16 @@ namespace Welnolia.Tormetro.Operation {
                         try {
                             using (BlockTable bt = trans.GetObject(db.BlockTableId, OpenMode.ForRead, true, true) as BlockTable) {
                                 foreach (ObjectId blockId in bt) {
-                                    // The block table enumerates block table records, so the "as"
-                                    // cast can yield null here. An exception is then caught by the
-                                    // outer handler.
-                                    using (BlockReference blockRef = trans.GetObject(blockId, OpenMode.ForRead, true, true) as BlockReference) {
-                                        if (blockRef.Visible) {
-                                            ls.AddRange(GetAttTags(blockRef, trans));
+                                    // The block table enumerates block table records, so the
+                                    // entities inside each record are searched for block
+                                    // references.
+                                    using (BlockTableRecord btr = trans.GetObject(blockId, OpenMode.ForRead, true, true) as BlockTableRecord) {
+                                        foreach (ObjectId entId in btr) {
+                                            using (BlockReference blockRef = trans.GetObject(entId, OpenMode.ForRead, true, true) as BlockReference) {
+                                                if (blockRef != null && blockRef.Visible) {
+                                                    ls.AddRange(GetAttTags(blockRef, trans));
+                                                }
+                                            }
                                         }
                                     }
                                 }
