@@ -72,6 +72,7 @@ namespace Welnolia.Tormetro.Views
                 // so the first pop-up waits for the text set below.
                 mre = new ManualResetEvent(true);
                 s_thread = new Thread(Start);
+                s_thread.IsBackground = true;
                 s_thread.Start();
             }
             s_message = message;
