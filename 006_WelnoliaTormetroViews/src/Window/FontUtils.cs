@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Text;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace Welnolia.Tormetro.Views.Window
 {
@@ -25,12 +26,10 @@ namespace Welnolia.Tormetro.Views.Window
                     s.Read(bs, 0, (int)s.Length);
                     s.Close();
 
-                    unsafe
-                    {
-                        // The buffer is pinned only for the AddMemoryFont call.
-                        fixed (byte* pByte = bs)
-                            PFC.AddMemoryFont((System.IntPtr)pByte, bs.Length);
-                    }
+                    // The font data is copied to unmanaged memory that stays allocated for the life of the collection.
+                    System.IntPtr pFont = Marshal.AllocCoTaskMem(bs.Length);
+                    Marshal.Copy(bs, 0, pFont, bs.Length);
+                    PFC.AddMemoryFont(pFont, bs.Length);
                 }
             }
             catch { }
