@@ -493,11 +493,13 @@ namespace Welnolia.Tormetro.Views.Window
             // Frames are moved in ascending Index order, so a block of adjacent selected rows
             // shifts together. Clamping at 0 keeps the top frame in place.
             var frameBlocks = GetSelectedBlocks().OrderBy(p => p.Index).ToList();
+            int minIndex = 0;
             foreach (var item in frameBlocks)
             {
                 int resultIndex = _frameBlocks.IndexOf(item);
                 _frameBlocks.RemoveAt(resultIndex);
-                resultIndex = Math.Max(0, resultIndex - 1);
+                resultIndex = Math.Max(minIndex, resultIndex - 1);
+                minIndex = resultIndex + 1;
                 _frameBlocks.Insert(resultIndex, item);
             }
             SetDataSource(this._frameBlocks, true);
@@ -516,11 +518,13 @@ namespace Welnolia.Tormetro.Views.Window
             // Frames are moved in descending Index order, the mirror of btnUp, so a moved frame
             // does not jump past the next selected frame.
             var frameBlocks = GetSelectedBlocks().OrderByDescending(p => p.Index).ToList();
+            int maxIndex = _frameBlocks.Count - 1;
             foreach (var item in frameBlocks)
             {
                 int resultIndex = _frameBlocks.IndexOf(item);
                 _frameBlocks.RemoveAt(resultIndex);
-                resultIndex = Math.Min(_frameBlocks.Count, resultIndex + 1);
+                resultIndex = Math.Min(maxIndex, resultIndex + 1);
+                maxIndex = resultIndex - 1;
                 _frameBlocks.Insert(resultIndex, item);
             }
             SetDataSource(this._frameBlocks, true);
