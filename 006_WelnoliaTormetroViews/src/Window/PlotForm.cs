@@ -88,8 +88,8 @@ namespace Welnolia.Tormetro.Views.Window
                     if (_printPath && _currentPrintFile != null)
                     {
                         _currentPrintFile.SuccessCount++;
-                        labFilePrint.Text = $"{arg.Block.FileName} {statusText}";
-                        AddPrintLog($"{_currentPrintFile.FileName}，空间：{arg.Block.Space}，图：{arg.Block.FileName} {statusText}",
+                        labFilePrint.Text = $"{arg.Block?.FileName} {statusText}";
+                        AddPrintLog($"{_currentPrintFile.FileName}，空间：{arg.Block?.Space}，图：{arg.Block?.FileName} {statusText}",
                             string.IsNullOrEmpty(arg.RotationFallbackReason) ? Color.DarkGreen : Color.DarkOrange);
                     }
                     Logger.Default.DebugFormat("Print Success.");
@@ -170,8 +170,8 @@ namespace Welnolia.Tormetro.Views.Window
                         if (_printPath && _currentPrintFile != null)
                         {
                             _currentPrintFile.FailCount++;
-                            labFilePrint.Text = $"{arg.Block.FileName} 打印失败";
-                            AddPrintLog($"{_currentPrintFile.FileName}，空间：{arg.Block.Space}，图：{arg.Block.FileName} 打印失败，原因：{arg.ErrorMsg}", Color.Red);
+                            labFilePrint.Text = $"{arg.Block?.FileName} 打印失败";
+                            AddPrintLog($"{_currentPrintFile.FileName}，空间：{arg.Block?.Space}，图：{arg.Block?.FileName} 打印失败，原因：{arg.ErrorMsg}", Color.Red);
                         }
                         Logger.Default.DebugFormat("Print Failed: {0}.", arg.ErrorMsg);
                         if (arg.Block != null)
@@ -184,8 +184,8 @@ namespace Welnolia.Tormetro.Views.Window
                         if (_printPath && _currentPrintFile != null)
                         {
                             _currentPrintFile.FailCount++;
-                            labFilePrint.Text = $"{arg.Block.FileName} 拆图失败";
-                            AddPrintLog($"{_currentPrintFile.FileName}，空间：{arg.Block.Space}，图：{arg.Block.FileName} 拆图失败，原因：{arg.ErrorMsg}", Color.Red);
+                            labFilePrint.Text = $"{arg.Block?.FileName} 拆图失败";
+                            AddPrintLog($"{_currentPrintFile.FileName}，空间：{arg.Block?.Space}，图：{arg.Block?.FileName} 拆图失败，原因：{arg.ErrorMsg}", Color.Red);
                         }
                         Logger.Default.DebugFormat("Print Failed: {0}.", arg.ErrorMsg);
                         if (arg.Block != null)
