@@ -102,9 +102,18 @@ namespace Welnolia.Tormetro.Views.Window
             picQrcode.Visible = false;
             pnlVerifyCode.Visible = false;
             wbQrcodeload.Dock = DockStyle.Fill;
-            // Polling starts only once the page has navigated, and the handler detaches itself
+            // In online mode polling starts only once the page has navigated, and the handler detaches itself
             // after the first Navigated event so later navigations do not restart the timer.
-            wbQrcodeload.Navigated += StartWaitScanQrcode;
+            if (isOnline)
+            {
+                wbQrcodeload.Navigated += StartWaitScanQrcode;
+            }
+            else
+            {
+                pnlVerifyCode.Visible = true;
+                pnlVerifyCode.Dock = DockStyle.Fill;
+                _verifyCodeTimes = 0;
+            }
             wbQrcodeload.Navigate(qrcodeUrl);
             wbQrcodeload.Visible = true;
         }
