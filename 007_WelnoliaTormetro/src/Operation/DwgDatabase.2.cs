@@ -773,8 +773,8 @@ namespace Welnolia.Tormetro.Operation
                         try
                         {
                             // The reference is opened for read even though
-                            // CreateExtensionDictionary may be called. That call may require the
-                            // object to be open for write.
+                            // CreateExtensionDictionary may be called. It is upgraded to write
+                            // before that call.
                             using (var bref = tr.GetObject(id, OpenMode.ForRead, true, true) as BlockReference)
                             {
                                 if (bref == null)
@@ -783,6 +783,7 @@ namespace Welnolia.Tormetro.Operation
                                 }
                                 if (bref.ExtensionDictionary.IsNull)
                                 {
+                                    bref.UpgradeOpen();
                                     bref.CreateExtensionDictionary();
                                 }
                                 using (var dbDict = tr.GetObject(bref.ExtensionDictionary, OpenMode.ForWrite, true, true) as DBDictionary)
