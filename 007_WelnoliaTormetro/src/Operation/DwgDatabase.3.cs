@@ -199,11 +199,10 @@ namespace Welnolia.Tormetro.Operation
                             .Where(id => id != ObjectId.Null)
                             .ToArray();
 
-                        // An empty selection for any one space returns an empty list at once,
-                        // dropping frames already gathered from earlier spaces and skipping the
-                        // spaces after it.
+                        // An empty selection for a space skips only that space, keeping frames
+                        // already gathered and moving on to the spaces after it.
                         if (selections.Length == 0)
-                            return new List<FrameBlock>();
+                            continue;
                     }
                     result.AddRange(InternalExtractSelectionsFrameBlocks(new List<string>() { dic.Key }, frameCollection, selections, context, frameReadProgress));
                 }
