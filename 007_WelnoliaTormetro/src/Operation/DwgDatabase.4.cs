@@ -164,6 +164,7 @@ namespace Welnolia.Tormetro.Operation
                         tbl.Cells[1, 2].Alignment = GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, currentTableStyle, RowType.HeaderRow);
                         tbl.Cells[1, 2].Borders.Vertical.Margin = vMargin * scale;
                         tbl.Cells[1, 2].Borders.Horizontal.Margin = hMargin * scale;
+                        tbl.Cells[1, 3].TextString = Resources.COL_FRAMESIZE;
                         tbl.Cells[1, 3].TextStyleId = currentTableStyle.TextStyle(RowType.HeaderRow);
                         tbl.Cells[1, 3].TextHeight = headerTextHeight * scale;
                         tbl.Cells[1, 3].Alignment = GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, currentTableStyle, RowType.HeaderRow);
@@ -351,12 +352,13 @@ namespace Welnolia.Tormetro.Operation
                         {
                             using (BlockTable bt = t.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable)
                             {
-                                foreach (ObjectId id in bt)
+                                foreach (ObjectId btrId in bt)
+                                foreach (ObjectId id in t.GetObject(btrId, OpenMode.ForRead) as BlockTableRecord)
                                 {
                                     using (BlockReference br = t.GetObject(id, OpenMode.ForRead) as BlockReference)
                                     {
                                         //可见的块参照
-                                        if (br.Visible)
+                                        if (br != null && br.Visible)
                                             tags.AddRange(GetAttTags(br, t));
                                     }
                                 }
