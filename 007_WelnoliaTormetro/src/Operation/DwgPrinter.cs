@@ -120,7 +120,7 @@ namespace Welnolia.Tormetro.Operation
         }
 
         /// <summary>
-        /// The copied entities are transformed by the UCS matrix, so the saved file holds them at
+        /// The copied entities are transformed by the given matrix, so the saved file holds them at
         /// their world position. The file is then checked to be non-empty.
         /// </summary>
         private static void WriteSplitDwgInWcs(
@@ -290,12 +290,12 @@ namespace Welnolia.Tormetro.Operation
 
                                         Matrix3d sourceUcs = editor.CurrentUserCoordinateSystem;
                                         // With a non-identity UCS, entities are written through
-                                        // the .NET Wblock and moved to world coordinates. The COM
+                                        // the .NET Wblock and kept in world coordinates. The COM
                                         // paths below are used only when the UCS is the world
                                         // system.
                                         if (!sourceUcs.IsEqualTo(Matrix3d.Identity))
                                         {
-                                            WriteSplitDwgInWcs(database, new ObjectIdCollection(objectIds.ToArray()), sourceUcs, filepath);
+                                            WriteSplitDwgInWcs(database, new ObjectIdCollection(objectIds.ToArray()), Matrix3d.Identity, filepath);
                                         }
                                         else
                                         {
@@ -326,11 +326,11 @@ namespace Welnolia.Tormetro.Operation
                                                     exception.Message.Contains("AddItems"))
                                                 {
                                                     Logger.Default.Info("降级采用复制的方式");
-                                                    var arrayItems = new ZWCAD.CyvovelObject[promptSelectionResult.Value.Count];
+                                                    var arrayItems = new ZWCAD.CyvovelObject[objectIds.Count];
                                                     var i = 0;
-                                                    foreach (var selectedObject in promptSelectionResult.Value)
+                                                    foreach (var selectedObjectId in objectIds)
                                                     {
-                                                        arrayItems[i] = (ZWCAD.CyvovelObject)selectedObject.ObjectId
+                                                        arrayItems[i] = (ZWCAD.CyvovelObject)selectedObjectId
                                                             .Open(OpenMode.ForRead).AcadObject;
                                                         i++;
                                                     }
