@@ -252,9 +252,9 @@ namespace Welnolia.Tormetro.Operation
                         var ent = tr.GetObject(objId, CyvovelDb.OpenMode.ForRead, true, true);                                       
                         if (ent is CyvovelDb.AttributeDefinition)
                         {
-                            // For a bare attribute definition this takes its default text, not its
-                            // tag.
-                            attName = (ent as CyvovelDb.AttributeDefinition).TextString;
+                            // For a bare attribute definition this takes its tag, as the block
+                            // reference path does.
+                            attName = (ent as CyvovelDb.AttributeDefinition).Tag;
                         }
                         else if (ent is CyvovelDb.BlockReference)
                         {
