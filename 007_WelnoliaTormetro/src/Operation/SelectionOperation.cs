@@ -281,16 +281,22 @@ namespace Welnolia.Tormetro.Operation
                     var db = doc.Database;
                     var newSelectedChecked = FilterFrameCandidates(newSelected, db);
                     var newUnselectedChecked = FilterFrameCandidates(oldUnselected, db);
+                    // Removal clears outlines shared through a block definition, so when frames
+                    // were deselected every frame still selected is drawn again.
+                    if (newUnselectedChecked.Count > 0)
+                    {
+                        newSelectedChecked = FilterFrameCandidates(new List<ObjectId>(ids), db);
+                    }
                     using (Transaction trans = db.TransactionManager.StartTransaction())
                     {
                         bool add = false, remove = false;
                         try
                         {
 
-                            // Adding runs before removing within one transaction; both outcomes
+                            // Removing runs before adding within one transaction; both outcomes
                             // feed a single screen refresh.
-                            AddRectForSelectedFrames(newSelectedChecked, trans, out add);
                             RemoveRectForUnselectedFrames(newUnselectedChecked, trans, out remove);
+                            AddRectForSelectedFrames(newSelectedChecked, trans, out add);
                         }
                         finally
                         {
@@ -448,7 +454,9 @@ namespace Welnolia.Tormetro.Operation
                     if (blockRef != null && blockRef.IsWriteEnabled && !blockRef.IsErased && blockRef.Visible && "tormetro".Equals(blockRef.Layer, StringComparison.OrdinalIgnoreCase))
                     {
                         // Outlines are appended to the block definition, so every reference to the
-                        // same definition shows them too.
+                        // same definition shows them too. Existing outlines are cleared first so
+                        // they are not appended twice.
+                        TryHideNameAndNumberRect(blockRef, trans);
                         var r = TryDisplayNameAndNumberRect(blockRef, trans);
                         ret |= r;
 
