@@ -523,7 +523,8 @@ namespace Welnolia.Tormetro.Operation
                         gExtents = frameGeometry == null ? DwgHelper.GetLocalExtents(r.Value, blockReferences) : r.Value;
                     var orgExtents = gExtents;
 
-                    if (r == null || !r.HasValue || (!TryInsertFrame(db, tr, blockRef, gExtents, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, res, ref readCount, ref smartReadCount, stmartInsertNonStandardFrame, frameReadProgress != null, insertEntities, geometry: frameGeometry)
+                    bool inserted = false;
+                    if (r == null || !r.HasValue || (!(inserted = TryInsertFrame(db, tr, blockRef, gExtents, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, res, ref readCount, ref smartReadCount, stmartInsertNonStandardFrame, frameReadProgress != null, insertEntities, geometry: frameGeometry))
                         && YCTSettings.Instance.SmartFrameEnableBoundsAndRect))
                     {
                         // 非标补充或斜置图框不再按其他范围重试。
@@ -550,7 +551,7 @@ namespace Welnolia.Tormetro.Operation
                     }
                     else
                     {
-                        result = true;
+                        result = inserted;
                     }
                     #endregion
                 }
@@ -590,7 +591,8 @@ namespace Welnolia.Tormetro.Operation
                     }
                     gExtents = DwgHelper.GetLocalExtents(r.Value, blockReferences);
                     var orgExtents = gExtents;
-                    if (!TryInsertFrame(db, tr, polyline, gExtents, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, res, ref readCount, ref smartReadCount, stmartInsertNonStandardFrame, frameReadProgress != null, insertEntities)
+                    bool inserted;
+                    if (!(inserted = TryInsertFrame(db, tr, polyline, gExtents, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, res, ref readCount, ref smartReadCount, stmartInsertNonStandardFrame, frameReadProgress != null, insertEntities))
                         && YCTSettings.Instance.SmartFrameEnableBoundsAndRect)
                     {
                         r = polyline.TryGetExtent(tr);
@@ -604,7 +606,7 @@ namespace Welnolia.Tormetro.Operation
                     }
                     else
                     {
-                        result = true;
+                        result = inserted;
                     }
                     #endregion
                 }
