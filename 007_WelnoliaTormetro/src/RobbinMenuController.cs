@@ -360,10 +360,9 @@ namespace Welnolia.Tormetro
             catch (Exception ex)
             {
                 // The logged message and the editor message use the Name property, not Text. If
-                // there is no active document, the catch block itself would fail when it calls
-                // WriteMessage.
+                // there is no active document, the editor message is skipped.
                 Logger.Default.Error("菜单执行失败：" + Name, ex);
-                Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("易出图菜单执行失败：" + Name);
+                Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage("易出图菜单执行失败：" + Name);
             }
         }
 
