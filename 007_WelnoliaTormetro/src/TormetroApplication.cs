@@ -106,7 +106,8 @@ namespace Welnolia.Tormetro
                                 Logger.Default.Error("易出图加载失败", ex);
                             // This runs on the worker thread, and any failure here leaves initSecc
                             // false when it happens before CheckCopyright returns.
-                            Application.ShowAlertDialog(string.Format("{0}加载失败，错误原因：\r\n{1}", Resources.main_menu_name, ex.Message));
+                            string alertMessage = string.Format("{0}加载失败，错误原因：\r\n{1}", Resources.main_menu_name, ex.Message);
+                            CyvovelHelper.BeginInvoke(new System.Action(() => Application.ShowAlertDialog(alertMessage)));
                         }
                         // Frames are read and saved only after CheckCopyright returns without
                         // throwing. If login or the menu post fails after that point, the frame
