@@ -335,6 +335,7 @@ namespace Welnolia.Tormetro.Views.Window
                 // number to the whole list.
                 frameBlocks[i].FileName = GetFileName(frameBlocks[i], frameBlocks.Count);
                     SetFileNameInFrameExData(frameBlocks[i], string.Empty, index);
+                    frameBlocks[i].IsCustomFileName = false;
                 }
                 else
                 {
