@@ -186,8 +186,6 @@ namespace Welnolia.Tormetro.Views.Window
                             else
                                 _database.OpenDrawingWhenUnmanaged(dwgFile.FullFileName);
                         }
-                        if (_loadState == FrameLoadState.Window)
-                            _printCancelled = true;
                     };
                     if (!TryInvokeBatchStep(this, readFrames))
                     {
@@ -237,6 +235,9 @@ namespace Welnolia.Tormetro.Views.Window
                         AddPrintLog(dwgFile.FileName + " 图框提取未完成，批次已停止", Color.Red);
                         return;
                     }
+                    frameTotalCount += extractedCount;
+                    if (_loadState == FrameLoadState.Window)
+                        _printCancelled = true;
 
                     if (!TryInvokeBatchStep(this, () =>
                     {
@@ -248,9 +249,9 @@ namespace Welnolia.Tormetro.Views.Window
                         }
                         else if (_printPath)
                         {
-                            // index is the 1-based position of this file in the batch, so this is
-                            // a position minus a failure count, not a count of frames.
-                            dwgFile.SuccessCount = index - dwgFile.FailCount;
+                            // extractedCount is the number of frames extracted from this file, less
+                            // the frames that failed.
+                            dwgFile.SuccessCount = extractedCount - dwgFile.FailCount;
                             var msg = extractedCount > 0
                                 ? $"{dwgFile.FileName} 处理完成，成功输出 {extractedCount} 张图幅，" + (dwgFile.FailCount > 0 ? $"{dwgFile.FailCount} 张图幅输出失败" : "无报错")
                                 : $"没有选中可打印的图幅";
