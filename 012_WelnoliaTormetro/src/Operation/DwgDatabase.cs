@@ -107,9 +107,9 @@ namespace Welnolia.Tormetro.Operation
                             tb.Rows[0].Alignment = GetCellAlignmentFromLocaltion(catalogSetting.TitleLocation, ts,RowType.TitleRow);
                             if (rowHeight > 0)
                             {
-                                // Each row height is applied without scale, while the table-wide
-                                // row height above is multiplied by scale.
-                                tb.Rows[0].Height = rowHeight;
+                                // Each row height is multiplied by scale, like the table-wide
+                                // row height above.
+                                tb.Rows[0].Height = rowHeight * scale;
                             }
                             // Each cell gets a content entry before text is written to it, and
                             // every cell is filled in the same order: content, then text, then
@@ -131,7 +131,7 @@ namespace Welnolia.Tormetro.Operation
                             tb.Rows[1].Alignment = GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, ts, RowType.HeaderRow);
                             if (rowHeight > 0)
                             {
-                                tb.Rows[1].Height = rowHeight;
+                                tb.Rows[1].Height = rowHeight * scale;
                             }
                             tb.Cells[1, 0].TextString = Resources.COL_INDEX;//-序号-
                             tb.Cells[1, 0].TextStyleId = ts.TextStyle(RowType.HeaderRow);
@@ -176,7 +176,7 @@ namespace Welnolia.Tormetro.Operation
                                 tb.Rows[num].Alignment = GetCellAlignmentFromLocaltion(0, ts, RowType.DataRow);
                                 if (rowHeight > 0)
                                 {
-                                    tb.Rows[num].Height = rowHeight;
+                                    tb.Rows[num].Height = rowHeight * scale;
                                 }
                                 // The index shown starts at 1: table row 2 shows "1", because num
                                 // - 1 undoes the two leading rows except for one.
@@ -336,13 +336,19 @@ namespace Welnolia.Tormetro.Operation
                             {
                                 foreach (ObjectId btrObjId in bt)
                                 {
-                                    using (var blockref = (trans.GetObject(btrObjId, OpenMode.ForRead, true)) as BlockReference)
+                                    using (var btr = (trans.GetObject(btrObjId, OpenMode.ForRead, true)) as BlockTableRecord)
                                     {
-                                        // Only visible block references add their tags.
-                                        if (blockref.Visible)
+                                        foreach (ObjectId entObjId in btr)
                                         {
-                                                attTags.AddRange(GetAttTags(blockref, trans));
-                                        }                                      
+                                            using (var blockref = (trans.GetObject(entObjId, OpenMode.ForRead, true)) as BlockReference)
+                                            {
+                                                // Only visible block references add their tags.
+                                                if (blockref != null && blockref.Visible)
+                                                {
+                                                        attTags.AddRange(GetAttTags(blockref, trans));
+                                                }
+                                            }
+                                        }
                                     }
                                 }
                             }
