@@ -921,7 +921,7 @@ namespace EvviBex
                                 {
                                     if (System.IO.Path.GetExtension(strSrcFile).ToLower() != ".cus")
                                     {
-                                        strFinalResult = MigrateFileUtility.GetCorrespondingFilePathOfCurrentVer(distributor.MigrateContext, curFileElm.Value, distributor.FromVersion, distributor.Version);
+                                        strFinalResult = MigrateFileUtility.GetCorrespondingFilePathOfCurrentVer(distributor.MigrateContext, strFinalResult, distributor.FromVersion, distributor.Version);
                                         strMsg = string.Format("{0},{1},SrcFile:{2},DestFile:{3}", strMsg_temp, ZwMigratorApp.GetMigApp().Operation, strSrcFile, strFinalResult);
                                     }
                                     CommonLogic.CopyFile(strSrcFile, strFinalResult, bOverwriteWhenDistribute);
