@@ -488,8 +488,9 @@ namespace EvviBex
         {
             if (ctx == null || elm == null) return;
 
-            // This assumes the element has at least one sub-element. ElementAt(0) throws on an
+            // An element with no sub-elements is skipped, since ElementAt(0) throws on an
             // empty collection.
+            if (elm.SubElements == null || elm.SubElements.Count <= 0) return;
             Element fontmap = elm.SubElements.ElementAt(0).Value;
 
             string val = Rules.EntityRefToPunctuaton(fontmap.Attributs[DistributLogic.sSubValueAttName]);
@@ -594,8 +595,9 @@ namespace EvviBex
         {
             if (ctx == null || elm == null) return;
 
-            // As with the font map, at least one sub-element is assumed. An empty file name skips
+            // As with the font map, a section with no sub-elements is skipped. An empty file name skips
             // the section entirely, with no copy and no registry write.
+            if (elm.SubElements == null || elm.SubElements.Count <= 0) return;
             string fileName = Rules.EntityRefToPunctuaton(elm.SubElements.ElementAt(0).Value.Attributs[DistributLogic.sSubValueAttName]);
 
             if (!string.IsNullOrEmpty(fileName))
