@@ -80,9 +80,10 @@ namespace EvviBex
 				else
 					throw new MissingApplicationInstallPathException(info.displayName);
 			}
-			// The install path gets the same slash conversion as the other folders but no
-			// trailing-separator trim. A stored trailing backslash is kept.
+			// The install path gets the same slash conversion and trailing-separator trim
+			// as the other folders.
 			PackerZwCADInstallPath = PackerZwCADInstallPath.Replace(@"/", @"\");
+			PackerZwCADInstallPath = PackerZwCADInstallPath.TrimEnd(new char[] { '\\' });
 			attrs.Add(MigrateConstant.sPackerZaldeLixInstallPath, PackerZwCADInstallPath);
 			attrs.Add(MigrateConstant.sPackerUserName, packer.MigrateContext.CurrentWindowUserName);
 			ZwXML.Element root = packer.DirectoryInfo.AddElement(MigrateConstant.sDirInfoTag, packer.DirectoryInfo.GenerateReasonableId(), MigrateConstant.sDirInfoRootName, attrs, null, null);
