@@ -713,7 +713,7 @@ namespace EvviBex
                     continue;
                 //find zwcad default search path
                 if (!string.IsNullOrEmpty(strZWCadPath) && ctx.MigrationConfig.HasFlag(FileType.FontAndShape) &&
-                    subelm.Value.ToLower().Contains(strZWCadPath.ToLower()))
+                    Rules.EntityRefToPunctuaton(subelm.Attributs[sSubValueAttName]).ToLower().Contains(strZWCadPath.ToLower()))
                 {
                     PackAndRecordFilesInPath(subelm, "*.shx", FileType.FontAndShape);
                     PackAndRecordFilesInPath(subelm, "*.shp", FileType.FontAndShape);
