@@ -159,6 +159,9 @@ namespace EvviBex
                 HandleSysException(e_);
             }
 
+            if (finalPath == null)
+                return packedEntrysWithFiles;
+
             // The key is the full source path in lower case, using the current UI culture, and the
             // value is empty. The archive entry name here is that same full path, not a relative
             // one.
@@ -213,6 +216,9 @@ namespace EvviBex
             {
                 HandleSysException(e_);
             }
+
+            if (finalPath == null)
+                return packedEntrysWithFiles;
 
             // The key is the lower-cased full path with an empty value.
             packedEntrysWithFiles.Add(finalPath.ToLower(CultureInfo.CurrentUICulture), String.Empty);
@@ -317,6 +323,9 @@ namespace EvviBex
             {
                 HandleSysException(e_);
             }
+
+            if (finalPath == null)
+                return packedEntrysWithFiles;
 
             // The key is the lower-cased full path with an empty value.
             packedEntrysWithFiles.Add(finalPath.ToLower(CultureInfo.CurrentUICulture), String.Empty);
@@ -458,6 +467,9 @@ namespace EvviBex
             {
                 HandleSysException(e_);
             }
+
+            if (finalPath == null)
+                return packedEntrysWithFiles;
 
             // The key is the lower-cased full path with an empty value.
             packedEntrysWithFiles.Add(finalPath.ToLower(CultureInfo.CurrentUICulture), String.Empty);
