@@ -112,6 +112,7 @@ namespace EvviBex
             {
                 // A null result or any exception ends loose-file packing without writing the
                 // loose-files element.
+                fileList.Clear();
                 pathFiles = GetPathAllFiles(searchPath, sIgnoreFileExts);
                 if (pathFiles == null) return;
             }
@@ -188,8 +189,8 @@ namespace EvviBex
                     List<string> sPath = new List<string>();
                     sPath.Add(dirinfo.FullName);
                     // The recursive call's return value is ignored because it appends to the same
-                    // static fileList, which is never cleared here, so earlier calls' entries stay
-                    // in it.
+                    // static fileList, which is never cleared here; the caller clears it before a
+                    // new search.
                     GetPathAllFiles(sPath, ignoreFileExts);
                 }
             }
