@@ -389,10 +389,10 @@ namespace Welnolia.Tormetro.Core.Async
         private readonly List<AsyncContext> _contextList = new List<AsyncContext>(128);
 
         /// <summary>
-        /// Set only by Instance. Managers built directly by a constructor keep true and always use
-        /// delegate BeginInvoke, whatever the runtime.
+        /// Chosen from the runtime version for every manager, and set again by Instance. Delegate
+        /// BeginInvoke is used only on runtimes that support it.
         /// </summary>
-        private bool isFramework = true;
+        private bool isFramework = Environment.Version.Major < 5;
         /// <summary>
         /// 检查当前是不是.net framework
         /// </summary>
@@ -424,10 +424,11 @@ namespace Welnolia.Tormetro.Core.Async
             }
             else
             {
+                // Stands in for the IAsyncResult a delegate BeginInvoke would give, so
+                // completion ends in the same OnAsyncFinish path on both branches.
+                ExAsyncResult asyncResult = new ExAsyncResult(OnAsyncFinish, context);
+                context.AsyncResult = asyncResult;
                 Thread thr = new Thread(delegate (object param) {
-                    // Stands in for the IAsyncResult a delegate BeginInvoke would give, so
-                    // completion ends in the same OnAsyncFinish path on both branches.
-                    ExAsyncResult asyncResult = new ExAsyncResult(OnAsyncFinish, context);
                     try
                     {
                         object[] objs = param != null ? (object[])param : null;
@@ -829,9 +830,8 @@ namespace Welnolia.Tormetro.Core.Async
             foreach (var context in list)
             {
                 // Waits up to 20 s per job in turn, so the total time can grow with the number of
-                // jobs. On the first timeout it throws, and later jobs are not waited on. In the
-                // thread branch AsyncResult is never assigned, so only jobs started through
-                // delegate BeginInvoke can be waited on here.
+                // jobs. On the first timeout it throws, and later jobs are not waited on. Both
+                // start branches assign AsyncResult before the job runs.
                 if (!context.AsyncResult.AsyncWaitHandle.WaitOne(20000))
                 {
                     throw new Exception("等待线程停止超时, method=" + context.Action.Method.Name + ", class=" + context.Action.Method.ReflectedType.FullName);
