@@ -120,7 +120,7 @@ namespace Welnolia.Tormetro.Core.Common.Utility
             using (var zipStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(destFileName)))
             {
                 zipStream.SetLevel(6);    // 压缩级别
-                isCanceled = CreateZipFiles(sourceFullPath, zipStream, sourceFullPath + Path.DirectorySeparatorChar, cancel);
+                isCanceled = CreateZipFiles(sourceFullPath, zipStream, sourceFullPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar, cancel);
                 zipStream.Finish();
                 zipStream.Close();
             }
