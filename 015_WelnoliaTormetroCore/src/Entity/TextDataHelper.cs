@@ -23,8 +23,8 @@ namespace Welnolia.Tormetro.Core.Entity
             = new ConcurrentDictionary<string, string>();
 
         /// <summary>
-        /// Keys of the special-symbol table, in sorted order, so replacements run in a fixed
-        /// sequence.
+        /// Keys of the special-symbol table, in sorted order except that the bare "^L" and "^U"
+        /// come last, so replacements run in a fixed sequence.
         /// </summary>
         private static readonly string[] TIANZHENGTESHUZIFU_DIC_KEYS = null;
 
@@ -275,8 +275,9 @@ namespace Welnolia.Tormetro.Core.Entity
             pairs["%%171"] = "《";
             pairs["%%187"] = "》";
             // The bare "^L" and "^U" entries act as catch-alls for any marker left after the
-            // paired codes. Because keys run in sorted order, a shorter key such as "%%1" style
-            // prefixes or "^U" can fire before a longer code that starts with it.
+            // paired codes, so they are moved to the end of the key array. Because other keys run
+            // in sorted order, a shorter key such as "%%1" style prefixes can fire before a longer
+            // code that starts with it.
             pairs["%%94"] = "^";
             pairs["^L"] = "";
             pairs["^U"] = "^";
@@ -284,7 +285,12 @@ namespace Welnolia.Tormetro.Core.Entity
             {
                 TIANZHENGTESHUZIFU_DIC[item.Key] = item.Value;
             }
-            TIANZHENGTESHUZIFU_DIC_KEYS = pairs.Keys.ToArray();
+            var teshuKeys = new List<string>(pairs.Keys);
+            teshuKeys.Remove("^L");
+            teshuKeys.Remove("^U");
+            teshuKeys.Add("^L");
+            teshuKeys.Add("^U");
+            TIANZHENGTESHUZIFU_DIC_KEYS = teshuKeys.ToArray();
         }
 
         /// <summary>
