@@ -180,7 +180,8 @@ namespace Welnolia.Tormetro.Core.Geometry
             }
 
             // Rotate equivalent side/orientation choices to one representation.
-            int first = oriented.Width >= oriented.Height ? 0 : 1;
+            int first = oriented.Width > oriented.Height ? 0 :
+                oriented.Width < oriented.Height ? 1 : SquareFirstEdge(points);
             var a = points[first];
             var b = points[(first + 1) % 4];
             // Of the two parallel long edges, the one running toward +X, or toward +Y when
@@ -200,6 +201,17 @@ namespace Welnolia.Tormetro.Core.Geometry
                 new FrameGeometry(c, points[(first + 2) % 4], a) :
                 new FrameGeometry(a, b, c);
             return true;
+        }
+
+        // For equal sides, picks the edge whose +X-facing direction has the greater X, then the
+        // greater Y, so every starting corner picks the same edge direction.
+        private static int SquareFirstEdge(Point3D[] points)
+        {
+            double ex = points[1].X - points[0].X, ey = points[1].Y - points[0].Y;
+            double fx = points[2].X - points[1].X, fy = points[2].Y - points[1].Y;
+            if (ex < 0 || (ex == 0 && ey < 0)) { ex = -ex; ey = -ey; }
+            if (fx < 0 || (fx == 0 && fy < 0)) { fx = -fx; fy = -fy; }
+            return ex > fx || (ex == fx && ey > fy) ? 0 : 1;
         }
 
         /// <summary>
