@@ -439,7 +439,7 @@ namespace Welnolia.Tormetro.Core.Install
                         }
                         if (optinionVers.Contains("16.1"))
                         {
-                            if (rVerMinor == -1 || rVerMinor == 0)
+                            if (rVerMinor == -1 || rVerMinor == 1)
                             {
                                 lCadVers.Add("R16.1");
                             }
@@ -483,7 +483,7 @@ namespace Welnolia.Tormetro.Core.Install
                         }
                         if (optinionVers.Contains("17.1"))
                         {
-                            if (rVerMinor == -1 || rVerMinor == 0)
+                            if (rVerMinor == -1 || rVerMinor == 1)
                             {
                                 lCadVers.Add("R17.1");
                             }
@@ -1327,25 +1327,25 @@ namespace Welnolia.Tormetro.Core.Install
                 rV = "R16.0";
             baseKey = string.Format(@"{0}\{1}", baseKey, rV);
 
-            var key = Registry.LocalMachine.OpenSubKey(baseKey, RegistryKeyPermissionCheck.ReadSubTree);
-            if (key == null) {
-                key = Registry.CurrentUser.OpenSubKey(baseKey, RegistryKeyPermissionCheck.ReadSubTree);
-            }
-            if (key == null) return null;
-            string[] pChilds = key.GetSubKeyNames();
-            foreach (var item in pChilds)
+            foreach (var root in new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser })
             {
-                var k = key.OpenSubKey(string.Format(@"{0}\Applications\{1}", item, CNS_PluginName));
-                if (k != null)
+                var key = root.OpenSubKey(baseKey, RegistryKeyPermissionCheck.ReadSubTree);
+                if (key == null) continue;
+                string[] pChilds = key.GetSubKeyNames();
+                foreach (var item in pChilds)
                 {
-                    PluginInstallInfo ret = new PluginInstallInfo();
-                    ret.DESCRIPTION = k.GetValue("DESCRIPTION")?.ToString();
-                    ret.LOADCTRLS = k.GetValue("LOADCTRLS")?.ToString();
-                    ret.LOADER = k.GetValue("LOADER")?.ToString();
-                    ret.MANAGED = k.GetValue("MANAGED")?.ToString();
-                    ret.Version = GetPluginVersion(ret.LOADER);
-                    if (ret.LOADCTRLS != null && ret.LOADER != null && ret.Version != null)
-                        return ret;
+                    var k = key.OpenSubKey(string.Format(@"{0}\Applications\{1}", item, CNS_PluginName));
+                    if (k != null)
+                    {
+                        PluginInstallInfo ret = new PluginInstallInfo();
+                        ret.DESCRIPTION = k.GetValue("DESCRIPTION")?.ToString();
+                        ret.LOADCTRLS = k.GetValue("LOADCTRLS")?.ToString();
+                        ret.LOADER = k.GetValue("LOADER")?.ToString();
+                        ret.MANAGED = k.GetValue("MANAGED")?.ToString();
+                        ret.Version = GetPluginVersion(ret.LOADER);
+                        if (ret.LOADCTRLS != null && ret.LOADER != null && ret.Version != null)
+                            return ret;
+                    }
                 }
             }
             return null;
