@@ -233,9 +233,8 @@ namespace Welnolia.Tormetro.Core.Install
             // writes it itself.
             if (!installAll)
                 AddConfig(Application.StartupPath);
-            // This returns true even if no Applications key was written. Only the checks above
-            // this point return false.
-            return true;
+            // This returns true only if at least one Applications key was written.
+            return installed;
         }
 
         /// <summary>
