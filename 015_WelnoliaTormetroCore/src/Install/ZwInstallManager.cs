@@ -153,9 +153,11 @@ namespace Welnolia.Tormetro.Core.Install
 
                         rk.Flush();
                         rk.Close();
+                        bHave = true;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        WriteLog("安装插件失败：{0}，{1}", pluginFileName, ex.Message);
                     }
                 }
             }
@@ -167,9 +169,8 @@ namespace Welnolia.Tormetro.Core.Install
                 AddConfig(Application.StartupPath);
             }
 
-            // Returns true even when no matching CAD key was found or every write failed, because
-            // per-key errors are swallowed above.
-            return true;
+            // Returns true only when at least one matching CAD key received the registration.
+            return bHave;
         }
 
         /// <summary>
