@@ -177,7 +177,7 @@ namespace Welnolia.Tormetro.Core.Plotter
             Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(f);
           }
 
-          string[] pmpFiles = System.IO.Directory.GetFiles(CadPlotterPath() + @"\PMP", "YCT_*.pc3_AddCustomPaperPMP.pmp");
+          string[] pmpFiles = System.IO.Directory.Exists(CadPlotterPath() + @"\PMP") ? System.IO.Directory.GetFiles(CadPlotterPath() + @"\PMP", "YCT_*.pc3_AddCustomPaperPMP.pmp") : new string[0];
           foreach (string f in pmpFiles)
           {
             FileSystem.DeleteFile(f);
