@@ -168,6 +168,7 @@ namespace Welnolia.Tormetro.Core.Plotter
             {
                 // Old YCT_ files are removed first, so templates that were dropped from the source
                 // do not linger in the CAD folder.
+                if (!Directory.Exists(plotterPath)) Directory.CreateDirectory(plotterPath);
                 var pc5Files = Directory.GetFiles(plotterPath, "YCT_*.pc5");
                 foreach (var file in pc5Files)
                     Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(file);
