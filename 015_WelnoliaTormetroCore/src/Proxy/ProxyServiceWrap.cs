@@ -34,6 +34,7 @@ namespace Welnolia.Tormetro.Core.Proxy
         public const string PublicKey = "<RSAKeyValue><Modulus>ux9rKBM9QdPWDnPAMVl+Fu+MHpjgDwyFCTzL4dJ9uuHT+CiduV+7Sn6/h8TH9pptjHFuEYNWBc1V6KZIprG2WZnziGEEz5sMau4KrP+FyTeTGQxs0v7FaW3BxYn2W+oyPIu0t7QZ/J0uhXSF7gQ4asB2rdQC9MijK9IvANGrV00=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
         private IDataObject service = null;
         private int processId = 0;
+        private Thread connectThread = null;
         private string channelId = "";
 
         public bool Connected => service != null;
@@ -48,7 +49,11 @@ namespace Welnolia.Tormetro.Core.Proxy
         {
             if (!Connected)
             {
-                Connect();
+                if (connectThread == null || !connectThread.IsAlive)
+                {
+                    Connect();
+                }
+                connectThread?.Join();
             }
             if (Connected)
             {
@@ -292,7 +297,7 @@ namespace Welnolia.Tormetro.Core.Proxy
                     CreateNoWindow = true,
                     WindowStyle = ProcessWindowStyle.Hidden
                 });
-                new Thread(obj =>
+                connectThread = new Thread(obj =>
                 {
                     Thread.Sleep(2000);
                     try
@@ -302,7 +307,8 @@ namespace Welnolia.Tormetro.Core.Proxy
                     catch (Exception)
                     {
                     }
-                }).Start(channelId);
+                });
+                connectThread.Start(channelId);
             }
             catch (System.Exception ex)
             {
