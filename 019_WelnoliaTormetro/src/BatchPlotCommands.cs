@@ -511,15 +511,21 @@ namespace Welnolia.Tormetro
                     DwgPrinter dp = new DwgPrinter();
                     // Each preview consumes its arguments. They are cleared straight after, so
                     // repeating YCT_PLYL does nothing until the form raises a new preview.
-                    dp.Preview(_previewRequest, _previewDevice, _styleSheet);
-                    _previewRequest.Clear();
-                    _previewDevice = string.Empty;
-                    _styleSheet = string.Empty;
+                    try
+                    {
+                        dp.Preview(_previewRequest, _previewDevice, _styleSheet);
+                    }
+                    finally
+                    {
+                        _previewRequest.Clear();
+                        _previewDevice = string.Empty;
+                        _styleSheet = string.Empty;
 
-                    // IsPreviewing is reset before the form is shown again, so a later close may
-                    // dispose the form.
-                    _plotForm.IsPreviewing = false;
-                    _plotForm.Show(new WinWrap(Application.MainWindow.Handle));
+                        // IsPreviewing is reset before the form is shown again, so a later close may
+                        // dispose the form.
+                        _plotForm.IsPreviewing = false;
+                        _plotForm.Show(new WinWrap(Application.MainWindow.Handle));
+                    }
                 }
             }
             catch (Exception ex)
