@@ -731,6 +731,7 @@ namespace Welnolia.Tormetro.Operation
                                 // value works on any block reference.
                                 if (br.ExtensionDictionary.IsNull)
                                 {
+                                    br.UpgradeOpen();
                                     br.CreateExtensionDictionary();
                                 }
                                 using (DBDictionary dbDict = trans.GetObject(br.ExtensionDictionary, OpenMode.ForWrite, true, true) as DBDictionary)
