@@ -193,11 +193,10 @@ namespace Welnolia.Tormetro.Operation
                                 return objID;
                         }).Where(id => id != ObjectId.Null).ToArray();
 
-                        // When every handle under one key fails to resolve, the whole call returns
-                        // an empty list at once, including frames already gathered for earlier
-                        // keys; later keys are not read.
+                        // When every handle under one key fails to resolve, that key is skipped;
+                        // frames gathered for other keys are kept and later keys are still read.
                         if (objIds.Length == 0)
-                            return new List<FrameBlock>();
+                            continue;
                     }
 
                     var spaceNamesTemp = new List<string> { kv.Key };
