@@ -134,7 +134,7 @@ namespace Welnolia.Tormetro.Operation
                             table.SetTextStyle(0, 0, tableStyle.TextStyle(RowType.TitleRow));
                             table.SetTextHeight(0, 0, titleTextHeight * scale);
                             table.SetMargin(0, 0, CellMargins.Top | CellMargins.Bottom, vCellMargin * scale);
-                            table.SetMargin(0, 0, CellMargins.Left | CellMargins.Right, vCellMargin * scale);
+                            table.SetMargin(0, 0, CellMargins.Left | CellMargins.Right, hCellMargin * scale);
                             // The title alignment comes from the setting's title location,
                             // resolved against the title row of the style.
                             table.SetAlignment(0, 0, GetCellAlignmentFromLocaltion(catalogSetting.TitleLocation, tableStyle, RowType.TitleRow));
@@ -163,28 +163,28 @@ namespace Welnolia.Tormetro.Operation
                             table.SetTextHeight(1, 0, headerTextHeight * scale);
                             table.SetAlignment(1, 0, GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, tableStyle, RowType.HeaderRow));
                             table.SetMargin(1, 0, CellMargins.Top | CellMargins.Bottom, vCellMargin * scale);
-                            table.SetMargin(1, 0, CellMargins.Left | CellMargins.Right, vCellMargin * scale);
+                            table.SetMargin(1, 0, CellMargins.Left | CellMargins.Right, hCellMargin * scale);
 
                             table.SetTextString(1, 1, Resources.COL_NUMBER);
                             table.SetTextStyle(1, 1, tableStyle.TextStyle(RowType.HeaderRow));
                             table.SetTextHeight(1, 1, headerTextHeight * scale);
                             table.SetAlignment(1, 1, GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, tableStyle, RowType.HeaderRow));
                             table.SetMargin(1, 1, CellMargins.Top | CellMargins.Bottom, vCellMargin * scale);
-                            table.SetMargin(1, 1, CellMargins.Left | CellMargins.Right, vCellMargin * scale);
+                            table.SetMargin(1, 1, CellMargins.Left | CellMargins.Right, hCellMargin * scale);
 
                             table.SetTextString(1, 2, Resources.COL_NAME);
                             table.SetTextStyle(1, 2, tableStyle.TextStyle(RowType.HeaderRow));
                             table.SetTextHeight(1, 2, headerTextHeight * scale);
                             table.SetAlignment(1, 2, GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, tableStyle, RowType.HeaderRow));
                             table.SetMargin(1, 2, CellMargins.Top | CellMargins.Bottom, vCellMargin * scale);
-                            table.SetMargin(1, 2, CellMargins.Left | CellMargins.Right, vCellMargin * scale);
+                            table.SetMargin(1, 2, CellMargins.Left | CellMargins.Right, hCellMargin * scale);
 
                             table.SetTextString(1, 3, Resources.COL_FRAMESIZE);
                             table.SetTextStyle(1, 3, tableStyle.TextStyle(RowType.HeaderRow));
                             table.SetTextHeight(1, 3, headerTextHeight * scale);
                             table.SetAlignment(1, 3, GetCellAlignmentFromLocaltion(catalogSetting.HeaderLocation, tableStyle, RowType.HeaderRow));
                             table.SetMargin(1, 3, CellMargins.Top | CellMargins.Bottom, vCellMargin * scale);
-                            table.SetMargin(1, 3, CellMargins.Left | CellMargins.Right, vCellMargin * scale);
+                            table.SetMargin(1, 3, CellMargins.Left | CellMargins.Right, hCellMargin * scale);
 
                             int row = 0;
                             for (int i = 0; i < frameBlocks.Length; i++)
@@ -207,7 +207,7 @@ namespace Welnolia.Tormetro.Operation
                                 table.SetTextHeight(row, 0, dataTextHeight * scale);
                                 table.SetAlignment(row, 0, GetCellAlignmentFromLocaltion(catalogSetting.NoLocation, tableStyle, RowType.DataRow));
                                 table.SetMargin(row, 0, CellMargins.Top | CellMargins.Bottom, vCellMargin * scale);
-                                table.SetMargin(row, 0, CellMargins.Left | CellMargins.Right, vCellMargin * scale);
+                                table.SetMargin(row, 0, CellMargins.Left | CellMargins.Right, hCellMargin * scale);
 
                                 // A null number, name or size name is written as an empty string,
                                 // so the cell still exists but shows no text.
@@ -216,21 +216,21 @@ namespace Welnolia.Tormetro.Operation
                                 table.SetTextHeight(row, 1, dataTextHeight * scale);
                                 table.SetAlignment(row, 1, GetCellAlignmentFromLocaltion(catalogSetting.NumberLocation, tableStyle, RowType.DataRow));
                                 table.SetMargin(row, 1, CellMargins.Top | CellMargins.Bottom, vCellMargin * scale);
-                                table.SetMargin(row, 1, CellMargins.Left | CellMargins.Right, vCellMargin * scale);
+                                table.SetMargin(row, 1, CellMargins.Left | CellMargins.Right, hCellMargin * scale);
 
                                 table.SetTextString(row, 2, frameBlocks[i].Name == null ? string.Empty : frameBlocks[i].Name);
                                 table.SetTextStyle(row, 2, tableStyle.TextStyle(RowType.DataRow));
                                 table.SetTextHeight(row, 2, dataTextHeight * scale);
                                 table.SetAlignment(row, 2, GetCellAlignmentFromLocaltion(catalogSetting.NameLocation, tableStyle, RowType.DataRow));
                                 table.SetMargin(row, 2, CellMargins.Top | CellMargins.Bottom, vCellMargin * scale);
-                                table.SetMargin(row, 2, CellMargins.Left | CellMargins.Right, vCellMargin * scale);
+                                table.SetMargin(row, 2, CellMargins.Left | CellMargins.Right, hCellMargin * scale);
 
                                 table.SetTextString(row, 3, frameBlocks[i].SizeName == null ? string.Empty : frameBlocks[i].SizeName);
                                 table.SetTextStyle(row, 3, tableStyle.TextStyle(RowType.DataRow));
                                 table.SetTextHeight(row, 3, dataTextHeight * scale);
                                 table.SetAlignment(row, 3, GetCellAlignmentFromLocaltion(catalogSetting.FrameLocation, tableStyle, RowType.DataRow));
                                 table.SetMargin(row, 3, CellMargins.Top | CellMargins.Bottom, vCellMargin * scale);
-                                table.SetMargin(row, 3, CellMargins.Left | CellMargins.Right, vCellMargin * scale);
+                                table.SetMargin(row, 3, CellMargins.Left | CellMargins.Right, hCellMargin * scale);
                             }
 
                             // The layout is generated after all cells are filled and before the
@@ -371,11 +371,11 @@ namespace Welnolia.Tormetro.Operation
                         {
                             using (BlockTable blockTable = transaction.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable)
                             {
-                                foreach (ObjectId objId in blockTable)
+                                foreach (ObjectId objId in (BlockTableRecord)transaction.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForRead))
                                 {
                                     using (BlockReference bkr = transaction.GetObject(objId, OpenMode.ForRead) as BlockReference)
                                     {
-                                        if (bkr.Visible)
+                                        if (bkr != null && bkr.Visible)
                                         {
                                             // Tags from each visible entry are added in turn, and
                                             // repeats are removed at the end.
