@@ -276,8 +276,8 @@ namespace Welnolia.Tormetro.Operation
                                         // Size comes from the unnested extents scaled by this
                                         // block reference. Sizes of zero or less are dropped
                                         // below.
-                                        double height = Math.Abs(exts.Value.MaxPoint.Y - exts.Value.MinPoint.Y) * blockRef.ScaleFactors.X;
-                                        double width = Math.Abs(exts.Value.MaxPoint.X - exts.Value.MinPoint.X) * blockRef.ScaleFactors.Y;
+                                        double height = Math.Abs(exts.Value.MaxPoint.Y - exts.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
+                                        double width = Math.Abs(exts.Value.MaxPoint.X - exts.Value.MinPoint.X) * blockRef.ScaleFactors.X;
                                         if (height > 0 && width > 0)
                                         {
                                             var textData = new TextData
