@@ -810,9 +810,9 @@ namespace Welnolia.Tormetro.Operation
             //Scale after that rotate
             var scaleFactors = blockRef.ScaleFactors;
             var positionVector = GeometryConverter.ToYCTPoint(blockRef.Position);
-            // The insertion point is scaled by the block's own scale factors, which only holds
-            // when those factors are 1.
-            var posVector = new Point3D(positionVector.X * scaleFactors.X, positionVector.Y * scaleFactors.Y, positionVector.Z * scaleFactors.Z);
+            // The insertion point is already in the owner's coordinates, so it is not scaled by
+            // the block's own scale factors.
+            var posVector = new Point3D(positionVector.X, positionVector.Y, positionVector.Z);
             var rotation = blockRef.GetYCTRotation();
             var compoundObjectTransform = ((Entity)blockRef).CompoundObjectTransform;
             // A non-zero translation from the compound transform replaces the insertion point when
