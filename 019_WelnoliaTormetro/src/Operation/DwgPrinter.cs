@@ -128,8 +128,8 @@ namespace Welnolia.Tormetro.Operation
 
         /// <summary>
         /// Used only when the UCS is not WCS. Wblock writes the entities in their stored
-        /// coordinates, and applying the source UCS matrix maps the split file so it matches what
-        /// was seen in the UCS. A missing or empty file is treated as a failure.
+        /// coordinates, and applying the inverse of the source UCS matrix maps the split file so it
+        /// matches what was seen in the UCS. A missing or empty file is treated as a failure.
         /// </summary>
         static void WriteSplitDwgInWcs(Database source, ObjectIdCollection ids, Matrix3d sourceUcs, string path)
         {
@@ -141,7 +141,7 @@ namespace Welnolia.Tormetro.Operation
                     BlockTableRecord model = (BlockTableRecord)tr.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForRead);
                     foreach (ObjectId entityId in model)
                     {
-                        ((Entity)tr.GetObject(entityId, OpenMode.ForWrite)).TransformBy(sourceUcs);
+                        ((Entity)tr.GetObject(entityId, OpenMode.ForWrite)).TransformBy(sourceUcs.Inverse());
                     }
                     tr.Commit();
                 }
@@ -2737,9 +2737,9 @@ namespace Welnolia.Tormetro.Operation
         }
         #endregion
         /// <summary>
-        /// Runs one document and one sheet through the engine. The return value is always Normal,
-        /// so the preview navigation statuses are never set here. The outPath sent to the engine is
-        /// the path plus the extension.
+        /// Runs one document and one sheet through the engine. In preview, the status returned by
+        /// the preview page is passed back; otherwise the result is Normal. The outPath sent to the
+        /// engine is the path plus the extension.
         /// </summary>
         private PreviewEndPlotStatus DoPlot(int index, PlotRequest request, string outPath, PlotEngine acPlEng, PlotProgressDialog acPlProgDlg, string docName, string extention, bool preview)
         {
@@ -2751,6 +2751,7 @@ namespace Welnolia.Tormetro.Operation
             {
                 throw new System.IO.IOException("文件被占用");
             }
+            PreviewEndPlotStatus status = PreviewEndPlotStatus.Normal;
             using (PlotInfo plotInfo = new PlotInfo())
             {
                 plotInfo.Layout = (request.Layout as Layout).ObjectId;
@@ -2777,12 +2778,31 @@ namespace Welnolia.Tormetro.Operation
                             acPlEng.BeginDocument(plotInfo, docName, null, 1, !preview, outPath + extention);
                             try
                             {
-                                acPlEng.BeginGenerateGraphics(null);
+                                acPlEng.BeginPage(acPlPageInfo, plotInfo, true, null);
+                                try
+                                {
+                                    acPlEng.BeginGenerateGraphics(null);
 
+                                }
+                                finally
+                                {
+                                    acPlEng.EndGenerateGraphics(null);
+                                }
                             }
                             finally
                             {
-                                acPlEng.EndGenerateGraphics(null);
+                                if (preview)
+                                {
+                                    using (PreviewEndPlotInfo previewEndInfo = new PreviewEndPlotInfo())
+                                    {
+                                        acPlEng.EndPage(previewEndInfo);
+                                        status = previewEndInfo.Status;
+                                    }
+                                }
+                                else
+                                {
+                                    acPlEng.EndPage(null);
+                                }
                             }
                         }
                         finally
@@ -2797,7 +2817,7 @@ namespace Welnolia.Tormetro.Operation
                     acPlProgDlg.SheetProgressPos = 0;
                 }
             }
-            return PreviewEndPlotStatus.Normal;
+            return status;
         }
 
         #region 恢复尝试代码
