@@ -376,6 +376,8 @@ namespace Welnolia.Tormetro
             }
         }
 
+        private static Assembly _interopAssembly;
+
         private Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
             try
@@ -384,10 +386,13 @@ namespace Welnolia.Tormetro
                 // other name returns null so normal probing goes on.
                 if (args.Name.StartsWith("GrxCAD.Interop, ", StringComparison.OrdinalIgnoreCase))
                 {
+                    if (_interopAssembly != null)
+                        return _interopAssembly;
                     Logger.Default.InfoFormat("加载自带GrxCAD.Interop.dll");
                     using (BinaryReader reader = new BinaryReader(Assembly.GetExecutingAssembly().GetManifestResourceStream("Welnolia.Tormetro.COM.GrxCAD.Interop.dll")))
                     {
-                        return Assembly.Load(reader.ReadBytes((int)reader.BaseStream.Length));
+                        Interlocked.CompareExchange(ref _interopAssembly, Assembly.Load(reader.ReadBytes((int)reader.BaseStream.Length)), null);
+                        return _interopAssembly;
                     }
                 }
             }
