@@ -125,10 +125,11 @@ namespace Welnolia.Tormetro.Operation
                                     throw new ArgumentException("The object is not BlockReference.");
                                 }
 
-                                // The block reference is open only for read here; creating the
-                                // extension dictionary still goes through the open transaction.
+                                // The block reference is opened for read and upgraded to write
+                                // only when the extension dictionary has to be created.
                                 if (blkRef.ExtensionDictionary.IsNull)
                                 {
+                                    blkRef.UpgradeOpen();
                                     blkRef.CreateExtensionDictionary();
                                 }
 
@@ -375,11 +376,11 @@ namespace Welnolia.Tormetro.Operation
                             .Where(id => id != ObjectId.Null)
                             .ToArray();
 
-                        // If any one space has no live objects left, the whole call returns an
-                        // empty list, discarding frames already found for earlier spaces.
+                        // A space with no live objects left is skipped, keeping frames found for
+                        // the other spaces.
                         if (ids.Length == 0)
                         {
-                            return new List<FrameBlock>();
+                            continue;
                         }
                     }
 
@@ -435,11 +436,12 @@ namespace Welnolia.Tormetro.Operation
 
                 Editor editor = document.Editor;
 
-                // The filter keeps only visible block inserts on the layer named tormetro.
+                // The filter keeps only visible block inserts, on the layer named tormetro when the
+                // fixed-layer setting is on, or on any layer otherwise.
                 SelectionFilter selectionFilter = new SelectionFilter(new TypedValue[]
                 {
                     new TypedValue((int)DxfCode.Start, "INSERT"),
-                    new TypedValue((int)DxfCode.LayerName, "tormetro"),
+                    new TypedValue((int)DxfCode.LayerName, YCTSettings.Instance.FixedFrameLayer ? "tormetro" : "*"),
                     new TypedValue((int)DxfCode.Visible, 0)
                 });
 
