@@ -446,11 +446,21 @@ namespace Welnolia.Tormetro.Operation
                             {
                                 foreach (var item in blkTbl)
                                 {
-                                    using (BlockReference blkRef = tr.GetObject(item, OpenMode.ForRead, true, true) as BlockReference)
+                                    using (var btr = tr.GetObject(item, OpenMode.ForRead, true, true) as BlockTableRecord)
                                     {
-                                        if (blkRef.Visible)
+                                        if (btr == null)
                                         {
-                                            attTagList.AddRange(GetAttTags(blkRef, tr));
+                                            continue;
+                                        }
+                                        foreach (ObjectId entId in btr)
+                                        {
+                                            using (BlockReference blkRef = tr.GetObject(entId, OpenMode.ForRead, true, true) as BlockReference)
+                                            {
+                                                if (blkRef != null && blkRef.Visible)
+                                                {
+                                                    attTagList.AddRange(GetAttTags(blkRef, tr));
+                                                }
+                                            }
                                         }
                                     }
                                 }
