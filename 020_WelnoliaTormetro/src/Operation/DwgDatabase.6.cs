@@ -83,7 +83,7 @@ namespace Welnolia.Tormetro.Operation
                 using (doc.LockDocument())
                 using (var tr = doc.Database.TransactionManager.StartTransaction())
                 {
-                    var layoutBlock = (BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForRead);
+                    var layoutBlock = (BlockTableRecord)tr.GetObject(doc.Database.PaperSpaceId, OpenMode.ForRead);
                     if (!layoutBlock.IsLayout || layoutBlock.Name == BlockTableRecord.ModelSpace) { return texts; }
                     var views = new List<ViewportTextRead>();
                     foreach (ObjectId id in layoutBlock)
