@@ -17,6 +17,9 @@ namespace Welnolia.Tormetro.Operation
 
         public Autodesk.AutoCAD.DatabaseServices.Entity Rect => this.Entity;
 
+        // The start corner in world coordinates.
+        protected virtual Autodesk.AutoCAD.Geometry.Point3d StartPoint => this._initPos;
+
         /// <summary>
         /// The rectangle passed to the base class becomes the jig's Entity and is reused on every
         /// update instead of being recreated.
@@ -39,9 +42,9 @@ namespace Welnolia.Tormetro.Operation
         protected override SamplerStatus Sampler(JigPrompts prompts)
         {
             var options = new JigPromptPointOptions("\n");
-            // Vertex 0 serves as the rubber-band base point, so the preview line starts at the
-            // rectangle's first corner.
-            options.BasePoint = (this.Entity as Polyline).GetPoint3dAt(0);
+            // The start corner serves as the rubber-band base point, so the preview line starts at the
+            // rectangle's starting corner.
+            options.BasePoint = this.StartPoint;
             options.UseBasePoint = true;
             options.UserInputControls = UserInputControls.NullResponseAccepted | UserInputControls.Accept3dCoordinates | UserInputControls.GovernedByOrthoMode | UserInputControls.UseBasePointElevation
                 | UserInputControls.GovernedByUCSDetect | UserInputControls.AnyBlankTerminatesInput | UserInputControls.InitialBlankTerminatesInput;

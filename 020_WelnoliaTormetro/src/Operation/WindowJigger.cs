@@ -19,6 +19,9 @@ namespace Welnolia.Tormetro.Operation {
         public WindowJigger(Point3d leftBottom, double width, double height) : base(leftBottom, width, height) {
         }
 
+        // When frame-aligned, _initPos is local, so the start corner is taken back to world.
+        protected override Point3d StartPoint => _initPos.TransformBy(_localToWorld);
+
         /// <summary>
         /// 在图框自身坐标系中拖拽矩形；坐标系不会参与图框平移、旋转和缩放。
         /// </summary>
