@@ -428,6 +428,16 @@ namespace Welnolia.Tormetro.Operation
         {
             ret = false;
             List<ObjectId> displayTitleBlocks = new List<ObjectId>();
+            // Block definitions still used by a reference that stays selected keep their outlines.
+            HashSet<ObjectId> keptBlocks = new HashSet<ObjectId>(ObjectIdComparer.Instance);
+            foreach (var keptId in _selectedIDs)
+            {
+                if (unSelected.Contains(keptId)) continue;
+                using (var keptRef = trans.GetObject(keptId, OpenMode.ForRead, true, true) as BlockReference)
+                {
+                    if (keptRef != null) keptBlocks.Add(keptRef.BlockTableRecord);
+                }
+            }
             foreach (var id in unSelected)
             {
                 BlockReference br = null;
@@ -436,7 +446,8 @@ namespace Welnolia.Tormetro.Operation
                     br = trans.GetObject(id, OpenMode.ForRead, true, true) as BlockReference;
                     if (br != null)
                     {
-                        if (!br.IsErased && br.Visible && "tormetro".Equals(br.Layer, StringComparison.OrdinalIgnoreCase))
+                        if (!br.IsErased && br.Visible && "tormetro".Equals(br.Layer, StringComparison.OrdinalIgnoreCase)
+                            && !keptBlocks.Contains(br.BlockTableRecord))
                         {
                             br = trans.GetObject(id, OpenMode.ForWrite, true, true) as BlockReference;
                             if (br == null || !br.IsWriteEnabled)
