@@ -360,11 +360,11 @@ namespace Welnolia.Tormetro.Operation
                         {
                             using (var bt = ts.GetObject(db.BlockTableId, gsDb.OpenMode.ForRead) as gsDb.BlockTable)
                             {
-                                foreach (var oid in bt)
+                                foreach (var oid in (gsDb.BlockTableRecord)ts.GetObject(bt[gsDb.BlockTableRecord.ModelSpace], gsDb.OpenMode.ForRead))
                                 {
                                     using (var br = ts.GetObject(oid, gsDb.OpenMode.ForRead) as gsDb.BlockReference)
                                     {
-                                        if (br.Visible)
+                                        if (br != null && br.Visible)
                                         {
                                             // A tag appears once in the result even when several
                                             // blocks share it, because Distinct runs at return
