@@ -339,11 +339,11 @@ namespace Welnolia.Tormetro.Operation
 							{
 								// Extents are read lazily, only when some parent actually has an
 								// enabled spatial clip. A candidate whose extents cannot be read
-								// is an error here, not treated as visible.
+								// is treated as visible, as on the unclipped path.
 								original = original ?? entity.TryGetExtent(tran);
 								if (original == null)
 								{
-									throw new InvalidOperationException("无法取得裁剪候选的范围。");
+									return true;
 								}
 								Extents3d visible = original.Value;
 								visible.TransformBy(transform);
