@@ -206,10 +206,30 @@ namespace Welnolia.Tormetro.Operation
             // A crossing window also picks texts that only partly overlap the frame area. Only
             // TEXT and MTEXT entities pass the filter. Any other status, such as nothing selected,
             // leaves the text list empty.
-            PromptSelectionResult result = ed.SelectCrossingWindow(
-                frameBlock.LeftBottom().ToACPoint(),
-                frameBlock.RightTop().ToACPoint(),
-                filter);
+            // Selection only sees what is on screen, so the view is moved to the frame area for
+            // the selection and put back afterwards.
+            Point3d leftBottom = frameBlock.LeftBottom().ToACPoint();
+            Point3d rightTop = frameBlock.RightTop().ToACPoint();
+            PromptSelectionResult result;
+            using (ViewTableRecord savedView = ed.GetCurrentView())
+            using (ViewTableRecord frameView = ed.GetCurrentView())
+            {
+                frameView.ViewDirection = Vector3d.ZAxis;
+                frameView.Target = Point3d.Origin;
+                frameView.ViewTwist = 0.0;
+                frameView.CenterPoint = new Point2d((leftBottom.X + rightTop.X) / 2, (leftBottom.Y + rightTop.Y) / 2);
+                frameView.Width = Math.Abs(rightTop.X - leftBottom.X);
+                frameView.Height = Math.Abs(rightTop.Y - leftBottom.Y);
+                ed.SetCurrentView(frameView);
+                try
+                {
+                    result = ed.SelectCrossingWindow(leftBottom, rightTop, filter);
+                }
+                finally
+                {
+                    ed.SetCurrentView(savedView);
+                }
+            }
 
             if (result.Status == PromptStatus.OK)
             {
