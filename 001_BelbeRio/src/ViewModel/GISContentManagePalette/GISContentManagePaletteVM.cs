@@ -91,6 +91,11 @@ namespace BelbeRio.ViewModel.GISContentManagePalette
 
             // The root is read again on each refresh because the drawing may have changed since
             // the last one.
+            if (Application.DocumentManager.MdiActiveDocument == null)
+            {
+                ImportedLayerList.Clear();
+                return;
+            }
             Database db = Application.DocumentManager.MdiActiveDocument.Database;
             GISMapRootId = GISLayerManager.getRootGISLayerId(db, GISLayerType.MapLayer);
             if (GISMapRootId.IsNull)
