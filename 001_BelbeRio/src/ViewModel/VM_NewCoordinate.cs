@@ -111,7 +111,7 @@ namespace BelbeRio.ViewModel
                     double dblTmp;
                     // Takes the number from text like UNIT["Degree",0.0174532925199433]. A value
                     // that does not parse sets the factor to 0.
-                    double.TryParse(info.wkt.Replace("UNIT[\"" + value + "\",", "").Replace("]", ""), out dblTmp);
+                    double.TryParse(info.wkt.Replace("UNIT[\"" + value + "\",", "").Replace("]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out dblTmp);
                     RadianPerUnit = dblTmp;
                 }
             }
@@ -142,7 +142,7 @@ namespace BelbeRio.ViewModel
                     double dblTmp;
                     // Reads the longitude from PRIMEM["name",value] in the same way; a parse
                     // failure gives 0.
-                    double.TryParse(info.wkt.Replace("PRIMEM[\"" + value + "\",", "").Replace("]", ""), out dblTmp);
+                    double.TryParse(info.wkt.Replace("PRIMEM[\"" + value + "\",", "").Replace("]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out dblTmp);
                     PositiveLongitude = dblTmp;
                 }
             }
@@ -177,9 +177,9 @@ namespace BelbeRio.ViewModel
                     if (tempArray.Length < 3) return;
                     SpheroId = tempArray[0].Replace("SPHEROID[\"", "").Replace("\"", "");
                     double tempDouble;
-                    double.TryParse(tempArray[1], out tempDouble);
+                    double.TryParse(tempArray[1], NumberStyles.Float, CultureInfo.InvariantCulture, out tempDouble);
                     LongHalfAxis = tempDouble;
-                    double.TryParse(tempArray[2], out tempDouble);
+                    double.TryParse(tempArray[2], NumberStyles.Float, CultureInfo.InvariantCulture, out tempDouble);
                     Oblateness = tempDouble;
                     // The value held here is inverse flattening, so b = a(1 - 1/invf); for 6378137
                     // and 298.257223563 that gives about 6356752.3. A value near zero is read as a
@@ -249,8 +249,8 @@ namespace BelbeRio.ViewModel
                 if (info != null)
                 {
                     double dblTmp;
-                    double.TryParse(info.wkt.Replace("UNIT[\"" + value + "\",", "").Replace("]", ""), out dblTmp);
-                    MeterPerUnit = dblTmp;
+                    if (double.TryParse(info.wkt.Replace("UNIT[\"" + value + "\",", "").Replace("]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out dblTmp))
+                        MeterPerUnit = dblTmp;
                 }
                 RaisePropertyChanged("LinerUnit");
             }
