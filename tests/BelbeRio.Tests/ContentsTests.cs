@@ -79,5 +79,20 @@ namespace BelbeRio.Tests
                 EvnoTec.ZaldeLix.ApplicationServices.Core.Application.DocumentManager.Close(other);
             }
         }
+
+        [Fact]
+        public void ReactorStartsWithNoDrawingOpen()
+        {
+            EvnoTec.ZaldeLix.ApplicationServices.Core.Application.DocumentManager.Close(Doc);
+            try
+            {
+                Commands.InitPaletteRector();
+                Assert.Empty(GISContentManagePaletteVM.Instance.ImportedLayerList);
+            }
+            finally
+            {
+                Commands.UnInitPaletteRector();
+            }
+        }
     }
 }

@@ -61,5 +61,13 @@ namespace BelbeRio.Tests
 
             Assert.Empty(service.Layers);
         }
+
+        [Fact]
+        public void ServerNodeOfAWmsServiceHasNoLayerUid()
+        {
+            var server = new GISMapLayerModel { DataType = GISMapLayerModelType.Server, MapType = MapLayerType.WMS, ServiceInfo = new GISMapCustomServiceInfo() };
+
+            Assert.True(string.IsNullOrEmpty(server.UID));
+        }
     }
 }
