@@ -25,5 +25,11 @@ namespace EvnoTec.Tests
             FindUtil.FindTextFromTitle("Layer properties", some);
             Assert.Equal(FindResultData.KindofMatchType.NoMatch, some.MatchType);
         }
+
+        [Fact]
+        public void KeywordMatchesAWholeWordAfterAHitInsideAWord()
+        {
+            Assert.True(FindUtil.FindKeywordExists("Relayer layer", "layer"));
+        }
     }
 }

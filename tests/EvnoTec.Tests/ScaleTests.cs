@@ -25,6 +25,12 @@ namespace EvnoTec.Tests
         }
 
         [Fact]
+        public void EqualFactorsAreEqualAsObjects()
+        {
+            Assert.True(new ScaleFactor(1.5).Equals((object)new ScaleFactor(1.5)));
+        }
+
+        [Fact]
         public void TwoAxisDpiReducesOnlyWhenAxesAgree()
         {
             Assert.Equal(96.05, (double)new DpiValue2D(96, 96.1).ToDpiValue(), 6);
