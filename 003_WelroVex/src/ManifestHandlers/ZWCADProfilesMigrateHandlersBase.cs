@@ -572,6 +572,7 @@ namespace WelroVex.ManifestHandlers
             // The spell folder under the install path is copied every time this handler runs,
             // whatever path the element holds.
             DCTCUSTSpellPathHandler(ctx);
+            elm.Value = MigrateFileUtility.GetMigrateFileFullPath(ctx, elm.Value, FromVersion);
             string toPath = MigrateFileUtility.GetCorrespondingFilePathOfCurrentVer(ctx, elm.Value, FromVersion, CurrentVersion);
             if (string.IsNullOrEmpty(toPath))
                 return;
