@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using WelroVex;
 using Xunit;
 using ZwXML;
@@ -25,6 +26,35 @@ namespace Migrator.Tests
 
             Assert.Equal(when, LORVATECTimeStampHelper.RemoveTimeStampAndWriteTo(stamped, back));
             Assert.Equal(zip, back.ToArray());
+        }
+
+        [Fact]
+        public void AFileIsPackedUnderAnEntryNameOtherThanItsPath()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "oem");
+            var bytes = new MemoryStream();
+            using (var zip = new ZipArchive(bytes, ZipArchiveMode.Create, true))
+                new DirectBinaryFileZipCompresser(zip, @"OEMData\oem.zip", file, 0).Compress();
+            File.Delete(file);
+
+            using (var zip = new ZipArchive(bytes))
+            using (var r = new StreamReader(zip.GetEntry(@"OEMData\oem.zip").Open()))
+                Assert.Equal("oem", r.ReadToEnd());
+        }
+
+        [Fact]
+        public void ALogWithoutFaultsSaysTheJobSucceeded()
+        {
+            new MigResourceUtil("en-US");
+            string log = Path.GetTempFileName();
+            using (var reporter = new ZwMigrateReporter())
+                reporter.Flush(log);
+
+            string text = File.ReadAllText(log);
+            File.Delete(log);
+            Assert.Contains("LogSuccessResult", text);
+            Assert.DoesNotContain("LogFailResult", text);
         }
 
         [Fact]

@@ -61,6 +61,30 @@ namespace Migrator.Tests
         }
 
         [Fact]
+        public void SilentExportPacksTheFontsOfTheSearchPathAndTakesABareFileName()
+        {
+            Directory.CreateDirectory(Path.Combine(m_fx.Roaming, "Fonts"));
+            File.WriteAllText(Path.Combine(m_fx.Roaming, "Fonts", "Mine.shx"), "shape");
+            using (RegistryKey config = m_fx.ProfileConfig())
+                config.SetValue("ZWCADSEARCHPATH", @"%roamablerootfolder%\Fonts");
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(m_fx.Work);
+            try
+            {
+                Assert.True(m_fx.StartSilently(AppOperation.SilentExport, "settings.zip"));
+                ZwMigratorApp.GetMigApp().RunSilently();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
+
+            byte[] bytes = File.ReadAllBytes(Pack);
+            using (var zip = new ZipArchive(new MemoryStream(bytes, 0, bytes.Length - 16)))
+                Assert.Contains(zip.Entries, e => e.FullName.EndsWith("Mine.shx"));
+        }
+
+        [Fact]
         public void SilentImportRefusesAPackOfAnotherLanguage()
         {
             Run(AppOperation.SilentExport);
