@@ -20,8 +20,7 @@ namespace Welnolia.Tormetro.Core.Install
             bool rslt = false;
             foreach (string item in GetPlugins())
             {
-                // The result is true if at least one plugin file registered. Install returns true
-                // once the checks pass, even if every registry write below failed silently.
+                // The result is true if at least one plugin file registered.
                 rslt |= Install(item, string.Empty, true);
             }
             // The trusted-path config is added once here, because each Install call above passes
@@ -121,6 +120,7 @@ namespace Welnolia.Tormetro.Core.Install
                         regKey.SetValue("LOADCTRLS", 2, RegistryValueKind.DWord);
                         regKey.Flush();
                         regKey.Close();
+                        installSuccessed = true;
                         // Each Applications key returned by GetApplocationKey is owned and closed
                         // here by the caller.
                         key.Flush();
@@ -137,7 +137,7 @@ namespace Welnolia.Tormetro.Core.Install
             if (!installAll)
                 AddConfig(Application.StartupPath);
 
-            return true;
+            return installSuccessed;
         }
 
         /// <summary>
