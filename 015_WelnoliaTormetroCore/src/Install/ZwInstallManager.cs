@@ -1221,41 +1221,35 @@ namespace Welnolia.Tormetro.Core.Install
 
             subKey = string.Format(@"{0}\{1}", subKey, rVersion);
 
-            var rootKey = Registry.LocalMachine;
-            // The machine-wide key wins; the current-user key is read only when the machine-wide
-            // one is missing.
-            var globalApp = rootKey.OpenSubKey(subKey, RegistryKeyPermissionCheck.ReadSubTree);
-            if (globalApp == null)
+            // The machine-wide key is searched first, then the current-user key.
+            foreach (var rootKey in new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser })
             {
-                //当前用户
-                rootKey = Registry.CurrentUser;
-                globalApp = rootKey.OpenSubKey(subKey, RegistryKeyPermissionCheck.ReadSubTree);
-            }
-
-            if (globalApp == null)
-            {
-                return null;
-            }
-
-            foreach (string allUser in globalApp.GetSubKeyNames())
-            {
-                RegistryKey appKey = globalApp.OpenSubKey(
-                        string.Format(@"{0}\Applications\{1}", allUser, CNS_PluginName));
-                if (appKey != null)
+                var globalApp = rootKey.OpenSubKey(subKey, RegistryKeyPermissionCheck.ReadSubTree);
+                if (globalApp == null)
                 {
-                    PluginInstallInfo plugin = new PluginInstallInfo();
-                    plugin.DESCRIPTION = appKey.GetValue("DESCRIPTION")?.ToString();
-                    plugin.LOADCTRLS = appKey.GetValue("LOADCTRLS")?.ToString();
-                    plugin.LOADER = appKey.GetValue("LOADER")?.ToString();
-                    plugin.MANAGED = appKey.GetValue("MANAGED")?.ToString();
-                    plugin.Version = GetPluginVersion(plugin.LOADER);
+                    continue;
+                }
 
-                    // A registration without a version, such as one whose LOADER file is gone, is
-                    // skipped, and the next language key is tried.
-                    if (plugin.LOADCTRLS != null &&
-                        plugin.LOADER != null && plugin.Version != null)
+                foreach (string allUser in globalApp.GetSubKeyNames())
+                {
+                    RegistryKey appKey = globalApp.OpenSubKey(
+                            string.Format(@"{0}\Applications\{1}", allUser, CNS_PluginName));
+                    if (appKey != null)
                     {
-                        return plugin;
+                        PluginInstallInfo plugin = new PluginInstallInfo();
+                        plugin.DESCRIPTION = appKey.GetValue("DESCRIPTION")?.ToString();
+                        plugin.LOADCTRLS = appKey.GetValue("LOADCTRLS")?.ToString();
+                        plugin.LOADER = appKey.GetValue("LOADER")?.ToString();
+                        plugin.MANAGED = appKey.GetValue("MANAGED")?.ToString();
+                        plugin.Version = GetPluginVersion(plugin.LOADER);
+
+                        // A registration without a version, such as one whose LOADER file is gone, is
+                        // skipped, and the next language key is tried.
+                        if (plugin.LOADCTRLS != null &&
+                            plugin.LOADER != null && plugin.Version != null)
+                        {
+                            return plugin;
+                        }
                     }
                 }
             }
