@@ -1290,33 +1290,36 @@ namespace Welnolia.Tormetro.Core.Install
                 cadKey = @"SOFTWARE\Wow6432Node\Autodesk\AutoCAD";
             }
             cadKey = $@"{cadKey}\{rVersion}";
-            // Only HKLM is read here, so a plugin registered only under HKCU is not reported.
-            RegistryKey verKey = Registry.LocalMachine.OpenSubKey(cadKey, RegistryKeyPermissionCheck.ReadSubTree);
-            if (verKey == null)
+            // HKLM is searched first, then HKCU.
+            foreach (var rootKey in new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser })
             {
-                return null;
-            }
-            string[] productKeyNames = verKey.GetSubKeyNames();
-            foreach (var productKey in productKeyNames)
-            {
-                if (!string.IsNullOrEmpty(productKey) && productKey.StartsWith(@"ACAD-", StringComparison.OrdinalIgnoreCase))
+                RegistryKey verKey = rootKey.OpenSubKey(cadKey, RegistryKeyPermissionCheck.ReadSubTree);
+                if (verKey == null)
                 {
-                    RegistryKey subKey = verKey.OpenSubKey($@"{productKey}\Applications\{CNS_PluginName}");
-                    if (subKey == null)
-                        continue;
-                    PluginInstallInfo plugin = new PluginInstallInfo();
-                    plugin.DESCRIPTION = subKey.GetValue("DESCRIPTION")?.ToString();
-                    plugin.LOADCTRLS = subKey.GetValue("LOADCTRLS")?.ToString();
-                    plugin.LOADER = subKey.GetValue("LOADER")?.ToString();
-                    plugin.MANAGED = subKey.GetValue("MANAGED")?.ToString();
-                    plugin.Version = GetPluginVersion(plugin.LOADER);
-                    // An entry is skipped if it lacks LOADCTRLS or LOADER, or if its DLL has no
-                    // readable version. The next ACAD- product is then tried.
-                    if (plugin.LOADCTRLS == null
-                        || plugin.LOADER == null
-                        || plugin.Version == null)
-                        continue;
-                    return plugin;
+                    continue;
+                }
+                string[] productKeyNames = verKey.GetSubKeyNames();
+                foreach (var productKey in productKeyNames)
+                {
+                    if (!string.IsNullOrEmpty(productKey) && productKey.StartsWith(@"ACAD-", StringComparison.OrdinalIgnoreCase))
+                    {
+                        RegistryKey subKey = verKey.OpenSubKey($@"{productKey}\Applications\{CNS_PluginName}");
+                        if (subKey == null)
+                            continue;
+                        PluginInstallInfo plugin = new PluginInstallInfo();
+                        plugin.DESCRIPTION = subKey.GetValue("DESCRIPTION")?.ToString();
+                        plugin.LOADCTRLS = subKey.GetValue("LOADCTRLS")?.ToString();
+                        plugin.LOADER = subKey.GetValue("LOADER")?.ToString();
+                        plugin.MANAGED = subKey.GetValue("MANAGED")?.ToString();
+                        plugin.Version = GetPluginVersion(plugin.LOADER);
+                        // An entry is skipped if it lacks LOADCTRLS or LOADER, or if its DLL has no
+                        // readable version. The next ACAD- product is then tried.
+                        if (plugin.LOADCTRLS == null
+                            || plugin.LOADER == null
+                            || plugin.Version == null)
+                            continue;
+                        return plugin;
+                    }
                 }
             }
             return null;
