@@ -105,5 +105,22 @@ namespace Core.Tests
                 settings.Tianzhengyuanquanzi = old;
             }
         }
+
+        [Fact]
+        public void PairedSubscriptAndSuperscriptCodesAreReplaced()
+        {
+            var settings = YCTSettings.Instance;
+            bool old = settings.Tianzhengyuanquanzi;
+            try
+            {
+                settings.Tianzhengyuanquanzi = true;
+                var text = new TextData { Text = "H^L2^LO m^U2^U", Position = new Welnolia.Tormetro.Core.Geometry.Point3D(0, 0, 0), Height = 3 };
+                Assert.Equal("H₂O m²", TextDataHelper.ConvertToOneString(new[] { text }, Rotation.Rotation0));
+            }
+            finally
+            {
+                settings.Tianzhengyuanquanzi = old;
+            }
+        }
     }
 }

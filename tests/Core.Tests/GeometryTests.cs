@@ -15,5 +15,14 @@ namespace Core.Tests
             Assert.True(outer.Contains(inner));
             Assert.False(inner.Contains(outer));
         }
+
+        [Fact]
+        public void ASquareGivesOneFrameFromEveryStartingCorner()
+        {
+            var p = new[] { new Point3D(0, 0, 0), new Point3D(10, 0, 0), new Point3D(10, 10, 0), new Point3D(0, 10, 0) };
+            Assert.True(FrameGeometry.TryFromRectangle(p, out var first));
+            Assert.True(FrameGeometry.TryFromRectangle(new[] { p[1], p[2], p[3], p[0] }, out var second));
+            Assert.Equal(first.Corners, second.Corners);
+        }
     }
 }
