@@ -327,6 +327,7 @@ namespace Welnolia.Tormetro.Views.Window
                 {
                     frameBlocks[i].FileName = this.GetFileName(frameBlocks[i], frameBlocks.Count);
                     SetFileNameInFrameExData(frameBlocks[i], string.Empty, isNewSpace);
+                    frameBlocks[i].IsCustomFileName = false;
                 }
                 else
                 {
