@@ -46,8 +46,8 @@ namespace Welnolia.Tormetro.Views.Window
                         // Per-file counters exist only in batch mode (_printPath). SuccessCount
                         // plus FailCount drives the file progress bar further down.
                         _currentPrintFile.SuccessCount++;
-                        labFilePrint.Text = string.Format("{0} {1}", arg.Block.FileName, (mess));
-                        AddPrintLog(string.Format("{0}，空间：{1}，图：{2} {3}", _currentPrintFile.FileName, arg.Block.Space, arg.Block.FileName, (mess)), string.IsNullOrEmpty(arg.RotationFallbackReason) ? Color.DarkGreen : Color.DarkOrange);
+                        labFilePrint.Text = string.Format("{0} {1}", arg.Block?.FileName, (mess));
+                        AddPrintLog(string.Format("{0}，空间：{1}，图：{2} {3}", _currentPrintFile.FileName, arg.Block?.Space, arg.Block?.FileName, (mess)), string.IsNullOrEmpty(arg.RotationFallbackReason) ? Color.DarkGreen : Color.DarkOrange);
                     }
                     Logger.Default.DebugFormat("Print Success.");
                     //设置打印成功标志
@@ -143,11 +143,11 @@ namespace Welnolia.Tormetro.Views.Window
                     if (_printPath && _currentPrintFile != null)
                     {
                         _currentPrintFile.FailCount++;
-                        labFilePrint.Text = string.Format("{0} 打印失败", arg.Block.FileName);
+                        labFilePrint.Text = string.Format("{0} 打印失败", arg.Block?.FileName);
                         AddPrintLog(string.Format("{0}，空间：{1}，图：{2} 打印失败，原因：{3}",
                                 _currentPrintFile.FileName,
-                                arg.Block.Space,
-                                arg.Block.FileName,
+                                arg.Block?.Space,
+                                arg.Block?.FileName,
                                 arg.ErrorMsg), Color.Red);
                     }
                     Logger.Default.DebugFormat("Print Failed: {0}.", arg.ErrorMsg);
@@ -160,11 +160,11 @@ namespace Welnolia.Tormetro.Views.Window
                     if (_printPath && _currentPrintFile != null)
                     {
                         _currentPrintFile.FailCount++;
-                        labFilePrint.Text = string.Format("{0} 拆图失败", arg.Block.FileName);
+                        labFilePrint.Text = string.Format("{0} 拆图失败", arg.Block?.FileName);
                         AddPrintLog(string.Format("{0}，空间：{1}，图：{2} 拆图失败，原因：{3}",
                                 _currentPrintFile.FileName,
-                                arg.Block.Space,
-                                arg.Block.FileName,
+                                arg.Block?.Space,
+                                arg.Block?.FileName,
                                 arg.ErrorMsg), Color.Red);
                     }
                     Logger.Default.DebugFormat("Print Failed: {0}.", arg.ErrorMsg);
