@@ -86,6 +86,7 @@ namespace Welnolia.Tormetro.Views
             {
                 mre = new ManualResetEvent(true);
                 s_thread = new Thread(Start);
+                s_thread.IsBackground = true;
                 s_thread.Start();
             }
 
