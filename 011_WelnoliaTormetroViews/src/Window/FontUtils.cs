@@ -4,6 +4,7 @@ using System.Drawing.Imaging;
 using System.Drawing.Text;
 using System.Drawing.Drawing2D;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace Welnolia.Tormetro.Views.Window
 {
@@ -32,13 +33,10 @@ namespace Welnolia.Tormetro.Views.Window
                     byte[] arrFont = new byte[s.Length];
                     s.Read(arrFont, 0, (int)s.Length);
                     s.Close();
-                    unsafe
-                    {
-                        fixed (byte* p = arrFont)
-                        {
-                            PFC.AddMemoryFont((IntPtr)p, arrFont.Length);
-                        }
-                    }
+                    // The font data is copied to unmanaged memory that stays allocated for the life of the collection.
+                    IntPtr p = Marshal.AllocCoTaskMem(arrFont.Length);
+                    Marshal.Copy(arrFont, 0, p, arrFont.Length);
+                    PFC.AddMemoryFont(p, arrFont.Length);
                 }
             }
             catch { }
