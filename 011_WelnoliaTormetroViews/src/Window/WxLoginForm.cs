@@ -113,9 +113,18 @@ namespace Welnolia.Tormetro.Views.Window
             this.pnlVerifyCode.Visible = (false);
 
             wbQrcodeload.Dock = DockStyle.Fill;
-            // Polling waits until the page has loaded; the handler unsubscribes itself after the
+            // Online, polling waits until the page has loaded; the handler unsubscribes itself after the
             // first Navigated.
-            wbQrcodeload.Navigated += this.StartWaitScanQrcode;
+            if (isOnline)
+            {
+                wbQrcodeload.Navigated += this.StartWaitScanQrcode;
+            }
+            else
+            {
+                pnlVerifyCode.Visible = (true);
+                pnlVerifyCode.Dock = DockStyle.Fill;
+                _verifyCodeTimes = 0;
+            }
             wbQrcodeload.Navigate(qrcodeUrl);
 
             wbQrcodeload.Visible = (true);
