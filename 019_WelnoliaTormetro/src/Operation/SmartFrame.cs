@@ -607,7 +607,8 @@ namespace Welnolia.Tormetro.Operation
                     // Falls back when no extent was found, or when the first match failed and the
                     // bounds-and-rectangle option is on. The fallback uses the visible or polyline
                     // extent instead.
-                    if (!rawExtent2.HasValue || (!TryInsertFrame(db, tr, blockRef, extent2, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, res, ref readCount, ref smartReadCount, stmartInsertNonStandardFrame, frameReadProgress != null, insertEntities, geometry) && YCTSettings.Instance.SmartFrameEnableBoundsAndRect))
+                    bool inserted = false;
+                    if (!rawExtent2.HasValue || (!(inserted = TryInsertFrame(db, tr, blockRef, extent2, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, res, ref readCount, ref smartReadCount, stmartInsertNonStandardFrame, frameReadProgress != null, insertEntities, geometry)) && YCTSettings.Instance.SmartFrameEnableBoundsAndRect))
                     {
                         // The non-standard pass and rotated geometries get no second attempt.
                         if (stmartInsertNonStandardFrame || geometry != null)
@@ -635,7 +636,7 @@ namespace Welnolia.Tormetro.Operation
                         return result;
                     }
 
-                    return true;
+                    return inserted;
                 }
                 else if (testEntity is Polyline)
                 {
@@ -683,7 +684,8 @@ namespace Welnolia.Tormetro.Operation
 
                     Extents3d? sizeExtent = extent;
 
-                    if (!TryInsertFrame(db, tr, polyline, extent, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, res, ref readCount, ref smartReadCount, stmartInsertNonStandardFrame, frameReadProgress != null, insertEntities)
+                    bool inserted;
+                    if (!(inserted = TryInsertFrame(db, tr, polyline, extent, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, res, ref readCount, ref smartReadCount, stmartInsertNonStandardFrame, frameReadProgress != null, insertEntities))
                         && YCTSettings.Instance.SmartFrameEnableBoundsAndRect)
                     {
                         polylineExtent = polyline.TryGetExtent(tr);
@@ -703,7 +705,7 @@ namespace Welnolia.Tormetro.Operation
                         return result;
                     }
 
-                    return true;
+                    return inserted;
                 }
                 else if (testEntity is ProxyEntity)
                 {
