@@ -276,7 +276,7 @@ namespace Welnolia.Tormetro.Operation
                         DBObject obj = trans.GetObject(EntId, OpenMode.ForRead, true, true);
 
                         if (obj is AttributeDefinition)
-                            attName = (obj as AttributeDefinition).TextString;
+                            attName = (obj as AttributeDefinition).Tag;
                         else if (obj is BlockReference)
                         {
                             string tag;
