@@ -234,7 +234,7 @@ namespace Welnolia.Tormetro.Operation
                         var obj = trans.GetObject(id, OpenMode.ForRead, true, true);
                         if (obj is AttributeDefinition)
                         {
-                            attName = (obj as AttributeDefinition).TextString;
+                            attName = (obj as AttributeDefinition).Tag;
                         }
                         else if (obj is BlockReference)
                         {
