@@ -277,6 +277,10 @@ namespace Welnolia.Tormetro.Operation
                     // event diffs against what the user actually selected, not what was drawn.
                     _selectedIDs.Clear();
                     _selectedIDs.AddRange(curIDs);
+                    // Removal clears outlines shared through a block definition, so when frames
+                    // were deselected every frame still selected is drawn again.
+                    if (unSelected.Count > 0)
+                        newSelected = new List<ObjectId>(curIDs);
 
                     using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
                     {
@@ -285,8 +289,8 @@ namespace Welnolia.Tormetro.Operation
                         try
                         {
                             //绘制选中图框的拉框, 取消非选中图框的拉框
-                            AddRectForSelectedFrames(newSelected, tr, out needUpdateAdd);
                             RemoveRectForUnselectedFrames(unSelected, tr, out needUpdateRemove);
+                            AddRectForSelectedFrames(newSelected, tr, out needUpdateAdd);
                         }
                         finally
                         {
@@ -406,6 +410,8 @@ namespace Welnolia.Tormetro.Operation
                     {
                         block = trans.GetObject(id, OpenMode.ForWrite, true, true) as BlockReference;
                         if (block == null || !block.IsWriteEnabled) continue;
+                        // Existing outlines are cleared first so they are not appended twice.
+                        TryHideNameAndNumberRect(block, trans);
                         var result = TryDisplayNameAndNumberRect(block, trans);
                         ret = ret | result;
                     }
