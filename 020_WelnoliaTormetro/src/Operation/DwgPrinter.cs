@@ -92,7 +92,7 @@ namespace Welnolia.Tormetro.Operation
         }
 
         /// <summary>
-        /// Entities are written block out at the origin and then transformed by the UCS matrix, so
+        /// Entities are written block out at the origin and then transformed by the given matrix, so
         /// the new file holds them in world coordinates. A missing or empty file counts as a
         /// failure.
         /// </summary>
@@ -224,7 +224,7 @@ namespace Welnolia.Tormetro.Operation
                                         // is used only for the world UCS.
                                         if (!currentUcs.IsEqualTo(Matrix3d.Identity))
                                         {
-                                            WriteSplitDwgInWcs(db, new ObjectIdCollection(ids.ToArray()), currentUcs, outP);
+                                            WriteSplitDwgInWcs(db, new ObjectIdCollection(ids.ToArray()), Matrix3d.Identity, outP);
                                         }
                                         else try
                                         {
@@ -239,18 +239,18 @@ namespace Welnolia.Tormetro.Operation
                                         catch (Exception exc2)
                                         {
                                             // An "AddItems" failure falls back to copying the
-                                            // unfiltered selection into a new document. The active
+                                            // filtered selection into a new document. The active
                                             // document is restored in finally.
                                             if (exc2.Message != null && exc2.Message.Contains("AddItems"))
                                             {
                                                 // 如果未命中选择，采用复制的方式创建新图
                                                 Logger.Default.Info("降级采用复制的方式");
 
-                                                var acADObjs = new Autodesk.AutoCAD.Interop.Common.AcadObject[impliedSelection.Value.Count];
+                                                var acADObjs = new Autodesk.AutoCAD.Interop.Common.AcadObject[ids.Count];
                                                 int index = 0;
-                                                foreach (SelectedObject objectId in impliedSelection.Value)
+                                                foreach (ObjectId objectId in ids)
                                                 {
-                                                    acADObjs[index] = (Autodesk.AutoCAD.Interop.Common.AcadObject)objectId.ObjectId.Open(OpenMode.ForRead).AcadObject;
+                                                    acADObjs[index] = (Autodesk.AutoCAD.Interop.Common.AcadObject)objectId.Open(OpenMode.ForRead).AcadObject;
                                                     index++;
                                                 }
                                                 object obj = acADObjs;
