@@ -67,6 +67,30 @@ namespace Views.Tests
         }
 
         [Fact]
+        public void MovingTheTopRowsUpOrTheBottomRowsDownKeepsTheirOrder()
+        {
+            for (var i = 1; i <= 3; i++)
+                _database.Frames.Add(Settings.FrameBlock(500 * i, 0, 420, 297, i));
+            using (var form = NewForm())
+            {
+                ExtractFrames(form);
+                var grid = Screen.Get<DataGridView>(form, "dataGridView_paper");
+                long[] Ids() => grid.Rows.Cast<DataGridViewRow>().Select(r => ((FrameBlock)r.DataBoundItem).ObjectID).ToArray();
+                var order = Ids();
+
+                grid.ClearSelection();
+                grid.Rows[0].Selected = grid.Rows[1].Selected = true;
+                Screen.Call(form, "btnUp_Click", null, EventArgs.Empty);
+                Assert.Equal(order, Ids());
+
+                grid.ClearSelection();
+                grid.Rows[1].Selected = grid.Rows[2].Selected = true;
+                Screen.Call(form, "btnDown_Click", null, EventArgs.Empty);
+                Assert.Equal(order, Ids());
+            }
+        }
+
+        [Fact]
         public void PrintSendsTheCheckedFramesWithTheirOutputNames()
         {
             _database.Frames.Add(Settings.FrameBlock(0, 0, 420, 297, 1));
