@@ -44,6 +44,14 @@ namespace Welnolia.Tormetro.Operation
             get { return Entity; }
         }
 
+        /// <summary>
+        ///     起点的世界坐标
+        /// </summary>
+        protected virtual Point3d StartPoint
+        {
+            get { return _initPos; }
+        }
+
         #endregion
 
         #region 构造函数
@@ -86,8 +94,8 @@ namespace Welnolia.Tormetro.Operation
         protected override SamplerStatus Sampler(JigPrompts prompts)
         {
             JigPromptPointOptions jigOpts = new JigPromptPointOptions("\n");
-            // The rubber band and ortho are measured from the polyline's first vertex.
-            jigOpts.BasePoint = (Entity as Polyline).GetPoint3dAt(0);
+            // The rubber band and ortho are measured from the start corner.
+            jigOpts.BasePoint = StartPoint;
             jigOpts.UseBasePoint = true;
             // A blank or Enter ends input, and ortho and dynamic UCS act on the point.
             jigOpts.UserInputControls = (UserInputControls.GovernedByOrthoMode

@@ -56,6 +56,14 @@ namespace Welnolia.Tormetro.Operation
         }
 
         /// <summary>
+        ///     When frame-aligned, _initPos is local, so the start corner is taken back to world.
+        /// </summary>
+        protected override Point3d StartPoint
+        {
+            get { return _initPos.TransformBy(_localToWorld); }
+        }
+
+        /// <summary>
         ///     Normalized rectangle in the source frame's local coordinate system.
         /// </summary>
         public Welnolia.Tormetro.Core.Geometry.Rectangle LocalBounds
