@@ -715,12 +715,10 @@ namespace Welnolia.Tormetro.Operation
         {
             var scale = blockRef.ScaleFactors;
             var origvt = blockRef.Position.ToYCTPoint();
-            origvt = new Point3D(origvt.X * scale.X, origvt.Y * scale.Y, origvt.Z * scale.Z);
 
             var rot = blockRef.GetYCTRotation();
             var matrix = blockRef.CompoundObjectTransform;
-            // A non-zero compound translation replaces the scaled insertion position as the
-            // origin.
+            // A non-zero compound translation replaces the insertion position as the origin.
             var trans = matrix == default ? new Vector3d() : matrix.Translation;
             if (trans != default)
             {
