@@ -25,7 +25,7 @@ namespace Welnolia.Tormetro.Operation
                 using (document.LockDocument())
                 using (var tr = document.Database.TransactionManager.StartTransaction())
                 {
-                    var layout = (BlockTableRecord)tr.GetObject(document.Database.CurrentSpaceId, OpenMode.ForRead);
+                    var layout = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(document.Database), OpenMode.ForRead);
                     if (!layout.IsLayout || layout.Name == BlockTableRecord.ModelSpace) return results;
                     var views = new List<ViewportTextRead>();
                     foreach (ObjectId id in layout)
