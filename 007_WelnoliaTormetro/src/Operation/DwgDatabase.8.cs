@@ -96,8 +96,8 @@ namespace Welnolia.Tormetro.Operation
                             {
                                 // Height and width are measured from the untransformed attribute
                                 // extents and scaled by the outer reference's scale factors.
-                                double height = Math.Abs(bounds.Value.MaxPoint.Y - bounds.Value.MinPoint.Y) * blockRef.ScaleFactors.X;
-                                double width = Math.Abs(bounds.Value.MaxPoint.X - bounds.Value.MinPoint.X) * blockRef.ScaleFactors.Y;
+                                double height = Math.Abs(bounds.Value.MaxPoint.Y - bounds.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
+                                double width = Math.Abs(bounds.Value.MaxPoint.X - bounds.Value.MinPoint.X) * blockRef.ScaleFactors.X;
                                 var result = new TextData
                                 {
                                     Text = text,
@@ -307,8 +307,8 @@ namespace Welnolia.Tormetro.Operation
                                     {
                                         // A result with a zero width or height is discarded, and
                                         // the search continues with the next entity.
-                                        double height = Math.Abs(bounds.Value.MaxPoint.Y - bounds.Value.MinPoint.Y) * blockRef.ScaleFactors.X;
-                                        double width = Math.Abs(bounds.Value.MaxPoint.X - bounds.Value.MinPoint.X) * blockRef.ScaleFactors.Y;
+                                        double height = Math.Abs(bounds.Value.MaxPoint.Y - bounds.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
+                                        double width = Math.Abs(bounds.Value.MaxPoint.X - bounds.Value.MinPoint.X) * blockRef.ScaleFactors.X;
                                         if (height > 0 && width > 0)
                                         {
                                             var result = new TextData
@@ -603,8 +603,8 @@ namespace Welnolia.Tormetro.Operation
                                     {
                                         // Zero-area results are dropped, and the rotation parity
                                         // swap below matches the attribute search.
-                                        double height = Math.Abs(bounds.Value.MaxPoint.Y - bounds.Value.MinPoint.Y) * blockRef.ScaleFactors.X;
-                                        double width = Math.Abs(bounds.Value.MaxPoint.X - bounds.Value.MinPoint.X) * blockRef.ScaleFactors.Y;
+                                        double height = Math.Abs(bounds.Value.MaxPoint.Y - bounds.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
+                                        double width = Math.Abs(bounds.Value.MaxPoint.X - bounds.Value.MinPoint.X) * blockRef.ScaleFactors.X;
                                         if (height > 0 && width > 0)
                                         {
                                             TextData textData = new TextData
