@@ -545,10 +545,10 @@ namespace Welnolia.Tormetro.Operation
                         Point3d localMax = new Point3d(Math.Max(min.X, worldExt.MaxPoint.X), Math.Max(min.Y, worldExt.MaxPoint.Y), 0);
                         if (InWindow(new Extents3d(localMin, localMax), GeometryConverter.ToACPoint(leftBottom), GeometryConverter.ToACPoint(rightTop)))
                         {
-                            // Scale X is applied to the height and scale Y to the width. Both must
+                            // Scale Y is applied to the height and scale X to the width. Both must
                             // end up positive or the text is dropped.
-                            double height = Math.Abs(ext.Value.MaxPoint.Y - ext.Value.MinPoint.Y) * blockRef.ScaleFactors.X;
-                            double width = Math.Abs(ext.Value.MaxPoint.X - ext.Value.MinPoint.X) * blockRef.ScaleFactors.Y;
+                            double height = Math.Abs(ext.Value.MaxPoint.Y - ext.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
+                            double width = Math.Abs(ext.Value.MaxPoint.X - ext.Value.MinPoint.X) * blockRef.ScaleFactors.X;
                             if (height > 0 && width > 0)
                             {
                                 TextData td = new TextData()
