@@ -80,8 +80,9 @@ namespace HostRunner
             var lines = new Queue<string>(args.Skip(next));
             while (true)
             {
+                // Between commands the host runs its UI thread's messages and is idle.
+                WindowInput.PumpMessages();
                 RunPending();
-                // Between commands the host is idle.
                 if (HostCommandLine.PendingInput.Count == 0) Run(CoreApplication.RaiseIdle);
                 if (HostCommandLine.PendingInput.Count == 0 && lines.Count == 0 && input.Wait(() => HostCommandLine.PendingCommands.Count > 0)) continue;
                 string line = HostCommandLine.PendingInput.Count == 0 && lines.Count > 0 ? lines.Dequeue() : HostCommandLine.ReadLine();
@@ -251,11 +252,17 @@ namespace HostRunner
                 while (m_lines.Count == 0 && !m_lines.IsAddingCompleted)
                 {
                     if (stop()) return true;
-                    // With no window open there is nothing to run (and no display may be there).
-                    if (System.Windows.Forms.Application.OpenForms.Count > 0) System.Windows.Forms.Application.DoEvents();
+                    PumpMessages();
                     Thread.Sleep(10);
                 }
                 return false;
+            }
+
+            /// <summary>Runs the messages posted to the host's UI thread (windows, plug-ins' UI invokers) where a display is there.</summary>
+            public static void PumpMessages()
+            {
+                if (System.Windows.Forms.Application.OpenForms.Count > 0 || Environment.GetEnvironmentVariable("DISPLAY") != null)
+                    System.Windows.Forms.Application.DoEvents();
             }
 
             public override string ReadLine()
