@@ -410,6 +410,8 @@ namespace Welnolia.Tormetro
         #endregion
 
         #region 自动加载指定路径下组件
+        private static System.Reflection.Assembly _interopZwcadAssembly, _zwcadInteropAssembly, _zwcadInteropCommonAssembly;
+
         /// <summary>
         /// 自动加载指定路径的组件
         /// 1：注入域事件AssemblyResolve
@@ -425,23 +427,32 @@ namespace Welnolia.Tormetro
                 // "EvnoTec.ZwCAD.Interop" would also catch "EvnoTec.ZwCAD.Interop.Common".
                 if (args.Name.StartsWith("Interop.ZWCAD, ", StringComparison.OrdinalIgnoreCase))
                 {
+                    if (_interopZwcadAssembly != null)
+                        return _interopZwcadAssembly;
                     Logger.Default.InfoFormat("加载自带Interop.ZWCAD.dll");
                     // The assembly is loaded from bytes held in an embedded resource, so no file
                     // next to the plug-in is needed.
                     using(var sr = new BinaryReader(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Welnolia.Tormetro.COM.Interop.ZWCAD.dll")))
-                        return System.Reflection.Assembly.Load(sr.ReadBytes((int)sr.BaseStream.Length));
+                        Interlocked.CompareExchange(ref _interopZwcadAssembly, System.Reflection.Assembly.Load(sr.ReadBytes((int)sr.BaseStream.Length)), null);
+                    return _interopZwcadAssembly;
                 }
                 if (args.Name.StartsWith("EvnoTec.ZwCAD.Interop, ", StringComparison.OrdinalIgnoreCase))
                 {
+                    if (_zwcadInteropAssembly != null)
+                        return _zwcadInteropAssembly;
                     Logger.Default.InfoFormat("加载自带ZwSoft.ZwCAD.Interop.dll");
                     using (var sr = new BinaryReader(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Welnolia.Tormetro.COM.EvnoTec.ZwCAD.Interop.dll")))
-                        return System.Reflection.Assembly.Load(sr.ReadBytes((int)sr.BaseStream.Length));
+                        Interlocked.CompareExchange(ref _zwcadInteropAssembly, System.Reflection.Assembly.Load(sr.ReadBytes((int)sr.BaseStream.Length)), null);
+                    return _zwcadInteropAssembly;
                 }
                 if (args.Name.StartsWith("EvnoTec.ZwCAD.Interop.Common, ", StringComparison.OrdinalIgnoreCase))
                 {
+                    if (_zwcadInteropCommonAssembly != null)
+                        return _zwcadInteropCommonAssembly;
                     Logger.Default.InfoFormat("加载自带ZwSoft.ZwCAD.Interop.Common.dll");
                     using (var sr = new BinaryReader(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Welnolia.Tormetro.COM.EvnoTec.ZwCAD.Interop.Common.dll")))
-                        return System.Reflection.Assembly.Load(sr.ReadBytes((int)sr.BaseStream.Length));
+                        Interlocked.CompareExchange(ref _zwcadInteropCommonAssembly, System.Reflection.Assembly.Load(sr.ReadBytes((int)sr.BaseStream.Length)), null);
+                    return _zwcadInteropCommonAssembly;
                 }
             }
             catch (Exception ex)
