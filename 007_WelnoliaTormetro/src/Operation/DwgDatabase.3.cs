@@ -229,9 +229,9 @@ namespace Welnolia.Tormetro.Operation
             return result;
         }
         /// <summary>
-        /// Reads every visible block reference on the frame layer in one space and keeps those that
-        /// match a frame in frameCollection; a stop request ends the loop early and returns what
-        /// was found so far.
+        /// Reads every visible block reference in one space, on the frame layer only when
+        /// FixedFrameLayer is set, and keeps those that match a frame in frameCollection; a stop
+        /// request ends the loop early and returns what was found so far.
         /// </summary>
         private IEnumerable<FrameBlock> InternalExtractAllFrameBlocks(string spaceName, FrameCollection frameCollection, AsyncContext context, FrameReadProgress frameReadProgress)
         {
@@ -261,7 +261,7 @@ namespace Welnolia.Tormetro.Operation
                 SelectionFilter filter = new SelectionFilter(new TypedValue[]
                 {
                     new TypedValue((int)DxfCode.Start, "INSERT"),
-                    new TypedValue((int)DxfCode.LayerName, "tormetro"),
+                    new TypedValue((int)DxfCode.LayerName, YCTSettings.Instance.FixedFrameLayer ? "tormetro" : "*"),
                     new TypedValue((int)DxfCode.Visibility, 0)       // 仅可见图块
                 });
                 // 选择模型空间中的所有块参照
