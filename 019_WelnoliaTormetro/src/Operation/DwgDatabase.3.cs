@@ -265,7 +265,7 @@ namespace Welnolia.Tormetro.Operation
                 SelectionFilter filter = new SelectionFilter(
                       new TypedValue[] {
                         new TypedValue((Int32)DxfCode.Start, "INSERT"),
-                        new TypedValue((Int32)DxfCode.LayerName, "tormetro"),
+                        new TypedValue((Int32)DxfCode.LayerName, YCTSettings.Instance.FixedFrameLayer ? "tormetro" : "*"),
                         new TypedValue((Int32)DxfCode.Visibility, 0)
                       });
 
@@ -313,9 +313,9 @@ namespace Welnolia.Tormetro.Operation
                                             if (blockRef.OwnerId != db.CurrentSpaceId || !blockRef.Visible || blockRef.IsErased)
                                                 continue;
 
-                                            // The selection filter already asks for the "tormetro"
-                                            // layer, but this check compares ignoring case and
-                                            // applies only when FixedFrameLayer is set.
+                                            // With FixedFrameLayer set, the selection filter asks
+                                            // for the "tormetro" layer, and this check compares
+                                            // ignoring case.
                                             if (YCTSettings.Instance.FixedFrameLayer &&
                                                 "tormetro".Equals(blockRef.Layer, StringComparison.OrdinalIgnoreCase) == false)
                                                 continue;
