@@ -22,6 +22,12 @@ namespace Welnolia.Tormetro.Operation
             get { return Entity; }
         }
 
+        // The start corner in world coordinates.
+        protected virtual Point3d StartPoint
+        {
+            get { return _initPos; }
+        }
+
         public RectJigger(Point3d leftBottom, double width, double height)
             : base((Entity)DwgHelper.GenerateRectangle(leftBottom, width, height, DwgHelper.FrameColor))
         {
@@ -43,9 +49,8 @@ namespace Welnolia.Tormetro.Operation
             // Get the current width based on a dragged corner
             JigPromptPointOptions opts = new JigPromptPointOptions("\n");
 
-            // Rubber-band line starts at the polyline's first vertex, so it follows the rectangle
-            // as it moves.
-            opts.BasePoint = (Entity as Polyline).GetPoint3dAt(0);
+            // Rubber-band line and ortho are measured from the start corner.
+            opts.BasePoint = StartPoint;
             opts.UseBasePoint = true;
 
             opts.UserInputControls =

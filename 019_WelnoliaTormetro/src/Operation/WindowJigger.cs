@@ -23,6 +23,12 @@ namespace Welnolia.Tormetro.Operation
         {
         }
 
+        // When frame-aligned, _initPos is local, so the start corner is taken back to world.
+        protected override Point3d StartPoint
+        {
+            get { return _initPos.TransformBy(_localToWorld); }
+        }
+
         /// <summary>
         /// Frame-aligned form: localStart is in frame coordinates and the rectangle starts with
         /// zero size at that point.
