@@ -20,6 +20,9 @@ namespace Welnolia.Tormetro.Operation
         protected double _height;
         public Entity Rect => Entity;
 
+        // The start corner in world coordinates.
+        protected virtual Gssoft.Gscad.Geometry.Point3d StartPoint => _initPos;
+
         /// <summary>
         /// Width and height fix the rectangle size for the whole drag; leftBottom only seeds the
         /// initial polyline and _initPos.
@@ -43,9 +46,8 @@ namespace Welnolia.Tormetro.Operation
         protected override SamplerStatus Sampler(JigPrompts prompts)
         {
             JigPromptPointOptions options = new JigPromptPointOptions("\n");
-            // The rubber-band line starts at the rectangle's first vertex, which moves with every
-            // sample.
-            options.BasePoint = (Entity as Polyline).GetPoint3dAt(0);
+            // The rubber-band line and ortho are measured from the start corner.
+            options.BasePoint = StartPoint;
             options.UseBasePoint = true;
             options.UserInputControls = UserInputControls.GovernedByOrthoMode |
                 UserInputControls.NullResponseAccepted |
@@ -83,6 +85,9 @@ namespace Welnolia.Tormetro.Operation
             : base(leftBottom, width, height)
         {
         }
+
+        // When frame-aligned, _initPos is local, so the start corner is taken back to world.
+        protected override Gssoft.Gscad.Geometry.Point3d StartPoint => _initPos.TransformBy(_localToWorld);
 
         /// <summary>
         /// Frame-aligned form: localStart is in frame coordinates; the polyline starts as a
