@@ -215,8 +215,8 @@ namespace Welnolia.Tormetro.Operation
                         if (InWindow(new Extents3d(minPoint, maxPoint), leftBottom.ToACPoint(), rightTop.ToACPoint(), 1))
                         {
                             //获得实际的尺寸 高度  宽度
-                            var height = Math.Abs(extent.Value.MaxPoint.Y - extent.Value.MinPoint.Y) * blockRef.ScaleFactors.X;
-                            var width = Math.Abs(extent.Value.MaxPoint.X - extent.Value.MinPoint.X) * blockRef.ScaleFactors.Y;
+                            var height = Math.Abs(extent.Value.MaxPoint.Y - extent.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
+                            var width = Math.Abs(extent.Value.MaxPoint.X - extent.Value.MinPoint.X) * blockRef.ScaleFactors.X;
                             // Texts whose box has no height or no width are dropped, even though
                             // they passed the window test.
                             if (height > 0 && width > 0)
@@ -321,10 +321,10 @@ namespace Welnolia.Tormetro.Operation
                         var maxPoint = new Point3d(Math.Max(minSource.X, maxSource.X), Math.Max(minSource.Y, maxSource.Y), 0);
                         if (!InWindow(new Extents3d(minPoint, maxPoint), leftBottom.ToACPoint(), rightTop.ToACPoint(), 1))
                             continue;
-                        // The same X/Y cross-over of scale factors and the same quarter turn swap
-                        // as in SelectTexts apply. There is no test for a size above zero, though.
-                        var height = Math.Abs(extent.Value.MaxPoint.Y - extent.Value.MinPoint.Y) * blockRef.ScaleFactors.X;
-                        var width = Math.Abs(extent.Value.MaxPoint.X - extent.Value.MinPoint.X) * blockRef.ScaleFactors.Y;
+                        // The same scale factors and the same quarter turn swap as in SelectTexts
+                        // apply. There is no test for a size above zero, though.
+                        var height = Math.Abs(extent.Value.MaxPoint.Y - extent.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
+                        var width = Math.Abs(extent.Value.MaxPoint.X - extent.Value.MinPoint.X) * blockRef.ScaleFactors.X;
                         var textData = new TextData()
                         {
                             Text = txt,
@@ -479,8 +479,8 @@ namespace Welnolia.Tormetro.Operation
                                     var maxPoint = new Point3d(Math.Max(minSource.X, maxSource.X), Math.Max(minSource.Y, maxSource.Y), 0);
                                     if (!InWindow(new Extents3d(minPoint, maxPoint), leftBottom.ToACPoint(), rightTop.ToACPoint(), 1))
                                         continue;
-                                    var height = Math.Abs(extent.Value.MaxPoint.Y - extent.Value.MinPoint.Y) * blockRef.ScaleFactors.X;
-                                    var width = Math.Abs(extent.Value.MaxPoint.X - extent.Value.MinPoint.X) * blockRef.ScaleFactors.Y;
+                                    var height = Math.Abs(extent.Value.MaxPoint.Y - extent.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
+                                    var width = Math.Abs(extent.Value.MaxPoint.X - extent.Value.MinPoint.X) * blockRef.ScaleFactors.X;
                                     // A match with zero size is not returned, and the search goes
                                     // on to later entities.
                                     if (height > 0 && width > 0)
