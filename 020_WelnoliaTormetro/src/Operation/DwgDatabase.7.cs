@@ -400,10 +400,10 @@ namespace Welnolia.Tormetro.Operation {
                         Point3d minPoint = new Point3d(Math.Min(localMinPoint.X, localMaxPoint.X), Math.Min(localMinPoint.Y, localMaxPoint.Y), 0);
                         Point3d maxPoint = new Point3d(Math.Max(localMinPoint.X, localMaxPoint.X), Math.Max(localMinPoint.Y, localMaxPoint.Y), 0);
                         if (InWindow(new Extents3d(minPoint, maxPoint), leftBottom.ToACPoint(), rightTop.ToACPoint(), 1)) {
-                            // Height is scaled by the X factor and width by the Y factor of the
+                            // Height is scaled by the Y factor and width by the X factor of the
                             // block.
-                            double textHeight = Math.Abs(extent.Value.MaxPoint.Y - extent.Value.MinPoint.Y) * blockRef.ScaleFactors.X,
-                                textWidth = Math.Abs(extent.Value.MaxPoint.X - extent.Value.MinPoint.X) * blockRef.ScaleFactors.Y;
+                            double textHeight = Math.Abs(extent.Value.MaxPoint.Y - extent.Value.MinPoint.Y) * blockRef.ScaleFactors.Y,
+                                textWidth = Math.Abs(extent.Value.MaxPoint.X - extent.Value.MinPoint.X) * blockRef.ScaleFactors.X;
                             if (textHeight > 0 && textWidth > 0) {
                                 var obj = new TextData {
                                     Text = text,
