@@ -84,17 +84,17 @@ namespace Welnolia.Tormetro.Operation
                                     double y = point3d.Y;
                                     extents3D2 = extents3D.Value;
                                     point3d = extents3D2.MinPoint;
-                                    // Height comes from the extents' Y span and is scaled by the X
-                                    // scale factor, width from the X span scaled by the Y factor;
+                                    // Height comes from the extents' Y span and is scaled by the Y
+                                    // scale factor, width from the X span scaled by the X factor;
                                     // the extents are in world space, so this multiplies by the
                                     // outer block's scale on top of what the extents already
                                     // carry.
-                                    double num = Math.Abs(y - point3d.Y) * blockRef.ScaleFactors.X;
+                                    double num = Math.Abs(y - point3d.Y) * blockRef.ScaleFactors.Y;
                                     Point3d point3d2 = extents3D2.MaxPoint;
                                     double x = point3d2.X;
                                     extents3D2 = extents3D.Value;
                                     point3d2 = extents3D2.MinPoint;
-                                    double num2 = Math.Abs(x - point3d2.X) * blockRef.ScaleFactors.Y;
+                                    double num2 = Math.Abs(x - point3d2.X) * blockRef.ScaleFactors.X;
                                     TextData textData2 = new TextData
                                     {
                                         Text = str,
@@ -292,12 +292,12 @@ namespace Welnolia.Tormetro.Operation
                                                 double y = point3d.Y;
                                                 Extents3d value4 = extents3D.Value;
                                                 point3d = value4.MinPoint;
-                                                double num3 = Math.Abs(y - point3d.Y) * blockRef.ScaleFactors.X;
+                                                double num3 = Math.Abs(y - point3d.Y) * blockRef.ScaleFactors.Y;
                                                 Point3d point3d2 = extents3D.Value.MaxPoint;
                                                 double x = point3d2.X;
                                                 value4 = extents3D.Value;
                                                 point3d2 = value4.MinPoint;
-                                                double num4 = Math.Abs(x - point3d2.X) * blockRef.ScaleFactors.Y;
+                                                double num4 = Math.Abs(x - point3d2.X) * blockRef.ScaleFactors.X;
                                                 // A text with zero width or height is dropped and
                                                 // the loop continues.
                                                 if (num3 > 0.0 && num4 > 0.0)
@@ -544,8 +544,8 @@ namespace Welnolia.Tormetro.Operation
                                                 {
                                                     // Uses the same axis-to-scale pairing and
                                                     // quarter-turn swap as the attribute search.
-                                                    double num3 = Math.Abs(extents3D.Value.MaxPoint.Y - extents3D.Value.MinPoint.Y) * blockRef.ScaleFactors.X;
-                                                    double num4 = Math.Abs(extents3D.Value.MaxPoint.X - extents3D.Value.MinPoint.X) * blockRef.ScaleFactors.Y;
+                                                    double num3 = Math.Abs(extents3D.Value.MaxPoint.Y - extents3D.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
+                                                    double num4 = Math.Abs(extents3D.Value.MaxPoint.X - extents3D.Value.MinPoint.X) * blockRef.ScaleFactors.X;
                                                     if (num3 > 0.0 && num4 > 0.0)
                                                     {
                                                         TextData textData = new TextData
