@@ -378,7 +378,7 @@ namespace Welnolia.Tormetro.Operation
                                 // The extent is fetched lazily, only when some parent actually has
                                 // an enabled clip. It is reused for every outer parent after that.
                                 if (!original.HasValue) original = entity.TryGetExtent(tran);
-                                if (!original.HasValue) throw new InvalidOperationException("无法取得裁剪候选的范围。");
+                                if (!original.HasValue) return true;
                                 Extents3d candidate = original.Value;
                                 candidate.TransformBy(entityToNext);
                                 bool inside = spatialFilter.ClipVolumeIntersectsExtents(candidate);
