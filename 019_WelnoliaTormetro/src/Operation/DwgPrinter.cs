@@ -305,19 +305,18 @@ namespace Welnolia.Tormetro.Operation
                                             catch (Exception e)
                                             {
                                                 // A failure mentioning AddItems falls back to
-                                                // copying into a new document and saving it. That
-                                                // copy uses every crossing entity, including those
-                                                // the edge filter removed. The source document is
+                                                // copying the filtered selection into a new
+                                                // document and saving it. The source document is
                                                 // made active again, and the copy is closed, in
                                                 // every case.
                                                 if (e.Message != null && e.Message.Contains("AddItems"))
                                                 {
                                                     Logger.Default.Info("降级采用复制的方式");
-                                                    var objs = new GrxCAD.Interop.GcadObject[crossingRange.Value.Count];
+                                                    var objs = new GrxCAD.Interop.GcadObject[selection.Count];
                                                     var i = 0;
-                                                    foreach (var p in crossingRange.Value)
+                                                    foreach (var p in selection)
                                                     {
-                                                        objs[i] = (GrxCAD.Interop.GcadObject)p.ObjectId.Open(OpenMode.ForRead).AcadObject;
+                                                        objs[i] = (GrxCAD.Interop.GcadObject)p.Open(OpenMode.ForRead).AcadObject;
                                                         i++;
                                                     }
                                                     var copyobjs = objs;
