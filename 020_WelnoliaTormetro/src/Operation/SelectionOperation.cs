@@ -405,6 +405,8 @@ namespace Welnolia.Tormetro.Operation
                             {
                                 continue;
                             }
+                            // Existing outlines are cleared first so they are not appended twice.
+                            TryHideNameAndNumberRect(br, trans);
                             Boolean hadRect = TryDisplayNameAndNumberRect(br, trans);
                             ret = ret || hadRect;
                         }
