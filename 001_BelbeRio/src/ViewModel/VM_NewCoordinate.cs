@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 
@@ -110,7 +111,7 @@ namespace BelbeRio.ViewModel
                     double dblTmp;
                     // Takes the number from text like UNIT["Degree",0.0174532925199433]. A value
                     // that does not parse sets the factor to 0.
-                    double.TryParse(info.wkt.Replace("UNIT[\"" + value + "\",", "").Replace("]", ""), out dblTmp);
+                    double.TryParse(info.wkt.Replace("UNIT[\"" + value + "\",", "").Replace("]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out dblTmp);
                     RadianPerUnit = dblTmp;
                 }
             }
@@ -141,7 +142,7 @@ namespace BelbeRio.ViewModel
                     double dblTmp;
                     // Reads the longitude from PRIMEM["name",value] in the same way; a parse
                     // failure gives 0.
-                    double.TryParse(info.wkt.Replace("PRIMEM[\"" + value + "\",", "").Replace("]", ""), out dblTmp);
+                    double.TryParse(info.wkt.Replace("PRIMEM[\"" + value + "\",", "").Replace("]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out dblTmp);
                     PositiveLongitude = dblTmp;
                 }
             }
@@ -176,9 +177,9 @@ namespace BelbeRio.ViewModel
                     if (tempArray.Length < 3) return;
                     SpheroId = tempArray[0].Replace("SPHEROID[\"", "").Replace("\"", "");
                     double tempDouble;
-                    double.TryParse(tempArray[1], out tempDouble);
+                    double.TryParse(tempArray[1], NumberStyles.Float, CultureInfo.InvariantCulture, out tempDouble);
                     LongHalfAxis = tempDouble;
-                    double.TryParse(tempArray[2], out tempDouble);
+                    double.TryParse(tempArray[2], NumberStyles.Float, CultureInfo.InvariantCulture, out tempDouble);
                     Oblateness = tempDouble;
                     // The value held here is inverse flattening, so b = a(1 - 1/invf); for 6378137
                     // and 298.257223563 that gives about 6356752.3. A value near zero is read as a
@@ -248,8 +249,8 @@ namespace BelbeRio.ViewModel
                 if (info != null)
                 {
                     double dblTmp;
-                    double.TryParse(info.wkt.Replace("UNIT[\"" + value + "\",", "").Replace("]", ""), out dblTmp);
-                    MeterPerUnit = dblTmp;
+                    if (double.TryParse(info.wkt.Replace("UNIT[\"" + value + "\",", "").Replace("]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out dblTmp))
+                        MeterPerUnit = dblTmp;
                 }
                 RaisePropertyChanged("LinerUnit");
             }
@@ -337,9 +338,9 @@ namespace BelbeRio.ViewModel
 
         public string GetCurrentCSWKT()
         {
-            // Numbers are formatted with the current culture, so a culture using a decimal comma
-            // would add extra commas to the WKT.
-            string outCS = string.Format(GeoCSTemplate, Name, Datum, SpheroId,LongHalfAxis, Oblateness,
+            // Numbers are formatted with the invariant culture, so the WKT always uses a decimal
+            // point.
+            string outCS = string.Format(CultureInfo.InvariantCulture, GeoCSTemplate, Name, Datum, SpheroId,LongHalfAxis, Oblateness,
                 Primem, PositiveLongitude, AngelUnit, RadianPerUnit);
             if (!this.IsProjection)
                 return outCS;
@@ -350,9 +351,9 @@ namespace BelbeRio.ViewModel
             // writes no parameters.
             foreach(var param in ProjectionParas)
             {
-                paramList += string.Format(ParamTemplate, param.ParaName, param.ParaValue) + ",";
+                paramList += string.Format(CultureInfo.InvariantCulture, ParamTemplate, param.ParaName, param.ParaValue) + ",";
             }
-            string outProj = string.Format(ProjCSTemplate, Name, outCS, Projection
+            string outProj = string.Format(CultureInfo.InvariantCulture, ProjCSTemplate, Name, outCS, Projection
                 , paramList, LinerUnit, MeterPerUnit);
             return outProj;
         }

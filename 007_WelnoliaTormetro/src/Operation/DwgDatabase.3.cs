@@ -199,11 +199,10 @@ namespace Welnolia.Tormetro.Operation
                             .Where(id => id != ObjectId.Null)
                             .ToArray();
 
-                        // An empty selection for any one space returns an empty list at once,
-                        // dropping frames already gathered from earlier spaces and skipping the
-                        // spaces after it.
+                        // An empty selection for a space skips only that space, keeping frames
+                        // already gathered and moving on to the spaces after it.
                         if (selections.Length == 0)
-                            return new List<FrameBlock>();
+                            continue;
                     }
                     result.AddRange(InternalExtractSelectionsFrameBlocks(new List<string>() { dic.Key }, frameCollection, selections, context, frameReadProgress));
                 }
@@ -230,9 +229,9 @@ namespace Welnolia.Tormetro.Operation
             return result;
         }
         /// <summary>
-        /// Reads every visible block reference on the frame layer in one space and keeps those that
-        /// match a frame in frameCollection; a stop request ends the loop early and returns what
-        /// was found so far.
+        /// Reads every visible block reference in one space, on the frame layer only when
+        /// FixedFrameLayer is set, and keeps those that match a frame in frameCollection; a stop
+        /// request ends the loop early and returns what was found so far.
         /// </summary>
         private IEnumerable<FrameBlock> InternalExtractAllFrameBlocks(string spaceName, FrameCollection frameCollection, AsyncContext context, FrameReadProgress frameReadProgress)
         {
@@ -262,7 +261,7 @@ namespace Welnolia.Tormetro.Operation
                 SelectionFilter filter = new SelectionFilter(new TypedValue[]
                 {
                     new TypedValue((int)DxfCode.Start, "INSERT"),
-                    new TypedValue((int)DxfCode.LayerName, "tormetro"),
+                    new TypedValue((int)DxfCode.LayerName, YCTSettings.Instance.FixedFrameLayer ? "tormetro" : "*"),
                     new TypedValue((int)DxfCode.Visibility, 0)       // 仅可见图块
                 });
                 // 选择模型空间中的所有块参照

@@ -20,8 +20,7 @@ namespace Welnolia.Tormetro.Core.Install
             bool rslt = false;
             foreach (string item in GetPlugins())
             {
-                // The result is true if at least one plugin file registered. Install returns true
-                // once the checks pass, even if every registry write below failed silently.
+                // The result is true if at least one plugin file registered.
                 rslt |= Install(item, string.Empty, true);
             }
             // The trusted-path config is added once here, because each Install call above passes
@@ -121,6 +120,7 @@ namespace Welnolia.Tormetro.Core.Install
                         regKey.SetValue("LOADCTRLS", 2, RegistryValueKind.DWord);
                         regKey.Flush();
                         regKey.Close();
+                        installSuccessed = true;
                         // Each Applications key returned by GetApplocationKey is owned and closed
                         // here by the caller.
                         key.Flush();
@@ -137,7 +137,7 @@ namespace Welnolia.Tormetro.Core.Install
             if (!installAll)
                 AddConfig(Application.StartupPath);
 
-            return true;
+            return installSuccessed;
         }
 
         /// <summary>
@@ -439,7 +439,7 @@ namespace Welnolia.Tormetro.Core.Install
                         }
                         if (optinionVers.Contains("16.1"))
                         {
-                            if (rVerMinor == -1 || rVerMinor == 0)
+                            if (rVerMinor == -1 || rVerMinor == 1)
                             {
                                 lCadVers.Add("R16.1");
                             }
@@ -483,7 +483,7 @@ namespace Welnolia.Tormetro.Core.Install
                         }
                         if (optinionVers.Contains("17.1"))
                         {
-                            if (rVerMinor == -1 || rVerMinor == 0)
+                            if (rVerMinor == -1 || rVerMinor == 1)
                             {
                                 lCadVers.Add("R17.1");
                             }
@@ -1327,25 +1327,25 @@ namespace Welnolia.Tormetro.Core.Install
                 rV = "R16.0";
             baseKey = string.Format(@"{0}\{1}", baseKey, rV);
 
-            var key = Registry.LocalMachine.OpenSubKey(baseKey, RegistryKeyPermissionCheck.ReadSubTree);
-            if (key == null) {
-                key = Registry.CurrentUser.OpenSubKey(baseKey, RegistryKeyPermissionCheck.ReadSubTree);
-            }
-            if (key == null) return null;
-            string[] pChilds = key.GetSubKeyNames();
-            foreach (var item in pChilds)
+            foreach (var root in new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser })
             {
-                var k = key.OpenSubKey(string.Format(@"{0}\Applications\{1}", item, CNS_PluginName));
-                if (k != null)
+                var key = root.OpenSubKey(baseKey, RegistryKeyPermissionCheck.ReadSubTree);
+                if (key == null) continue;
+                string[] pChilds = key.GetSubKeyNames();
+                foreach (var item in pChilds)
                 {
-                    PluginInstallInfo ret = new PluginInstallInfo();
-                    ret.DESCRIPTION = k.GetValue("DESCRIPTION")?.ToString();
-                    ret.LOADCTRLS = k.GetValue("LOADCTRLS")?.ToString();
-                    ret.LOADER = k.GetValue("LOADER")?.ToString();
-                    ret.MANAGED = k.GetValue("MANAGED")?.ToString();
-                    ret.Version = GetPluginVersion(ret.LOADER);
-                    if (ret.LOADCTRLS != null && ret.LOADER != null && ret.Version != null)
-                        return ret;
+                    var k = key.OpenSubKey(string.Format(@"{0}\Applications\{1}", item, CNS_PluginName));
+                    if (k != null)
+                    {
+                        PluginInstallInfo ret = new PluginInstallInfo();
+                        ret.DESCRIPTION = k.GetValue("DESCRIPTION")?.ToString();
+                        ret.LOADCTRLS = k.GetValue("LOADCTRLS")?.ToString();
+                        ret.LOADER = k.GetValue("LOADER")?.ToString();
+                        ret.MANAGED = k.GetValue("MANAGED")?.ToString();
+                        ret.Version = GetPluginVersion(ret.LOADER);
+                        if (ret.LOADCTRLS != null && ret.LOADER != null && ret.Version != null)
+                            return ret;
+                    }
                 }
             }
             return null;

@@ -193,11 +193,10 @@ namespace Welnolia.Tormetro.Operation
                                 return objID;
                         }).Where(id => id != ObjectId.Null).ToArray();
 
-                        // When every handle under one key fails to resolve, the whole call returns
-                        // an empty list at once, including frames already gathered for earlier
-                        // keys; later keys are not read.
+                        // When every handle under one key fails to resolve, that key is skipped;
+                        // frames gathered for other keys are kept and later keys are still read.
                         if (objIds.Length == 0)
-                            return new List<FrameBlock>();
+                            continue;
                     }
 
                     var spaceNamesTemp = new List<string> { kv.Key };
@@ -266,7 +265,7 @@ namespace Welnolia.Tormetro.Operation
                 SelectionFilter filter = new SelectionFilter(
                       new TypedValue[] {
                         new TypedValue((Int32)DxfCode.Start, "INSERT"),
-                        new TypedValue((Int32)DxfCode.LayerName, "tormetro"),
+                        new TypedValue((Int32)DxfCode.LayerName, YCTSettings.Instance.FixedFrameLayer ? "tormetro" : "*"),
                         new TypedValue((Int32)DxfCode.Visibility, 0)
                       });
 
@@ -314,9 +313,9 @@ namespace Welnolia.Tormetro.Operation
                                             if (blockRef.OwnerId != db.CurrentSpaceId || !blockRef.Visible || blockRef.IsErased)
                                                 continue;
 
-                                            // The selection filter already asks for the "tormetro"
-                                            // layer, but this check compares ignoring case and
-                                            // applies only when FixedFrameLayer is set.
+                                            // With FixedFrameLayer set, the selection filter asks
+                                            // for the "tormetro" layer, and this check compares
+                                            // ignoring case.
                                             if (YCTSettings.Instance.FixedFrameLayer &&
                                                 "tormetro".Equals(blockRef.Layer, StringComparison.OrdinalIgnoreCase) == false)
                                                 continue;
