@@ -68,10 +68,10 @@ namespace Welnolia.Tormetro.Operation
                         // the next attribute rather than ending the search.
                         if (selection != null)
                         {
-                            TextData text1 = ReadFrameText(attRef, text, position, selection, TextBlockTransform(blockReferences, true));
-                            if (text1 != null)
+                            TextData textData = ReadFrameText(attRef, text, position, selection, TextBlockTransform(blockReferences, true));
+                            if (textData != null)
                             {
-                                return text1;
+                                return textData;
                             }
                             continue;
                         }
@@ -84,13 +84,13 @@ namespace Welnolia.Tormetro.Operation
                         if (bounds != null)
                         {
                             Extents3d extents = DwgHelper.GetLocalExtents(bounds.Value, blockReferences, true);
-                            var ltp = extents.MinPoint;
-                            var rbp = extents.MaxPoint;
+                            var minPoint = extents.MinPoint;
+                            var maxPoint = extents.MaxPoint;
                             // Mapping the extents through the block chain can leave the min and
                             // max corners crossed on an axis. Taking the per-axis minimum and
                             // maximum rebuilds a valid box, and Z is flattened to 0.
-                            var lbPoint = new Point3d(Math.Min(ltp.X, rbp.X), Math.Min(ltp.Y, rbp.Y), 0.0);
-                            var rtPoint = new Point3d(Math.Max(ltp.X, rbp.X), Math.Max(ltp.Y, rbp.Y), 0.0);
+                            var lbPoint = new Point3d(Math.Min(minPoint.X, maxPoint.X), Math.Min(minPoint.Y, maxPoint.Y), 0.0);
+                            var rtPoint = new Point3d(Math.Max(minPoint.X, maxPoint.X), Math.Max(minPoint.Y, maxPoint.Y), 0.0);
                             bool flag = InWindow(new Extents3d(lbPoint, rtPoint), GeometryConverter.ToACPoint(leftBottom), GeometryConverter.ToACPoint(rightTop));
                             if (flag)
                             {
@@ -242,10 +242,10 @@ namespace Welnolia.Tormetro.Operation
                                     // testing its extents against the window.
                                     if (selection != null)
                                     {
-                                        TextData text1 = SelectTextsUseAtt(leftBottom, rightTop, obj as BlockReference, blockReferences, trans, attName, selection);
-                                        if (text1 != null)
+                                        TextData textData = SelectTextsUseAtt(leftBottom, rightTop, obj as BlockReference, blockReferences, trans, attName, selection);
+                                        if (textData != null)
                                         {
-                                            return text1;
+                                            return textData;
                                         }
                                         continue;
                                     }
@@ -256,20 +256,20 @@ namespace Welnolia.Tormetro.Operation
                                     if (bounds != null)
                                     {
                                         var ext = DwgHelper.GetLocalExtents(bounds.Value, blockReferences, false);
-                                        var ltp = ext.MinPoint;
-                                        var rbp = ext.MaxPoint;
-                                        var lbPoint = new Point3d(Math.Min(ltp.X, rbp.X), Math.Min(ltp.Y, rbp.Y), 0.0);
-                                        var rtPoint = new Point3d(Math.Max(ltp.X, rbp.X), Math.Max(ltp.Y, rbp.Y), 0.0);
+                                        var minPoint = ext.MinPoint;
+                                        var maxPoint = ext.MaxPoint;
+                                        var lbPoint = new Point3d(Math.Min(minPoint.X, maxPoint.X), Math.Min(minPoint.Y, maxPoint.Y), 0.0);
+                                        var rtPoint = new Point3d(Math.Max(minPoint.X, maxPoint.X), Math.Max(minPoint.Y, maxPoint.Y), 0.0);
                                         bool flag = InWindow(new Extents3d(lbPoint, rtPoint), GeometryConverter.ToACPoint(leftBottom), GeometryConverter.ToACPoint(rightTop));
                                         if (flag)
                                         {
                                             // The first match found in a nested block is returned
                                             // immediately and ends the search of the current
                                             // block.
-                                            var text1 = SelectTextsUseAtt(leftBottom, rightTop, obj as BlockReference, blockReferences, trans, attName);
-                                            if (text1 != null)
+                                            var textData = SelectTextsUseAtt(leftBottom, rightTop, obj as BlockReference, blockReferences, trans, attName);
+                                            if (textData != null)
                                             {
-                                                return text1;
+                                                return textData;
                                             }
                                         }
                                     }
@@ -288,20 +288,20 @@ namespace Welnolia.Tormetro.Operation
                                 {
                                     // Only attribute definitions reach this point; every other
                                     // entity type has already continued or returned.
-                                    TextData text1 = ReadFrameText(readEntity, text, position, selection, TextBlockTransform(blockReferences, constant));
-                                    if (text1 != null)
+                                    TextData textData = ReadFrameText(readEntity, text, position, selection, TextBlockTransform(blockReferences, constant));
+                                    if (textData != null)
                                     {
-                                        return text1;
+                                        return textData;
                                     }
                                     continue;
                                 }
                                 if (bounds != null)
                                 {
                                     var ext = DwgHelper.GetLocalExtents(bounds.Value, blockReferences, constant);
-                                    var ltp = ext.MinPoint;
-                                    var rbp = ext.MaxPoint;
-                                    var lbPoint = new Point3d(Math.Min(ltp.X, rbp.X), Math.Min(ltp.Y, rbp.Y), 0.0);
-                                    var rtPoint = new Point3d(Math.Max(ltp.X, rbp.X), Math.Max(ltp.Y, rbp.Y), 0.0);
+                                    var minPoint = ext.MinPoint;
+                                    var maxPoint = ext.MaxPoint;
+                                    var lbPoint = new Point3d(Math.Min(minPoint.X, maxPoint.X), Math.Min(minPoint.Y, maxPoint.Y), 0.0);
+                                    var rtPoint = new Point3d(Math.Max(minPoint.X, maxPoint.X), Math.Max(minPoint.Y, maxPoint.Y), 0.0);
                                     bool flag = InWindow(new Extents3d(lbPoint, rtPoint), GeometryConverter.ToACPoint(leftBottom), GeometryConverter.ToACPoint(rightTop));
                                     if (flag)
                                     {
@@ -523,10 +523,10 @@ namespace Welnolia.Tormetro.Operation
                                     if (bounds != null)
                                     {
                                         var ext = DwgHelper.GetLocalExtents(bounds.Value, blockReferences, false);
-                                        var ltp = ext.MinPoint;
-                                        var rbp = ext.MaxPoint;
-                                        var lbPoint = new Point3d(Math.Min(ltp.X, rbp.X), Math.Min(ltp.Y, rbp.Y), 0.0);
-                                        var rtPoint = new Point3d(Math.Max(ltp.X, rbp.X), Math.Max(ltp.Y, rbp.Y), 0.0);
+                                        var minPoint = ext.MinPoint;
+                                        var maxPoint = ext.MaxPoint;
+                                        var lbPoint = new Point3d(Math.Min(minPoint.X, maxPoint.X), Math.Min(minPoint.Y, maxPoint.Y), 0.0);
+                                        var rtPoint = new Point3d(Math.Max(minPoint.X, maxPoint.X), Math.Max(minPoint.Y, maxPoint.Y), 0.0);
                                         bool flag = InWindow(new Extents3d(lbPoint, rtPoint), GeometryConverter.ToACPoint(leftBottom), GeometryConverter.ToACPoint(rightTop));
                                         if (flag)
                                         {
@@ -584,20 +584,20 @@ namespace Welnolia.Tormetro.Operation
                                 {
                                     // In selection mode a null from ReadFrameText skips the
                                     // entity, and the collection continues.
-                                    TextData text1 = ReadFrameText(readEntity, text, position, selection, TextBlockTransform(blockReferences, constant));
-                                    if (text1 != null)
+                                    TextData textData = ReadFrameText(readEntity, text, position, selection, TextBlockTransform(blockReferences, constant));
+                                    if (textData != null)
                                     {
-                                        result.Add(text1);
+                                        result.Add(textData);
                                     }
                                     continue;
                                 }
                                 if (bounds != null)
                                 {
                                     var ext = DwgHelper.GetLocalExtents(bounds.Value, blockReferences, constant);
-                                    var ltp = ext.MinPoint;
-                                    var rbp = ext.MaxPoint;
-                                    var lbPoint = new Point3d(Math.Min(ltp.X, rbp.X), Math.Min(ltp.Y, rbp.Y), 0.0);
-                                    var rtPoint = new Point3d(Math.Max(ltp.X, rbp.X), Math.Max(ltp.Y, rbp.Y), 0.0);
+                                    var minPoint = ext.MinPoint;
+                                    var maxPoint = ext.MaxPoint;
+                                    var lbPoint = new Point3d(Math.Min(minPoint.X, maxPoint.X), Math.Min(minPoint.Y, maxPoint.Y), 0.0);
+                                    var rtPoint = new Point3d(Math.Max(minPoint.X, maxPoint.X), Math.Max(minPoint.Y, maxPoint.Y), 0.0);
                                     bool flag = InWindow(new Extents3d(lbPoint, rtPoint), GeometryConverter.ToACPoint(leftBottom), GeometryConverter.ToACPoint(rightTop));
                                     if (flag)
                                     {

@@ -301,9 +301,9 @@ namespace Welnolia.Tormetro.Operation
                                             // With a fixed frame layer, the layer name is compared
                                             // without regard to case.
                                             if (YCTSettings.Instance.FixedFrameLayer && !"tormetro".Equals(_blockReference.Layer, StringComparison.OrdinalIgnoreCase)) continue;
-                                            if (IsFrameBlock(_blockReference, frameCollection, transaction, out var frame, out var number1, out var center, out var frameRotation, out var frameRect))
+                                            if (IsFrameBlock(_blockReference, frameCollection, transaction, out var frame, out var scale, out var center, out var frameRotation, out var frameRect))
                                             {
-                                                var fb = GenerateFrameBlockInternal(_blockReference, center, frameRect, frame, number1, frameRotation, frameRect, transaction);
+                                                var fb = GenerateFrameBlockInternal(_blockReference, center, frameRect, frame, scale, frameRotation, frameRect, transaction);
                                                 result.Add(fb);
                                                 validBlockCount++;
                                                 Logger.Default.DebugFormat("Frame blocks. Name:{0} ; Number:{1} " + number, fb.Name, fb.Number);
@@ -414,10 +414,10 @@ namespace Welnolia.Tormetro.Operation
                                     {
                                         if (!_blockReference.Visible || _blockReference.IsErased) continue;
                                         if (YCTSettings.Instance.FixedFrameLayer && !"tormetro".Equals(_blockReference.Layer, StringComparison.OrdinalIgnoreCase)) continue;
-                                        if (_blockReference != null && IsFrameBlock(_blockReference, frameCollection, transaction, out var frame, out var number1, out var center, out var frameRotation, out var frameRect))
+                                        if (_blockReference != null && IsFrameBlock(_blockReference, frameCollection, transaction, out var frame, out var scale, out var center, out var frameRotation, out var frameRect))
                                         {
                                             System.Windows.Forms.Application.DoEvents();
-                                            var fb = GenerateFrameBlockInternal(_blockReference, center, frameRect, frame, number1, frameRotation, frameRect, transaction);
+                                            var fb = GenerateFrameBlockInternal(_blockReference, center, frameRect, frame, scale, frameRotation, frameRect, transaction);
                                             result.Add(fb);
                                             validBlockCount++;
                                             Logger.Default.DebugFormat("Frame blocks. Name:{0} ; Number:{1} " + number, fb.Name, fb.Number);

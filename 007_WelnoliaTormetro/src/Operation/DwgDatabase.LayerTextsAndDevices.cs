@@ -232,9 +232,9 @@ namespace Welnolia.Tormetro.Operation
                                                 continue;
                                             }
                                             string str;
-                                            Point3d position1, position2;
+                                            Point3d minPoint, maxPoint;
                                             bool encrypt;
-                                            bool result = TCHHelper.TryGetText(ent, out str, out position1, out position2, out encrypt);
+                                            bool result = TCHHelper.TryGetText(ent, out str, out minPoint, out maxPoint, out encrypt);
                                             // This flag is ORed, so once it turns true it stays
                                             // true for the rest of the loop.
                                             encryptTCHText |= encrypt;
@@ -243,7 +243,7 @@ namespace Welnolia.Tormetro.Operation
                                                 continue;
                                             }
                                             box = dbText.TryGetExtent(tr);
-                                            position = position1;
+                                            position = minPoint;
                                             text = str;
                                         }
                                     }

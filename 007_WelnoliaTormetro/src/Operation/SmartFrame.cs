@@ -1019,8 +1019,8 @@ namespace Welnolia.Tormetro.Operation
                                                 continue;
                                             if (!blockRef.Visible || blockRef.IsErased || blockRef.BlockTableRecord.IsNull || blockRef.BlockTableRecord.IsErased || (!"tormetro".Equals(blockRef.Layer, StringComparison.OrdinalIgnoreCase)))
                                                 continue;
-                                            bool flag0 = false;
-                                            var xExtents = blockRef.TryGetExtentFast(tr, ref flag0);
+                                            bool hasPolyline = false;
+                                            var xExtents = blockRef.TryGetExtentFast(tr, ref hasPolyline);
                                             Rectangle bounds = null;
                                             if (xExtents != null && xExtents.HasValue)
                                             {
@@ -1292,12 +1292,12 @@ namespace Welnolia.Tormetro.Operation
                         if (height > width || sourceGeometry != null)
                         {
                             var ss = frameScale;
-                            var a4 = string.Format("{0}:{1}", p.DisplayName, ss);
+                            var topFrameKey = string.Format("{0}:{1}", p.DisplayName, ss);
                             // An entry in TOP_FRAME ranks 9, ahead of every level 1 scale (11).
                             // This only applies when the shape is taller than wide, or when the
                             // frame is oriented. For example, a DisplayName of A4 with a
                             // frameScale of 100 builds the key "A4:100".
-                            if (TOP_FRAME.Contains(a4))
+                            if (TOP_FRAME.Contains(topFrameKey))
                             {
                                 effectiveScale = 9;
                                 return new SortFrame(effectiveScale, frameScale, rotationTemp, bounds, p) { Dimensions = dimension };
@@ -1414,8 +1414,8 @@ namespace Welnolia.Tormetro.Operation
                         if (height > width || sourceGeometry != null)
                         {
                             var ss = frameScale;
-                            var a4 = string.Format("{0}:{1}", p.DisplayName, ss);
-                            if (TOP_FRAME.Contains(a4))
+                            var topFrameKey = string.Format("{0}:{1}", p.DisplayName, ss);
+                            if (TOP_FRAME.Contains(topFrameKey))
                             {
                                 effectiveScale = 9;
                                 return new SortFrame(effectiveScale, frameScale, rotationTemp, bounds, p) { Dimensions = dimension };
