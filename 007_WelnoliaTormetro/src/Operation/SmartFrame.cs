@@ -1291,8 +1291,7 @@ namespace Welnolia.Tormetro.Operation
                     {
                         if (height > width || sourceGeometry != null)
                         {
-                            var ss = frameScale;
-                            var topFrameKey = string.Format("{0}:{1}", p.DisplayName, ss);
+                            var topFrameKey = string.Format("{0}:{1}", p.DisplayName, frameScale);
                             // An entry in TOP_FRAME ranks 9, ahead of every level 1 scale (11).
                             // This only applies when the shape is taller than wide, or when the
                             // frame is oriented. For example, a DisplayName of A4 with a
@@ -1413,8 +1412,7 @@ namespace Welnolia.Tormetro.Operation
                     {
                         if (height > width || sourceGeometry != null)
                         {
-                            var ss = frameScale;
-                            var topFrameKey = string.Format("{0}:{1}", p.DisplayName, ss);
+                            var topFrameKey = string.Format("{0}:{1}", p.DisplayName, frameScale);
                             if (TOP_FRAME.Contains(topFrameKey))
                             {
                                 effectiveScale = 9;
