@@ -106,12 +106,12 @@ namespace Welnolia.Tormetro
                 short osmode = (short)Application.GetSystemVariable("osmode");
                 bool isNeedResetOsmode = false;
                 //临时关闭osmode的开启'插入基点'选项
-                if ((osmode & 128) == 128)
+                if ((osmode & Osmode.PER) == Osmode.PER)
                 {
                     isNeedResetOsmode = true;
                     // Subtracting is correct only because the bit test above proved bit 128 is
                     // set.
-                    Application.SetSystemVariable("osmode", osmode - 128);
+                    Application.SetSystemVariable("osmode", osmode - Osmode.PER);
                 }
 
                 // The original value is captured here, so closing the window restores exactly what

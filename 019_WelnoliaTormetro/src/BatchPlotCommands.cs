@@ -76,10 +76,10 @@ namespace Welnolia.Tormetro
                 //临时去除osmode的128位，以便于选择图框
                 var osmode = (short)Application.GetSystemVariable("osmode");
                 var ifChanged = false;
-                if (((osmode) & 128) == 128)
+                if (((osmode) & Osmode.PER) == Osmode.PER)
                 {
                     ifChanged = true;
-                    Application.SetSystemVariable("osmode", osmode - 128);
+                    Application.SetSystemVariable("osmode", osmode - Osmode.PER);
                 }
                 _selectFrameForm.Disposed += (sender, e) =>
                 {

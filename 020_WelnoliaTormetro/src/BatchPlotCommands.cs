@@ -102,10 +102,10 @@ namespace Welnolia.Tormetro
 
                 // Bit 128 of OSMODE is perpendicular snap; it is cleared while the form is open
                 // and restored in the Disposed handler only if this call cleared it.
-                if ((osmode & 128) == 128)
+                if ((osmode & Operation.Osmode.PER) == Operation.Osmode.PER)
                 {
                     per = true;
-                    Application.SetSystemVariable("osmode", osmode - 128);
+                    Application.SetSystemVariable("osmode", osmode - Operation.Osmode.PER);
                 }
 
                 // The sender check keeps a late Disposed event from an older form from clearing a
