@@ -36,65 +36,65 @@ namespace Welnolia.Tormetro
             #region 批量出图
 
             var tp = CreateNewRibbonPanel(Resources.batch_plot);
-            var b0 = CreateNewLargeRibbonCommandButton(
+            var button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.批量出图_插入图框,
                 Resources.insert_frame,
                 CommandNames.GetCommandExecScript("YCT_CRTF"));
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
 
-            b0 = CreateNewLargeRibbonCommandButton(
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.批量出图_智能插入图框,
                 Resources.smart_insert_frame,
                 CommandNames.GetCommandExecScript("YCT_ZNST"),
                 Resources.smart_insert_frame_description);
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
 
-            b0 = CreateNewLargeRibbonCommandButton(
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.批量出图_任意框插入,
                 Resources.arbitrary_insert_frame,
                 CommandNames.GetCommandExecScript("YCT_RYST"),
                 Resources.arbitrary_insert_frame_description);
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
 
-            b0 = CreateNewLargeRibbonCommandButton(
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.批量出图_设置图框名,
                 Resources.set_frame_name,
                 CommandNames.GetCommandExecScript("YCT_SZTMTH"),
                 Resources.set_frame_name_description);
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
 
 
-            b0 = CreateNewLargeRibbonCommandButton(
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.批量出图_图纸裁分,
                 Resources.split,
                 CommandNames.GetCommandExecScript("YCT_TZCF"));
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
 
-            b0 = CreateNewLargeRibbonCommandButton(
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.批量出图_批量打印,
                 Resources.batch_print,
                 CommandNames.GetCommandExecScript("YCT_PLDY"));
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
 
-            b0 = CreateNewLargeRibbonCommandButton(
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.批量出图_选择打印,
                 Resources.select_print,
                 CommandNames.GetCommandExecScript("YCT_XZDY")
                 );
-            tp.Source.Items.Add(b0);
-            b0 = CreateNewLargeRibbonCommandButton(
+            tp.Source.Items.Add(button);
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.批量出图_多文件打印,
                 Resources.mutil_file_batch_print,
                 CommandNames.GetCommandExecScript("YCT_DWJDY")
                 );
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
 
-            b0 = CreateNewLargeRibbonCommandButton(
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.批量出图_打印设置,
                 Resources.print_setting,
                 CommandNames.GetCommandExecScript("YCT_DYSZ"),
                 "");
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
             mainTab.Panels.Add(tp);
 
             #endregion
@@ -103,24 +103,24 @@ namespace Welnolia.Tormetro
             #region 关于
 
             tp = CreateNewRibbonPanel(Resources.about);
-            b0 = CreateNewLargeRibbonCommandButton(
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.关于_使用教程,
                 Resources.shiyongjiaochneg,
                 CommandNames.GetCommandExecScript("YCT_SYJC"));
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
 
-            b0 = CreateNewLargeRibbonCommandButton(
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.关于_加入QQ群,
                 Resources.jiaruqqqun,
                 CommandNames.GetCommandExecScript("YCT_JRQQQ"));
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
 
-            b0 = CreateNewLargeRibbonCommandButton(
+            button = CreateNewLargeRibbonCommandButton(
                 YCTCommandButtonId.关于_关于我们,
                 Resources.share,
                 CommandNames.GetCommandExecScript("YCT_FXYCT"),
                 Resources.share_description);
-            tp.Source.Items.Add(b0);
+            tp.Source.Items.Add(button);
             mainTab.Panels.Add(tp);
 
             #endregion

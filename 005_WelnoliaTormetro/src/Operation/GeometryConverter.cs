@@ -83,10 +83,10 @@ namespace Welnolia.Tormetro.Operation
         {
             var scale = blockRef.ScaleFactors;
             var rot = blockRef.GetYCTRotation();
-            var val2 = blockRef.CompoundObjectTransform.Translation;
+            var translation = blockRef.CompoundObjectTransform.Translation;
             // Only the translation of the compound transform is used as the origin. Scale and
             // rotation come from the separate properties above.
-            var origin = new Point3D(val2.X, val2.Y, val2.Z);
+            var origin = new Point3D(translation.X, translation.Y, translation.Z);
             // Scaling is applied in the block's local axes before rotation, so non-uniform scales
             // follow the block's own X and Y.
             var scaled = new Point3D(local.X * scale.X, local.Y * scale.Y, local.Z * scale.Z);

@@ -89,19 +89,19 @@ namespace Welnolia.Tormetro.Operation
                                     // the extents are in world space, so this multiplies by the
                                     // outer block's scale on top of what the extents already
                                     // carry.
-                                    double num = Math.Abs(y - point3d.Y) * blockRef.ScaleFactors.Y;
+                                    double height = Math.Abs(y - point3d.Y) * blockRef.ScaleFactors.Y;
                                     Point3d point3d2 = extents3D2.MaxPoint;
                                     double x = point3d2.X;
                                     extents3D2 = extents3D.Value;
                                     point3d2 = extents3D2.MinPoint;
-                                    double num2 = Math.Abs(x - point3d2.X) * blockRef.ScaleFactors.X;
+                                    double width = Math.Abs(x - point3d2.X) * blockRef.ScaleFactors.X;
                                     TextData textData2 = new TextData
                                     {
                                         Text = str,
                                         Position = position.ToYCTPoint().GetLocalPoint(blockReferences, true),
                                         Rotation = rotation.GetLocalRotation(blockReferences, true),
-                                        Width = num2,
-                                        Height = num
+                                        Width = width,
+                                        Height = height
                                     };
                                     // Compares the whole-degree or whole-unit parity of the
                                     // rotation after the nested block transforms with the parity
@@ -110,8 +110,8 @@ namespace Welnolia.Tormetro.Operation
                                     // swap.
                                     if ((((int)textData2.Rotation) % 2) != ((((int)rotation.GetLocalRotation()) % 2)))
                                     {
-                                        textData2.Width = num;
-                                        textData2.Height = num2;
+                                        textData2.Width = height;
+                                        textData2.Height = width;
                                     }
                                     return textData2;
                                 }
@@ -156,10 +156,10 @@ namespace Welnolia.Tormetro.Operation
                     blockReferences.Add(blockRef);
                     try
                     {
-                        int num = 0;
+                        int count = 0;
                         foreach (ObjectId objectId in blockTableRecord)
                         {
-                            num++;
+                            count++;
                             try
                             {
                                 using (DBObject dbobject = trans.GetObject(objectId, OpenMode.ForRead, true, true))
@@ -169,7 +169,7 @@ namespace Welnolia.Tormetro.Operation
                                         Extents3d? extents3D = default(Extents3d?);
                                         string text = null;
                                         Point3d position = default(Point3d);
-                                        double num2 = 0.0;
+                                        double rotation = 0.0;
                                         Entity entity = dbobject as Entity;
                                         bool flag = false;
                                         AttributeDefinition attributeDefinition = null;
@@ -190,16 +190,16 @@ namespace Welnolia.Tormetro.Operation
                                             {
                                             }
                                             position = attributeDefinition.Position;
-                                            num2 = attributeDefinition.Rotation;
+                                            rotation = attributeDefinition.Rotation;
                                             // The definition only gives the tag; the shown text,
                                             // extents and possibly adjusted rotation come from the
                                             // matching attribute on the reference. Definitions
                                             // without a match are skipped.
-                                            if (!attName.EqualsAttName(attributeDefinition.Tag) || !FindAttributeText(attributeDefinition, blockRef.AttributeCollection, trans, out string text2, out extents3D, out ObjectId objectId2, ref num2))
+                                            if (!attName.EqualsAttName(attributeDefinition.Tag) || !FindAttributeText(attributeDefinition, blockRef.AttributeCollection, trans, out string attText, out extents3D, out ObjectId attId, ref rotation))
                                             {
                                                 continue;
                                             }
-                                            text = text2;
+                                            text = attText;
                                             // Non-constant attributes are passed as the dynamic
                                             // flag to the local transforms, constant ones are not.
                                             flag = !attributeDefinition.Constant;
@@ -207,7 +207,7 @@ namespace Welnolia.Tormetro.Operation
                                             {
                                                 // With a selection, the attribute reference rather
                                                 // than the definition is handed to ReadFrameText.
-                                                entity = (trans.GetObject(objectId2, OpenMode.ForRead, true, true) as Entity);
+                                                entity = (trans.GetObject(attId, OpenMode.ForRead, true, true) as Entity);
                                             }
                                         }
                                         else if (dbobject is BlockReference)
@@ -292,28 +292,28 @@ namespace Welnolia.Tormetro.Operation
                                                 double y = point3d.Y;
                                                 Extents3d value4 = extents3D.Value;
                                                 point3d = value4.MinPoint;
-                                                double num3 = Math.Abs(y - point3d.Y) * blockRef.ScaleFactors.Y;
+                                                double height = Math.Abs(y - point3d.Y) * blockRef.ScaleFactors.Y;
                                                 Point3d point3d2 = extents3D.Value.MaxPoint;
                                                 double x = point3d2.X;
                                                 value4 = extents3D.Value;
                                                 point3d2 = value4.MinPoint;
-                                                double num4 = Math.Abs(x - point3d2.X) * blockRef.ScaleFactors.X;
+                                                double width = Math.Abs(x - point3d2.X) * blockRef.ScaleFactors.X;
                                                 // A text with zero width or height is dropped and
                                                 // the loop continues.
-                                                if (num3 > 0.0 && num4 > 0.0)
+                                                if (height > 0.0 && width > 0.0)
                                                 {
                                                     TextData textData5 = new TextData
                                                     {
                                                         Text = text,
                                                         Position = position.ToYCTPoint().GetLocalPoint(blockReferences, flag),
-                                                        Rotation = num2.GetLocalRotation(blockReferences, flag),
-                                                        Width = num4,
-                                                        Height = num3
+                                                        Rotation = rotation.GetLocalRotation(blockReferences, flag),
+                                                        Width = width,
+                                                        Height = height
                                                     };
-                                                    if ((((int)textData5.Rotation) % 2) != ((((int)num2.GetLocalRotation()) % 2)))
+                                                    if ((((int)textData5.Rotation) % 2) != ((((int)rotation.GetLocalRotation()) % 2)))
                                                     {
-                                                        textData5.Width = num3;
-                                                        textData5.Height = num4;
+                                                        textData5.Width = height;
+                                                        textData5.Height = width;
                                                     }
                                                     return textData5;
                                                 }
@@ -347,7 +347,7 @@ namespace Welnolia.Tormetro.Operation
                                 // Every tenth entity the message loop is pumped so the UI stays
                                 // responsive in large blocks; this runs even when the entity was
                                 // skipped or threw.
-                                if (num % 10 == 0)
+                                if (count % 10 == 0)
                                 {
                                     Application.DoEvents();
                                 }
@@ -379,11 +379,11 @@ namespace Welnolia.Tormetro.Operation
                     blockReferences.Add(blockRef);
                     try
                     {
-                        int num = 0;
+                        int count = 0;
                         bool has_layer_text = false;
                         foreach (ObjectId objectId in blockTableRecord)
                         {
-                            num++;
+                            count++;
                             try
                             {
                                 using (DBObject dbobject = trans.GetObject(objectId, OpenMode.ForRead, true, true))
@@ -393,7 +393,7 @@ namespace Welnolia.Tormetro.Operation
                                         Extents3d? extents3D = null;
                                         string text = null;
                                         Point3d position = default(Point3d);
-                                        double num2 = 0.0;
+                                        double rotation = 0.0;
                                         Entity entity = dbobject as Entity;
                                         bool frame_dynamic = false;
                                         if (dbobject is AttributeDefinition)
@@ -414,14 +414,14 @@ namespace Welnolia.Tormetro.Operation
                                             {
                                             }
                                             position = attributeDefinition.Position;
-                                            num2 = attributeDefinition.Rotation;
-                                            if (!FindAttributeText(attributeDefinition, blockRef.AttributeCollection, trans, out string text2, out extents3D, out ObjectId objectId2, ref num2))
+                                            rotation = attributeDefinition.Rotation;
+                                            if (!FindAttributeText(attributeDefinition, blockRef.AttributeCollection, trans, out string attText, out extents3D, out ObjectId attId, ref rotation))
                                             {
                                                 continue;
                                             }
-                                            text = text2;
+                                            text = attText;
                                             frame_dynamic = !attributeDefinition.Constant;
-                                            entity = (trans.GetObject(objectId2, OpenMode.ForRead, true, true) as Entity);
+                                            entity = (trans.GetObject(attId, OpenMode.ForRead, true, true) as Entity);
                                             // An attribute reference marked Invisible is skipped
                                             // even when its definition is visible.
                                             if (entity is AttributeReference && ((AttributeReference)entity).Invisible)
@@ -449,7 +449,7 @@ namespace Welnolia.Tormetro.Operation
                                             text = dBText.TextString;
                                             extents3D = TryGetExtent(dBText);
                                             position = dBText.Position;
-                                            num2 = dBText.Rotation;
+                                            rotation = dBText.Rotation;
                                         }
                                         else if (dbobject is MText)
                                         {
@@ -473,7 +473,7 @@ namespace Welnolia.Tormetro.Operation
                                             text = mText.GetText();
                                             extents3D = TryGetExtent(mText);
                                             position = mText.Location;
-                                            num2 = mText.Rotation;
+                                            rotation = mText.Rotation;
                                         }
                                         else if (dbobject is BlockReference)
                                         {
@@ -544,22 +544,22 @@ namespace Welnolia.Tormetro.Operation
                                                 {
                                                     // Uses the same axis-to-scale pairing and
                                                     // quarter-turn swap as the attribute search.
-                                                    double num3 = Math.Abs(extents3D.Value.MaxPoint.Y - extents3D.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
-                                                    double num4 = Math.Abs(extents3D.Value.MaxPoint.X - extents3D.Value.MinPoint.X) * blockRef.ScaleFactors.X;
-                                                    if (num3 > 0.0 && num4 > 0.0)
+                                                    double height = Math.Abs(extents3D.Value.MaxPoint.Y - extents3D.Value.MinPoint.Y) * blockRef.ScaleFactors.Y;
+                                                    double width = Math.Abs(extents3D.Value.MaxPoint.X - extents3D.Value.MinPoint.X) * blockRef.ScaleFactors.X;
+                                                    if (height > 0.0 && width > 0.0)
                                                     {
                                                         TextData textData = new TextData
                                                         {
                                                             Text = text,
                                                             Position = position.ToYCTPoint().GetLocalPoint(blockReferences, frame_dynamic),
-                                                            Rotation = num2.GetLocalRotation(blockReferences, frame_dynamic),
-                                                            Width = num4,
-                                                            Height = num3
+                                                            Rotation = rotation.GetLocalRotation(blockReferences, frame_dynamic),
+                                                            Width = width,
+                                                            Height = height
                                                         };
-                                                        if ((((int)textData.Rotation) % 2) != ((((int)num2.GetLocalRotation()) % 2)))
+                                                        if ((((int)textData.Rotation) % 2) != ((((int)rotation.GetLocalRotation()) % 2)))
                                                         {
-                                                            textData.Width = num3;
-                                                            textData.Height = num4;
+                                                            textData.Width = height;
+                                                            textData.Height = width;
                                                         }
                                                         textDatas.Add(textData);
                                                     }
@@ -588,7 +588,7 @@ namespace Welnolia.Tormetro.Operation
                             }
                             finally
                             {
-                                if (num % 10 == 0)
+                                if (count % 10 == 0)
                                 {
                                     Application.DoEvents();
                                 }

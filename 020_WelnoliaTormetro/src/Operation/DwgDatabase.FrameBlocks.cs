@@ -180,17 +180,17 @@ namespace Welnolia.Tormetro.Operation {
                 ACadHelper.Invoke(() => {
                    try {
                         FReslut.Add(((AcadApplication)Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication).ActiveDocument.ActiveLayout.Name);
-                    } catch (Exception e0) {
-                        Logger.Default.Error("GetCurrentSpaceName error", e0);
+                    } catch (Exception ex) {
+                        Logger.Default.Error("GetCurrentSpaceName error", ex);
                     }
                 });
             } else {
                 try       {
                     FReslut.Add(((AcadApplication)Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication).ActiveDocument.ActiveLayout.Name);
                 }
-                catch (Exception e0)
+                catch (Exception ex)
                 {
-                    Logger.Default.Error("GetCurrentSpaceName error", e0);
+                    Logger.Default.Error("GetCurrentSpaceName error", ex);
                 }
             }
             if (FReslut.Count >= 1) {
@@ -323,16 +323,16 @@ namespace Welnolia.Tormetro.Operation {
                         extent = attRef.TryGetExtent(trans);
                         pos = attRef.Position;
                         rotate = attRef.Rotation;
-                    } else if (entity is DBText text0) {
+                    } else if (entity is DBText dbText) {
                         try {
-                            if (text0.Height <= 0) {
+                            if (dbText.Height <= 0) {
                                 return false;
                             }
                         } catch { }
-                        text = text0.TextString;
-                        extent = TryGetExtent(text0);
-                        pos = text0.Position;
-                        rotate = text0.Rotation;
+                        text = dbText.TextString;
+                        extent = TryGetExtent(dbText);
+                        pos = dbText.Position;
+                        rotate = dbText.Rotation;
                     } else if (entity is MText mText) {
                         try {
                             if (mText.ActualHeight <= 0 || mText.Width <= 0) {

@@ -335,20 +335,20 @@ namespace Welnolia.Tormetro.Operation
 
             if (_analyzerObjectIds != null)
             {
-                List<FrameBlock> list2 = new List<FrameBlock>();
+                List<FrameBlock> frameBlocks = new List<FrameBlock>();
                 foreach (var item in _analyzerObjectIds)
                 {
                     // Each entry is one space name with its own id array, so each space is
                     // switched to and scanned separately.
-                    list2.AddRange(InternalExtractSelectionsFrameBlocks(new List<string>() { item.Key }, frameCollection, item.Value, context, frameReadProgress));
+                    frameBlocks.AddRange(InternalExtractSelectionsFrameBlocks(new List<string>() { item.Key }, frameCollection, item.Value, context, frameReadProgress));
                 }
 
-                return list2;
+                return frameBlocks;
             }
 
             if (idDics != null)
             {
-                List<FrameBlock> list2 = new List<FrameBlock>();
+                List<FrameBlock> frameBlocks = new List<FrameBlock>();
 
                 foreach (var item in idDics)
                 {
@@ -384,10 +384,10 @@ namespace Welnolia.Tormetro.Operation
                         }
                     }
 
-                    list2.AddRange(InternalExtractSelectionsFrameBlocks(new List<string>() { item.Key }, frameCollection, ids, context, frameReadProgress));
+                    frameBlocks.AddRange(InternalExtractSelectionsFrameBlocks(new List<string>() { item.Key }, frameCollection, ids, context, frameReadProgress));
                 }
 
-                return list2;
+                return frameBlocks;
             }
 
             return InternalExtractAllFrameBlocks(spaceNames, frameCollection, context, frameReadProgress);

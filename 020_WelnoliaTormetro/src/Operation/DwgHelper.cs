@@ -501,8 +501,8 @@ namespace Welnolia.Tormetro.Operation
             BlockTableRecord btr = tran.GetObject(blockRef.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord;
             foreach (ObjectId item in btr)
             {
-                DBObject item1 = (DBObject)tran.GetObject(item, OpenMode.ForRead, true, true);
-                Entity itemEntity = item1 as Entity;
+                DBObject dbObject = (DBObject)tran.GetObject(item, OpenMode.ForRead, true, true);
+                Entity itemEntity = dbObject as Entity;
                 if (itemEntity != null)
                 {
                     // 只计算【可见图层】上的实体
@@ -511,16 +511,16 @@ namespace Welnolia.Tormetro.Operation
                     if (itemEntity is Polyline && !IsFrameEntityVisible(itemEntity, tran, clipParents)) continue;
                 }
 
-                if (item1 is Polyline) // 当前块对象是多段线
+                if (dbObject is Polyline) // 当前块对象是多段线
                 {
-                    var myItem1 = item1 as Polyline;
+                    var myItem1 = dbObject as Polyline;
                     if (myItem1.Visible && !myItem1.IsErased) // 只计算【可见】和【未删除】的复线
                     {
                         if (myItem1.NumberOfVertices >= 4) // 长度大于等于四
                         {
                             // 外框的判定是4条线，连在一起，且长的为同一方向
                             hasPolyline = true;
-                            bool flag1 = false;
+                            bool isRectangle = false;
                             int count = 0;
                             Point3d[] points = new Point3d[] { Point3d.Origin, Point3d.Origin, Point3d.Origin, Point3d.Origin };// 四条边的端点
                             points[0] = myItem1.GetPoint3dAt(0);
@@ -549,17 +549,17 @@ namespace Welnolia.Tormetro.Operation
                                     points[count] = temp;// 移动到另一条边上了，重新记录一个起点
                                     if (count == points.Length - 1)
                                     {
-                                        flag1 = true;
+                                        isRectangle = true;
                                     }
                                 }
                                 else
                                 {
-                                    flag1 = false;
+                                    isRectangle = false;
                                     break;
                                 }
                             }//循环结束来判定
 
-                            if (flag1)
+                            if (isRectangle)
                             {
                                 Point3d YCTPointMin = new Point3d(Math.Min(Math.Min(Math.Min(points[0].X, points[1].X), points[2].X), points[3].X), Math.Min(Math.Min(Math.Min(points[0].Y, points[1].Y), points[2].Y), points[3].Y), Math.Min(Math.Min(Math.Min(points[0].Z, points[1].Z), points[2].Z), points[3].Z));
                                 Point3d YCTPointMax = new Point3d(Math.Max(Math.Max(Math.Max(points[0].X, points[1].X), points[2].X), points[3].X), Math.Max(Math.Max(Math.Max(points[0].Y, points[1].Y), points[2].Y), points[3].Y), Math.Max(Math.Max(Math.Max(points[0].Z, points[1].Z), points[2].Z), points[3].Z));
@@ -579,21 +579,21 @@ namespace Welnolia.Tormetro.Operation
                         }
                     }
                 }
-                else if (item1 is Line) // 当前块对象是直线
+                else if (dbObject is Line) // 当前块对象是直线
                 {
-                    var myItem1 = item1 as Line;
+                    var myItem1 = dbObject as Line;
                     if (myItem1.Visible && !myItem1.IsErased)
                         AccumulateFrameLine(myItem1.StartPoint, myItem1.EndPoint, lines, ref maxLineWidth, ref maxLineHeight);
                 }
-                else if (level >= 0 && level < 3 && item1 is BlockReference)
+                else if (level >= 0 && level < 3 && dbObject is BlockReference)
                 {
-                    var myItem1 = item1 as BlockReference;
+                    var myItem1 = dbObject as BlockReference;
                     if (myItem1.Visible && !myItem1.IsErased)// 只计算【可见】和【未删除】的块
                     {
                         FrameGeometry childGeometry = null;
                         Extents3d? extents = clipParents == null
-                            ? ComputeExtent(item1 as BlockReference, tran, level + 1, ref hasPolyline)
-                            : ComputeFrameExtent(item1 as BlockReference, tran, level + 1, ref hasPolyline, clipParents, out childGeometry);
+                            ? ComputeExtent(dbObject as BlockReference, tran, level + 1, ref hasPolyline)
+                            : ComputeFrameExtent(dbObject as BlockReference, tran, level + 1, ref hasPolyline, clipParents, out childGeometry);
                         if (extents != null && extents.HasValue)
                         {
                             double area = (extents.Value.MaxPoint.X - extents.Value.MinPoint.X) * (extents.Value.MaxPoint.Y - extents.Value.MinPoint.Y);
@@ -641,8 +641,8 @@ namespace Welnolia.Tormetro.Operation
             //results 要考虑块的局部坐标到世界坐标的问题
             if (results.HasValue)
             {
-                Extents3d result1 = results.Value;
-                result1.TransformBy(blockRef.BlockTransform);
+                Extents3d worldExtents = results.Value;
+                worldExtents.TransformBy(blockRef.BlockTransform);
                 if (geometry != null)
                 {
                     // The frame geometry is moved with the same BlockTransform as the extents. It
@@ -650,7 +650,7 @@ namespace Welnolia.Tormetro.Operation
                     // non-uniform scale are preserved, unlike the axis-aligned extents.
                     geometry = new FrameGeometry(GeometryConverter.ToYCTPoint(GeometryConverter.ToACPoint(geometry.Origin).TransformBy(blockRef.BlockTransform)), GeometryConverter.ToYCTPoint(GeometryConverter.ToACPoint(geometry.PointAt(1, 0)).TransformBy(blockRef.BlockTransform)), GeometryConverter.ToYCTPoint(GeometryConverter.ToACPoint(geometry.PointAt(0, 1)).TransformBy(blockRef.BlockTransform)));
                 }
-                return result1;
+                return worldExtents;
             }
             return null;
         }
@@ -828,7 +828,7 @@ namespace Welnolia.Tormetro.Operation
             if (pl.NumberOfVertices >= 4)//长度大于等于四
             {
                 //外框的判定是4条线，连在一起，且长的为同一方向
-                bool flag1 = false;
+                bool isRectangle = false;
                 int count = 0;
                 Point3d[] points = new Point3d[] { Point3d.Origin, Point3d.Origin, Point3d.Origin, Point3d.Origin };//四条边的端点
                 points[0] = pl.GetPoint3dAt(0);
@@ -850,17 +850,17 @@ namespace Welnolia.Tormetro.Operation
                         points[count] = temp;//移动到另一条边上了，重新记录一个起点
                         if (count == points.Length - 1)
                         {
-                            flag1 = true;
+                            isRectangle = true;
                         }
                     }
                     else
                     {
-                        flag1 = false;
+                        isRectangle = false;
                         break;
                     }
                 }//循环结束来判定
                 // Returns null unless the vertex walk reached a fourth corner.
-                if (!flag1)
+                if (!isRectangle)
                 {
                     return null;
                 }

@@ -171,27 +171,27 @@ namespace Welnolia.Tormetro.Operation
                     // The COM call returns points boxed as objects; each must unbox to a double
                     // array of at least three elements, or the cast or index throws and the method
                     // returns false.
-                    double[] array = (double[])minPoint;
-                    double[] array2 = (double[])maxPoint;
-                    min = new Point3d(array[0], array[1], array[2]);
-                    max = new Point3d(array2[0], array2[1], array2[2]);
+                    double[] minCoords = (double[])minPoint;
+                    double[] maxCoords = (double[])maxPoint;
+                    min = new Point3d(minCoords[0], minCoords[1], minCoords[2]);
+                    max = new Point3d(maxCoords[0], maxCoords[1], maxCoords[2]);
                     text = obj.Text;
                     return true;
                 }
 
                 if (value.Equals("IComMutiText", StringComparison.OrdinalIgnoreCase))
                 {
-                    dynamic obj2 = acadObject;
-                    if (!obj2.Visible)
+                    dynamic obj = acadObject;
+                    if (!obj.Visible)
                     {
                         return false;
                     }
 
-                    obj2.GetBoundingBox(out object minPoint2, out object maxPoint2);
-                    double[] array3 = (double[])minPoint2;
-                    double[] array4 = (double[])maxPoint2;
-                    min = new Point3d(array3[0], array3[1], array3[2]);
-                    max = new Point3d(array4[0], array4[1], array4[2]);
+                    obj.GetBoundingBox(out object minPoint, out object maxPoint);
+                    double[] minCoords = (double[])minPoint;
+                    double[] maxCoords = (double[])maxPoint;
+                    min = new Point3d(minCoords[0], minCoords[1], minCoords[2]);
+                    max = new Point3d(maxCoords[0], maxCoords[1], maxCoords[2]);
                     // The multi-line COM kind takes its box from COM but its text from exploding
                     // the managed entity.
                     return TryGetMutiText((object)dBObject as Entity, out text);
@@ -199,18 +199,18 @@ namespace Welnolia.Tormetro.Operation
 
                 if (value.Equals("IComText", StringComparison.OrdinalIgnoreCase))
                 {
-                    dynamic obj3 = acadObject;
-                    if (!obj3.Visible)
+                    dynamic obj = acadObject;
+                    if (!obj.Visible)
                     {
                         return false;
                     }
 
-                    obj3.GetBoundingBox(out object minPoint3, out object maxPoint3);
-                    double[] array5 = (double[])minPoint3;
-                    double[] array6 = (double[])maxPoint3;
-                    min = new Point3d(array5[0], array5[1], array5[2]);
-                    max = new Point3d(array6[0], array6[1], array6[2]);
-                    text = obj3.Content;
+                    obj.GetBoundingBox(out object minPoint, out object maxPoint);
+                    double[] minCoords = (double[])minPoint;
+                    double[] maxCoords = (double[])maxPoint;
+                    min = new Point3d(minCoords[0], minCoords[1], minCoords[2]);
+                    max = new Point3d(maxCoords[0], maxCoords[1], maxCoords[2]);
+                    text = obj.Content;
                     return true;
                 }
             }
@@ -280,12 +280,12 @@ namespace Welnolia.Tormetro.Operation
                     // false, so a line piece inside it fails instead of recursing further.
                     if (expandNativeLine && item is Entity && string.Equals(item.GetRXClass().DxfName, "IAEC_TEXT", StringComparison.OrdinalIgnoreCase))
                     {
-                        if (!TryGetMutiText((Entity)(object)item, out var text2, false))
+                        if (!TryGetMutiText((Entity)(object)item, out var lineText, false))
                         {
                             return false;
                         }
 
-                        stringBuilder.Append(text2);
+                        stringBuilder.Append(lineText);
                         continue;
                     }
 
@@ -298,9 +298,9 @@ namespace Welnolia.Tormetro.Operation
             }
             finally
             {
-                foreach (DBObject item2 in dBObjectCollection)
+                foreach (DBObject item in dBObjectCollection)
                 {
-                    item2.Dispose();
+                    item.Dispose();
                 }
             }
         }
