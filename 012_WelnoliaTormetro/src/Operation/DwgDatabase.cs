@@ -63,8 +63,8 @@ namespace Welnolia.Tormetro.Operation
 
                             // Margins below 0.01 fall back to the table style's own cell margins.
                             // Either way the value is multiplied by scale wherever it is applied.
-                            var VMarginValue = (decimal.Compare(VMargin,decimal.Parse("0.01")) < 0) ? ts.VerticalCellMargin : (double)(double)VMargin;
-                            var HMarginValue =  (decimal.Compare(HMargin, decimal.Parse("0.01")) < 0) ? ts.HorizontalCellMargin : (double)(double)HMargin;
+                            var VMarginValue = (decimal.Compare(VMargin,decimal.Parse("0.01")) < 0) ? ts.VerticalCellMargin : (double)VMargin;
+                            var HMarginValue =  (decimal.Compare(HMargin, decimal.Parse("0.01")) < 0) ? ts.HorizontalCellMargin : (double)HMargin;
                             var tb = new Table();
                             tb.Position = pPtRes.Value;
                             tb.TableStyle = db.Tablestyle;

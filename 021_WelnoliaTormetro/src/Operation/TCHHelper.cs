@@ -138,7 +138,7 @@ namespace Welnolia.Tormetro.Operation
                 // first, so its COM wrapper is never touched.
                 if (IsNativeMutiText(dBObject))
                 {
-                    Entity entity = (Entity)(object)dBObject;
+                    Entity entity = (Entity)dBObject;
                     if (!entity.Visible)
                     {
                         return false;
@@ -194,7 +194,7 @@ namespace Welnolia.Tormetro.Operation
                     max = new Point3d(maxCoords[0], maxCoords[1], maxCoords[2]);
                     // The multi-line COM kind takes its box from COM but its text from exploding
                     // the managed entity.
-                    return TryGetMutiText((object)dBObject as Entity, out text);
+                    return TryGetMutiText(dBObject as Entity, out text);
                 }
 
                 if (value.Equals("IComText", StringComparison.OrdinalIgnoreCase))
@@ -280,7 +280,7 @@ namespace Welnolia.Tormetro.Operation
                     // false, so a line piece inside it fails instead of recursing further.
                     if (expandNativeLine && item is Entity && string.Equals(item.GetRXClass().DxfName, "IAEC_TEXT", StringComparison.OrdinalIgnoreCase))
                     {
-                        if (!TryGetMutiText((Entity)(object)item, out var lineText, false))
+                        if (!TryGetMutiText((Entity)item, out var lineText, false))
                         {
                             return false;
                         }
