@@ -752,8 +752,7 @@ namespace Welnolia.Tormetro
 
             double width;
             Point3D insertPoint;
-            bool isIsoStyle = DwgDatabase.IsFrameBlock(ent as BlockReference, FrameCollection.Instance, tx, out selectedFrame, out width, out insertPoint, out frameRotation, out frameRect);
-            return isIsoStyle;
+            return DwgDatabase.IsFrameBlock(ent as BlockReference, FrameCollection.Instance, tx, out selectedFrame, out width, out insertPoint, out frameRotation, out frameRect);
         }
 
         /// <summary>

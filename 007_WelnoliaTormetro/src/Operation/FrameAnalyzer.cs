@@ -26,8 +26,7 @@ namespace Welnolia.Tormetro.Operation
         {            
             try
             {
-                var data = InternalAnalyze(frameBlock);
-                return data;
+                return InternalAnalyze(frameBlock);
             }
             catch (System.Exception e)
             {
