@@ -17,19 +17,19 @@ namespace Welnolia.Tormetro.Views.Window
 {
     internal partial class PlotForm : FormBase
     {
-        private sealed partial class ai<T> 
+        private sealed partial class PathFileClosure<T> 
 
         {
 
-            internal void gv() 
+            internal void ReadFrames() 
 
             {
 
-                // Cleared first so an open parked by gw is no longer pending, even when the window
+                // Cleared first so an open parked by OpenFile is no longer pending, even when the window
                 // is closing and the method returns at once.
-                this.gu.gt.gp._pendingBatchOpen = null;
+                this.loop.batch.form._pendingBatchOpen = null;
 
-                if (this.gu.gt.gp._closing)
+                if (this.loop.batch.form._closing)
 
                 {
 
@@ -37,13 +37,13 @@ namespace Welnolia.Tormetro.Views.Window
 
                 }
 
-                this.gu.gt.gp.labFilePrint.Text = "正在识别图框...";
+                this.loop.batch.form.labFilePrint.Text = "正在识别图框...";
 
                 if (this.opening != null)
 
                 {
 
-                    if (!this.gu.gt.gp.CheckBatchDocument(this.opening))
+                    if (!this.loop.batch.form.CheckBatchDocument(this.opening))
 
                     {
 
@@ -56,13 +56,13 @@ namespace Welnolia.Tormetro.Views.Window
 
                 }
 
-                this.gu.gt.gp._database.SwitchToSpaceAndZoomAll(this.space);
+                this.loop.batch.form._database.SwitchToSpaceAndZoomAll(this.space);
 
                 // DoEvents pumps messages, so the document may be closed or switched here; the
                 // check after it stops work on a stale document.
                 Application.DoEvents();
 
-                if (!this.gu.gt.gp.CheckBatchDocument(this.opening))
+                if (!this.loop.batch.form.CheckBatchDocument(this.opening))
 
                 {
 
@@ -74,7 +74,7 @@ namespace Welnolia.Tormetro.Views.Window
 
                 {
 
-                    this.gu.gt.gp._smartFrame.SmartInsertFrame(new FrameReadProgress(this.gu.gt.gp.OnSmartFrameReadProgress), null);
+                    this.loop.batch.form._smartFrame.SmartInsertFrame(new FrameReadProgress(this.loop.batch.form.OnSmartFrameReadProgress), null);
 
                 }
 
@@ -86,21 +86,21 @@ namespace Welnolia.Tormetro.Views.Window
 
                     {
 
-                        AsyncContext context = this.gu.gt.context;
+                        AsyncContext context = this.loop.batch.context;
 
                         List<FrameBlock> globalFrames = new List<FrameBlock>(
 
-                            this.gu.gt.gp._database.ExtractFrameBlocks(
+                            this.loop.batch.form._database.ExtractFrameBlocks(
 
                                 FrameCollection.Instance,
 
                                 context,
 
-                                new FrameReadProgress(this.gu.gt.gp.OnFrameReadProgress)));
+                                new FrameReadProgress(this.loop.batch.form.OnFrameReadProgress)));
 
-                        List<FrameBlock> localFrames = this.gu.gt.gp._smartFrame.SmartReadFrameBlocks(
+                        List<FrameBlock> localFrames = this.loop.batch.form._smartFrame.SmartReadFrameBlocks(
 
-                            new FrameReadProgress(this.gu.gt.gp.OnSmartFrameReadProgress));
+                            new FrameReadProgress(this.loop.batch.form.OnSmartFrameReadProgress));
 
                         this.batchFrames = PlotForm.MergeFrameSources(globalFrames, localFrames);
 
@@ -122,7 +122,7 @@ namespace Welnolia.Tormetro.Views.Window
 
                         // A mismatch with an opening skips the drawing with no fallback; without
                         // an opening the general handler falls back instead.
-                        this.gu.gt.gp.SkipUnreadableBatchDrawing(this.dwgFile, this.opening, ex);
+                        this.loop.batch.form.SkipUnreadableBatchDrawing(this.dwgFile, this.opening, ex);
 
                         return;
 
@@ -138,7 +138,7 @@ namespace Welnolia.Tormetro.Views.Window
 
                         Logger.Default.Error("多文件快速识图失败，回退稳定路径", ex);
 
-                        this.gu.gt.gp.AddPrintLog(
+                        this.loop.batch.form.AddPrintLog(
 
                             string.Format("{0} 快速识图失败，已回退稳定路径", this.dwgFile.FileName),
 
@@ -146,7 +146,7 @@ namespace Welnolia.Tormetro.Views.Window
 
                         // Rechecked before falling back so insertion does not run on a closed or
                         // switched document.
-                        if (!this.gu.gt.gp.CheckBatchDocument(this.opening))
+                        if (!this.loop.batch.form.CheckBatchDocument(this.opening))
 
                         {
 
@@ -154,23 +154,23 @@ namespace Welnolia.Tormetro.Views.Window
 
                         }
 
-                        this.gu.gt.gp._smartFrame.SmartInsertFrame(new FrameReadProgress(this.gu.gt.gp.OnSmartFrameReadProgress), null);
+                        this.loop.batch.form._smartFrame.SmartInsertFrame(new FrameReadProgress(this.loop.batch.form.OnSmartFrameReadProgress), null);
 
                     }
 
                 }
 
-                this.gu.gt.gp.labFilePrint.Text = "正在识别图框参数...";
+                this.loop.batch.form.labFilePrint.Text = "正在识别图框参数...";
 
                 Application.DoEvents();
 
                 // The second stage runs only with an opening that is still valid, and the view is
                 // reset to its space before extraction.
-                if (this.opening != null && this.gu.gt.gp.CheckBatchDocument(this.opening))
+                if (this.opening != null && this.loop.batch.form.CheckBatchDocument(this.opening))
 
                 {
 
-                    this.gu.gt.gp._database.SwitchToSpaceAndZoomAll(this.space);
+                    this.loop.batch.form._database.SwitchToSpaceAndZoomAll(this.space);
 
                     if (this.batchFrames == null)
 
@@ -182,15 +182,15 @@ namespace Welnolia.Tormetro.Views.Window
 
                             this.batchFrames = new List<FrameBlock>(
 
-                                this.gu.gt.gp._database.ExtractFrameBlocks(
+                                this.loop.batch.form._database.ExtractFrameBlocks(
 
                                     new List<string> { this.space },
 
                                     FrameCollection.Instance,
 
-                                    this.gu.gt.context,
+                                    this.loop.batch.context,
 
-                                    new FrameReadProgress(this.gu.gt.gp.OnFrameReadProgress)));
+                                    new FrameReadProgress(this.loop.batch.form.OnFrameReadProgress)));
 
                         }
 
@@ -200,7 +200,7 @@ namespace Welnolia.Tormetro.Views.Window
 
                             // A mismatch here skips the drawing; other exceptions propagate to the
                             // caller.
-                            this.gu.gt.gp.SkipUnreadableBatchDrawing(this.dwgFile, this.opening, ex);
+                            this.loop.batch.form.SkipUnreadableBatchDrawing(this.dwgFile, this.opening, ex);
 
                         }
 
@@ -209,35 +209,35 @@ namespace Welnolia.Tormetro.Views.Window
                 }
 
             }
-            internal void gw() 
+            internal void OpenFile() 
 
             {
 
-                this.gu.gt.gp.progressFilePrintTotal.Value = this.gu.index;
+                this.loop.batch.form.progressFilePrintTotal.Value = this.loop.index;
 
-                this.gu.gt.gp.labFilePrintTotal.Text = string.Format("{0}", this.dwgFile.FileName, this.gu.gt.actionName);
+                this.loop.batch.form.labFilePrintTotal.Text = string.Format("{0}", this.dwgFile.FileName, this.loop.batch.actionName);
 
-                this.gu.gt.gp.progressFilePrint.Maximum = 100;
+                this.loop.batch.form.progressFilePrint.Maximum = 100;
 
-                this.gu.gt.gp.progressFilePrint.Minimum = 0;
+                this.loop.batch.form.progressFilePrint.Minimum = 0;
 
-                this.gu.gt.gp.progressFilePrint.Value = 0;
+                this.loop.batch.form.progressFilePrint.Value = 0;
 
-                this.gu.gt.gp.labFilePrint.Text = "正在加载文件...";
+                this.loop.batch.form.labFilePrint.Text = "正在加载文件...";
 
-                this.gu.gt.gp.progressFilePrint.Value = 10;
+                this.loop.batch.form.progressFilePrint.Value = 10;
 
                 Application.DoEvents();
 
                 // On failure, Stop excludes the file, and the log uses the opening's error text
                 // when it has one.
-                if (!this.gu.gt.gp._database.OpenDwgForPrint(this.dwgFile.FullFileName, this.opening))
+                if (!this.loop.batch.form._database.OpenDwgForPrint(this.dwgFile.FullFileName, this.opening))
 
                 {
 
                     this.dwgFile.Stop = true;
 
-                    this.gu.gt.gp.AddPrintLog(this.dwgFile.FullFileName + " 未打印：" + (this.opening?.Error ?? "加载失败"), System.Drawing.Color.Red);
+                    this.loop.batch.form.AddPrintLog(this.dwgFile.FullFileName + " 未打印：" + (this.opening?.Error ?? "加载失败"), System.Drawing.Color.Red);
 
                 }
 
@@ -250,7 +250,7 @@ namespace Welnolia.Tormetro.Views.Window
 
                 }
 
-                else if (this.gu.gt.gp._closing)
+                else if (this.loop.batch.form._closing)
 
                 {
 
@@ -266,13 +266,13 @@ namespace Welnolia.Tormetro.Views.Window
 
                 {
 
-                    // Otherwise it waits as the pending open; gv and gx clear it.
-                    this.gu.gt.gp._pendingBatchOpen = this.opening;
+                    // Otherwise it waits as the pending open; ReadFrames and DetachIdle clear it.
+                    this.loop.batch.form._pendingBatchOpen = this.opening;
 
                 }
 
             }
-            internal void gx() 
+            internal void DetachIdle() 
 
             {
 
@@ -280,31 +280,31 @@ namespace Welnolia.Tormetro.Views.Window
 
                 // Cleared only while it still points at this opening, so a later file's pending
                 // open is kept.
-                if (this.gu.gt.gp._pendingBatchOpen == this.opening)
+                if (this.loop.batch.form._pendingBatchOpen == this.opening)
 
                 {
 
-                    this.gu.gt.gp._pendingBatchOpen = null;
+                    this.loop.batch.form._pendingBatchOpen = null;
 
                 }
 
             }
-            internal void gy() 
+            internal void ProcessPathFile() 
 
             {
 
-                this.gu.gt.gp.labFilePrintTotal.Text = string.Format("正在{0} {1}", this.gu.gt.actionName, this.dwgFile.FileName);
+                this.loop.batch.form.labFilePrintTotal.Text = string.Format("正在{0} {1}", this.loop.batch.actionName, this.dwgFile.FileName);
 
-                this.gu.gt.gp.labFilePrint.Text = "";
+                this.loop.batch.form.labFilePrint.Text = "";
 
                 Application.DoEvents();
 
-                if (!this.gu.gt.gp.CheckBatchDocument(this.opening))
+                if (!this.loop.batch.form.CheckBatchDocument(this.opening))
 
                 {
 
                     // A document lost before the action counts as unopened.
-                    this.gu.unopened++;
+                    this.loop.unopened++;
 
                     return;
 
@@ -316,7 +316,7 @@ namespace Welnolia.Tormetro.Views.Window
 
                     // Totals come from _frameBlocks, not batchFrames; a null list counts as zero
                     // frames.
-                    int framesInFile = this.gu.gt.gp._frameBlocks == null ? 0 : this.gu.gt.gp._frameBlocks.Count;
+                    int framesInFile = this.loop.batch.form._frameBlocks == null ? 0 : this.loop.batch.form._frameBlocks.Count;
 
                     this.dwgFile.Total = framesInFile;
 
@@ -326,13 +326,13 @@ namespace Welnolia.Tormetro.Views.Window
 
                 // Exposed only while the action runs; the finally clears it even when the action
                 // throws.
-                this.gu.gt.gp._batchPrintDocument = this.opening;
+                this.loop.batch.form._batchPrintDocument = this.opening;
 
                 try
 
                 {
 
-                    this.gu.gt.action(default(T));
+                    this.loop.batch.action(default(T));
 
                 }
 
@@ -340,23 +340,23 @@ namespace Welnolia.Tormetro.Views.Window
 
                 {
 
-                    this.gu.gt.gp._batchPrintDocument = null;
+                    this.loop.batch.form._batchPrintDocument = null;
 
                 }
 
                 // Tested before the unsafe flag: a stopped file counts as unopened only when print
                 // state is sound.
-                if (this.dwgFile.Stop && !this.gu.gt.gp._printStateUnsafe)
+                if (this.dwgFile.Stop && !this.loop.batch.form._printStateUnsafe)
 
                 {
 
-                    this.gu.unopened++;
+                    this.loop.unopened++;
 
                     return;
 
                 }
 
-                if (this.gu.gt.gp._printStateUnsafe)
+                if (this.loop.batch.form._printStateUnsafe)
 
                 {
 
@@ -369,21 +369,21 @@ namespace Welnolia.Tormetro.Views.Window
                 }
 
                 // Negative totals are clamped so they cannot lower the run total.
-                this.gu.frameTotalCount += Math.Max(0, this.dwgFile.Total);
+                this.loop.frameTotalCount += Math.Max(0, this.dwgFile.Total);
 
-                this.gu.gt.gp.labFilePrintTotal.Text = this.gu.gt.actionName + "结束";
+                this.loop.batch.form.labFilePrintTotal.Text = this.loop.batch.actionName + "结束";
 
-                this.gu.gt.gp.labFilePrint.Text = "";
+                this.loop.batch.form.labFilePrint.Text = "";
 
                 Application.DoEvents();
 
                 // Closed only while it is still the current print document; otherwise it stays
                 // open and is logged.
-                if (this.opening == null || this.gu.gt.gp._database.IsCurrentPrintDocument(this.opening))
+                if (this.opening == null || this.loop.batch.form._database.IsCurrentPrintDocument(this.opening))
 
                 {
 
-                    this.gu.gt.gp._database.CloseActiveDwgFile(this.opening);
+                    this.loop.batch.form._database.CloseActiveDwgFile(this.opening);
 
                 }
 
@@ -391,7 +391,7 @@ namespace Welnolia.Tormetro.Views.Window
 
                 {
 
-                    this.gu.gt.gp.AddPrintLog(
+                    this.loop.batch.form.AddPrintLog(
 
                         "活动文档已改变，保留打开的文档：" + this.dwgFile.FullFileName,
 
