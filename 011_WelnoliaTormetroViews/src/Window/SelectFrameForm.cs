@@ -260,28 +260,28 @@ namespace Welnolia.Tormetro.Views.Window
 			string settingsPath = PathHelper.GetSettingsPath();
 			// Whether each file existed beforehand decides the rollback: restore the backup copy
 			// if it did, delete whatever the change created if it did not.
-			bool flag = File.Exists(framePath);
-			bool flag2 = File.Exists(settingsPath);
-			bool flag3 = false;
-			bool flag4 = false;
+			bool frameExists = File.Exists(framePath);
+			bool settingsExists = File.Exists(settingsPath);
+			bool changed = false;
+			bool recovering = false;
 			bool requireConfigurationWriteSuccess = PlotterConfigHelper.RequireConfigurationWriteSuccess;
 			// The backup directory has a unique name per call, so concurrent or repeated calls
 			// never overwrite each other's backups.
 			Directory.CreateDirectory(path);
 			try
 			{
-				if (flag)
+				if (frameExists)
 				{
 					File.Copy(framePath, Path.Combine(path, "frame"));
 				}
-				if (flag2)
+				if (settingsExists)
 				{
 					File.Copy(settingsPath, Path.Combine(path, "setting"));
 				}
 				// This is set only once both backups are taken. A failure before this point is
 				// rethrown untouched, because nothing has been changed yet and there is nothing to
 				// restore from.
-				flag3 = true;
+				changed = true;
 				change();
 				RefreshFrameList();
 				// Writes are forced to fail loudly while saving, so a failed write reaches the
@@ -295,13 +295,13 @@ namespace Welnolia.Tormetro.Views.Window
 			}
 			catch (Exception ex)
 			{
-				if (!flag3)
+				if (!changed)
 				{
 					throw;
 				}
 				// This marks that a rollback happened. The backup directory is then kept on disk,
 				// and its path is put in the message so the files can be recovered by hand.
-				flag4 = true;
+				recovering = true;
 				YCTSettings.Instance.StandardFrameSizeCalcMode = standardFrameSizeCalcMode;
 				_frameCollection.Clear();
 				foreach (Frame item in Newtonsoft.Json.JsonConvert.DeserializeObject<List<Frame>>(value))
@@ -310,10 +310,10 @@ namespace Welnolia.Tormetro.Views.Window
 				}
 				// Each file is restored independently, so one failed restore does not skip the
 				// other. Only the last restore error is reported.
-				Exception ex2 = null;
+				Exception recoveryError = null;
 				try
 				{
-					if (flag)
+					if (frameExists)
 					{
 						File.Copy(Path.Combine(path, "frame"), framePath, true);
 					}
@@ -322,13 +322,13 @@ namespace Welnolia.Tormetro.Views.Window
 						File.Delete(framePath);
 					}
 				}
-				catch (Exception ex3)
+				catch (Exception exception)
 				{
-					ex2 = ex3;
+					recoveryError = exception;
 				}
 				try
 				{
-					if (flag2)
+					if (settingsExists)
 					{
 						File.Copy(Path.Combine(path, "setting"), settingsPath, true);
 					}
@@ -337,29 +337,29 @@ namespace Welnolia.Tormetro.Views.Window
 						File.Delete(settingsPath);
 					}
 				}
-				catch (Exception ex4)
+				catch (Exception exception)
 				{
-					ex2 = ex4;
+					recoveryError = exception;
 				}
-				throw new IOException("图幅修改未完成，未更新配置快照。纸张可能已部分更新，请检查后重试。" + ((ex2 == null) ? "原图幅数据已恢复。" : ("数据文件恢复失败：" + ex2.Message)) + "恢复材料：" + path, ex);
+				throw new IOException("图幅修改未完成，未更新配置快照。纸张可能已部分更新，请检查后重试。" + ((recoveryError == null) ? "原图幅数据已恢复。" : ("数据文件恢复失败：" + recoveryError.Message)) + "恢复材料：" + path, ex);
 			}
 			finally
 			{
 				PlotterConfigHelper.RequireConfigurationWriteSuccess = requireConfigurationWriteSuccess;
-				if (!flag4)
+				if (!recovering)
 				{
 					try
 					{
 						Directory.Delete(path, true);
 					}
-					catch (Exception ex5)
+					catch (Exception exception)
 					{
-						Logger.Default.Warn(ex5);
+						Logger.Default.Warn(exception);
 					}
 				}
 				// Listeners are notified whenever the change may have run, whether it succeeded or
 				// was rolled back, so open views reread the files.
-				if (flag3)
+				if (changed)
 				{
 					ConfigurationLibrary.NotifyFramesChanged();
 				}
@@ -495,20 +495,20 @@ namespace Welnolia.Tormetro.Views.Window
 
 		private Rotation GetRotation()
 		{
-			int num = (int)comboBox_degree.SelectedItem;
-			if (num == 0)
+			int degree = (int)comboBox_degree.SelectedItem;
+			if (degree == 0)
 			{
 				return Rotation.DEGREE_0;
 			}
-			if (num == 90)
+			if (degree == 90)
 			{
 				return Rotation.DEGREE_90;
 			}
-			if (num == 180)
+			if (degree == 180)
 			{
 				return Rotation.DEGREE_180;
 			}
-			if (num == 270)
+			if (degree == 270)
 			{
 				return Rotation.DEGREE_270;
 			}
@@ -626,8 +626,8 @@ namespace Welnolia.Tormetro.Views.Window
 
 		private void RefreshFrameList(Frame lastSelectFrame = null)
 		{
-			bool isChecked = chkStandard.Checked;
-			bool isChecked2 = chkCustom.Checked;
+			bool standardChecked = chkStandard.Checked;
+			bool customChecked = chkCustom.Checked;
 			listBox_frames.Items.Clear();
 			foreach (Frame frame in _frameCollection)
 			{
@@ -635,12 +635,12 @@ namespace Welnolia.Tormetro.Views.Window
 				// A standard-series frame is listed only while "standard" is checked, and any
 				// other frame only while "custom" is checked. With both unchecked, the list is
 				// empty.
-				if ((isChecked || !isStandardSeries) && (isChecked2 || isStandardSeries))
+				if ((standardChecked || !isStandardSeries) && (customChecked || isStandardSeries))
 				{
-					int num = listBox_frames.Items.Add(frame);
+					int index = listBox_frames.Items.Add(frame);
 					// Selection is restored by reference. Callers that reread the collection must
 					// look the frame up again first.
-					if (lastSelectFrame == frame && num >= 0)
+					if (lastSelectFrame == frame && index >= 0)
 					{
 						listBox_frames.SelectedItem = frame;
 					}
@@ -670,7 +670,7 @@ namespace Welnolia.Tormetro.Views.Window
 				// LocateFrame returns false after a frame is placed, so the user keeps placing the
 				// same frame until the drag is not completed. The form is hidden during placement
 				// and shown again only when the loop ends.
-				for (bool flag = false; !flag; flag = LocateFrame(selected, null))
+				for (bool stopped = false; !stopped; stopped = LocateFrame(selected, null))
 				{
 				}
 				Show();
