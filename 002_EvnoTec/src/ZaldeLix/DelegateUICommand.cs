@@ -376,14 +376,14 @@ public sealed class DelegateUICommand : ICommand, INotifyPropertyChanged
 		}
 		// The parameter must be wrapped before Command is assigned. The control queries CanExecute
 		// as soon as Command is set, and it has to see a Param at that moment.
-		object? value2 = d.GetValue(CommandParameterProperty);
-		if (value2 != UnsetValue)
+		object? commandParameter = d.GetValue(CommandParameterProperty);
+		if (commandParameter != UnsetValue)
 		{
 			d.ClearValue(property.Command);
 			d.SetValue(property.Parameter, new Param
 			{
 				Dependency = d,
-				Parameter = value2
+				Parameter = commandParameter
 			});
 		}
 		d.SetValue(property.Command, this);

@@ -50,24 +50,24 @@ internal sealed class SolidColorBrushConverter : IValueConverter
 		}
 		else
 		{
-			SolidColorBrush val = value as SolidColorBrush;
-			if ((object)val == null)
+			SolidColorBrush solidColorBrush = value as SolidColorBrush;
+			if ((object)solidColorBrush == null)
 			{
-				Brush val2 = value as Brush;
-				if ((object)val2 != null && targetType.IsAssignableFrom(typeof(Brush)))
+				Brush brush = value as Brush;
+				if ((object)brush != null && targetType.IsAssignableFrom(typeof(Brush)))
 				{
-					return val2;
+					return brush;
 				}
 			}
 			else
 			{
 				if (targetType == typeof(Color))
 				{
-					return val.Color;
+					return solidColorBrush.Color;
 				}
 				if (targetType.IsAssignableFrom(typeof(SolidColorBrush)))
 				{
-					return val;
+					return solidColorBrush;
 				}
 			}
 		}

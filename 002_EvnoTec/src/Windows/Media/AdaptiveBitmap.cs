@@ -232,14 +232,14 @@ namespace EvnoTec.Windows.Media
 			{
 				return false;
 			}
-			int num = indexUnderscore2 - (indexUnderscore + 1);
+			int numberLength = indexUnderscore2 - (indexUnderscore + 1);
 			// Two adjacent underscores mean an empty number, which fails.
-			if (num <= 0)
+			if (numberLength <= 0)
 			{
 				return false;
 			}
-			string text = s.Substring(indexUnderscore + 1, num);
-			if (!int.TryParse(text, out number))
+			string numberText = s.Substring(indexUnderscore + 1, numberLength);
+			if (!int.TryParse(numberText, out number))
 			{
 				// A failed parse may leave a partial value, so number is reset to 0.
 				number = 0;
@@ -296,29 +296,29 @@ namespace EvnoTec.Windows.Media
 					s = s.Substring(6);
 				}
 				// The 16 is overwritten by TryStripFirstNumber, which sets 0 when parsing fails.
-				int num = 16; string text = string.Empty;
-				TryStripFirstNumber(s, out num, out text);
+				int size = 16; string sizelessName = string.Empty;
+				TryStripFirstNumber(s, out size, out sizelessName);
 				IResource icon = getIconDll(colorTheme);
 				if (icon != null)
 				{
 					// Lookup order: full name, then the name with ZWRIBBON_ changed to ZWRC_, then
 					// the name without the size part.
-					source = (BitmapSource)icon.getResourceIcon(s, new Size(num, num));
+					source = (BitmapSource)icon.getResourceIcon(s, new Size(size, size));
 					if (source == null)
 					{
-						bool flags = s.Contains("ZWRIBBON_");
-						if (flags)
+						bool ribbonName = s.Contains("ZWRIBBON_");
+						if (ribbonName)
 						{
 							s = s.Replace("ZWRIBBON_", "ZWRC_");
-							source = (BitmapSource)icon.getResourceIcon(s, new Size(num, num));
+							source = (BitmapSource)icon.getResourceIcon(s, new Size(size, size));
 						}
 						if (source == null)
 						{
-							if (flags)
+							if (ribbonName)
 							{
-								text = text.Replace("ZWRIBBON_", "ZWRC_");
+								sizelessName = sizelessName.Replace("ZWRIBBON_", "ZWRC_");
 							}
-							source = (BitmapSource)icon.getResourceIcon(text, new Size(num, num));
+							source = (BitmapSource)icon.getResourceIcon(sizelessName, new Size(size, size));
 						}
 					}
 					// A null result is cached too, so later lookups of this name go through the
@@ -329,7 +329,7 @@ namespace EvnoTec.Windows.Media
 				{
 					// The fallback is not cached, and with no icon library it calls through a null
 					// library.
-					source = DefaultImage(colorTheme, new Size(num, num));
+					source = DefaultImage(colorTheme, new Size(size, size));
 				}
 			}
 			this.PicSource = source;

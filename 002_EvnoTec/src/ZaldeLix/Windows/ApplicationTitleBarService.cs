@@ -219,25 +219,25 @@ public class ApplicationTitleBarService
 		{
 			return;
 		}
-		Matrix val = PresentationSource.FromVisual((Visual)applicationTitleBar).CompositionTarget.TransformToDevice;
-		double num = 0.0;
-		double num2 = 0.0;
+		Matrix transform = PresentationSource.FromVisual((Visual)applicationTitleBar).CompositionTarget.TransformToDevice;
+		double titleWidth = 0.0;
+		double titleHeight = 0.0;
 		if (width > 0)
 		{
-			num = (double)width / ((val.M11 > 0.0) ? val.M11 : 1.0);
+			titleWidth = (double)width / ((transform.M11 > 0.0) ? transform.M11 : 1.0);
 		}
 		if (height > 0)
 		{
-			num2 = (double)height / ((val.M22 > 0.0) ? val.M22 : 1.0);
+			titleHeight = (double)height / ((transform.M22 > 0.0) ? transform.M22 : 1.0);
 		}
-		if (num != ((FrameworkElement)applicationTitleBar).Width)
+		if (titleWidth != ((FrameworkElement)applicationTitleBar).Width)
 		{
-			((FrameworkElement)applicationTitleBar).Width = num;
+			((FrameworkElement)applicationTitleBar).Width = titleWidth;
 			((ApplicationTitleBar)applicationTitleBar).GetMenuPlaceHolderRect();
 		}
-		if (num2 != ((FrameworkElement)applicationTitleBar).Height)
+		if (titleHeight != ((FrameworkElement)applicationTitleBar).Height)
 		{
-			((FrameworkElement)applicationTitleBar).Height = num2;
+			((FrameworkElement)applicationTitleBar).Height = titleHeight;
 		}
 	}
 
