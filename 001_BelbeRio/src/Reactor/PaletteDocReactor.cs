@@ -46,8 +46,8 @@ namespace BelbeRio.Reactor
             {
                 IsZeroDocument = false;
                 // MCTSTATE controls the map catalogue palette.
-                int num = Convert.ToInt32(Application.GetSystemVariable("MCTSTATE"));
-                if (1 == num)
+                int paletteState = Convert.ToInt32(Application.GetSystemVariable("MCTSTATE"));
+                if (1 == paletteState)
                 {
                     ZwGeoServices.CreateMapCataloguePaletteSet();
                     if (ZwGeoServices.MapCataloguePaletteSet != null)
@@ -56,8 +56,8 @@ namespace BelbeRio.Reactor
                     }
                 }
                 // MCTTSTATE controls the map content palette.
-                num = Convert.ToInt32(Application.GetSystemVariable("MCTTSTATE"));
-                if (1 == num)
+                paletteState = Convert.ToInt32(Application.GetSystemVariable("MCTTSTATE"));
+                if (1 == paletteState)
                 {
                     ZwGeoServices.CreateMapContentPaletteSet();
                     if (ZwGeoServices.MapContentPaltetteSet != null)

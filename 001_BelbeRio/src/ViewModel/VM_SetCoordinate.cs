@@ -679,8 +679,8 @@ namespace BelbeRio.ViewModel
             ListUnit = new List<string>();
             foreach (var cat in GeoCoordinateSystemCategory.createAll())
             {
-                int num = cat.NumOfCoordinateSystem();
-                for (int i = 0; i < num; i++)
+                int count = cat.NumOfCoordinateSystem();
+                for (int i = 0; i < count; i++)
                 {
                     var cs = cat.getCoordinateSystemAt(i);
                     CSDataGridModel info = new CSDataGridModel();
@@ -799,8 +799,8 @@ namespace BelbeRio.ViewModel
         {
             List<CoodinateTreeViewModel> coordinateSystem = new List<CoodinateTreeViewModel>();
             List<GeoCoordinateSystem> all = new List<GeoCoordinateSystem>();
-            int num = cat.NumOfCoordinateSystem();
-            for (int i = 0; i < num; i++)
+            int count = cat.NumOfCoordinateSystem();
+            for (int i = 0; i < count; i++)
             {
                 var cs = cat.getCoordinateSystemAt(i);
                 all.Add(cs);

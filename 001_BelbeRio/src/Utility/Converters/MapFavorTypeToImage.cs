@@ -19,13 +19,13 @@ namespace BelbeRio.Utility.Converters
         {
             // A COLORTHEME of 1 selects the light icon set; any other value selects the default
             // set.
-            short num = (short)Application.GetSystemVariable("COLORTHEME");
+            short colorTheme = (short)Application.GetSystemVariable("COLORTHEME");
             // Throws if the bound value is not a FavoriteTreeNodeType.
             FavoriteTreeNodeType type = (FavoriteTreeNodeType)value;
             System.Drawing.Icon icon = null;
             if (type == FavoriteTreeNodeType.Root)
             {
-                if (num == 1)
+                if (colorTheme == 1)
                 {
                     icon = BelbeRioRes.ZWRC_MAPFAVORITES_LIGHT;
                 }
@@ -36,7 +36,7 @@ namespace BelbeRio.Utility.Converters
             }
             else if (type == FavoriteTreeNodeType.Folder)
             {
-                if (num == 1)
+                if (colorTheme == 1)
                 {
                     icon = BelbeRioRes.ZWRC_OPEN_LIGHT;
                 }
@@ -47,7 +47,7 @@ namespace BelbeRio.Utility.Converters
             }
             else
             {
-                if (num == 1)
+                if (colorTheme == 1)
                 {
                     icon = BelbeRioRes.GeoMap_MCPanel_Layer_Light;
                 }

@@ -19,14 +19,14 @@ namespace BelbeRio.Utility.Converters
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             double num = (double)values[0];
-            ItemsControl control2 = ItemsControl.ItemsControlFromItemContainer(values[2] as TreeViewItem);
-            if (control2 != null)
+            ItemsControl itemsControl = ItemsControl.ItemsControlFromItemContainer(values[2] as TreeViewItem);
+            if (itemsControl != null)
             {
-                bool flag;
+                bool isLastChild;
                 // True when the item is the last child of its parent.
-                flag = control2.ItemContainerGenerator.IndexFromContainer(values[2] as TreeViewItem) == (control2.Items.Count - 1);
+                isLastChild = itemsControl.ItemContainerGenerator.IndexFromContainer(values[2] as TreeViewItem) == (itemsControl.Items.Count - 1);
                 Rectangle rectangle = values[3] as Rectangle;
-                if (flag)
+                if (isLastChild)
                 {
                     // On the last child the line is top-aligned and 13 units high, so it ends at
                     // the item's connector.

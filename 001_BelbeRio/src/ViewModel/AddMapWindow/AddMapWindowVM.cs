@@ -222,17 +222,17 @@ namespace BelbeRio.ViewModel.AddMapWindow
             ZoomToMap = value != null && value == "1";
 
             //ImportAnnotationMap
-            string key2 = "IMPORTANNOTATIONLAYER";
-            if (!ZwMapServiceUtilityManaged.IsExistsZwMapDialogConfig(key2))
+            string annotationKey = "IMPORTANNOTATIONLAYER";
+            if (!ZwMapServiceUtilityManaged.IsExistsZwMapDialogConfig(annotationKey))
             {
                 ImportAnnotationMap = false;
                 // This return ends the constructor, so any setup added below is skipped when the
                 // key is absent.
                 return;
             }
-            string value2 = "";
+            string annotationValue = "";
             // Turned on only when the read succeeds and the stored value is exactly "1".
-            ImportAnnotationMap = ZwMapServiceUtilityManaged.GetZwMapDialogConfig(key2, ref value2) && "1" == value2;
+            ImportAnnotationMap = ZwMapServiceUtilityManaged.GetZwMapDialogConfig(annotationKey, ref annotationValue) && "1" == annotationValue;
         }
 
         private void tryLoadMapMetaData()
@@ -261,9 +261,9 @@ namespace BelbeRio.ViewModel.AddMapWindow
             ZwMapServiceUtilityManaged.SetZwMapConfig(key, value);
             if (SelectedMap.IsTianditu)
             {
-                string key2 = "IMPORTANNOTATIONLAYER";
-                string value2 = ImportAnnotationMap ? "1" : "0";
-                ZwMapServiceUtilityManaged.SetZwMapDialogConfig(key2, value2);
+                string annotationKey = "IMPORTANNOTATIONLAYER";
+                string annotationValue = ImportAnnotationMap ? "1" : "0";
+                ZwMapServiceUtilityManaged.SetZwMapDialogConfig(annotationKey, annotationValue);
 
                 string mapUrl = SelectedMap.MapInfo.Url;
                 // The token is appended as a "tk" query parameter only when the map needs one and
