@@ -121,7 +121,7 @@ namespace WelroVex
                 List<string> lists = new List<String>();
                 for (int i = 0; i < ForwardPgpContences.Length; i++)
                 {
-                    Boolean flag = false;
+                    Boolean found = false;
                     string ForwardPgpLine = MigrateFileUtility.StrRemoveSpace(ForwardPgpContences[i]);
                     //skip empty lines and comments
                     if (ForwardPgpLine.Length == 0 || ForwardPgpLine.Contains(';'))
@@ -134,10 +134,10 @@ namespace WelroVex
                         // old file matches "l,*line" in the new one and is not added.
                         if (MigrateFileUtility.StrRemoveSpace(curPgpContences[j]).Equals(ForwardPgpLine,StringComparison.CurrentCultureIgnoreCase))
                         {
-                            flag = true;
+                            found = true;
                         }
                     }
-                    if (!flag)
+                    if (!found)
                         lists.Add(ForwardPgpContences[i].ToUpper());
                 }
                 //remove the repeated items

@@ -565,19 +565,19 @@ namespace WelroVex
             cmd.initial();
 
             int readPDMD_BEGIN = 0;
-            foreach (string str1 in str)
+            foreach (string line in str)
             {
                 // Drops any line containing ';' as well as empty lines. Those lines never take
                 // part in grouping or in appended output.
-                if (str1.Contains(';') || str1.Equals(""))
+                if (line.Contains(';') || line.Equals(""))
                     continue;
                 // A line containing '*' starts a new block. Any other line is a parameter of the
                 // current block. Parameter lines before the first '*' line join the first block.
-                if (str1.Contains('*'))
+                if (line.Contains('*'))
                 {
                     if (readPDMD_BEGIN == 0)
                     {
-                        cmd.CmdNameLine = str1;
+                        cmd.CmdNameLine = line;
                         readPDMD_BEGIN++;
                     }
                     else
@@ -587,11 +587,11 @@ namespace WelroVex
                         list.Add(cmd);
                         cmd.initial();
                         readPDMD_BEGIN++;
-                        cmd.CmdNameLine = str1;
+                        cmd.CmdNameLine = line;
                     }
                 }
                 else
-                    cmd.CmdParameter.Add(str1);
+                    cmd.CmdParameter.Add(line);
             }
 
             // A final block with no parameters is dropped. Earlier blocks are added even when they
@@ -636,7 +636,7 @@ namespace WelroVex
                 for (int i = 0; i < oldCmd.Count; i++)
                 {
                     //判断是否已经存在该命令
-                    bool flag = false;
+                    bool exists = false;
                     // Names and parameters are compared with all whitespace removed. For example,
                     // "*CMD , A" equals "*CMD,A".
                     string str = StrRemoveSpace(oldCmd[i].CmdNameLine);
@@ -654,16 +654,16 @@ namespace WelroVex
                                     if (StrRemoveSpace(oldCmd[i].CmdParameter[a]) == StrRemoveSpace(destCmd[j].CmdParameter[a]))
                                         sameNum++;
                                     if (sameNum == oldCmd[i].CmdParameter.Count)
-                                        flag = true;
+                                        exists = true;
                                 }
                             }
-                            if (flag)
+                            if (exists)
                             {
                                 break;
                             }
                         }
                     }
-                    if (!flag)
+                    if (!exists)
                     {
                         newCmd.Add(oldCmd[i]);
                     }
@@ -674,16 +674,16 @@ namespace WelroVex
                     //首先去重
                     for (int i = 0; i < newCmd.Count; i++)
                     {
-                        bool flag = false;
+                        bool duplicate = false;
                         for (int j = i + 1; j < newCmd.Count; j++)
                         {
                             if (StrRemoveSpace(newCmd[i].CmdNameLine) == StrRemoveSpace(newCmd[j].CmdNameLine))
                             {
-                                flag = true;
+                                duplicate = true;
                                 break;
                             }
                         }
-                        if (flag)
+                        if (duplicate)
                         {
                             newCmd.RemoveAt(i);
                             i--;
@@ -974,8 +974,8 @@ namespace WelroVex
 		{
 			foreach (XmlElement node in destNodeList)
 			{
-				int flag = NodeMatch(node, oldNodeList);
-				if (flag == -1)
+				int index = NodeMatch(node, oldNodeList);
+				if (index == -1)
 				{
 					destNewTool.Add(node);
 				}

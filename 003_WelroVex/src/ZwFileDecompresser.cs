@@ -147,10 +147,10 @@ namespace WelroVex
                         // File.Create overwrites any existing file of the same name.
                         using (FileStream fsWrite = File.Create(filePath))
                         {
-                            int num;
-                            while((num = zipStream.Read(buffer, 0, buffer.Length))>0)
+                            int bytesRead;
+                            while((bytesRead = zipStream.Read(buffer, 0, buffer.Length))>0)
                             {
-                                fsWrite.Write(buffer, 0, num);
+                                fsWrite.Write(buffer, 0, bytesRead);
                             }
                         }
                     }
