@@ -584,15 +584,15 @@ namespace Welnolia.Tormetro.Core.Entity
         /// <returns></returns>
         public override string ToString()
         {
-            string num;
-            num = DisplayName;
+            string paddedName;
+            paddedName = DisplayName;
             // Padding counts bytes in the system default encoding, so on a double-byte code page
             // each CJK character takes two of the 20 columns; this keeps the names aligned in a
             // fixed-width list. Names that are already 20 bytes or longer get no padding.
-            int byteLen = Encoding.Default.GetBytes(num).Length;
+            int byteLen = Encoding.Default.GetBytes(paddedName).Length;
             for (int i = 20 - byteLen; i > 0; i--)
             {
-                num += " ";
+                paddedName += " ";
             }
             var directionIcon = string.Empty;
             if (DirectionMode == DirectionMode.Landscape)
@@ -603,7 +603,7 @@ namespace Welnolia.Tormetro.Core.Entity
             {
                 directionIcon = Resources.zongxiang;
             }
-            return string.Format("{0} ({1}x{2})mm {3}", num, Measurement.Width, Measurement.Height, directionIcon);
+            return string.Format("{0} ({1}x{2})mm {3}", paddedName, Measurement.Width, Measurement.Height, directionIcon);
         }
 
         /// <summary>
@@ -629,9 +629,9 @@ namespace Welnolia.Tormetro.Core.Entity
         internal static string ComputeStandardDisplayFrameName(FrameSize frameSize, FrameExtent frameExtent)
         {
             //默认实际大小
-            float num = (int) frameExtent/8.0f;
+            float extension = (int) frameExtent/8.0f;
             string displayName = string.Empty;
-            if (num == 0)
+            if (extension == 0)
             {
                 displayName = Enum.GetName(typeof (FrameSize), (int) frameSize);
             }
@@ -669,9 +669,9 @@ namespace Welnolia.Tormetro.Core.Entity
         private static string ComputeStandard2DisplayFrameName(FrameSize frameSize, FrameExtent frameExtent)
         {
             //默认实际大小
-            float num = (int) frameExtent/8.0f;
+            float extension = (int) frameExtent/8.0f;
             string displayName = string.Empty;
-            if (num == 0)
+            if (extension == 0)
             {
                 displayName = Enum.GetName(typeof (FrameSize), (int) frameSize);
             }
@@ -693,16 +693,16 @@ namespace Welnolia.Tormetro.Core.Entity
         public static string ComputeStandardMediaFrameName(FrameSize frameSize, FrameExtent frameExtent)
         {
             //默认实际大小
-            float num = (int) frameExtent/8.0f;
+            float extension = (int) frameExtent/8.0f;
             string displayName = string.Empty;
-            if (num == 0)
+            if (extension == 0)
             {
                 displayName = Enum.GetName(typeof (FrameSize), (int) frameSize);
             }
             else
 
             {
-                displayName = string.Format("{0}+{1}", Enum.GetName(typeof (FrameSize), (int) frameSize), num);
+                displayName = string.Format("{0}+{1}", Enum.GetName(typeof (FrameSize), (int) frameSize), extension);
             }
             return displayName;
         }
@@ -747,20 +747,20 @@ namespace Welnolia.Tormetro.Core.Entity
 
             // The longer side always scales X and the shorter side scales Y, whatever the
             // orientation of frameRect.
-            double a1 = Math.Max(a, b);
-            double b1 = Math.Min(a, b);
+            double longSide = Math.Max(a, b);
+            double shortSide = Math.Min(a, b);
             var newRec = new Rectangle
             {
                 LeftBottom = new Point3D
                 {
-                    X = relRect.LeftBottom.X*a1,
-                    Y = relRect.LeftBottom.Y*b1,
+                    X = relRect.LeftBottom.X*longSide,
+                    Y = relRect.LeftBottom.Y*shortSide,
                     Z = 0
                 },
                 RightTop = new Point3D
                 {
-                    X = relRect.RightTop.X*a1,
-                    Y = relRect.RightTop.Y*b1,
+                    X = relRect.RightTop.X*longSide,
+                    Y = relRect.RightTop.Y*shortSide,
                     Z = 0
                 }
             };

@@ -1362,13 +1362,13 @@ namespace Welnolia.Tormetro.Core.Install
                     int pos = xmlContenxt.IndexOf("<Reg Platform=\"");
                     if (pos >= 0)
                     {
-                        // 15 is the length of `<Reg Platform="`, so item0 points just after the
+                        // 15 is the length of `<Reg Platform="`, so productStart points just after the
                         // opening quote. The product name runs up to the next backslash.
-                        int item0 = pos + 15;
-                        int pos1 = xmlContenxt.IndexOf("\\", item0);
-                        if (pos1 > item0)
+                        int productStart = pos + 15;
+                        int productEnd = xmlContenxt.IndexOf("\\", productStart);
+                        if (productEnd > productStart)
                         {
-                            return xmlContenxt.Substring(item0, pos1 - item0);
+                            return xmlContenxt.Substring(productStart, productEnd - productStart);
                         }
                     }
                 }
