@@ -42,11 +42,8 @@ public class ApplicationTitleBarService
 			SysCommandButtonsSource sysCommandButtonsSource = applicationTitleBarSource.SysCommandButtonsSource;
 			if (sysCommandButtonsSource != null)
 			{
-				SysCommandButtonsSource sysCommandButtonsSource2 = sysCommandButtonsSource;
-				int num = 0;
-				int? num2 = RibbonUpdataEngine.Instance()?.GetWindowState();
 				// The window counts as maximized only when the engine exists and reports state 0.
-				sysCommandButtonsSource2.IsMaximized = num == num2.GetValueOrDefault() && num2.HasValue;
+				sysCommandButtonsSource.IsMaximized = RibbonUpdataEngine.Instance()?.GetWindowState() == 0;
 				sysCommandButtonsSource.MinimizeIcon = ObservableThemedImageSource.Instance.Images["ZWRC_16_MinSize"];
 				sysCommandButtonsSource.MaximizeIcon = ObservableThemedImageSource.Instance.Images["ZWRC_16_MaxSize"];
 				sysCommandButtonsSource.RestoreIcon = ObservableThemedImageSource.Instance.Images["ZWRC_16_RESTORE"];
@@ -134,10 +131,7 @@ public class ApplicationTitleBarService
 		SysCommandButtonsSource sysCommandButtonsSource = ComponentManager.ApplicationTitleBarSource?.SysCommandButtonsSource;
 		if (sysCommandButtonsSource != null)
 		{
-			SysCommandButtonsSource sysCommandButtonsSource2 = sysCommandButtonsSource;
-			int num = 0;
-			int? num2 = RibbonUpdataEngine.Instance()?.GetWindowState();
-			sysCommandButtonsSource2.IsMaximized = num == num2.GetValueOrDefault() && num2.HasValue;
+			sysCommandButtonsSource.IsMaximized = RibbonUpdataEngine.Instance()?.GetWindowState() == 0;
 		}
 	}
 
