@@ -50,7 +50,7 @@ namespace ZwXML
         /// <summary>Registry names are not case sensitive, so neither is the comparison.</summary>
         public bool IsEqualTo(XMLPath other)
         {
-            if ((object)other == null || other.Depth != Depth) return false;
+            if (other == null || other.Depth != Depth) return false;
             for (int i = 0; i < m_parts.Count; i++)
                 if (!string.Equals(m_parts[i], other.m_parts[i], StringComparison.OrdinalIgnoreCase)) return false;
             return true;

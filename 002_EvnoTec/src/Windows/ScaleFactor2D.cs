@@ -76,7 +76,7 @@ namespace EvnoTec.Windows
         [PublicAPI]
         public override bool Equals(object obj)
         {
-            if ((object)obj == null)
+            if (obj == null)
                 return false;
 
             return obj is ScaleFactor2D && Equals((ScaleFactor2D)obj);

@@ -51,10 +51,10 @@ internal sealed class SolidColorBrushConverter : IValueConverter
 		else
 		{
 			SolidColorBrush solidColorBrush = value as SolidColorBrush;
-			if ((object)solidColorBrush == null)
+			if (solidColorBrush == null)
 			{
 				Brush brush = value as Brush;
-				if ((object)brush != null && targetType.IsAssignableFrom(typeof(Brush)))
+				if (brush != null && targetType.IsAssignableFrom(typeof(Brush)))
 				{
 					return brush;
 				}

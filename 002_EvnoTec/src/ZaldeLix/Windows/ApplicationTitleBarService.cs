@@ -227,7 +227,7 @@ public class ApplicationTitleBarService
 		if (titleWidth != ((FrameworkElement)applicationTitleBar).Width)
 		{
 			((FrameworkElement)applicationTitleBar).Width = titleWidth;
-			((ApplicationTitleBar)applicationTitleBar).GetMenuPlaceHolderRect();
+			applicationTitleBar.GetMenuPlaceHolderRect();
 		}
 		if (titleHeight != ((FrameworkElement)applicationTitleBar).Height)
 		{
