@@ -96,10 +96,10 @@ namespace Welnolia.Tormetro.Views.Window
             {
                 // Example: a 9pt font at 120 DPI gives 7.2, bumped to 7.5; at 144 DPI it gives 6.0
                 // and is left alone.
-                if (g.DpiX > 96f)//dpi>100%时，比如125%和150%才有缩放
+                if (g.DpiX > DpiLayoutHelper.BaseDpi)//dpi>100%时，比如125%和150%才有缩放
                 {
                     float pointDpi = g.DpiX;
-                    float tempFontSize = this.Font.Size / pointDpi * 96;
+                    float tempFontSize = this.Font.Size / pointDpi * DpiLayoutHelper.BaseDpi;
                     int intFontSize = (int)tempFontSize;
                     if (tempFontSize - intFontSize > 0 && (tempFontSize - intFontSize) < 0.5)
                     {
