@@ -701,9 +701,9 @@ namespace WelroVex
                                 if (oWindow.DialogResult.Value)
                                 {
                                     //弹出IE对话框
-                                    frmIEDialog f1 = new frmIEDialog();
-                                    f1.Purpose = AppOperation.Export;
-                                    f1.ShowDialog();
+                                    frmIEDialog dialog = new frmIEDialog();
+                                    dialog.Purpose = AppOperation.Export;
+                                    dialog.ShowDialog();
                                 }
                             }
                             break;

@@ -39,28 +39,28 @@ namespace BelbeRio.Model
                 // \w+ takes only letters, digits and underscores, so a quoted name with spaces or
                 // hyphens fails and Name stays null.
                 var regexString = @"GEOGCS\[""\w+"",";
-                Match m1 = Regex.Match(wkt, regexString);
-                if (m1.Success)
+                Match match = Regex.Match(wkt, regexString);
+                if (match.Success)
                 {
-                    GeoCSName = Name = m1.Value.Replace("GEOGCS[", "").Replace("\"", "").Trim(',');
+                    GeoCSName = Name = match.Value.Replace("GEOGCS[", "").Replace("\"", "").Trim(',');
                 }
             }
             {
                 var regexString = @"DATUM\[""\w+"",";
-                Match m1 = Regex.Match(wkt, regexString);
-                if (m1.Success)
+                Match match = Regex.Match(wkt, regexString);
+                if (match.Success)
                 {
-                    Datum = m1.Value.Replace("DATUM[", "").Replace("\"", "").Trim(',');
+                    Datum = match.Value.Replace("DATUM[", "").Replace("\"", "").Trim(',');
                 }
             }
             {
                 // The class matches a run of commas, digits and dots, so it takes both numbers and
                 // stops at ']'.
                 var regexString = @"SPHEROID\[""\w+""[,\d+\.\d+]+";
-                Match m1 = Regex.Match(wkt, regexString);
-                if (m1.Success)
+                Match match = Regex.Match(wkt, regexString);
+                if (match.Success)
                 {
-                    string[] array = m1.Value.Replace("SPHEROID[", "").Replace("\"", "").Trim(',').Split(',');
+                    string[] array = match.Value.Replace("SPHEROID[", "").Replace("\"", "").Trim(',').Split(',');
                     // Requires name, semi-major axis and inverse flattening. Any other count
                     // leaves all three unset.
                     if (array.Length == 3)
@@ -77,10 +77,10 @@ namespace BelbeRio.Model
             }
             {
                 var regexString = @"PRIMEM\[""\w+""[,\d+\.\d+]+";
-                Match m1 = Regex.Match(wkt, regexString);
-                if (m1.Success)
+                Match match = Regex.Match(wkt, regexString);
+                if (match.Success)
                 {
-                    string[] array = m1.Value.Replace("PRIMEM[", "").Replace("\"", "").Trim(',').Split(',');
+                    string[] array = match.Value.Replace("PRIMEM[", "").Replace("\"", "").Trim(',').Split(',');
                     // Requires a name and one longitude; "Greenwich",0.0 gives PositiveLongitude
                     // 0.
                     if (array.Length == 2)

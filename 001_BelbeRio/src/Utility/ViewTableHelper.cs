@@ -47,16 +47,16 @@ namespace BelbeRio.Utility
                         extents3D.AddExtents(extend);
                     }
                 }
-                Point3d m1 = extents3D.MinPoint;
-                Point3d m2 = extents3D.MaxPoint;
+                Point3d minPoint = extents3D.MinPoint;
+                Point3d maxPoint = extents3D.MaxPoint;
 
                 using (ViewTableRecord acView = editor.GetCurrentView())
                 {
                     // The view is fitted exactly to the box, with no margin; a single point gives
                     // zero width and height.
-                    acView.Height = Math.Abs(m2.Y - m1.Y);
-                    acView.Width = Math.Abs(m2.X - m1.X);
-                    acView.CenterPoint = new Point2d((m1.X + m2.X) / 2, (m1.Y + m2.Y) / 2);
+                    acView.Height = Math.Abs(maxPoint.Y - minPoint.Y);
+                    acView.Width = Math.Abs(maxPoint.X - minPoint.X);
+                    acView.CenterPoint = new Point2d((minPoint.X + maxPoint.X) / 2, (minPoint.Y + maxPoint.Y) / 2);
                     editor.SetCurrentView(acView);
                 }
                 trans.Commit();

@@ -716,32 +716,32 @@ namespace WelroVex.OEMMigrator
                 {
                     try
                     {
-                        var path1 = sTps[i];
-                        if (string.IsNullOrEmpty(path1))
+                        var srcPath = sTps[i];
+                        if (string.IsNullOrEmpty(srcPath))
                         {
                             // Return, not continue: an empty entry stops all the remaining pairs
                             // without recording an error.
                             return;
                         }
-                        path1 = path1.Trim('\\');
+                        srcPath = srcPath.Trim('\\');
 
-                        var path2 = destPaths[i];
-                        if (string.IsNullOrEmpty(path2))
+                        var destPath = destPaths[i];
+                        if (string.IsNullOrEmpty(destPath))
                         {
                             return;
                         }
 
                         bool bNewInstance = false;
-                        path2 = path2.Trim('\\');
+                        destPath = destPath.Trim('\\');
                         //如果目录不是用户目录，必须新建
-                        if (!path2.Equals(supportPath + @"ToolPalette", StringComparison.CurrentCultureIgnoreCase))
+                        if (!destPath.Equals(supportPath + @"ToolPalette", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            path2 = string.Format("{0}ToolPalette_Migrate_{1}", supportPath, count);
+                            destPath = string.Format("{0}ToolPalette_Migrate_{1}", supportPath, count);
                             try
                             {
-                                if (Directory.Exists(path2))
+                                if (Directory.Exists(destPath))
                                 {
-                                    Directory.Delete(path2, true);
+                                    Directory.Delete(destPath, true);
                                 }
                             }
                             catch (System.Exception ex)
@@ -752,26 +752,26 @@ namespace WelroVex.OEMMigrator
                             count++;
                         }
 
-                        MigrateFileUtility.CreateDirectory(path2);
+                        MigrateFileUtility.CreateDirectory(destPath);
 
                         // A false result ends the whole loop for the remaining palettes too, and
                         // nothing is added to errors.
-                        if (!ToolPalettesCombineMigrateHandler(ctx, path1, FileType.ToolPalette,
+                        if (!ToolPalettesCombineMigrateHandler(ctx, srcPath, FileType.ToolPalette,
                             "*.ztc", SearchOption.AllDirectories,
-                            path2, true, bNewInstance, initPlguinToolpalettePath))
+                            destPath, true, bNewInstance, initPlguinToolpalettePath))
                         {
                             //如果调色板失败，直接返回
                             return;
                         }
 
                         //升级
-                        ToolPaletteProfilesUpgradeHandler.ConvertZtcFilesToCurrentVersion(ctx, path2);
+                        ToolPaletteProfilesUpgradeHandler.ConvertZtcFilesToCurrentVersion(ctx, destPath);
 
                         // Images live outside the *.ztc search and are copied separately,
                         // non-recursively.
-                        string ztcImagesFolder = path1 + @"\Palettes\Images";
+                        string ztcImagesFolder = srcPath + @"\Palettes\Images";
                         string toPath = null;
-                        SimpleSearchPathCopyFileHandler(ctx, ztcImagesFolder, path2 + @"\Palettes\Images", FileType.ToolPalette, sToolPaletteSearchExts, SearchOption.TopDirectoryOnly, out toPath);
+                        SimpleSearchPathCopyFileHandler(ctx, ztcImagesFolder, destPath + @"\Palettes\Images", FileType.ToolPalette, sToolPaletteSearchExts, SearchOption.TopDirectoryOnly, out toPath);
                     }
                     catch (System.Exception ex)
                     {

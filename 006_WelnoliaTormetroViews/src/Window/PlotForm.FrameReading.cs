@@ -244,7 +244,7 @@ namespace Welnolia.Tormetro.Views.Window
                 Welnolia.Tormetro.Core.Geometry.Rectangle currentViewBounds = null;
                 List<FrameBlock> frameBlocks = new List<FrameBlock>();
                 IEnumerable<FrameBlock> extractedFrameBlocks = null;
-                Stopwatch w2 = Stopwatch.StartNew();
+                Stopwatch stopwatch = Stopwatch.StartNew();
                 if (sourceFrameBlocks != null) {
                     extractedFrameBlocks = sourceFrameBlocks;
                 }
@@ -288,8 +288,8 @@ namespace Welnolia.Tormetro.Views.Window
                 if (extractedFrameBlocks != null) {
                     frameBlocks.AddRange(extractedFrameBlocks);
                 }
-                w2.Stop();
-                Logger.Default.DebugFormat("Time for Extract frames: {0} ", w2.Elapsed.TotalSeconds);
+                stopwatch.Stop();
+                Logger.Default.DebugFormat("Time for Extract frames: {0} ", stopwatch.Elapsed.TotalSeconds);
 
                 // The stop flag is checked again after each long step (reading, sorting) so a
                 // cancel raised during that step takes effect before the UI is touched.
