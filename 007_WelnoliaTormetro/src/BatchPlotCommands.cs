@@ -106,12 +106,12 @@ namespace Welnolia.Tormetro
                 short osmode = (short)Application.GetSystemVariable("osmode");
                 bool isNeedResetOsmode = false;
                 //临时关闭osmode的开启'插入基点'选项
-                if ((osmode & 128) == 128)
+                if ((osmode & Osmode.PER) == Osmode.PER)
                 {
                     isNeedResetOsmode = true;
                     // Subtracting is correct only because the bit test above proved bit 128 is
                     // set.
-                    Application.SetSystemVariable("osmode", osmode - 128);
+                    Application.SetSystemVariable("osmode", osmode - Osmode.PER);
                 }
 
                 // The original value is captured here, so closing the window restores exactly what
@@ -752,8 +752,7 @@ namespace Welnolia.Tormetro
 
             double width;
             Point3D insertPoint;
-            bool isIsoStyle = DwgDatabase.IsFrameBlock(ent as BlockReference, FrameCollection.Instance, tx, out selectedFrame, out width, out insertPoint, out frameRotation, out frameRect);
-            return isIsoStyle;
+            return DwgDatabase.IsFrameBlock(ent as BlockReference, FrameCollection.Instance, tx, out selectedFrame, out width, out insertPoint, out frameRotation, out frameRect);
         }
 
         /// <summary>

@@ -42,11 +42,8 @@ public class ApplicationTitleBarService
 			SysCommandButtonsSource sysCommandButtonsSource = applicationTitleBarSource.SysCommandButtonsSource;
 			if (sysCommandButtonsSource != null)
 			{
-				SysCommandButtonsSource sysCommandButtonsSource2 = sysCommandButtonsSource;
-				int num = 0;
-				int? num2 = RibbonUpdataEngine.Instance()?.GetWindowState();
 				// The window counts as maximized only when the engine exists and reports state 0.
-				sysCommandButtonsSource2.IsMaximized = num == num2.GetValueOrDefault() && num2.HasValue;
+				sysCommandButtonsSource.IsMaximized = RibbonUpdataEngine.Instance()?.GetWindowState() == 0;
 				sysCommandButtonsSource.MinimizeIcon = ObservableThemedImageSource.Instance.Images["ZWRC_16_MinSize"];
 				sysCommandButtonsSource.MaximizeIcon = ObservableThemedImageSource.Instance.Images["ZWRC_16_MaxSize"];
 				sysCommandButtonsSource.RestoreIcon = ObservableThemedImageSource.Instance.Images["ZWRC_16_RESTORE"];
@@ -134,10 +131,7 @@ public class ApplicationTitleBarService
 		SysCommandButtonsSource sysCommandButtonsSource = ComponentManager.ApplicationTitleBarSource?.SysCommandButtonsSource;
 		if (sysCommandButtonsSource != null)
 		{
-			SysCommandButtonsSource sysCommandButtonsSource2 = sysCommandButtonsSource;
-			int num = 0;
-			int? num2 = RibbonUpdataEngine.Instance()?.GetWindowState();
-			sysCommandButtonsSource2.IsMaximized = num == num2.GetValueOrDefault() && num2.HasValue;
+			sysCommandButtonsSource.IsMaximized = RibbonUpdataEngine.Instance()?.GetWindowState() == 0;
 		}
 	}
 
@@ -219,25 +213,25 @@ public class ApplicationTitleBarService
 		{
 			return;
 		}
-		Matrix val = PresentationSource.FromVisual((Visual)applicationTitleBar).CompositionTarget.TransformToDevice;
-		double num = 0.0;
-		double num2 = 0.0;
+		Matrix transform = PresentationSource.FromVisual((Visual)applicationTitleBar).CompositionTarget.TransformToDevice;
+		double titleWidth = 0.0;
+		double titleHeight = 0.0;
 		if (width > 0)
 		{
-			num = (double)width / ((val.M11 > 0.0) ? val.M11 : 1.0);
+			titleWidth = (double)width / ((transform.M11 > 0.0) ? transform.M11 : 1.0);
 		}
 		if (height > 0)
 		{
-			num2 = (double)height / ((val.M22 > 0.0) ? val.M22 : 1.0);
+			titleHeight = (double)height / ((transform.M22 > 0.0) ? transform.M22 : 1.0);
 		}
-		if (num != ((FrameworkElement)applicationTitleBar).Width)
+		if (titleWidth != ((FrameworkElement)applicationTitleBar).Width)
 		{
-			((FrameworkElement)applicationTitleBar).Width = num;
-			((ApplicationTitleBar)applicationTitleBar).GetMenuPlaceHolderRect();
+			((FrameworkElement)applicationTitleBar).Width = titleWidth;
+			applicationTitleBar.GetMenuPlaceHolderRect();
 		}
-		if (num2 != ((FrameworkElement)applicationTitleBar).Height)
+		if (titleHeight != ((FrameworkElement)applicationTitleBar).Height)
 		{
-			((FrameworkElement)applicationTitleBar).Height = num2;
+			((FrameworkElement)applicationTitleBar).Height = titleHeight;
 		}
 	}
 
