@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using BelbeRio.ViewModel.GISContentManagePalette;
 using EvnoTec.ZaldeLix.DatabaseServices;
@@ -60,6 +61,28 @@ namespace BelbeRio.Tests
             }
         }
     
+
+        [Fact]
+        public void ZoomToObjectsFitsTheObjectsAloneAndKeepsTheViewWithoutThem()
+        {
+            ObjectId id;
+            using (Transaction trans = Doc.Database.TransactionManager.StartTransaction())
+            {
+                var space = (BlockTableRecord)trans.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Doc.Database), OpenMode.ForWrite);
+                id = space.AppendEntity(new Line(new Point3d(1000, 1000, 0), new Point3d(1010, 1020, 0)));
+                trans.Commit();
+            }
+
+            BelbeRio.Utility.ViewTableHelper.ZoomToObjects(Doc.Editor, new List<ObjectId> { id });
+            BelbeRio.Utility.ViewTableHelper.ZoomToObjects(Doc.Editor, new List<ObjectId>());
+
+            using (ViewTableRecord view = Doc.Editor.GetCurrentView())
+            {
+                Assert.Equal(new Point2d(1005, 1010), view.CenterPoint);
+                Assert.Equal(10, view.Width);
+                Assert.Equal(20, view.Height);
+            }
+        }
 
         [Fact]
         public void ContentsFollowTheActiveDrawingOnceTheReactorRuns()

@@ -32,9 +32,10 @@ namespace BelbeRio.Utility
         {
             using (Transaction trans = editor.Document.Database.TransactionManager.StartTransaction())
             {
-                // Starts empty and grows with each entity's extents; if no id gives an entity, the
-                // min and max points stay at their defaults.
+                // Starts from the first entity's extents and grows with each further one; if no id
+                // gives an entity, the view is left as it is.
                 Extents3d extents3D = new Extents3d();
+                bool hasExtents = false;
                 foreach(var id in objectIdList)
                 {
                     Entity entity = trans.GetObject(id, OpenMode.ForRead) as Entity;
@@ -44,8 +45,13 @@ namespace BelbeRio.Utility
                         // Extents are moved from world into current UCS coordinates before they
                         // are merged.
                         extend.TransformBy(editor.CurrentUserCoordinateSystem.Inverse());
-                        extents3D.AddExtents(extend);
+                        if (hasExtents) extents3D.AddExtents(extend); else extents3D = extend;
+                        hasExtents = true;
                     }
+                }
+                if (!hasExtents)
+                {
+                    return;
                 }
                 Point3d minPoint = extents3D.MinPoint;
                 Point3d maxPoint = extents3D.MaxPoint;
