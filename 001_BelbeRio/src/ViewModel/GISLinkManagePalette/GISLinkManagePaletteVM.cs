@@ -434,18 +434,25 @@ namespace BelbeRio.ViewModel.GISLinkManagePalette
                 // When editing, the old entry is removed from its group and from storage before
                 // the new one is saved. The new entry goes back at the old entry's position, so
                 // the list order stays the same after an edit.
+                int listIndex = CustomServiceList.IndexOf(customServiceInfo);
                 if (customServiceInfo != null)
                 {
-                    oldIndex = services[0].Services.IndexOf(customServiceInfo);
-                    services[0].Services.Remove(customServiceInfo);
+                    if (services[0].Services.Contains(customServiceInfo))
+                        oldIndex = services[0].Services.IndexOf(customServiceInfo);
+                    foreach (var serviceType in MapTypeList)
+                    {
+                        serviceType.Services.Remove(customServiceInfo);
+                    }
                     ZwMapServiceIOManaged.RemoveCustomService(customServiceInfo.ServiceName);
 
                 }
 
                 // The new entry goes into the group of its own type, not of the edited entry. If
-                // the dialog changed the type, IndexOf on the new group may return -1, and Insert
-                // throws on a negative index.
+                // the dialog changed the type, it is appended to the new group.
                 services[0].Services.Insert(oldIndex, newCustomService);
+                // The flat list used by refresh-all and the matrix-set lookup takes the new entry
+                // in the edited one's place, or at its end.
+                if (listIndex >= 0) CustomServiceList[listIndex] = newCustomService; else CustomServiceList.Add(newCustomService);
                 // 保存
                 ZwMapServiceIOManaged.AddCustomService(newCustomService.ToManaged());
 
