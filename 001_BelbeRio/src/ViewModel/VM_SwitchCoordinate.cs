@@ -273,8 +273,10 @@ namespace BelbeRio.ViewModel
             using (Database db = new Database(false, true))
             {
                 // The file is read back from disk into a separate database, not the live document.
-                // This lets the worker thread edit it without touching the editor's database.
+                // This lets the worker thread edit it without touching the editor's database. It is
+                // read in full and released, as it is saved back to the same path below.
                 db.ReadDwgFile(OutputPath, FileShare.ReadWrite, false, null);
+                db.CloseInput(true);
                 using (Transaction trans = db.TransactionManager.StartTransaction())
                 {
                     BlockTable bt = (BlockTable)trans.GetObject(db.BlockTableId, OpenMode.ForRead);
