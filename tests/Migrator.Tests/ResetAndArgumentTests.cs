@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Win32;
 using WelroVex;
+using WelroVex.Domian;
 using Xunit;
 
 namespace Migrator.Tests
@@ -64,6 +65,39 @@ namespace Migrator.Tests
         {
             Assert.False(Analyse("/language", "xx-XX"));
             Assert.False(Analyse("/operation", "SilentImport", "/filepath"));
+        }
+
+        [Fact]
+        public void AnAddOnWhoseVersionIsNotInItsTableIsNoPlugin()
+        {
+            // A registered add-on whose product XML lists no version under its alias and this suffix.
+            string dll = Path.Combine(m_fx.Work, OEMMigrate.assemblyName);
+            string xml = Path.Combine(m_fx.Work, ZwProductXML.ZwProductXMLName);
+            File.WriteAllText(dll, string.Empty);
+            File.WriteAllText(xml, "<Migration><MigrationProduct><AliasName>ADDON</AliasName></MigrationProduct>"
+                + "<SupportProductVersion><Version Name=\"ADDON_OTHER\" Order=\"2024\" /></SupportProductVersion></Migration>");
+            Assert.True(Analyse("/product", "ZALDELIX", "/language", "en-US", "/CompanyName", MigratorFixture.Company, "/cp", "ADDON"));
+            PluginHelper plugin = PluginHelper.GetMigPlugin();
+            string key = plugin.GetPluginPath().Substring(Registry.LocalMachine.Name.Length + 1);
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key))
+            {
+                k.SetValue("Plugin", dll);
+                k.SetValue("ProductInfo", xml);
+            }
+
+            try
+            {
+                typeof(ZwMigratorApp).Assembly.GetType("WelroVex.Program")
+                    .GetMethod("AnalysePlugin", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+                Assert.Equal(ZaldeLixVer.Unkown, plugin.CurrentVersion);
+                Assert.False(ZwMigratorApp.GetMigApp().IsPlugin);
+            }
+            finally
+            {
+                ZwMigratorApp.GetMigApp().ConfigProduct = null;
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\" + MigratorFixture.Company, false);
+            }
         }
     }
 }

@@ -190,9 +190,9 @@ namespace WelroVex.Domian
             // The lookup key is the alias name plus "_" plus the version suffix, and it is looked
             // up in the version table.
             string aliasProductName = ZwProductXML.GetProductAliasName(sPluginPath, CurrentProductXML) + "_" + app.VerSuffix;
-            // A missing key gives an empty string, and Convert.ToInt32 throws on an empty string
-            // rather than returning 0.
-            ZaldeLixVer cadver = new ZaldeLixVer(Convert.ToInt32(GetObject(aliasProductName)), aliasProductName);
+            // A missing key gives an empty string, which parses to 0, so detection returns below.
+            int.TryParse(GetObject(aliasProductName), out int versionKey);
+            ZaldeLixVer cadver = new ZaldeLixVer(versionKey, aliasProductName);
             if (cadver.key() == 0)
             {
                 return;
