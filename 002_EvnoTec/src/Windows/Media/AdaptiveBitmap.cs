@@ -295,9 +295,9 @@ namespace EvnoTec.Windows.Media
 					colorTheme = 1;
 					s = s.Substring(6);
 				}
-				// The 16 is overwritten by TryStripFirstNumber, which sets 0 when parsing fails.
+				// A name without a size part keeps the default of 16.
 				int size = 16; string sizelessName = string.Empty;
-				TryStripFirstNumber(s, out size, out sizelessName);
+				if (!TryStripFirstNumber(s, out size, out sizelessName)) size = 16;
 				IResource icon = getIconDll(colorTheme);
 				if (icon != null)
 				{
