@@ -66,15 +66,17 @@ namespace Welnolia.Tormetro.Operation
 
             // Data source
             DwgDatabase db = new DwgDatabase();
-            BlockReference blockRef = FindNearestBlockRef(frameBlock, db);
-            if (blockRef == null)
-            {
-                throw new System.Exception("Cannot find block reference.");
-            }
 
             // Analyze
             using (Transaction trans = acadDoc.Database.TransactionManager.StartTransaction())
             {
+                // Searched inside the transaction, so the references found stay open while read.
+                BlockReference blockRef = FindNearestBlockRef(frameBlock, db);
+                if (blockRef == null)
+                {
+                    throw new System.Exception("Cannot find block reference.");
+                }
+
                 // Attribute
                 data.Attributes = ExtractAttributes(blockRef, trans);
 

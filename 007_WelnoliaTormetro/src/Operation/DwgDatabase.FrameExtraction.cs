@@ -505,8 +505,8 @@ namespace Welnolia.Tormetro.Operation
                 }
 
             }
-            // The references were opened in a transaction that has since ended, so callers get
-            // objects whose transaction has already closed.
+            // The references were opened in a nested transaction, so they stay open only while
+            // the caller's own transaction, which takes them over at the commit, is open.
             return bfs;
         }
 

@@ -69,18 +69,19 @@ namespace Welnolia.Tormetro.Operation
 
             DwgDatabase dwgDatabase = new DwgDatabase();
 
-            // The block search runs before the transaction opens; a null result means no non-frame
-            // block reference was found within range.
-            BlockReference blockRef = FindNearestBlockRef(frameBlock, dwgDatabase);
-            if (blockRef == null)
-            {
-                throw new System.Exception("Cannot find block reference.");
-            }            
-
             // Every object read below shares this transaction, so objects opened inside must not
             // be used after it ends.
             using (Transaction trans = doc.Database.TransactionManager.StartTransaction())
             {
+                // The block search runs inside the transaction, so the references it returns stay
+                // open while they are read; a null result means no non-frame block reference was
+                // found within range.
+                BlockReference blockRef = FindNearestBlockRef(frameBlock, dwgDatabase);
+                if (blockRef == null)
+                {
+                    throw new System.Exception("Cannot find block reference.");
+                }
+
                 data.Attributes = ExtractAttributes(blockRef, trans);
 
                 List<TextData> texts;

@@ -547,8 +547,8 @@ namespace Welnolia.Tormetro.Operation
                                 {
                                     BlockReference blockRef = trans.GetObject(objId, OpenMode.ForRead) as BlockReference;
                                     // The references are returned after their transaction has been
-                                    // committed, so callers should read them as plain data rather
-                                    // than open them for change through this transaction.
+                                    // committed, so callers read them inside a transaction of their
+                                    // own, which takes them over and keeps them open.
                                     if (blockRef != null && blockRef.Visible && !blockRef.IsErased)
                                         brs.Add(blockRef);
                                 }

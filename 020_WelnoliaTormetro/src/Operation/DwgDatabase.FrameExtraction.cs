@@ -726,8 +726,8 @@ namespace Welnolia.Tormetro.Operation
                                     if (blkRef != null && blkRef.Visible && !blkRef.IsErased)
                                     {
                                         // The references are returned after the transaction has
-                                        // ended, so callers should not rely on them still being
-                                        // open.
+                                        // ended, so callers read them inside a transaction of
+                                        // their own, which keeps them open.
                                         list.Add(blkRef);
                                     }
                                 }
